@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace obvoTix.Administration.CleanUp
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using Microsoft.SharePoint;
+
+namespace obvoTix.School.SystemWebPart.Helper
+{
+
+    static class ListItemId
+    {
+        internal static Guid GetListByUrl(SPWeb web, string url)
+        {
+            url = url.ToLower();
+            foreach (SPList list in web.Lists)
+            {
+                if (list.RootFolder.Url.ToLower().EndsWith(url))
+                    return list.ID;
+            }
+            return Guid.Empty;
+        }
+    }
+}

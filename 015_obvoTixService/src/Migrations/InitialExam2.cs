@@ -1,0 +1,33 @@
+namespace obvoTix.Service.Migrations 
+{
+    using System.Data.Entity.Migrations; 
+    using System.Data.Entity.Migrations.Infrastructure; 
+    using System.Resources; 
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("EntityFramework.Migrations", "6.1.3-40302")] public sealed class InitialExam2 : DbMigration, IMigrationMetadata 
+    { 
+        public override void Up()
+        {
+        }
+        
+        public override void Down()
+        {
+        }
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201612210844521_InitialExam2"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+        private readonly ResourceManager Resources = new ResourceManager(typeof(InitialExam2));
+    }
+}

@@ -1,0 +1,45 @@
+namespace obvoTix.Shared.Enums
+{
+    /// <summary>
+    /// Implicit values run from LockDisplay = 0 to Sync = 34. New members go at the end so numbers
+    /// already stored or sent keep their meaning.
+    /// </summary>
+    public enum ClientActionType
+    {
+        LockDisplay, 
+        Hibernate,
+        Standby,
+        LogOff,
+        Shutdown,
+        Reboot,
+        BlockInput,
+        Unlock,
+        ScreenShot,
+        RemoteControl,
+        ClassMode,
+        Initialize,
+        UserLogin,
+        CheckClassModePassClientInfo,
+        MapNetworkDrives,
+        WakeOnLan,
+        UserSelfAuthentificationInfo,
+        SelectSchoolListItems,
+        TransferUserData,
+        ConfirmUserData,
+        ClientInfo,
+        ConfirmUserLogin,
+        UserLogOff,
+        BsaModusOn,
+        BsaModusOff,
+        UnlockInternetAccess,
+        LockInternetAccess,
+        UnlockInternetRoomAccess,
+        LockInternetRoomAccess,
+        UnlockOutlookWebAccess,
+        LockOutlookWebAccess,
+        UnlockComputerInRoom,
+        LockComputerInRoom,
+        UserRequestCreate,
+        Sync
+    }
+}

@@ -1,0 +1,62 @@
+namespace obvoTix.Shared.Enums
+{
+    /// <summary>
+    /// Members are named Service_Operation and take implicit values from FirewallService_Computer =
+    /// 0 to CommonService_Info = 50. Inserting a member in the middle shifts every value after it,
+    /// so new members belong at the end.
+    /// </summary>
+    public enum ErrorAuthorType
+    {
+        FirewallService_Computer,
+        FirewallService_ClassRoom,
+        FirewallService_Class,
+        FirewallService_WhiteList,
+        FirewallService_BlackList,
+        FirewallService_User,
+        ClientWebService_ExamMode,
+        ClientWebService_UserLogin,
+        ClientWebService_Initialize,
+        ClientWebService_ClassMode,
+        ClientWebService_ClientLockDisplay,
+        ClientWebService_ClientHibernate,
+        ClientWebService_ClientBlockInput,
+        ClientWebService_ClientLoggOff,
+        ClientWebService_ClientReboot,
+        ClientWebService_ClientRemoteControl,
+        ClientWebService_ClientSceenShot,
+        ClientWebService_ClientShutDown,
+        ClientWebService_ClientStandBy,
+        ClientWebService_ClientUnlock,
+        ClientWebService_GetSchoolListItems,
+        ClientWebService_GetNetworkDrives,
+        ClientWebService_GetListItem,
+        ClientWebService_GetClientUserServiceClient,
+        ClientWebService_GetClientServiceClient,
+        ClientWebService_GetBsaInfo,
+        ClientWebService_PingUtility,
+        ClientWinService_ComputerControl,
+        ClientWinService_ComputerInfo,
+        ClientUserService_ComputerControl,
+        ClientUserService_ComputerInfo,
+        ComputerDirectoryService_Create,
+        ComputerDirectoryService_Update,
+        ComputerDirectoryService_Delete,
+        ComputerDirectoryService_Info,
+        PrinterDirectoryService_Create,
+        PrinterDirectoryService_Update,
+        PrinterDirectoryService_Delete,
+        PrinterDirectoryService_Info,
+        RoomDirectoryService_Create,
+        RoomDirectoryService_Update,
+        RoomDirectoryService_Delete,
+        RoomPrinterDirectoryService_Info,
+        UserDirectoryService_Create,
+        UserPrinterDirectoryService_Update,
+        UserDirectoryService_Delete,
+        UserDirectoryService_Info,
+        GroupDirectoryService_Create,
+        GroupDirectoryService_Delete,
+        GroupDirectoryService_List,
+        CommonService_Info
+    }
+}

@@ -1,0 +1,10 @@
+namespace obvoTix.Shared.Enums
+{
+    public enum ExamActionType
+    {
+        /// <summary>
+        /// Only member, value 0, which is also the default of this type.
+        /// </summary>
+        ActivateClients
+    }
+}

@@ -1,0 +1,14 @@
+namespace obvoTix.Shared.Enums
+{
+    public enum groupType
+    {
+        /// <summary>
+        /// Implicit values, ActiveDirectory = 0 to SharePoint = 4.
+        /// </summary>
+        ActiveDirectory,
+        TMG,
+        Fileshare,
+        Exchange,
+        SharePoint
+    }
+}

@@ -1,0 +1,13 @@
+namespace obvoTix.Shared.Enums
+{
+    public enum objectClass
+    {
+        /// <summary>
+        /// Members are lower case, matching directory object class names. user is 0.
+        /// </summary>
+        user,
+        group,
+        computer,
+        printer
+    }
+}

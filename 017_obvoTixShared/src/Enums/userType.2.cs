@@ -1,0 +1,13 @@
+namespace obvoTix.Shared.Enums
+{
+    public enum userType
+    {
+        /// <summary>
+        /// Separate from UserType. Here the fourth member is Invalid with value 3.
+        /// </summary>
+        Student,
+        Teacher,
+        Exam,
+        Invalid
+    }
+}
