@@ -15,8 +15,10 @@ namespace RightFix
             {
                 quotedDirectory += "\\";
             }
-            string cmd = "\"D:\\Skripte\\Tools\\SetACL.exe\"";
-            var p = new System.Diagnostics.ProcessStartInfo(cmd, "-on \"" + quotedDirectory + "\" -ot file -actn rstchldrn -rst \"dacl,sacl\" -log D:\\obvoTix\\Logs\\Rechte-Bereinigung\\SetACL.txt");
+            // The tool's path has no spaces and stays unquoted, and the log path is quoted: Mono's
+            // Process.Start finds no quoted file name and drops the backslashes of unquoted arguments.
+            string cmd = "D:\\Skripte\\Tools\\SetACL.exe";
+            var p = new System.Diagnostics.ProcessStartInfo(cmd, "-on \"" + quotedDirectory + "\" -ot file -actn rstchldrn -rst \"dacl,sacl\" -log \"D:\\obvoTix\\Logs\\Rechte-Bereinigung\\SetACL.txt\"");
             System.Diagnostics.Process.Start(p);
         }
     }

@@ -68,7 +68,7 @@ namespace Ordnernamenbereinigung_2._0 {
         /// <param name="level">Ebene im Pfad</param>
         /// <param name="fullPath">der gesamte Pfad</param>
         /// <returns>wenn eine sekundäre Aktion verfügbar ist</returns>
-        private static bool hasSecondaryAction(int level, string fullPath) {
+        internal static bool hasSecondaryAction(int level, string fullPath) {
             // Levels count from 0 at "D:", so D:\MLData\Benutzer\Schueler is level 3 and its
             // secondary level 8 lies five segments deeper.
             if (fullPath.StartsWith(@"D:\MLData\Benutzer\Schueler")) {
@@ -92,7 +92,7 @@ namespace Ordnernamenbereinigung_2._0 {
         /// <param name="level">Ebene im Pfad</param>
         /// <param name="fullPath">der gesamte Pfad</param>
         /// <returns>wenn die ganze Struktur unterstützt ist</returns>
-        private static bool isSupported(int level, string fullPath) {
+        internal static bool isSupported(int level, string fullPath) {
             if (fullPath.StartsWith(@"D:\MLData\Benutzer\Schueler")) {
                 return level > 8;
             } else if (fullPath.StartsWith(@"D:\MLData\Benutzer\Lehrer")) {
@@ -118,6 +118,8 @@ namespace Ordnernamenbereinigung_2._0 {
             StreamWriter writer = File.AppendText(logFile);
             search(startPath, writer);
             writer.Close();
+            // Under Mono the listed paths join their parts with '/', which a Windows path never holds.
+            File.WriteAllText(logFile, File.ReadAllText(logFile).Replace('/', '\\'));
 
             reduceLogFile();
         }
