@@ -1,0 +1,235 @@
+// Stand-in for the SharePoint 2013 server object model (not part of the product).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Microsoft.SharePoint.Farm;
+
+namespace Microsoft.SharePoint
+{
+    public class SPFolder
+    {
+        private readonly SPList list;
+
+        internal SPFolder(SPList list)
+        {
+            this.list = list;
+        }
+
+        /// <summary>Web-relative, e.g. Lists/Klassen.</summary>
+        public string Url => list.Data.Url;
+
+        public string ServerRelativeUrl => list.ParentWeb.ServerRelativeUrl.TrimEnd('/') + "/" + list.Data.Url;
+    }
+
+    public class SPField
+    {
+        internal readonly FieldData Data;
+
+        internal SPField(FieldData data)
+        {
+            Data = data;
+        }
+
+        public string InternalName => Data.InternalName;
+
+        public string StaticName => Data.InternalName;
+
+        public string Title => Data.Title ?? Data.InternalName;
+
+        public string TypeAsString => Data.Type;
+    }
+
+    public class SPFieldCollection : IEnumerable
+    {
+        private readonly SPList list;
+
+        internal SPFieldCollection(SPList list)
+        {
+            this.list = list;
+        }
+
+        public int Count => list.Data.Fields.Count;
+
+        public SPField this[string displayName] => new SPField(list.Data.Fields.FirstOrDefault(f => f.Title == displayName) ?? list.FindField(displayName));
+
+        public bool ContainsField(string fieldName) => list.Data.Fields.Any(f => f.InternalName == fieldName || f.Title == fieldName);
+
+        public SPField GetFieldByInternalName(string internalName) => new SPField(list.Data.Fields.FirstOrDefault(f => f.InternalName == internalName)
+            ?? throw new ArgumentException("Value does not fall within the expected range."));
+
+        public IEnumerator GetEnumerator() => list.Data.Fields.Select(f => new SPField(f)).GetEnumerator();
+    }
+
+    public class SPList : SPSecurableObject
+    {
+        internal readonly SPWeb Web;
+        internal readonly ListData Data;
+
+        internal SPList(SPWeb web, ListData data) : base(data)
+        {
+            Web = web;
+            Data = data;
+        }
+
+        internal override SPWeb OwnerWeb => Web;
+
+        internal override SecurableData Find(WebData web) => web.Lists.First(l => l.Id == Data.Id);
+
+        public Guid ID => Data.Id;
+
+        public string Title
+        {
+            get { return Data.Title; }
+            set { Data.Title = value; }
+        }
+
+        public SPWeb ParentWeb => Web;
+
+        public SPFolder RootFolder => new SPFolder(this);
+
+        public string DefaultViewUrl => RootFolder.ServerRelativeUrl + "/AllItems.aspx";
+
+        public SPFieldCollection Fields => new SPFieldCollection(this);
+
+        public SPListItemCollection Items => new SPListItemCollection(this, Data.Items);
+
+        public int ItemCount => Data.Items.Count;
+
+        public SPListItem GetItemById(int id) => Items.GetItemById(id);
+
+        public SPListItem AddItem() => Items.Add();
+
+        /// <summary>
+        /// A field by internal name or display name, as SharePoint's item indexer finds it.
+        /// </summary>
+        internal FieldData FindField(string name)
+        {
+            return Data.Fields.FirstOrDefault(f => f.InternalName == name)
+                ?? Data.Fields.FirstOrDefault(f => f.Title == name)
+                ?? throw new ArgumentException("Value does not fall within the expected range.");
+        }
+
+        public void Update()
+        {
+            string title = Data.Title;
+            Web.Commit(w => w.Lists.First(l => l.Id == Data.Id).Title = title);
+        }
+    }
+
+    public class SPListItemCollection : IEnumerable
+    {
+        private readonly SPList list;
+        private readonly List<ItemData> items;
+
+        internal SPListItemCollection(SPList list, IEnumerable<ItemData> items)
+        {
+            this.list = list;
+            this.items = items.ToList();
+        }
+
+        public int Count => items.Count;
+
+        public SPListItem this[int index] => new SPListItem(list, items[index]);
+
+        public SPListItem GetItemById(int id) => new SPListItem(list, items.FirstOrDefault(i => i.Id == id)
+            ?? throw new ArgumentException("Item does not exist. It may have been deleted by another user."));
+
+        /// <summary>
+        /// A new item; it is stored, and gets its ID, on Update().
+        /// </summary>
+        public SPListItem Add() => new SPListItem(list, new ItemData());
+
+        public IEnumerator GetEnumerator() => items.Select(i => new SPListItem(list, i)).GetEnumerator();
+    }
+
+    public class SPListItem : SPSecurableObject
+    {
+        internal readonly SPList List;
+        internal ItemData Data;
+
+        internal SPListItem(SPList list, ItemData data) : base(new SecurableData())
+        {
+            List = list;
+            Data = data;
+        }
+
+        internal override SPWeb OwnerWeb => List.Web;
+
+        internal override SecurableData Find(WebData web) => Securable;
+
+        public int ID => Data.Id;
+
+        public SPList ParentList => List;
+
+        public string Title => this["Title"] as string;
+
+        public string Name => Title;
+
+        public object this[string fieldName]
+        {
+            get
+            {
+                if (fieldName == "ID") return Data.Id;
+                FieldData field = List.FindField(fieldName);
+                object value;
+                return Data.Values.TryGetValue(field.InternalName, out value) ? Read(field, value) : null;
+            }
+            set
+            {
+                if (fieldName == "ID") return;
+                Data.Values[List.FindField(fieldName).InternalName] = Store(value);
+            }
+        }
+
+        private static object Store(object value)
+        {
+            if (value is DateTime) return ((DateTime)value).ToString("o", CultureInfo.InvariantCulture);
+            return value;
+        }
+
+        /// <summary>
+        /// Values come back typed by their field, as SharePoint gives them.
+        /// </summary>
+        internal static object Read(FieldData field, object value)
+        {
+            if (value == null) return null;
+            switch (field.Type)
+            {
+                case "Boolean":
+                    return value is bool ? value : (object)(value.ToString() == "1" || value.ToString().Equals("true", StringComparison.OrdinalIgnoreCase));
+                case "Number":
+                case "Currency":
+                    return Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                case "Integer":
+                case "Counter":
+                    return Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                case "DateTime":
+                    return value is DateTime ? value : DateTime.Parse(value.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+                default:
+                    return value is string ? value : Convert.ToString(value, CultureInfo.InvariantCulture);
+            }
+        }
+
+        public void Update()
+        {
+            SPEvents.Save(this);
+        }
+
+        public void SystemUpdate()
+        {
+            SPEvents.Save(this);
+        }
+
+        public void SystemUpdate(bool incrementListItemVersion)
+        {
+            SPEvents.Save(this);
+        }
+
+        public void Delete()
+        {
+            SPEvents.Delete(this);
+        }
+    }
+}

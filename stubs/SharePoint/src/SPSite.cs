@@ -1,0 +1,73 @@
+// Stand-in for the SharePoint 2013 server object model (not part of the product).
+using System;
+using System.Linq;
+using Microsoft.SharePoint.Farm;
+
+namespace Microsoft.SharePoint
+{
+    public class SPUserToken
+    {
+        public static SPUserToken SystemAccount { get; } = new SPUserToken();
+    }
+
+    public class SPException : Exception
+    {
+        public SPException(string message) : base(message) { }
+    }
+
+    /// <summary>
+    /// A site collection of the farm, with its own copy of the farm's content as it was when opened.
+    /// </summary>
+    public class SPSite : IDisposable
+    {
+        internal readonly FarmData Farm;
+        internal readonly SiteData Data;
+        private readonly string path = "/";
+
+        public SPSite(string requestUrl) : this(requestUrl, null) { }
+
+        public SPSite(string requestUrl, SPUserToken userToken)
+        {
+            Farm = FarmStore.Copy(FarmStore.Load());
+            Uri uri = new Uri(requestUrl.TrimEnd('/') + "/");
+            Data = Farm.Sites
+                .Where(s => uri.AbsoluteUri.StartsWith(s.Url.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(s => s.Url.Length).FirstOrDefault();
+            if (Data == null)
+                throw new System.IO.FileNotFoundException("The site " + requestUrl + " could not be found in the Web application.");
+            path = uri.AbsolutePath;
+        }
+
+        public SPSite(Guid id)
+        {
+            Farm = FarmStore.Copy(FarmStore.Load());
+            Data = Farm.Sites.First(s => s.Id == id);
+        }
+
+        public Guid ID => Data.Id;
+
+        public string Url => Data.Url.TrimEnd('/');
+
+        public SPWeb RootWeb => new SPWeb(this, Data.Webs.First(w => w.Url == "/"));
+
+        /// <summary>
+        /// The web at the path the site was opened with, or the nearest one above it.
+        /// </summary>
+        public SPWeb OpenWeb()
+        {
+            string serverRelative = Uri.UnescapeDataString(path).TrimEnd('/');
+            WebData web = Data.Webs
+                .Where(w => (serverRelative + "/").StartsWith(w.Url.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(w => w.Url.Length).First();
+            return new SPWeb(this, web);
+        }
+
+        public SPWeb OpenWeb(string strUrl)
+        {
+            string url = strUrl.StartsWith("/") ? strUrl : "/" + strUrl;
+            return new SPWeb(this, Data.Webs.First(w => string.Equals(w.Url.TrimEnd('/'), url.TrimEnd('/'), StringComparison.OrdinalIgnoreCase) || (url == "/" && w.Url == "/")));
+        }
+
+        public void Dispose() { }
+    }
+}

@@ -1,0 +1,121 @@
+// Stand-in for the SharePoint 2013 server object model (not part of the product).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.SharePoint.Farm;
+using Microsoft.SharePoint.Navigation;
+using Microsoft.SharePoint.WebPartPages;
+
+namespace Microsoft.SharePoint
+{
+    public class SPWeb : SPSecurableObject, IDisposable
+    {
+        internal readonly SPSite SiteObject;
+        internal readonly WebData Data;
+
+        internal SPWeb(SPSite site, WebData data) : base(data)
+        {
+            SiteObject = site;
+            Data = data;
+        }
+
+        internal override SPWeb OwnerWeb => this;
+
+        internal override SecurableData Find(WebData web) => web;
+
+        public Guid ID => Data.Id;
+
+        public SPSite Site => SiteObject;
+
+        public string Title
+        {
+            get { return Data.Title; }
+            set { Data.Title = value; }
+        }
+
+        public string ServerRelativeUrl => Data.Url;
+
+        public string Url => SiteObject.Url + (Data.Url == "/" ? "" : Data.Url);
+
+        public SPListCollection Lists => new SPListCollection(this);
+
+        public SPNavigation Navigation => new SPNavigation(this);
+
+        public SPGroupCollection SiteGroups => new SPGroupCollection(this);
+
+        public SPUserCollection SiteAdministrators => new SPUserCollection(this, SiteObject.Data.Users.Where(u => u.IsSiteAdmin));
+
+        public SPRoleDefinitionCollection RoleDefinitions => new SPRoleDefinitionCollection();
+
+        /// <summary>
+        /// A list by its server-relative URL, e.g. /schulkonsole/Lists/Klassen.
+        /// </summary>
+        public SPList GetList(string strUrl)
+        {
+            string url = strUrl.TrimEnd('/');
+            SPList list = Lists.Cast<SPList>().FirstOrDefault(l => string.Equals(l.RootFolder.ServerRelativeUrl, url, StringComparison.OrdinalIgnoreCase));
+            if (list == null)
+                throw new System.IO.FileNotFoundException("List does not exist: " + strUrl);
+            return list;
+        }
+
+        public SPLimitedWebPartManager GetLimitedWebPartManager(string pageUrl, System.Web.UI.WebControls.WebParts.PersonalizationScope scope)
+        {
+            return new SPLimitedWebPartManager(this, pageUrl);
+        }
+
+        /// <summary>
+        /// Writes the web's title, groups, navigation and role assignments back to the farm.
+        /// </summary>
+        public void Update()
+        {
+            WebData mine = Data;
+            SiteData site = SiteObject.Data;
+            FarmStore.Change(farm =>
+            {
+                SiteData fresh = FarmStore.Site(farm, site.Id);
+                WebData web = fresh.Webs.First(w => w.Id == mine.Id);
+                web.Title = mine.Title;
+                web.TopNavigationBar = mine.TopNavigationBar;
+                web.QuickLaunch = mine.QuickLaunch;
+                web.NextNodeId = mine.NextNodeId;
+                web.HasUniqueRoleAssignments = mine.HasUniqueRoleAssignments;
+                web.RoleAssignments = mine.RoleAssignments;
+                fresh.Groups = site.Groups;
+                fresh.Users = site.Users;
+                fresh.NextPrincipalId = site.NextPrincipalId;
+            });
+        }
+
+        internal void Commit(Action<WebData> change)
+        {
+            SiteData site = SiteObject.Data;
+            Guid id = Data.Id;
+            change(Data);
+            FarmStore.Change(farm => change(FarmStore.Site(farm, site.Id).Webs.First(w => w.Id == id)));
+        }
+
+        public void Dispose() { }
+    }
+
+    public class SPListCollection : IEnumerable
+    {
+        private readonly SPWeb web;
+
+        internal SPListCollection(SPWeb web)
+        {
+            this.web = web;
+        }
+
+        public int Count => web.Data.Lists.Count;
+
+        public SPList this[string title] => All().FirstOrDefault(l => l.Title == title) ?? throw new ArgumentException("List '" + title + "' does not exist at site with URL '" + web.Url + "'.");
+
+        public SPList this[Guid id] => All().First(l => l.ID == id);
+
+        private IEnumerable<SPList> All() => web.Data.Lists.Select(l => new SPList(web, l));
+
+        public IEnumerator GetEnumerator() => All().GetEnumerator();
+    }
+}

@@ -1,0 +1,218 @@
+// Stand-in for the SharePoint 2013 server object model (not part of the product).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.SharePoint.Farm;
+
+namespace Microsoft.SharePoint
+{
+    public delegate void CodeToRunElevated();
+
+    public static class SPSecurity
+    {
+        /// <summary>
+        /// The stand-in knows no users' rights: the code simply runs.
+        /// </summary>
+        public static void RunWithElevatedPrivileges(CodeToRunElevated secureCode)
+        {
+            secureCode();
+        }
+    }
+
+    public enum SPRoleType
+    {
+        None, Guest, Reader, Contributor, WebDesigner, Administrator, Editor
+    }
+
+    public class SPRoleDefinition
+    {
+        internal SPRoleDefinition(SPRoleType type)
+        {
+            Type = type;
+        }
+
+        public SPRoleType Type { get; }
+
+        public string Name => Type.ToString();
+    }
+
+    public class SPRoleDefinitionCollection
+    {
+        public SPRoleDefinition GetByType(SPRoleType roleType) => new SPRoleDefinition(roleType);
+    }
+
+    public class SPRoleDefinitionBindingCollection : List<SPRoleDefinition>
+    {
+    }
+
+    public class SPRoleAssignment
+    {
+        public SPRoleAssignment(SPPrincipal principal)
+        {
+            Member = principal;
+        }
+
+        public SPPrincipal Member { get; }
+
+        public SPRoleDefinitionBindingCollection RoleDefinitionBindings { get; } = new SPRoleDefinitionBindingCollection();
+    }
+
+    public class SPRoleAssignmentCollection
+    {
+        private readonly SPSecurableObject owner;
+
+        internal SPRoleAssignmentCollection(SPSecurableObject owner)
+        {
+            this.owner = owner;
+        }
+
+        public int Count => owner.Securable.RoleAssignments.Count;
+
+        public void Add(SPRoleAssignment roleAssignment)
+        {
+            var data = new RoleAssignmentData { PrincipalId = roleAssignment.Member.ID, Roles = roleAssignment.RoleDefinitionBindings.Select(r => r.Name).ToList() };
+            owner.CommitSecurity(s =>
+            {
+                s.RoleAssignments.RemoveAll(r => r.PrincipalId == data.PrincipalId);
+                s.RoleAssignments.Add(data);
+            });
+        }
+    }
+
+    /// <summary>
+    /// Webs, lists and items carry their own role assignments once their inheritance is broken.
+    /// </summary>
+    public abstract class SPSecurableObject
+    {
+        internal readonly SecurableData Securable;
+
+        internal SPSecurableObject(SecurableData securable)
+        {
+            Securable = securable;
+        }
+
+        internal abstract SPWeb OwnerWeb { get; }
+
+        public bool HasUniqueRoleAssignments => Securable.HasUniqueRoleAssignments;
+
+        public SPRoleAssignmentCollection RoleAssignments => new SPRoleAssignmentCollection(this);
+
+        public void BreakRoleInheritance(bool copyRoleAssignments)
+        {
+            CommitSecurity(s =>
+            {
+                s.HasUniqueRoleAssignments = true;
+                if (!copyRoleAssignments) s.RoleAssignments.Clear();
+            });
+        }
+
+        internal void CommitSecurity(Action<SecurableData> change)
+        {
+            change(Securable);
+            Guid site = OwnerWeb.Site.ID, web = OwnerWeb.ID;
+            FarmStore.Change(farm => change(Find(FarmStore.Web(farm, site, web))));
+        }
+
+        internal abstract SecurableData Find(WebData web);
+    }
+
+    public abstract class SPPrincipal : SPMember
+    {
+        internal readonly SPWeb Web;
+        internal readonly PrincipalData Data;
+
+        internal SPPrincipal(SPWeb web, PrincipalData data)
+        {
+            Web = web;
+            Data = data;
+        }
+
+        public int ID => Data.Id;
+
+        public string Name => Data.Name;
+
+        public string LoginName => Data.LoginName ?? Data.Name;
+    }
+
+    public class SPUser : SPPrincipal
+    {
+        internal SPUser(SPWeb web, PrincipalData data) : base(web, data) { }
+
+        public string Email => Data.Email;
+
+        public bool IsSiteAdmin => Data.IsSiteAdmin;
+    }
+
+    public class SPGroup : SPPrincipal
+    {
+        internal SPGroup(SPWeb web, PrincipalData data) : base(web, data) { }
+
+        public string Description => Data.Description;
+
+        public SPUserCollection Users => new SPUserCollection(Web, Web.Site.Data.Users.Where(u => Data.Members.Contains(u.Id)));
+    }
+
+    public class SPUserCollection : IEnumerable
+    {
+        private readonly SPWeb web;
+        private readonly List<PrincipalData> users;
+
+        internal SPUserCollection(SPWeb web, IEnumerable<PrincipalData> users)
+        {
+            this.web = web;
+            this.users = users.ToList();
+        }
+
+        public int Count => users.Count;
+
+        public SPUser this[int index] => new SPUser(web, users[index]);
+
+        public IEnumerator GetEnumerator() => users.Select(u => new SPUser(web, u)).GetEnumerator();
+    }
+
+    public class SPGroupCollection : IEnumerable
+    {
+        private readonly SPWeb web;
+
+        internal SPGroupCollection(SPWeb web)
+        {
+            this.web = web;
+        }
+
+        private List<PrincipalData> Groups => web.Site.Data.Groups;
+
+        public int Count => Groups.Count;
+
+        public SPGroup this[string name] => new SPGroup(web, Groups.FirstOrDefault(g => string.Equals(g.Name, name, StringComparison.OrdinalIgnoreCase))
+            ?? throw new SPException("Group cannot be found."));
+
+        public SPGroup this[int index] => new SPGroup(web, Groups[index]);
+
+        public void Add(string name, SPMember owner, SPUser defaultUser, string description)
+        {
+            if (Groups.Any(g => string.Equals(g.Name, name, StringComparison.OrdinalIgnoreCase)))
+                throw new SPException("The specified name is already in use.");
+            SiteData site = web.Site.Data;
+            var group = new PrincipalData { Id = site.NextPrincipalId++, Name = name, Description = description };
+            if (defaultUser != null) group.Members.Add(defaultUser.ID);
+            site.Groups.Add(group);
+            FarmStore.Change(farm =>
+            {
+                SiteData fresh = FarmStore.Site(farm, site.Id);
+                group.Id = fresh.NextPrincipalId++;
+                fresh.Groups.Add(group);
+            });
+            site.NextPrincipalId = group.Id + 1;
+        }
+
+        public IEnumerator GetEnumerator() => Groups.Select(g => new SPGroup(web, g)).ToList().GetEnumerator();
+    }
+
+    /// <summary>
+    /// A user or a group, as a group's owner.
+    /// </summary>
+    public abstract class SPMember
+    {
+    }
+}
