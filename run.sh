@@ -7,6 +7,8 @@
 #   ./run.sh Ordnernamen_Bereinigung  002 (WinForms; under Xvfb when there is no DISPLAY)
 #   ./run.sh Rechte_Bereinigung       018 (WinForms; under Xvfb when there is no DISPLAY)
 #   ./run.sh spfarm <command> ...     the SharePoint stand-in's command line (./run.sh spfarm for its usage)
+#   ./run.sh services                 the service stack: the directory (slapd), nginx with TLS and the
+#                                     005 WCF services (https://services.example:43123/Services/*.svc)
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
 export WINDRIVES=${WINDRIVES:-$here/work}
@@ -28,14 +30,60 @@ setup() {
     for dir in Skripte obvoTix; do ln -sfn "$WINDRIVES/D:/$dir" "/$dir"; done
 }
 
+# Host names the code names, on this machine.
+hosts="services.example coreservice.example service.example server.example intranet.example dc01 sp01 mysites arbeitsbereiche exam-portal.example portal.example logserver.example clients.example"
+
+services() {
+    setup
+    grep -q "obvoTix stand-ins" /etc/hosts || echo "127.0.0.1 $hosts # obvoTix stand-ins" >> /etc/hosts
+    "$here/stubs/ldap/start.sh" "${LDAP_DATA:-$WINDRIVES/ldap}"
+    tls="$WINDRIVES/tls"
+    if [ ! -e "$tls/cert.pem" ]; then
+        mkdir -p "$tls"
+        openssl req -x509 -newkey rsa:2048 -nodes -days 365 -subj "/CN=services.example" \
+            -addext "subjectAltName=$(printf 'DNS:%s,' $hosts | sed 's/,$//')" \
+            -keyout "$tls/key.pem" -out "$tls/cert.pem" 2>/dev/null
+        cert-sync --quiet "$tls/cert.pem"
+    fi
+    pkill -f "fastcgi-mono-server4.exe" || true
+    for site in 005_obvoTixDirectoryService:9005; do
+        MONO_EVENTLOG_TYPE="local:$WINDRIVES/eventlog" LD_PRELOAD="$WINDRIVES/winpath.so" POWERSHELL_LOG="$WINDRIVES/powershell.log" SETACL_LOG="$WINDRIVES/SetACL.log" \
+            nohup fastcgi-mono-server4 --applications="/:$here/${site%%:*}" --socket="tcp:127.0.0.1:${site##*:}" \
+            --logfile="$WINDRIVES/${site%%:*}.log" --loglevels=Standard > "$WINDRIVES/${site%%:*}.out" 2>&1 &
+    done
+    cat > "$WINDRIVES/nginx.conf" <<CONF
+pid $WINDRIVES/nginx.pid;
+error_log $WINDRIVES/nginx-error.log;
+events {}
+http {
+    access_log $WINDRIVES/nginx-access.log;
+    client_max_body_size 200m;
+    ssl_certificate $tls/cert.pem;
+    ssl_certificate_key $tls/key.pem;
+    server {
+        listen 127.0.0.1:43123 ssl;
+        location / {
+            include /etc/nginx/fastcgi_params;
+            fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+            fastcgi_param PATH_INFO "";
+            fastcgi_pass 127.0.0.1:9005;
+        }
+    }
+}
+CONF
+    [ -e "$WINDRIVES/nginx.pid" ] && kill "$(cat "$WINDRIVES/nginx.pid")" 2>/dev/null && sleep 1
+    nginx -c "$WINDRIVES/nginx.conf"
+}
+
 case "$1" in
+    services) services ;;
     build) dotnet build "$here/BackEnd.slnx" ;;
     setup) setup ;;
     test)
         dotnet build "$here/BackEnd.slnx"
-        setup
-        export SHAREPOINT_FARM=$WINDRIVES/testfarm
-        rm -rf "$SHAREPOINT_FARM"
+        export SHAREPOINT_FARM=$WINDRIVES/testfarm LDAP_DATA=$WINDRIVES/testldap
+        rm -rf "$SHAREPOINT_FARM" "$LDAP_DATA"
+        services
         LD_PRELOAD="$WINDRIVES/winpath.so" xvfb-run -a dotnet test --no-build "$here/BackEnd.slnx"
         ;;
     *)

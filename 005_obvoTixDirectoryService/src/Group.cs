@@ -260,6 +260,14 @@ namespace obvoTix.DirectoryService
                     GroupOU = @"OU=SharePoint," + _Configuration.GroupOU + @"," + _Configuration.FQDN;
                     Type = @"SharePoint";
                     break;
+                case groupType.global:
+                    GroupOU = @"OU=Global," + _Configuration.GroupOU + @"," + _Configuration.FQDN;
+                    Type = @"Global";
+                    break;
+                case groupType.team:
+                    GroupOU = @"OU=Team," + _Configuration.GroupOU + @"," + _Configuration.FQDN;
+                    Type = @"Team";
+                    break;
             }
 
             if (!_Connection.Exists(GroupOU))

@@ -6,6 +6,7 @@ One script, called under the tool's name (the other names are links to it):
                   (/e /s /move /mov /mir /purge /log:/log+: /tee, file filters)
   SetACL.exe      ACLs can't be had here: reports the folders whose inherited rights it would reset
   powershell.exe  runs no PowerShell: records the command it was given
+  cmd.exe         runs the one command the programs give it: /C rd /S /Q <folder>
 Windows paths are read as PLAN's working folder holds them: backslashes become slashes and the
 drive "D:" is the folder "D:" under $WINDRIVES (default: the working folder).
 """
@@ -94,6 +95,19 @@ def powershell(args):
     return 0
 
 
+def cmd(args):
+    words = [a for a in args if a.lower() not in ('/c', '/s', '/q')]
+    if not words or words[0].lower() not in ('rd', 'rmdir'):
+        print('cmd stand-in: only rd /S /Q is supported: ' + ' '.join(args), file=sys.stderr)
+        return 1
+    folder = path(' '.join(words[1:]).strip('"'))
+    if not os.path.isdir(folder):
+        print('Das System kann die angegebene Datei nicht finden.', file=sys.stderr)
+        return 2
+    shutil.rmtree(folder)
+    return 0
+
+
 tool = os.path.basename(sys.argv[0]).lower()
 sys.exit({'robocopy': robocopy, 'robocopy.exe': robocopy, 'setacl.exe': setacl,
-          'powershell.exe': powershell}[tool](sys.argv[1:]))
+          'powershell.exe': powershell, 'cmd.exe': cmd}[tool](sys.argv[1:]))

@@ -29,7 +29,7 @@ namespace obvoTix.DirectoryService.Classes
         // Declarations
         const string ClassesFolder = "Klassen";
         const string CommonFolder = "Allgemein";
-        private static ErrorLogHandling errorLogHandling;
+        private static ErrorLogHandling errorLogHandling = new ErrorLogHandling();
         const string ExchangeFolder = "Tausch";
         const string StudentFolder = "Schueler";
         const string TeacherFolder = "Lehrer";
@@ -1316,8 +1316,9 @@ namespace obvoTix.DirectoryService.Classes
 
         private static bool IsWithinFolder(string folder, string baseFolder)
         {
-            var basePath = Path.GetFullPath(baseFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            return Path.GetFullPath(folder).StartsWith(basePath, StringComparison.OrdinalIgnoreCase);
+            // The paths are written with '\'; where the system separator is '/' (Mono) they are read with it.
+            var basePath = Path.GetFullPath(baseFolder.Replace('\\', Path.DirectorySeparatorChar)).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return Path.GetFullPath(folder.Replace('\\', Path.DirectorySeparatorChar)).StartsWith(basePath, StringComparison.OrdinalIgnoreCase);
         }
 
         public static string GetClassUserRootFolder()

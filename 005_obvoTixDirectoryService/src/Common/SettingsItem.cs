@@ -1,11 +1,11 @@
 namespace obvoTix.DirectoryService.Common
 {
     /// <summary>
-    /// Name and value pair. The members are internal, so only this assembly reads or sets them.
+    /// Name and value pair, as CommonService hands it out.
     /// </summary>
     public class SettingsItem
     {
-        internal string Name { get; set; }
-        internal object Value { get; set; }
+        public string Name { get; set; }
+        public object Value { get; set; }
     }
 }

@@ -57,13 +57,13 @@ namespace obvoTix.DirectoryService.Interfaces
         /// </summary>
         /// <returns>List of all computers</returns>
         [OperationContract]
-        List<Computer> GetComputer();
+        List<Common.Computer> GetComputer();
         /// <summary>
         /// Get all rooms
         /// </summary>
         /// <returns>List of all rooms</returns>
         [OperationContract]
-        List<Room> GetRooms();             
+        List<Common.Room> GetRooms();             
         /// <summary>
         /// Get all exams
         /// </summary>

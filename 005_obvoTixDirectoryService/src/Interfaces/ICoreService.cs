@@ -4,7 +4,7 @@ using obvoTix.Shared.Enums;
 using System.Collections.Generic;
 using System.ServiceModel;
 using System.ServiceModel.Web;
-using obvoTix.DirectoryService.Common.Objects;
+using static obvoTix.DirectoryService.Common.Objects;
 using obvoTix.DirectoryService.Classes;
 
 namespace obvoTix.DirectoryService.Interfaces

@@ -61,12 +61,12 @@ namespace obvoTix.DirectoryService.Services
                 }
                 else
                 {
-                    return statusReport.CreateSuccessFullStatusReport($"Klasse {className} in der Schule {schoolType} konnte  nicht erstellt werden.");
+                    return statusReport.CreateCanceledStatusReport($"Klasse {className} in der Schule {schoolType} konnte  nicht erstellt werden.");
                 }                
             }
             catch (Exception e)
             {                
-                return statusReport.CreateSuccessFullStatusReport($"Klasse {className} in der Schule {schoolType} konnte  nicht erstellt werden.\n{e}");
+                return statusReport.CreateCanceledStatusReport($"Klasse {className} in der Schule {schoolType} konnte  nicht erstellt werden.\n{e}");
             }
         }
 
@@ -80,12 +80,12 @@ namespace obvoTix.DirectoryService.Services
                 }
                 else
                 {
-                    return statusReport.CreateSuccessFullStatusReport($"Projekt {projectName} konnte  nicht erstellt werden.");
+                    return statusReport.CreateCanceledStatusReport($"Projekt {projectName} konnte  nicht erstellt werden.");
                 }
             }
             catch (Exception e)
             {
-                return statusReport.CreateSuccessFullStatusReport($"Projekt {projectName} konnte  nicht erstellt werden.\n{e}");
+                return statusReport.CreateCanceledStatusReport($"Projekt {projectName} konnte  nicht erstellt werden.\n{e}");
             }
         }
 
@@ -123,12 +123,12 @@ namespace obvoTix.DirectoryService.Services
                 }
                 else
                 {
-                    return statusReport.CreateSuccessFullStatusReport($"Schule {schoolType} konnte  nicht erstellt werden.");
+                    return statusReport.CreateCanceledStatusReport($"Schule {schoolType} konnte  nicht erstellt werden.");
                 }
             }
             catch (Exception e)
             {
-                return statusReport.CreateSuccessFullStatusReport($"Schule {schoolType} konnte  nicht erstellt werden.\n{e}");
+                return statusReport.CreateCanceledStatusReport($"Schule {schoolType} konnte  nicht erstellt werden.\n{e}");
             }
         }
 
@@ -323,7 +323,7 @@ namespace obvoTix.DirectoryService.Services
             {
                 // The group name is built from the school type, class and year; the group is
                 // deleted before the folder, so a folder failure leaves the group already gone.
-                Group studentGroup = new Group(_Connection, _Configuration, $"G_Schueler_{schoolType}_{className}_{year}");
+                DirectoryService.Group studentGroup = new DirectoryService.Group(_Connection, _Configuration, $"G_Schueler_{schoolType}_{className}_{year}");
                 studentGroup.Delete();
 
                 if (FolderManager.RemoveClassFolder(schoolType, className, year))
@@ -332,12 +332,12 @@ namespace obvoTix.DirectoryService.Services
                 }
                 else
                 {
-                    return statusReport.CreateSuccessFullStatusReport($"Klasse {className} in der Schule {schoolType} konnte  nicht gelöscht werden.");
+                    return statusReport.CreateCanceledStatusReport($"Klasse {className} in der Schule {schoolType} konnte  nicht gelöscht werden.");
                 }
             }
             catch (Exception e)
             {
-                return statusReport.CreateSuccessFullStatusReport($"Klasse in der Schule konnte nicht gelöscht werden. " + e.Message);
+                return statusReport.CreateCanceledStatusReport($"Klasse in der Schule konnte nicht gelöscht werden. " + e.Message);
             }
         }
 
@@ -351,12 +351,12 @@ namespace obvoTix.DirectoryService.Services
                 }
                 else
                 {
-                    return statusReport.CreateSuccessFullStatusReport($"Projekt {projectName} konnte  nicht gelöscht werden.");
+                    return statusReport.CreateCanceledStatusReport($"Projekt {projectName} konnte  nicht gelöscht werden.");
                 }
             }
             catch (Exception e)
             {
-                return statusReport.CreateSuccessFullStatusReport($"Projekt {projectName} konnte  nicht gelöscht werden.\n{e}");
+                return statusReport.CreateCanceledStatusReport($"Projekt {projectName} konnte  nicht gelöscht werden.\n{e}");
             }
         }
 
@@ -370,12 +370,12 @@ namespace obvoTix.DirectoryService.Services
                 }
                 else
                 {
-                    return statusReport.CreateSuccessFullStatusReport($"Schule {schoolType} konnte  nicht gelöscht werden.");
+                    return statusReport.CreateCanceledStatusReport($"Schule {schoolType} konnte  nicht gelöscht werden.");
                 }
             }
             catch (Exception e)
             {
-                return statusReport.CreateSuccessFullStatusReport($"Schule {schoolType} konnte  nicht gelöscht werden.\n{e}");
+                return statusReport.CreateCanceledStatusReport($"Schule {schoolType} konnte  nicht gelöscht werden.\n{e}");
             }
         }
 
@@ -473,14 +473,14 @@ namespace obvoTix.DirectoryService.Services
         }
 
         /// <summary>
-        /// The change parameter is never read; the flag is always set to true.
+        /// With change the user must set a new password at the next logon; without, that is lifted.
         /// </summary>
         public StatusReport needToChangePassword(string UserName, bool change = true)
         {
             try
             {
                 User user = new User(_Connection, _Configuration, UserName);
-                user.needToChangePassword(true);
+                user.needToChangePassword(change);
                 user.Close();
 
                 return statusReport.CreateSuccessFullStatusReport($"Benutzer {UserName} muss bei der nächsten Anmeldung das Passwort ändern.");
@@ -571,8 +571,7 @@ namespace obvoTix.DirectoryService.Services
         }
 
         /// <summary>
-        /// The filesystem log records success or failure, but the returned report always uses the
-        /// success variant.
+        /// The filesystem log and the returned report both record success or failure.
         /// </summary>
         public StatusReport UpgradeClass(string oldSchoolType, string actualClass, string newSchoolType, string newClass, string userName)
         {
@@ -586,12 +585,12 @@ namespace obvoTix.DirectoryService.Services
                 else
                 {
                     Log.WriteLog("Versetzen", "DATEISYSTEM", $"Klasse {actualClass} in der Schule {oldSchoolType} konnte  nicht in die nächste Jahrgangsstufe versetzt werden.", Shared.Enums.LogLevels.Error, LogTypes.Filesystem);
-                    return statusReport.CreateSuccessFullStatusReport($"Klasse {actualClass} in der Schule {oldSchoolType} konnte  nicht in die nächste Jahrgangsstufe versetzt werden.");
+                    return statusReport.CreateCanceledStatusReport($"Klasse {actualClass} in der Schule {oldSchoolType} konnte  nicht in die nächste Jahrgangsstufe versetzt werden.");
                 }
             }
             catch (Exception e)
             {
-                return statusReport.CreateSuccessFullStatusReport($"Klasse {actualClass} in der Schule {oldSchoolType} konnte  nicht in die nächste Jahrgangsstufe versetzt werden.\n{e}");
+                return statusReport.CreateCanceledStatusReport($"Klasse {actualClass} in der Schule {oldSchoolType} konnte  nicht in die nächste Jahrgangsstufe versetzt werden.\n{e}");
             }
         }
 
@@ -605,7 +604,7 @@ namespace obvoTix.DirectoryService.Services
             }
             catch
             {
-                return statusReport.CreateSuccessFullStatusReport($"Das Lehrerverzeichnis konnte nicht aus dem Bereich {currentSchoolType} gemäß der neuen Schulart {newSchoolType} umgezogen werden.");
+                return statusReport.CreateCanceledStatusReport($"Das Lehrerverzeichnis konnte nicht aus dem Bereich {currentSchoolType} gemäß der neuen Schulart {newSchoolType} umgezogen werden.");
             }
         }
         public StatusReport UpdateFolderPermissions(string folder, string folderType, string schoolType, string group, string studentPermissions)

@@ -40,6 +40,17 @@ namespace obvoTix.Shared.Enums
         UnlockComputerInRoom,
         LockComputerInRoom,
         UserRequestCreate,
-        Sync
+        Sync,
+        GetUserClientMode,
+        SetClassMode,
+        UserLogon,
+        GetClientInfo,
+        WakeUp,
+        GetUserNetworkDrives,
+        GetSelfAuthUserInfo,
+        GetSchoolListItems,
+        SetNewSelfAuthUserInfo,
+        SetSelfAuthUserInfo,
+        LogOffWeb
     }
 }

@@ -57,6 +57,23 @@ namespace obvoTix.Shared.Enums
         GroupDirectoryService_Create,
         GroupDirectoryService_Delete,
         GroupDirectoryService_List,
-        CommonService_Info
+        CommonService_Info,
+        User,
+        COULD_NOT_CREATE_GROUP,
+        COULD_NOT_DELETE_GROUP,
+        GET_GROUPS_LIST,
+        AddRoom,
+        DeleteRoom,
+        ReadRoom,
+        RenameRoom,
+        ADD_COMPUTER,
+        REMOVE_COMPUTER,
+        MOVE_COMPUTER,
+        ADD_COMPUTER_TO_ROOM,
+        GET_COMPUTER_ROOM,
+        PrinterDeletion,
+        PrinterDirectoryService,
+        PrinterRoom,
+        ProjectAdministrator
     }
 }

@@ -5,6 +5,7 @@ namespace obvoTix.Shared.Enums
         /// <summary>
         /// Only member, value 0, which is also the default of this type.
         /// </summary>
-        ActivateClients
+        ActivateClients,
+        IsAlive
     }
 }

@@ -7,6 +7,11 @@ namespace obvoTix.Shared.Enums
         /// </summary>
         Info,
         Warnung,
-        Fehler
+        Fehler,
+        Information = Info,
+        Warning = Warnung,
+        Error = Fehler,
+        Debug,
+        Success
     }
 }

@@ -9,6 +9,13 @@ namespace obvoTix.Shared.Enums
         TMG,
         Fileshare,
         Exchange,
-        SharePoint
+        SharePoint,
+        activedirectory,
+        exchange,
+        fileshare,
+        firewall,
+        global,
+        sharepoint,
+        team
     }
 }

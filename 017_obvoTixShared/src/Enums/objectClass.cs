@@ -8,6 +8,11 @@ namespace obvoTix.Shared.Enums
         user,
         group,
         computer,
-        printer
+        printer,
+        USER,
+        GROUP,
+        COMPUTER,
+        Computer,
+        Printer
     }
 }

@@ -6,6 +6,8 @@ namespace obvoTix.Shared.Enums
         /// distinguishedName is 0, so it is the default choice.
         /// </summary>
         distinguishedName,
-        ObjectGUID
+        ObjectGUID,
+        DISTINGUISHEDNAME,
+        OBJECTGUID
     }
 }

@@ -8,6 +8,10 @@ namespace obvoTix.Shared.Enums
         Student,
         Teacher,
         Exam,
-        Invalid
+        Invalid,
+        student,
+        teacher,
+        exam,
+        studentWork
     }
 }

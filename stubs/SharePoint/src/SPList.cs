@@ -144,7 +144,14 @@ namespace Microsoft.SharePoint
         public IEnumerator GetEnumerator() => items.Select(i => new SPListItem(list, i)).GetEnumerator();
     }
 
-    public class SPListItem : SPSecurableObject
+    public abstract class SPItem : SPSecurableObject
+    {
+        internal SPItem(SecurableData securable) : base(securable) { }
+
+        public abstract object this[string fieldName] { get; set; }
+    }
+
+    public class SPListItem : SPItem
     {
         internal readonly SPList List;
         internal ItemData Data;
@@ -167,7 +174,7 @@ namespace Microsoft.SharePoint
 
         public string Name => Title;
 
-        public object this[string fieldName]
+        public override object this[string fieldName]
         {
             get
             {
@@ -231,5 +238,91 @@ namespace Microsoft.SharePoint
         {
             SPEvents.Delete(this);
         }
+    }
+
+    /// <summary>
+    /// A lookup value as SharePoint stores it: "id;#value".
+    /// </summary>
+    public class SPFieldLookupValue
+    {
+        public SPFieldLookupValue() { }
+
+        public SPFieldLookupValue(string fieldValue)
+        {
+            string[] parts = (fieldValue ?? "").Split(new[] { ";#" }, StringSplitOptions.None);
+            int id;
+            LookupId = int.TryParse(parts[0], out id) ? id : 0;
+            LookupValue = parts.Length > 1 ? parts[1] : parts[0];
+        }
+
+        public SPFieldLookupValue(int lookupId, string lookupValue)
+        {
+            LookupId = lookupId;
+            LookupValue = lookupValue;
+        }
+
+        public int LookupId { get; set; }
+
+        public string LookupValue { get; set; }
+
+        public override string ToString() => LookupId + ";#" + LookupValue;
+    }
+
+    /// <summary>
+    /// A person field's value: "id;#name" of a user of the site.
+    /// </summary>
+    public class SPFieldUserValue : SPFieldLookupValue
+    {
+        private readonly SPWeb web;
+
+        public SPFieldUserValue(SPWeb web, string fieldValue) : base(fieldValue)
+        {
+            this.web = web;
+        }
+
+        public SPFieldUserValue(SPWeb web, int lookupId, string lookupValue) : base(lookupId, lookupValue)
+        {
+            this.web = web;
+        }
+
+        public SPUser User => web.SiteUsers.GetByID(LookupId);
+    }
+
+    /// <summary>
+    /// Several person values: "id;#name;#id;#name".
+    /// </summary>
+    public class SPFieldUserValueCollection : List<SPFieldUserValue>
+    {
+        public SPFieldUserValueCollection() { }
+
+        public SPFieldUserValueCollection(SPWeb web, string fieldValue)
+        {
+            string[] parts = (fieldValue ?? "").Split(new[] { ";#" }, StringSplitOptions.None);
+            for (int i = 0; i + 1 < parts.Length; i += 2)
+                Add(new SPFieldUserValue(web, parts[i] + ";#" + parts[i + 1]));
+        }
+
+        public override string ToString() => string.Join(";#", this.Select(v => v.ToString()));
+    }
+
+    /// <summary>
+    /// A hyperlink field's value: "url, description".
+    /// </summary>
+    public class SPFieldUrlValue
+    {
+        public SPFieldUrlValue() { }
+
+        public SPFieldUrlValue(string fieldValue)
+        {
+            string[] parts = (fieldValue ?? "").Split(new[] { ", " }, 2, StringSplitOptions.None);
+            Url = parts[0];
+            Description = parts.Length > 1 ? parts[1] : parts[0];
+        }
+
+        public string Url { get; set; }
+
+        public string Description { get; set; }
+
+        public override string ToString() => Url + ", " + Description;
     }
 }

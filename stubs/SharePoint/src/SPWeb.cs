@@ -44,6 +44,8 @@ namespace Microsoft.SharePoint
 
         public SPGroupCollection SiteGroups => new SPGroupCollection(this);
 
+        public SPUserCollection SiteUsers => new SPUserCollection(this, SiteObject.Data.Users);
+
         public SPUserCollection SiteAdministrators => new SPUserCollection(this, SiteObject.Data.Users.Where(u => u.IsSiteAdmin));
 
         public SPRoleDefinitionCollection RoleDefinitions => new SPRoleDefinitionCollection();

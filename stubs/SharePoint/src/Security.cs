@@ -168,6 +168,11 @@ namespace Microsoft.SharePoint
 
         public SPUser this[int index] => new SPUser(web, users[index]);
 
+        public SPUser this[string loginName] => new SPUser(web, users.FirstOrDefault(u => string.Equals(u.LoginName, loginName, StringComparison.OrdinalIgnoreCase))
+            ?? throw new SPException("User cannot be found."));
+
+        public SPUser GetByID(int id) => new SPUser(web, users.FirstOrDefault(u => u.Id == id) ?? throw new SPException("User cannot be found."));
+
         public IEnumerator GetEnumerator() => users.Select(u => new SPUser(web, u)).GetEnumerator();
     }
 

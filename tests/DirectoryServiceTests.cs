@@ -1,0 +1,211 @@
+using System;
+using System.Linq;
+using System.ServiceModel;
+using obvoTix.ServiceReferences.CommonService;
+using obvoTix.ServiceReferences.ComputerDirectoryService;
+using obvoTix.ServiceReferences.GroupDirectoryService;
+using obvoTix.ServiceReferences.PrinterDirectoryService;
+using obvoTix.ServiceReferences.RoomDirectoryService;
+using obvoTix.ServiceReferences.UserDirectoryService;
+using obvoTix.Shared.Enums;
+using obvoTix.Shared.Helper;
+using Xunit;
+
+namespace Tests
+{
+    // The 005 services as the parts call them: a 016 proxy over https against the running
+    // service stack (./run.sh services), with the binding of 017's ConfigurationHelper.
+    public class DirectoryServiceTests
+    {
+        static T Client<T>(Func<System.ServiceModel.Channels.Binding, EndpointAddress, T> create, string service) =>
+            create(new ConfigurationHelper().GetWsHttpBinding(), new EndpointAddress("https://services.example:43123/Services/" + service + ".svc"));
+
+        static CommonServiceClient Common => Client((b, a) => new CommonServiceClient(b, a), "CommonService");
+        static UserDirectoryServiceClient Users => Client((b, a) => new UserDirectoryServiceClient(b, a), "UserDirectoryService");
+
+        static void Ok(obvoTix.Shared.Classes.StatusReport report) => Assert.True(report.SuccessStatus, report.CancelMessage);
+
+        static string Dn(string filter)
+        {
+            var found = new System.DirectoryServices.DirectorySearcher(filter).FindOne();
+            return found == null ? null : (string)found.Properties["distinguishedName"][0];
+        }
+
+        static System.DirectoryServices.DirectoryEntry Entry(string filter) => new System.DirectoryServices.DirectorySearcher(filter).FindOne().GetDirectoryEntry();
+
+        const string Base = ",DC=musterschule,DC=schule,DC=obvotix";
+
+        // NTFS rights can't be set under Mono: a job that sets them reports that and stops there.
+        static void StoppedAtRights(obvoTix.Shared.Classes.StatusReport report) =>
+            Assert.Contains("Operation is not supported on this platform", report.CancelMessage);
+
+        [Fact]
+        public void J005_4_creates_students_and_teachers_with_policy_usernames()
+        {
+            StoppedAtRights(Users.addStudent("Lena", "Neumann", "", "Start#2026", "", "Realschule", "7b"));
+            Assert.Equal("CN=lena.neumann,OU=Realschule,OU=Schueler,OU=Benutzer" + Base, Dn("(sAMAccountName=lena.neumann)"));
+            Assert.True(System.IO.Directory.Exists(@"D:\MLData\Tausch\Realschule"));
+
+            StoppedAtRights(Users.addTeacher("Paul", "Becker", "", "Start#2026", "", "Realschule"));
+            Assert.Equal("CN=pbecker,OU=Realschule,OU=Lehrer,OU=Benutzer" + Base, Dn("(sAMAccountName=pbecker)"));
+        }
+
+        static string Student(string first, string last)
+        {
+            Users.addStudent(first, last, "", "Start#2026", "", "Gesamtschule", "5a");
+            return (first + "." + last).ToLowerInvariant();
+        }
+
+        [Fact]
+        public void J005_5_updates_and_renames_an_account()
+        {
+            string name = Student("Tom", "Alt");
+            Ok(Users.updateUser(name, "Thomas", "Alt", "thomas.alt@musterschule.example", "5a", "Gesamtschule"));
+            var entry = Entry("(sAMAccountName=" + name + ")");
+            Assert.Equal("Thomas", entry.Properties["givenName"].Value);
+            Assert.Equal("thomas.alt@musterschule.example", entry.Properties["mail"].Value);
+
+            Ok(Users.renameUser(name, "thomas.alt"));
+            Assert.NotNull(Dn("(sAMAccountName=thomas.alt)"));
+            Assert.Null(Dn("(sAMAccountName=" + name + ")"));
+        }
+
+        [Fact]
+        public void J005_6_deletes_an_account()
+        {
+            StoppedAtRights(Users.addTeacher("Ida", "Weg", "ida.weg", "Start#2026", "", "Hauptschule"));
+            Assert.True(System.IO.Directory.Exists(@"D:\MLData\Benutzer\Lehrer\Hauptschule\ida.weg"));
+            StoppedAtRights(Users.deleteUser("ida.weg", userType.teacher));
+            for (int i = 0; i < 50 && System.IO.Directory.Exists(@"D:\MLData\Benutzer\Lehrer\Hauptschule\ida.weg"); i++) System.Threading.Thread.Sleep(100);
+            Assert.False(System.IO.Directory.Exists(@"D:\MLData\Benutzer\Lehrer\Hauptschule\ida.weg"));
+        }
+
+        [Fact]
+        public void J005_7_disables_and_enables_an_account()
+        {
+            string name = Student("Ben", "Aus");
+            Ok(Users.disableAccount(name));
+            Assert.Equal(2, (int)Entry("(sAMAccountName=" + name + ")").Properties["userAccountControl"].Value & 2);
+            Ok(Users.enableAccount(name));
+            Assert.Equal(0, (int)Entry("(sAMAccountName=" + name + ")").Properties["userAccountControl"].Value & 2);
+        }
+
+        [Fact]
+        public void J005_8_sets_a_password_and_asks_for_a_change_at_next_logon()
+        {
+            string name = Student("Eva", "Kenn");
+            Ok(Users.setPassword(name, "Neu#2026"));
+            Assert.Equal("Neu#2026", Entry("(sAMAccountName=" + name + ")").Properties["userPassword"].Value);
+            Ok(Users.needToChangePassword(name, true));
+            Assert.Equal(0L, Entry("(sAMAccountName=" + name + ")").Properties["pwdLastSet"].Value);
+        }
+
+        [Fact]
+        public void J005_9_adds_to_and_removes_from_groups()
+        {
+            string name = Student("Max", "Gruppe");
+            Assert.True(Groups.addGroup("G_Chor", groupType.global));
+            Ok(Users.addtoGroup(name, "G_Chor"));
+            Assert.Contains(Users.getGroups(name), g => g.Contains("G_Chor"));
+            Ok(Users.removeFromGroup(name, "G_Chor"));
+            Assert.DoesNotContain(Users.getGroups(name), g => g.Contains("G_Chor"));
+        }
+
+        [Fact]
+        public void J005_10_sets_up_and_removes_school_types_classes_and_projects()
+        {
+            StoppedAtRights(Users.AddSchoolType("Grundschule"));
+            Assert.True(System.IO.Directory.Exists(@"D:\MLData\Benutzer\Schueler\Grundschule"));
+            StoppedAtRights(Users.AddClass("1a", "Grundschule", "2026"));
+            Assert.NotNull(Dn("(cn=G_Schueler_Grundschule_1a_2026)"));
+            StoppedAtRights(Users.AddProject("Grundschule", "Theater"));
+            StoppedAtRights(Users.DeleteProject("Grundschule", "Theater"));
+            // The class folder was not made (the rights step stopped), so only the group goes.
+            Assert.Contains("nicht gelöscht", Users.DeleteClass("1a", "Grundschule", "2026").CancelMessage);
+            Assert.Null(Dn("(cn=G_Schueler_Grundschule_1a_2026)"));
+        }
+
+        static GroupDirectoryServiceClient Groups => Client((b, a) => new GroupDirectoryServiceClient(b, a), "GroupDirectoryService");
+
+        [Fact]
+        public void J005_14_creates_describes_lists_and_deletes_security_groups()
+        {
+            Assert.True(Groups.addGroupWithDescription("G_Robotik", "Robotik-AG", groupType.activedirectory));
+            Assert.True(Groups.GroupExists("G_Robotik"));
+            Assert.Equal("CN=G_Robotik,OU=Active Directory,OU=Sicherheitsgruppen" + Base, Dn("(cn=G_Robotik)"));
+            Assert.True(Groups.updateGroupWithDescription("G_Robotik", "Robotik"));
+            Assert.Equal("Robotik", Entry("(cn=G_Robotik)").Properties["description"].Value);
+            string name = Student("Kai", "Robo");
+            Assert.True(Groups.addUserToGroup("G_Robotik", name));
+            Assert.Contains(@"MUSTERSCHULE\" + name, Groups.getUsersFromGroup("G_Robotik"));
+            Assert.True(Groups.removeUser("G_Robotik", name));
+            Assert.Empty(Groups.getUsersFromGroup("G_Robotik"));
+            Assert.True(Groups.deleteGroup("G_Robotik"));
+            Assert.False(Groups.GroupExists("G_Robotik"));
+        }
+
+        static RoomDirectoryServiceClient Rooms => Client((b, a) => new RoomDirectoryServiceClient(b, a), "RoomDirectoryService");
+        static ComputerDirectoryServiceClient Computers => Client((b, a) => new ComputerDirectoryServiceClient(b, a), "ComputerDirectoryService");
+        static PrinterDirectoryServiceClient Printers => Client((b, a) => new PrinterDirectoryServiceClient(b, a), "PrinterDirectoryService");
+
+        [Fact]
+        public void J005_15_manages_computer_accounts()
+        {
+            Ok(Rooms.addRoom("R15"));
+            Ok(Rooms.addRoom("R16"));
+            Ok(Computers.addComputer("PC1501", "R15"));
+            Assert.Equal("R15", Computers.getComputerRoom("PC1501"));
+            Ok(Computers.moveComputer("PC1501", "R16"));
+            Assert.Equal("R16", Computers.getComputerRoom("PC1501"));
+            Ok(Computers.renameComputer("PC1501", "PC1601"));
+            Assert.NotNull(Dn("(&(objectClass=computer)(cn=PC1601))"));
+            Assert.True(Groups.addGroup("G_Internet", groupType.firewall));
+            Ok(Computers.addtoGroup("PC1601", "G_Internet"));
+            Assert.Contains("CN=G_Internet", (string)Entry("(cn=PC1601)").Properties["memberOf"].Value);
+            Ok(Computers.removeFromGroup("PC1601", "G_Internet"));
+            Ok(Computers.deleteComputer("PC1601"));
+            Assert.Null(Dn("(cn=PC1601)"));
+        }
+
+        [Fact]
+        public void J005_16_adds_renames_lists_and_deletes_rooms()
+        {
+            Ok(Rooms.addRoom("R20"));
+            Assert.NotNull(Dn("(&(objectClass=organizationalUnit)(ou=R20))"));
+            Ok(Computers.addComputer("PC2001", "R20"));
+            Assert.Single(Rooms.getComputers("R20"));
+            Ok(Rooms.renameRoom("R20", "R21"));
+            Assert.Single(Rooms.getComputers("R21"));
+            Assert.Empty(Rooms.getPrinters("R21"));
+            Computers.deleteComputer("PC2001");
+            Ok(Rooms.deleteRoom("R21"));
+            Assert.Null(Dn("(ou=R21)"));
+        }
+
+        [Fact]
+        public void J005_17_moves_and_deletes_printer_queues_and_finds_their_room()
+        {
+            Ok(Rooms.addRoom("R30"));
+            Ok(Rooms.addRoom("R31"));
+            // The print server publishes its queues as SP01-<name>.
+            var queue = new System.DirectoryServices.DirectoryEntry("LDAP://OU=R30,OU=Drucker" + Base).Children.Add("CN=SP01-DR3001", "printQueue");
+            queue.Properties["printerName"].Value = "SP01-DR3001";
+            queue.CommitChanges();
+            Assert.Equal("R30", Printers.getPrinterRoom("DR3001"));
+            Ok(Printers.movePrinter("DR3001", "R31"));
+            Assert.Equal("R31", Printers.getPrinterRoom("DR3001"));
+            Ok(Printers.deletePrinter("DR3001", "R31"));
+            Assert.Null(Dn("(&(objectClass=printQueue)(cn=SP01-DR3001))"));
+        }
+
+        [Fact]
+        public void J005_1_hands_out_the_configuration_merged_with_the_school_settings()
+        {
+            Assert.Equal("https://intranet.example/schulkonsole", Common.GetSchoolUrl());
+            Assert.Equal("MUSTERSCHULE", Common.GetDomain());
+            Assert.Equal("1;#V.N", Common.GetSettingItem("StudentUsernamePolicy"));
+            SettingsItem[] all = Common.GetConfiguration();
+            Assert.Equal(2026, Convert.ToInt32(all.Single(s => s.Name == "SchoolYear").Value));
+        }
+    }
+}
