@@ -71,7 +71,7 @@ http {
     }
 }
 CONF
-    [ -e "$WINDRIVES/nginx.pid" ] && kill "$(cat "$WINDRIVES/nginx.pid")" 2>/dev/null && sleep 1
+    pkill -f "nginx -c .*/nginx.conf" && sleep 1 || true
     nginx -c "$WINDRIVES/nginx.conf"
 }
 
