@@ -43,8 +43,10 @@ services() {
         openssl req -x509 -newkey rsa:2048 -nodes -days 365 -subj "/CN=services.example" \
             -addext "subjectAltName=$(printf 'DNS:%s,' $hosts | sed 's/,$//')" \
             -keyout "$tls/key.pem" -out "$tls/cert.pem" 2>/dev/null
-        cert-sync --quiet "$tls/cert.pem"
     fi
+    # Mono's trust store becomes the system's CAs plus this certificate.
+    cat /etc/ssl/certs/ca-certificates.crt "$tls/cert.pem" > "$tls/trust.pem" 2>/dev/null || cp "$tls/cert.pem" "$tls/trust.pem"
+    cert-sync --quiet "$tls/trust.pem"
     pkill -f "fastcgi-mono-server4.exe" || true
     for site in 005_obvoTixDirectoryService:9005; do
         MONO_EVENTLOG_TYPE="local:$WINDRIVES/eventlog" LD_PRELOAD="$WINDRIVES/winpath.so" POWERSHELL_LOG="$WINDRIVES/powershell.log" SETACL_LOG="$WINDRIVES/SetACL.log" \

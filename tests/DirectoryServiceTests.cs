@@ -198,6 +198,45 @@ namespace Tests
             Assert.Null(Dn("(&(objectClass=printQueue)(cn=SP01-DR3001))"));
         }
 
+        static void AddItem(string list, params (string Field, object Value)[] values)
+        {
+            using (var site = new Microsoft.SharePoint.SPSite("https://intranet.example/schulkonsole"))
+            {
+                var item = site.OpenWeb().Lists[list].Items.Add();
+                foreach (var value in values) item[value.Field] = value.Value;
+                item.Update();
+            }
+        }
+
+        [Fact]
+        public void J005_2_lists_teachers_computers_rooms_and_exams_of_the_school_lists()
+        {
+            AddItem("Lehrer", ("Title", "Sommer"), ("Benutzername", "asommer"), ("Vorname", "Anna"), ("Nachname", "Sommer"), ("SchulartenLookup", "1;#Realschule"));
+            AddItem("Räume", ("Title", "R202"), ("BSA", true));
+            AddItem("Computer", ("Title", "PC2021"), ("IpAdresse", "127.0.0.21"), ("MACAdresse", "00-11-22-33-44-55"), ("RaumLookup", "1;#R202"));
+            AddItem("Klassenarbeiten", ("Title", "Mathe 7b"), ("Teilnehmer", "1;#Administrator"), ("Anmeldekonten", "ka.mathe1\nka.mathe2\n"), ("Aktiv", true));
+            foreach (string key in new[] { "obvoTixTeacherCacheKey", "obvoTixRoomsCacheKey", "obvoTixComputerCacheKey", "obvoTixExamsCacheKey" })
+                Common.RemoveCache(key);
+
+            Assert.Contains(Common.GetTeacher(), t => t.Username == "asommer" && t.Firstname == "Anna" && t.SchoolId == 1);
+            Assert.Contains(Common.GetRooms(), r => r.Name == "R202" && r.BSA);
+            Assert.Contains(Common.GetComputer(), c => c.Name == "PC2021" && c.MAC == "00-11-22-33-44-55" && c.Room == "R202");
+            Exam exam = Common.GetExams().Single(e => e.Title == "Mathe 7b");
+            Assert.True(exam.Active);
+            Assert.Equal(new[] { "ka.mathe1", "ka.mathe2" }, exam.LogonAccounts);
+            Assert.Equal(new[] { "administrator" }, exam.Participants);
+        }
+
+        [Fact]
+        public void J005_3_patches_one_cached_computer()
+        {
+            AddItem("Computer", ("Title", "PC3031"), ("IpAdresse", "127.0.0.31"));
+            Common.RemoveCache("obvoTixComputerCacheKey");
+            Assert.Contains(Common.GetComputer(), c => c.Name == "PC3031");
+            Common.UpdateComputer("pc3031", "127.0.0.32", "AA-BB-CC-DD-EE-FF", "lena.neumann");
+            Assert.Contains(Common.GetComputer(), c => c.Name == "pc3031" && c.IP == "127.0.0.32" && c.User == "lena.neumann");
+        }
+
         [Fact]
         public void J005_1_hands_out_the_configuration_merged_with_the_school_settings()
         {

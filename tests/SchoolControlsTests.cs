@@ -43,6 +43,7 @@ namespace Tests
             {
                 SPListItem room = site.OpenWeb().Lists["Räume"].Items.Add();
                 room["Title"] = "R101";
+                room["BSA"] = false;
                 room.Update();
                 id = room.ID;
             }
