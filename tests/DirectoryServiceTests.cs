@@ -238,6 +238,45 @@ namespace Tests
         }
 
         [Fact]
+        public void J005_11_promotes_a_student_until_the_new_class_folder_needs_its_rights()
+        {
+            string name = Student("Nils", "Hoch");
+            string home = @"D:\MLData\Benutzer\Schueler\Gesamtschule\2026_5a\" + name;
+            Assert.True(System.IO.Directory.Exists(home));
+            // The new class's folders are made first; setting their rights stops the move, and the
+            // promotion log says so.
+            Assert.Contains("konnte  nicht in die nächste Jahrgangsstufe versetzt werden", Users.UpgradeClass("Gesamtschule", "2026_5a", "Gesamtschule", "2027_6a", name).CancelMessage);
+            Assert.True(System.IO.Directory.Exists(home));
+            Assert.Contains("[FEHLER]", System.IO.File.ReadAllLines(@"D:\obvoTix\Logs\Versetzen.txt").Last());
+        }
+
+        [Fact]
+        public void J005_12_moves_a_teachers_folder_to_another_school_type()
+        {
+            StoppedAtRights(Users.addTeacher("Olga", "Wechsel", "owechsel", "Start#2026", "", "Realschule"));
+            Users.MoveTeacherToSchoolType("Realschule", "Gymnasium", "owechsel");
+            Assert.True(System.IO.Directory.Exists(@"D:\MLData\Benutzer\Lehrer\Gymnasium\owechsel"));
+            Assert.False(System.IO.Directory.Exists(@"D:\MLData\Benutzer\Lehrer\Realschule\owechsel"));
+        }
+
+        [Fact]
+        public void J005_13_reports_that_folder_rights_cant_be_set_here()
+        {
+            System.IO.Directory.CreateDirectory(@"D:\MLData\Tausch\Gesamtschule\Klassen\2026_5a");
+            Assert.Contains("Berechtigungen konnten nicht aktualisiert werden", Users.UpdateFolderPermissions("2026_5a", "Class", "Gesamtschule", "G_Schueler_Gesamtschule_5a_2026", "Read").CancelMessage);
+        }
+
+        [Fact]
+        public void J005_18_allows_and_denies_printing_for_a_group()
+        {
+            string log = Environment.GetEnvironmentVariable("WINDRIVES") + "/SetACL.log";
+            Ok(Printers.enablePrinter("SP01-DR1801", "G_Drucken", "print"));
+            Assert.Contains("object SP01-DR1801 type 3; action 1; ace trustee=G_Drucken permission=print access=0", System.IO.File.ReadAllText(log));
+            Ok(Printers.disablePrinter("SP01-DR1801", "G_Drucken"));
+            Assert.Contains("permission=Print access=0 inherit=True applyTo=3", System.IO.File.ReadAllLines(log).Last());
+        }
+
+        [Fact]
         public void J005_1_hands_out_the_configuration_merged_with_the_school_settings()
         {
             Assert.Equal("https://intranet.example/schulkonsole", Common.GetSchoolUrl());

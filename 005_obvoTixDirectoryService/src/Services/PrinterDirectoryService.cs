@@ -153,7 +153,9 @@ namespace obvoTix.DirectoryService.Services
             try
             {
                 // Create instance
-                SetACLCOMLibrary.SetACLCOMServer objSetACL = (SetACLCOMLibrary.SetACLCOMServer)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new Guid("13379563-8F21-4579-8AC7-CBCD488735DB")));
+                // The interop type's coclass is the component (CLSID 13379563-8F21-4579-8AC7-CBCD488735DB);
+                // Mono has no Marshal.GetTypeFromCLSID.
+                SetACLCOMLibrary.SetACLCOMServer objSetACL = new SetACLCOMLibrary.SetACLCOMServer();
 
                 // Each step reuses this variable, and only Run's failure message carries the code
                 // itself.
@@ -235,7 +237,9 @@ namespace obvoTix.DirectoryService.Services
             try
             {
                 // Create instance
-                SetACLCOMLibrary.SetACLCOMServer objSetACL = (SetACLCOMLibrary.SetACLCOMServer)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new Guid("13379563-8F21-4579-8AC7-CBCD488735DB")));
+                // The interop type's coclass is the component (CLSID 13379563-8F21-4579-8AC7-CBCD488735DB);
+                // Mono has no Marshal.GetTypeFromCLSID.
+                SetACLCOMLibrary.SetACLCOMServer objSetACL = new SetACLCOMLibrary.SetACLCOMServer();
 
                 long returnValue;
 

@@ -616,7 +616,7 @@ namespace obvoTix.DirectoryService.Services
             }
             catch (Exception e)
             {
-                return statusReport.CreateSuccessFullStatusReport("Berechtigungen konnten nicht aktualisiert werden. " + e.Message);
+                return statusReport.CreateCanceledStatusReport("Berechtigungen konnten nicht aktualisiert werden. " + e.Message);
             }
         }
     }
