@@ -7,8 +7,9 @@
 #   ./run.sh Ordnernamen_Bereinigung  002 (WinForms; under Xvfb when there is no DISPLAY)
 #   ./run.sh Rechte_Bereinigung       018 (WinForms; under Xvfb when there is no DISPLAY)
 #   ./run.sh spfarm <command> ...     the SharePoint stand-in's command line (./run.sh spfarm for its usage)
-#   ./run.sh services                 the service stack: the directory (slapd), nginx with TLS and the
+#   ./run.sh services                 the service stack: the directory (slapd), nginx with TLS, the
 #                                     005 WCF services (https://services.example:43123/Services/*.svc)
+#                                     and the client PC agent stand-in
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
 export WINDRIVES=${WINDRIVES:-$here/work}
@@ -48,6 +49,8 @@ services() {
     cat /etc/ssl/certs/ca-certificates.crt "$tls/cert.pem" > "$tls/trust.pem" 2>/dev/null || cp "$tls/cert.pem" "$tls/trust.pem"
     cert-sync --quiet "$tls/trust.pem"
     pkill -f "fastcgi-mono-server4.exe" || true
+    pkill -f "ClientAgent.exe" || true
+    nohup mono "$here/stubs/ClientAgent/bin/Debug/ClientAgent.exe" "$WINDRIVES/clientagent.log" > "$WINDRIVES/clientagent.out" 2>&1 &
     for site in 005_obvoTixDirectoryService:9005; do
         MONO_EVENTLOG_TYPE="local:$WINDRIVES/eventlog" LD_PRELOAD="$WINDRIVES/winpath.so" POWERSHELL_LOG="$WINDRIVES/powershell.log" SETACL_LOG="$WINDRIVES/SetACL.log" \
             nohup fastcgi-mono-server4 --applications="/:$here/${site%%:*}" --socket="tcp:127.0.0.1:${site##*:}" \

@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 using System.ServiceModel;
+using obvoTix.ServiceReferences.ClientWebService;
 using obvoTix.ServiceReferences.CommonService;
+using obvoTix.Shared.Classes;
 using obvoTix.ServiceReferences.ComputerDirectoryService;
 using obvoTix.ServiceReferences.GroupDirectoryService;
 using obvoTix.ServiceReferences.PrinterDirectoryService;
@@ -274,6 +276,50 @@ namespace Tests
             Assert.Contains("object SP01-DR1801 type 3; action 1; ace trustee=G_Drucken permission=print access=0", System.IO.File.ReadAllText(log));
             Ok(Printers.disablePrinter("SP01-DR1801", "G_Drucken"));
             Assert.Contains("permission=Print access=0 inherit=True applyTo=3", System.IO.File.ReadAllLines(log).Last());
+        }
+
+        static ClientWebServiceClient Clients => Client((b, a) => new ClientWebServiceClient(b, a), "ClientWebService");
+
+        static string AgentLog => System.IO.File.ReadAllText(Environment.GetEnvironmentVariable("WINDRIVES") + "/clientagent.log");
+
+        [Fact]
+        public void J005_21_relays_commands_to_client_pcs_and_returns_their_answers()
+        {
+            var pc = new ComputerInfo { Name = "PC2101", IPAddress = "127.0.0.101", ClientAction = ClientActionType.BlockInput };
+            Assert.True(Clients.ClientWeb(pc).SuccessStatus);
+            pc.ClientAction = ClientActionType.GetClientInfo;
+            StatusReport info = Clients.ClientWeb(pc);
+            Assert.True(info.Client.Activate, "input lock reported");
+            pc.ClientAction = ClientActionType.ScreenShot;
+            StatusReport screen = Clients.ClientWeb(pc);
+            Assert.True(screen.Client.ScreenShot.Length > 0);
+            pc.ClientAction = ClientActionType.Shutdown;
+            Assert.True(Clients.ClientWeb(pc).SuccessStatus);
+            pc.ClientAction = ClientActionType.Reboot;
+            Assert.False(Clients.ClientWeb(pc).SuccessStatus);
+            Assert.Contains("PC2101 BlockInput", AgentLog);
+            Assert.Contains("PC2101 GetDesktopScreenshot", AgentLog);
+
+            pc.ClientAction = ClientActionType.WakeUp;
+            pc.MacAdress = "00-21-01-00-21-01";
+            Clients.ClientWeb(pc);
+            for (int i = 0; i < 50 && !AgentLog.Contains("wake 00-21-01-00-21-01"); i++) System.Threading.Thread.Sleep(100);
+            Assert.Contains("wake 00-21-01-00-21-01", AgentLog);
+
+            pc.ClientAction = ClientActionType.GetSchoolListItems;
+            Assert.Contains("Schularten", Clients.ClientWeb(pc).Client.SchoolListItems.Keys);
+        }
+
+        [Fact]
+        public void J005_22_prepares_the_pcs_of_an_exams_participants()
+        {
+            AddItem("Computer", ("Title", "PC2201"), ("IpAdresse", "127.0.0.122"));
+            Common.RemoveCache("obvoTixComputerCacheKey");
+            Common.GetComputer();
+            Common.UpdateComputer("PC2201", "127.0.0.122", "", "ka.deutsch1");
+            var exam = new ExamInfo { ExamActionType = ExamActionType.IsAlive, ExamName = "Deutsch", ExamParticipants = new System.Collections.Generic.List<UserInfo> { new UserInfo { UserName = "ka.deutsch1" } } };
+            Assert.True(Clients.ClientExam(exam).SuccessStatus);
+            Assert.Contains("PC2201 ClassMode", AgentLog);
         }
 
         [Fact]

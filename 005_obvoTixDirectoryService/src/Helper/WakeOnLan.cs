@@ -36,7 +36,9 @@ namespace obvoTix.DirectoryService.Helper
                     macBytes[i] = byte.Parse(macAddress.Substring(i*2, 2), NumberStyles.HexNumber);
 
                 var udpClient = new UdpClient();
-                udpClient.Connect(IPAddress.Broadcast, 40000);
+                // The broadcast address, unless the appSetting WakeOnLanAddress names another one.
+                string address = System.Configuration.ConfigurationManager.AppSettings["WakeOnLanAddress"];
+                udpClient.Connect(address == null ? IPAddress.Broadcast : IPAddress.Parse(address), 40000);
 
                 // 17*6 = 102 bytes: 6 bytes of 0xFF, then 16 copies of the 6 address bytes.
                 var packet = new byte[17*6];
