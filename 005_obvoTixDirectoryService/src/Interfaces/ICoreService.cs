@@ -24,7 +24,7 @@ namespace obvoTix.DirectoryService.Interfaces
         /// Name of the computer for which the information should be retrieved.</param>
         [OperationContract]
         [WebInvoke(Method = "GET", ResponseFormat = WebMessageFormat.Json, UriTemplate = "Computers/{computerName}")]
-        Computer GetComputer(string computerName);
+        Common.Computer GetComputer(string computerName);
 
         /// <summary>
         /// Removes cache
@@ -41,7 +41,7 @@ namespace obvoTix.DirectoryService.Interfaces
         /// Name of the computer for which the information should be retrieved.</param>
         [OperationContract]
         [WebInvoke(Method = "GET", ResponseFormat = WebMessageFormat.Json, UriTemplate = "Computers/{computerName}/User")]
-        User GetComputerUser(string computerName);
+        Objects.User GetComputerUser(string computerName);
 
         /// <summary>
         /// Gets the information about a sceen sharing session of a client
@@ -130,7 +130,7 @@ namespace obvoTix.DirectoryService.Interfaces
         /// </summary>
         [OperationContract]
         [WebInvoke(Method = "GET", ResponseFormat = WebMessageFormat.Json, UriTemplate = "Users/{userName}")]
-        User GetUser(string userName);
+        Objects.User GetUser(string userName);
 
         /// <summary>
         /// Deletes the user.

@@ -68,6 +68,52 @@ namespace Microsoft.SharePoint
             return new SPWeb(this, Data.Webs.First(w => string.Equals(w.Url.TrimEnd('/'), url.TrimEnd('/'), StringComparison.OrdinalIgnoreCase) || (url == "/" && w.Url == "/")));
         }
 
+        public Administration.SPWebApplication WebApplication => new Administration.SPWebApplication(new Uri(Url).GetLeftPart(UriPartial.Authority));
+
+        /// <summary>
+        /// Deletes the site collection from the farm.
+        /// </summary>
+        public void Delete()
+        {
+            Guid id = Data.Id;
+            FarmStore.Change(farm => farm.Sites.RemoveAll(s => s.Id == id));
+        }
+
         public void Dispose() { }
+    }
+}
+
+namespace Microsoft.SharePoint.Administration
+{
+    /// <summary>
+    /// The site collections under one host name.
+    /// </summary>
+    public class SPWebApplication
+    {
+        private readonly string authority;
+
+        internal SPWebApplication(string authority)
+        {
+            this.authority = authority;
+        }
+
+        public SPSiteCollection Sites => new SPSiteCollection(FarmStore.Load().Sites
+            .Where(s => s.Url.StartsWith(authority, StringComparison.OrdinalIgnoreCase)).Select(s => s.Id).ToList());
+    }
+
+    public class SPSiteCollection : System.Collections.Generic.IEnumerable<SPSite>
+    {
+        private readonly System.Collections.Generic.List<Guid> ids;
+
+        internal SPSiteCollection(System.Collections.Generic.List<Guid> ids)
+        {
+            this.ids = ids;
+        }
+
+        public int Count => ids.Count;
+
+        public System.Collections.Generic.IEnumerator<SPSite> GetEnumerator() => ids.Select(id => new SPSite(id)).GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

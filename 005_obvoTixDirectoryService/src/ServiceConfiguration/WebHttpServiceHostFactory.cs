@@ -1,0 +1,57 @@
+using System;
+using System.Linq;
+using System.ServiceModel;
+using System.ServiceModel.Activation;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
+using System.ServiceModel.Web;
+
+namespace obvoTix.DirectoryService.ServiceConfiguration
+{
+    /// <summary>
+    /// Hosts a REST .svc service (Core.svc) on WebHttpBinding with its UriTemplates; on an https
+    /// base address with transport security. Built in code, as WSHttpServiceHostFactory is.
+    /// </summary>
+    public class WebHttpServiceHostFactory : ServiceHostFactory
+    {
+        public override ServiceHostBase CreateServiceHost(string constructorString, Uri[] baseAddresses)
+        {
+            Type serviceType = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(constructorString)).First(t => t != null);
+            return CreateServiceHost(serviceType, baseAddresses);
+        }
+
+        protected override ServiceHost CreateServiceHost(Type serviceType, Uri[] baseAddresses)
+        {
+            ServiceHost host = new ServiceHost(serviceType, baseAddresses);
+            bool https = baseAddresses.Any(a => a.Scheme == Uri.UriSchemeHttps);
+            WebHttpBinding binding = new WebHttpBinding(https ? WebHttpSecurityMode.Transport : WebHttpSecurityMode.None) { MaxReceivedMessageSize = 5000000 };
+            foreach (Type contract in serviceType.GetInterfaces().Where(i => i.IsDefined(typeof(ServiceContractAttribute), false)))
+                host.AddServiceEndpoint(contract, binding, "").Behaviors.Add(new JsonErrorBehavior());
+            host.Description.Behaviors.Find<ServiceBehaviorAttribute>().AddressFilterMode = AddressFilterMode.Any;
+            return host;
+        }
+    }
+
+    /// <summary>
+    /// An operation's exception is answered with status 500 and its message as JSON (Mono's
+    /// WebHttpBinding can't write a SOAP fault and would end the process).
+    /// </summary>
+    internal class JsonErrorBehavior : WebHttpBehavior, IErrorHandler
+    {
+        protected override void AddServerErrorHandlers(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+        {
+            endpointDispatcher.ChannelDispatcher.ErrorHandlers.Clear();
+            endpointDispatcher.ChannelDispatcher.ErrorHandlers.Add(this);
+        }
+
+        public bool HandleError(Exception error) => true;
+
+        public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+        {
+            fault = Message.CreateMessage(version, "", error.Message, new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(string)));
+            fault.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Json));
+            fault.Properties.Add(HttpResponseMessageProperty.Name, new HttpResponseMessageProperty { StatusCode = System.Net.HttpStatusCode.InternalServerError });
+        }
+    }
+}
