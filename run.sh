@@ -22,7 +22,11 @@ export SHAREPOINT_BIN=${SHAREPOINT_BIN:-$(printf '%s:' "$here"/0*/bin/Debug)}
 setup() {
     mkdir -p "$WINDRIVES"/D:/MLData/Benutzer/{Schueler,Lehrer} "$WINDRIVES"/D:/MLData/Tausch/_Projekte \
         "$WINDRIVES"/D:/obvoTix/{Apps,SKTools/Ordnernamen-Bereinigung,Logs/Rechte-Bereinigung} "$WINDRIVES"/D:/Skripte/Tools \
-        "$WINDRIVES"/D:/{ZuLang,tmp} "$WINDRIVES"/C:/tmp
+        "$WINDRIVES"/D:/{ZuLang,tmp} "$WINDRIVES"/C:/tmp "$WINDRIVES"/D:/obvoTix/_api
+    # The deployment server's accounts (its stand-in checks no password).
+    for account in adminuser administrator; do
+        [ -e "$WINDRIVES/D:/obvoTix/_api/opsi.$account.txt" ] || echo "stand-in" > "$WINDRIVES/D:/obvoTix/_api/opsi.$account.txt"
+    done
     gcc -shared -fPIC -O2 -o "$WINDRIVES/winpath.so" "$here/stubs/winpath/winpath.c" -ldl
     ln -sf "$here/stubs/bin/SetACL.exe" "$WINDRIVES/D:/Skripte/Tools/SetACL.exe"
     ln -sf "$here/018_RechteBereinigung/Rechte-Bereinigung.ps1" "$WINDRIVES/D:/Skripte/Rechte-Bereinigung.ps1"

@@ -23,7 +23,7 @@ namespace Tests
             create(new ConfigurationHelper().GetWsHttpBinding(), new EndpointAddress("https://services.example:43123/Services/" + service + ".svc"));
 
         static CommonServiceClient Common => Client((b, a) => new CommonServiceClient(b, a), "CommonService");
-        static UserDirectoryServiceClient Users => Client((b, a) => new UserDirectoryServiceClient(b, a), "UserDirectoryService");
+        internal static UserDirectoryServiceClient Users => Client((b, a) => new UserDirectoryServiceClient(b, a), "UserDirectoryService");
 
         static void Ok(obvoTix.Shared.Classes.StatusReport report) => Assert.True(report.SuccessStatus, report.CancelMessage);
 
@@ -200,7 +200,7 @@ namespace Tests
             Assert.Null(Dn("(&(objectClass=printQueue)(cn=SP01-DR3001))"));
         }
 
-        static void AddItem(string list, params (string Field, object Value)[] values)
+        internal static void AddItem(string list, params (string Field, object Value)[] values)
         {
             using (var site = new Microsoft.SharePoint.SPSite("https://intranet.example/schulkonsole"))
             {

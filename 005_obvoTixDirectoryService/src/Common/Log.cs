@@ -100,7 +100,8 @@ namespace obvoTix.DirectoryService.Common
             List<string> Logs = new List<string>();
             // Lists every file, not only .txt files. The name is cut at the first '.', e.g.
             // "Fehler.txt" gives "Fehler" and "a.b.txt" gives "a".
-            foreach (string LogFile in Directory.EnumerateFiles(LOGDIR))
+            // Mono lists the files with '/' after the folder; they are read with '\\' as on Windows.
+            foreach (string LogFile in System.Linq.Enumerable.Select(Directory.EnumerateFiles(LOGDIR), f => f.Replace('/', '\\')))
             {
                 //Bereinigt "LOGDIR\\"
                 string lFile = LogFile.Remove(LogFile.IndexOf('.'));

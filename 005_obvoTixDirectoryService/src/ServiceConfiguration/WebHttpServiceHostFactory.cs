@@ -45,6 +45,17 @@ namespace obvoTix.DirectoryService.ServiceConfiguration
             endpointDispatcher.ChannelDispatcher.ErrorHandlers.Add(this);
         }
 
+        /// <summary>
+        /// Mono leaves the parameters of a wrapped request unset: they are read here.
+        /// </summary>
+        protected override IDispatchMessageFormatter GetRequestDispatchFormatter(OperationDescription operation, ServiceEndpoint endpoint)
+        {
+            WebInvokeAttribute invoke = operation.Behaviors.Find<WebInvokeAttribute>();
+            if (invoke != null && (invoke.BodyStyle == WebMessageBodyStyle.WrappedRequest || invoke.BodyStyle == WebMessageBodyStyle.Wrapped))
+                return new WrappedJsonRequestFormatter(operation);
+            return base.GetRequestDispatchFormatter(operation, endpoint);
+        }
+
         public bool HandleError(Exception error) => true;
 
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
@@ -52,6 +63,34 @@ namespace obvoTix.DirectoryService.ServiceConfiguration
             fault = Message.CreateMessage(version, "", error.Message, new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(string)));
             fault.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Json));
             fault.Properties.Add(HttpResponseMessageProperty.Name, new HttpResponseMessageProperty { StatusCode = System.Net.HttpStatusCode.InternalServerError });
+        }
+    }
+
+    internal class WrappedJsonRequestFormatter : IDispatchMessageFormatter
+    {
+        private readonly OperationDescription operation;
+
+        internal WrappedJsonRequestFormatter(OperationDescription operation)
+        {
+            this.operation = operation;
+        }
+
+        public void DeserializeRequest(Message message, object[] parameters)
+        {
+            var parts = operation.Messages[0].Body.Parts;
+            System.Xml.XmlDictionaryReader reader = message.GetReaderAtBodyContents();
+            reader.ReadStartElement();
+            while (reader.IsStartElement())
+            {
+                MessagePartDescription part = parts.FirstOrDefault(p => p.Name == reader.LocalName);
+                if (part == null) { reader.Skip(); continue; }
+                parameters[part.Index] = new System.Runtime.Serialization.Json.DataContractJsonSerializer(part.Type).ReadObject(reader, false);
+            }
+        }
+
+        public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)
+        {
+            throw new NotSupportedException();
         }
     }
 }
