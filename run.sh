@@ -45,7 +45,7 @@ services() {
     tls="$WINDRIVES/tls"
     if [ ! -e "$tls/cert.pem" ]; then
         mkdir -p "$tls"
-        openssl req -x509 -newkey rsa:2048 -nodes -days 365 -subj "/CN=services.example" \
+        openssl req -x509 -newkey rsa:2048 -nodes -days 365 -subj "/O=obvoTix stand-in $(date +%s)/CN=services.example" \
             -addext "subjectAltName=$(printf 'DNS:%s,' $hosts | sed 's/,$//')" \
             -keyout "$tls/key.pem" -out "$tls/cert.pem" 2>/dev/null
     fi
