@@ -242,6 +242,8 @@ namespace Tests
         [Fact]
         public void J005_11_promotes_a_student_until_the_new_class_folder_needs_its_rights()
         {
+            // A class that has its folder already.
+            System.IO.Directory.CreateDirectory(@"D:\MLData\Benutzer\Schueler\Gesamtschule\2026_5a");
             string name = Student("Nils", "Hoch");
             string home = @"D:\MLData\Benutzer\Schueler\Gesamtschule\2026_5a\" + name;
             Assert.True(System.IO.Directory.Exists(home));
