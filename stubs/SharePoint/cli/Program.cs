@@ -9,11 +9,13 @@ using Microsoft.SharePoint.Farm;
 static class Program
 {
     const string Usage = @"spfarm items    <web url> <list title>
-spfarm add      <web url> <list title> Field=Value ...
-spfarm update   <web url> <list title> <id> Field=Value ...
-spfarm delete   <web url> <list title> <id>
-spfarm activate <feature folder> <web url>
-spfarm reset    (the farm is filled again from the site content file on next use)";
+spfarm add        <web url> <list title> Field=Value ...
+spfarm update     <web url> <list title> <id> Field=Value ...
+spfarm delete     <web url> <list title> <id>
+spfarm activate   <feature folder> <web url>
+spfarm deactivate <feature folder> <web url>
+spfarm runjob     <timer job name>
+spfarm reset      (the farm is filled again from the site content file on next use)";
 
     static int Main(string[] args)
     {
@@ -29,6 +31,8 @@ spfarm reset    (the farm is filled again from the site content file on next use
                         site.OpenWeb().Lists[args[2]].GetItemById(int.Parse(args[3])).Delete();
                     return 0;
                 case "activate": Features.Activate(args[1], args[2]); return 0;
+                case "deactivate": Features.Deactivate(args[1], args[2]); return 0;
+                case "runjob": Microsoft.SharePoint.Administration.SPJobDefinition.Run(args[1]); return 0;
                 case "reset":
                     if (Directory.Exists(FarmStore.Folder)) Directory.Delete(FarmStore.Folder, true);
                     return 0;

@@ -17,6 +17,16 @@ namespace Microsoft.SharePoint.Farm
     public class FarmData
     {
         public List<SiteData> Sites = new List<SiteData>();
+        public List<JobData> Jobs = new List<JobData>();
+    }
+
+    public class JobData
+    {
+        public string Name;
+        public string Title;
+        public string Type;
+        public string WebApplication;
+        public string Schedule;
     }
 
     public class SiteData
@@ -141,8 +151,8 @@ namespace Microsoft.SharePoint.Farm
                 string name = new AssemblyName(args.Name).Name;
                 foreach (string folder in Setting("SharePointBin", "SHAREPOINT_BIN", "").Split(new[] { Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries))
                 {
-                    string file = Path.Combine(folder, name + ".dll");
-                    if (File.Exists(file)) return Assembly.LoadFrom(file);
+                    foreach (string file in new[] { Path.Combine(folder, name + ".dll"), Path.Combine(folder, name + ".exe") })
+                        if (File.Exists(file)) return Assembly.LoadFrom(file);
                 }
                 return null;
             };

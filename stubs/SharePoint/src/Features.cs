@@ -86,14 +86,36 @@ namespace Microsoft.SharePoint.Farm
                 }
                 web.Commit(w => { if (!w.Features.Contains(id.ToString())) w.Features.Add(id.ToString()); });
 
-                string receiverClass = (string)feature.Attribute("ReceiverClass");
-                if (receiverClass != null)
-                {
-                    var receiver = (SPFeatureReceiver)Activator.CreateInstance(Type.GetType(receiverClass + ", " + (string)feature.Attribute("ReceiverAssembly"), true));
-                    object parent = (string)feature.Attribute("Scope") == "Site" ? (object)site : web;
-                    receiver.FeatureActivated(new SPFeatureReceiverProperties(new SPFeature(id, parent)));
-                }
+                Receiver(feature, site, web)?.FeatureActivated(new SPFeatureReceiverProperties(new SPFeature(id, Parent(feature, site, web))));
             }
+        }
+
+        /// <summary>
+        /// Calls the feature receiver's FeatureDeactivating, then takes the feature's list receivers away.
+        /// </summary>
+        public static void Deactivate(string featureFolder, string webUrl)
+        {
+            XElement feature = XElement.Load(Path.Combine(featureFolder, "Feature.xml"));
+            string id = Guid.Parse((string)feature.Attribute("Id")).ToString();
+            using (SPSite site = new SPSite(webUrl))
+            using (SPWeb web = site.OpenWeb())
+            {
+                Receiver(feature, site, web)?.FeatureDeactivating(new SPFeatureReceiverProperties(new SPFeature(Guid.Parse(id), Parent(feature, site, web))));
+                web.Commit(w =>
+                {
+                    w.Features.Remove(id);
+                    foreach (ListData list in w.Lists) list.Receivers.RemoveAll(r => r.Feature == id);
+                });
+            }
+        }
+
+        private static object Parent(XElement feature, SPSite site, SPWeb web) => (string)feature.Attribute("Scope") == "Site" ? (object)site : web;
+
+        private static SPFeatureReceiver Receiver(XElement feature, SPSite site, SPWeb web)
+        {
+            string receiverClass = (string)feature.Attribute("ReceiverClass");
+            return receiverClass == null ? null
+                : (SPFeatureReceiver)Activator.CreateInstance(Type.GetType(receiverClass + ", " + (string)feature.Attribute("ReceiverAssembly"), true));
         }
     }
 }

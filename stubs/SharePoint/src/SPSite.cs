@@ -97,6 +97,10 @@ namespace Microsoft.SharePoint.Administration
             this.authority = authority;
         }
 
+        internal string Authority => authority;
+
+        public SPJobDefinitionCollection JobDefinitions => new SPJobDefinitionCollection(authority);
+
         public SPSiteCollection Sites => new SPSiteCollection(FarmStore.Load().Sites
             .Where(s => s.Url.StartsWith(authority, StringComparison.OrdinalIgnoreCase)).Select(s => s.Id).ToList());
     }
