@@ -8,7 +8,7 @@ using Microsoft.SharePoint.Farm;
 
 static class Program
 {
-    const string Usage = @"spfarm items    <web url> <list title>
+    const string Usage = @"spfarm items      <web url> <list title>
 spfarm add        <web url> <list title> Field=Value ...
 spfarm update     <web url> <list title> <id> Field=Value ...
 spfarm delete     <web url> <list title> <id>
