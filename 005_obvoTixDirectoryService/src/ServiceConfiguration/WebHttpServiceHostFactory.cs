@@ -13,14 +13,8 @@ namespace obvoTix.DirectoryService.ServiceConfiguration
     /// Hosts a REST .svc service (Core.svc) on WebHttpBinding with its UriTemplates; on an https
     /// base address with transport security. Built in code, as WSHttpServiceHostFactory is.
     /// </summary>
-    public class WebHttpServiceHostFactory : ServiceHostFactory
+    public class WebHttpServiceHostFactory : WSHttpServiceHostFactory
     {
-        public override ServiceHostBase CreateServiceHost(string constructorString, Uri[] baseAddresses)
-        {
-            Type serviceType = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(constructorString)).First(t => t != null);
-            return CreateServiceHost(serviceType, baseAddresses);
-        }
-
         protected override ServiceHost CreateServiceHost(Type serviceType, Uri[] baseAddresses)
         {
             ServiceHost host = new ServiceHost(serviceType, baseAddresses);
