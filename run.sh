@@ -21,7 +21,7 @@ export SHAREPOINT_BIN=${SHAREPOINT_BIN:-$(printf '%s:' "$here"/0*/bin/Debug)}
 
 setup() {
     mkdir -p "$WINDRIVES"/D:/MLData/Benutzer/{Schueler,Lehrer} "$WINDRIVES"/D:/MLData/Tausch/_Projekte \
-        "$WINDRIVES"/D:/obvoTix/{Apps,SKTools/Ordnernamen-Bereinigung,Logs/Rechte-Bereinigung} "$WINDRIVES"/D:/Skripte/Tools \
+        "$WINDRIVES"/D:/obvoTix/{Apps,Firewall,SKTools/Ordnernamen-Bereinigung,Logs/Rechte-Bereinigung} "$WINDRIVES"/D:/Skripte/Tools \
         "$WINDRIVES"/D:/{ZuLang,tmp} "$WINDRIVES"/C:/tmp "$WINDRIVES"/D:/obvoTix/_api
     # The deployment server's accounts (its stand-in checks no password).
     for account in adminuser administrator; do

@@ -5,6 +5,7 @@ using obvoTix.ServiceReferences.ClientWebService;
 using obvoTix.ServiceReferences.CommonService;
 using obvoTix.Shared.Classes;
 using obvoTix.ServiceReferences.ComputerDirectoryService;
+using obvoTix.ServiceReferences.FirewallDirectoryService;
 using obvoTix.ServiceReferences.GroupDirectoryService;
 using obvoTix.ServiceReferences.PrinterDirectoryService;
 using obvoTix.ServiceReferences.RoomDirectoryService;
@@ -322,6 +323,30 @@ namespace Tests
             var exam = new ExamInfo { ExamActionType = ExamActionType.IsAlive, ExamName = "Deutsch", ExamParticipants = new System.Collections.Generic.List<UserInfo> { new UserInfo { UserName = "ka.deutsch1" } } };
             Assert.True(Clients.ClientExam(exam).SuccessStatus);
             Assert.Contains("PC2201 ClassMode", AgentLog);
+        }
+
+        static FirewallDirectoryServiceClient Firewall => Client((b, a) => new FirewallDirectoryServiceClient(b, a), "FirewallDirectoryService");
+
+        [Fact]
+        public void J005_19_writes_and_clears_white_and_black_list_files()
+        {
+            Ok(Firewall.CreateWhitelist("8c", new[] { "lernen.example", "lexikon.example" }));
+            Ok(Firewall.CreateBlacklist("8c", new[] { "spiele.example" }));
+            Assert.Equal("\nlernen.example\nlexikon.example\n", System.IO.File.ReadAllText(@"D:\obvoTix\Firewall\whitelist.obvoTix_8c"));
+            Assert.True(System.IO.File.Exists(@"D:\obvoTix\Firewall\whitelist.obvoTix_8c.release"));
+            Assert.Contains("spiele.example", System.IO.File.ReadAllText(@"D:\obvoTix\Firewall\blacklist.obvoTix_8c"));
+            Ok(Firewall.RemoveWhitelist("8c"));
+            Assert.Equal("\n", System.IO.File.ReadAllText(@"D:\obvoTix\Firewall\whitelist.obvoTix_8c"));
+        }
+
+        [Fact]
+        public void J005_20_switches_a_group_between_whitelist_only_and_allow_all()
+        {
+            Assert.True(Groups.addGroup("G_Internet_8c", groupType.firewall));
+            Ok(Firewall.EnableWhitelistOnlyMode("G_Internet_8c"));
+            Assert.Contains("whitelist-only", (string)Entry("(cn=G_Internet_8c)").Properties["description"].Value);
+            Ok(Firewall.DisableWhitelistOnlyMode("G_Internet_8c"));
+            Assert.DoesNotContain("whitelist-only", (string)Entry("(cn=G_Internet_8c)").Properties["description"].Value ?? "");
         }
 
         [Fact]

@@ -203,10 +203,9 @@ namespace obvoTix.DirectoryService
         {
             try
             {
-                // If there is no description, Value is null and the resulting
-                // NullReferenceException is not caught here. Directory errors are returned as if
-                // they were the description text.
-                return _GroupEntry.Properties["description"].Value.ToString();
+                // A group without a description gives an empty text. Directory errors are returned
+                // as if they were the description text.
+                return Convert.ToString(_GroupEntry.Properties["description"].Value);
             }
             catch (DirectoryServicesCOMException ex)
             {

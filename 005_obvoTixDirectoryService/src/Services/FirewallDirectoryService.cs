@@ -1,6 +1,7 @@
 using System;
 using obvoTix.DirectoryService.Classes;
 using obvoTix.DirectoryService.Common;
+using obvoTix.Service.Helper;
 using obvoTix.Shared;
 using obvoTix.Shared.Classes;
 using obvoTix.Shared.Enums;

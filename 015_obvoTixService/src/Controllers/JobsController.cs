@@ -330,8 +330,8 @@ namespace obvoTix.Service.Controllers
                 mLTask.RunCount++;
                 mLTask.Status = MLTaskStatus.InProgress;
 
-                if (databaseStatus.IsOnline != false
-                    && sharepointStatus.IsOnline != false
+                if (databaseStatus.IsOnline == OnlineStatus.Online
+                    && sharepointStatus.IsOnline == OnlineStatus.Online
                     && databaseStatus.MemoryUsage > SystemStatus.GetMemoryLimit()
                     && sharepointStatus.MemoryUsage > SystemStatus.GetMemoryLimit()
                     && sharepointStatus.ProcessorUsage > SystemStatus.GetProcessorLimit())
@@ -385,8 +385,8 @@ namespace obvoTix.Service.Controllers
                         db.SaveChanges();
                         foreach (DtoMethods method in mLTask.Methods)
                         {
-                            if (databaseStatus.IsOnline==false 
-                                && sharepointStatus.IsOnline==false
+                            if (databaseStatus.IsOnline == OnlineStatus.Online
+                                && sharepointStatus.IsOnline == OnlineStatus.Online
                                 && databaseStatus.MemoryUsage < SystemStatus.GetMemoryLimit()
                                 && sharepointStatus.MemoryUsage < SystemStatus.GetMemoryLimit()
                                 && sharepointStatus.ProcessorUsage < SystemStatus.GetProcessorLimit())

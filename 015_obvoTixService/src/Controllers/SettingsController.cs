@@ -7,7 +7,6 @@ using System.Web.Http;
 using obvoTix.Service.Helper;
 using obvoTix.Service.Models;
 using obvoTix.Service.Repositories;
-using obvoTix.Shared.Services;
 
 #endregion
 
@@ -92,7 +91,7 @@ namespace obvoTix.Service.Controllers
         // GET /SystemStatus/CPU
         public IHttpActionResult GetCPULoad()
         {
-            var cpuUsage = SystemStatus.GetProcessorUsage();
+            var cpuUsage = SystemStatus.GetProcessorUsage(Environment.MachineName);
             return Ok(cpuUsage);
         }
 
@@ -100,7 +99,7 @@ namespace obvoTix.Service.Controllers
         // GET /SystemStatus/RAM
         public IHttpActionResult GetMemoryUsage()
         {
-            var ramUsage = SystemStatus.GetMemoryUsage();
+            var ramUsage = SystemStatus.GetMemoryUsage(Environment.MachineName);
             return Ok(ramUsage);
         }
 

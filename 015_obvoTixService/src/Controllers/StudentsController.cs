@@ -212,7 +212,7 @@ namespace obvoTix.Service.Controllers
             firstname = firstname.Trim();
             lastname = lastname.Trim();
 
-            var userType = UserType.Student;
+            var userType = Helper.UserType.Student;
 
             var Username = DirectoryUserController.GetValidAccountName(firstname, lastname, userType);
             return Ok(Username);

@@ -54,7 +54,7 @@ namespace obvoTix.Service.Controllers
         {
             firstname = firstname.Trim();
             lastname = lastname.Trim();
-            UserType userType = UserType.Teacher;
+            Helper.UserType userType = Helper.UserType.Teacher;
 
             var username = DirectoryUserController.GetValidAccountName(firstname, lastname, userType);
 

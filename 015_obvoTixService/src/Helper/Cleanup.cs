@@ -1,17 +1,16 @@
+using FileshareTypes = obvoTix.Shared.Enums.FileshareTypes;
 using Microsoft.SharePoint;
 using Newtonsoft.Json;
 using obvoTix.Service.Controllers;
 using obvoTix.Service.Controllers.Directory;
 using obvoTix.Service.Controllers.SharePoint;
 using obvoTix.Service.Models;
-using obvoTix.Service.Models.Schulmanager.Dienst;
 using obvoTix.Service.Repositories;
 using System;
 using System.Collections.Generic;
 using System.DirectoryServices;
 using System.Linq;
 using System.Web;
-using System.Web.Mvc;
 using Directory = System.IO.Directory;
 
 namespace obvoTix.Service.Helper

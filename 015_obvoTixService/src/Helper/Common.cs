@@ -19,7 +19,6 @@ using obvoTix.Service.Controllers.SharePoint;
 using System.Management;
 using System.Security.Policy;
 using System.Security.Cryptography;
-using obvoTix.Service.Models.Schulmanager.Dienst;
 
 namespace obvoTix.Service.Helper
 {
@@ -41,7 +40,7 @@ namespace obvoTix.Service.Helper
         /// Umlauts and ß are spelt out first so they survive the filter. "Müller-Groß" becomes
         /// "MuellerGross".
         /// </summary>
-        public static string RemoveSpecialCharacters(string input)
+        public static string RemoveSpecialCharacters(this string input)
         {
             input = input.Replace("ä", "ae");
             input = input.Replace("ü", "ue");

@@ -1,3 +1,4 @@
+using obvoTix.DirectoryService.Classes;
 using obvoTix.Service.Helper;
 using obvoTix.Service.Models;
 using System;

@@ -14,9 +14,7 @@ using System.Threading.Tasks;
 
 using Microsoft.SharePoint;
 
-using ObvoTix.Shared;
 using obvoTix.Service.Controllers.Directory;
-using obvoTix.Service.Entity;
 using obvoTix.Service.Models;
 using obvoTix.Service.Repositories;
 using obvoTix.Shared.Enums;

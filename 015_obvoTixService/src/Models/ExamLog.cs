@@ -1,3 +1,4 @@
+using UserActions = obvoTix.Shared.Enums.UserActions;
 using System;
 using obvoTix.Service.Helper;
 

@@ -7,7 +7,6 @@ using System.Text;
 using obvoTix.Service.Helper;
 using obvoTix.Service.Repositories;
 using obvoTix.Shared.Enums;
-using static obvoTix.Shared.Helpers.ConfigHelper;
 
 namespace obvoTix.Service.Models
 {

@@ -1,3 +1,4 @@
+using FileshareTypes = obvoTix.Shared.Enums.FileshareTypes;
 using System;
 using System.IO;
 using Newtonsoft.Json;
@@ -19,7 +20,6 @@ namespace obvoTix.Service.Models
     using System.Net.Http;
     using System.Threading.Tasks;
     using Controllers;
-    using Controllers.Jobs;
     using System.Diagnostics;
     using System.DirectoryServices.AccountManagement;
 

@@ -16,12 +16,12 @@ namespace obvoTix.Service.Models
         private bool _IsInternetLocked;
 
         public Student()
-            : base(UserType.Student)
+            : base(Helper.UserType.Student)
         {
         }
 
         public Student(string Username)
-            : base(UserType.Student, Username)
+            : base(Helper.UserType.Student, Username)
         {
             // Loads the stored user; when none is found, only the base constructor has run and
             // every property keeps its default.

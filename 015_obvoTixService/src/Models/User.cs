@@ -9,7 +9,6 @@ using obvoTix.Service.Controllers.SharePoint;
 using obvoTix.Service.Controllers;
 using Microsoft.SharePoint;
 using obvoTix.Service.Controllers.Directory;
-using obvoTix.Service.Controllers.Azure;
 
 namespace obvoTix.Service.Models
 {

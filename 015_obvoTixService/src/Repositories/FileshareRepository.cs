@@ -1,3 +1,4 @@
+using FileshareTypes = obvoTix.Shared.Enums.FileshareTypes;
 using obvoTix.Service.Interfaces;
 using obvoTix.Service.Models;
 using System;

@@ -9,7 +9,6 @@ using System.Web;
 using obvoTix.Service.Controllers;
 using obvoTix.Service.Controllers.Directory;
 using obvoTix.Service.Controllers.SharePoint;
-using obvoTix.Service.Exceptions;
 using obvoTix.Service.Helper;
 using obvoTix.Service.Interfaces;
 using obvoTix.Service.Models;

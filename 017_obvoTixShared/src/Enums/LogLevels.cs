@@ -12,6 +12,8 @@ namespace obvoTix.Shared.Enums
         Warning = Warnung,
         Error = Fehler,
         Debug,
-        Success
+        Success,
+        Verbose,
+        Informational
     }
 }

@@ -101,6 +101,8 @@ namespace System.DirectoryServices
 
         public DirectoryEntries Children => new DirectoryEntries(this);
 
+        public ActiveDirectorySecurity ObjectSecurity { get; set; } = new ActiveDirectorySecurity();
+
         public PropertyCollection Properties => new PropertyCollection(this);
 
         internal Dictionary<string, List<object>> Values

@@ -49,6 +49,8 @@ namespace Microsoft.SharePoint.Navigation
         internal List<NodeData> Siblings;
         internal readonly NodeData Data;
 
+        public SPNavigationNode(string title, string url) : this(title, url, false) { }
+
         public SPNavigationNode(string title, string url, bool isExternal)
         {
             Data = new NodeData { Title = title, Url = url };
@@ -100,6 +102,15 @@ namespace Microsoft.SharePoint.Navigation
         public int Count => nodes.Count;
 
         public SPNavigationNode this[int index] => new SPNavigationNode(Navigation, nodes, nodes[index]);
+
+        public SPNavigationNode AddAsFirst(SPNavigationNode node)
+        {
+            AddAsLast(node);
+            nodes.Remove(node.Data);
+            nodes.Insert(0, node.Data);
+            Navigation.Web.Update();
+            return node;
+        }
 
         public SPNavigationNode AddAsLast(SPNavigationNode node)
         {

@@ -170,6 +170,14 @@ namespace Microsoft.SharePoint
 
         public SPList ParentList => List;
 
+        public SPWeb Web => List.Web;
+
+        public object this[Guid fieldId]
+        {
+            get { return this[SPBuiltInFieldId.Name(fieldId)]; }
+            set { this[SPBuiltInFieldId.Name(fieldId)] = value; }
+        }
+
         public string Title => this["Title"] as string;
 
         public string Name => Title;
@@ -275,6 +283,8 @@ namespace Microsoft.SharePoint
     {
         private readonly SPWeb web;
 
+        public SPFieldUserValue() { }
+
         public SPFieldUserValue(SPWeb web, string fieldValue) : base(fieldValue)
         {
             this.web = web;
@@ -324,5 +334,29 @@ namespace Microsoft.SharePoint
         public string Description { get; set; }
 
         public override string ToString() => Url + ", " + Description;
+    }
+
+    /// <summary>
+    /// Several lookup values: "id;#value;#id;#value".
+    /// </summary>
+    public class SPFieldLookupValueCollection : List<SPFieldLookupValue>
+    {
+        public SPFieldLookupValueCollection() { }
+
+        public SPFieldLookupValueCollection(string fieldValue)
+        {
+            string[] parts = (fieldValue ?? "").Split(new[] { ";#" }, StringSplitOptions.None);
+            for (int i = 0; i + 1 < parts.Length; i += 2)
+                Add(new SPFieldLookupValue(parts[i] + ";#" + parts[i + 1]));
+        }
+
+        public override string ToString() => string.Join(";#", this.Select(v => v.ToString()));
+    }
+
+    public static class SPBuiltInFieldId
+    {
+        public static readonly Guid Title = new Guid("fa564e0f-0c70-4ab9-b863-0177e6ddd247");
+
+        internal static string Name(Guid id) => id == Title ? "Title" : throw new ArgumentException("Value does not fall within the expected range.");
     }
 }

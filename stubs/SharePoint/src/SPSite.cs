@@ -46,6 +46,8 @@ namespace Microsoft.SharePoint
 
         public Guid ID => Data.Id;
 
+        public bool AllowUnsafeUpdates { get; set; }
+
         public string Url => Data.Url.TrimEnd('/');
 
         public SPWeb RootWeb => new SPWeb(this, Data.Webs.First(w => w.Url == "/"));

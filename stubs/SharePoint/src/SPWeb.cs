@@ -40,6 +40,44 @@ namespace Microsoft.SharePoint
 
         public SPListCollection Lists => new SPListCollection(this);
 
+        public bool AllowUnsafeUpdates { get; set; }
+
+        public string SiteLogoUrl
+        {
+            get { string url; return Data.Properties.TryGetValue("SiteLogoUrl", out url) ? url : null; }
+            set { Data.Properties["SiteLogoUrl"] = value; }
+        }
+
+        /// <summary>
+        /// The process's account, which is the site administrator here.
+        /// </summary>
+        public SPUser CurrentUser => SiteAdministrators[0];
+
+        /// <summary>
+        /// The site's user (or domain group) of that login, added to the site when it is new.
+        /// </summary>
+        public SPUser EnsureUser(string logonName)
+        {
+            SiteData site = SiteObject.Data;
+            PrincipalData user = site.Users.FirstOrDefault(u => string.Equals(u.LoginName, logonName, StringComparison.OrdinalIgnoreCase));
+            if (user == null)
+            {
+                string login = logonName;
+                user = new PrincipalData { Name = login.Substring(login.IndexOf('\\') + 1), LoginName = login };
+                FarmStore.Change(farm =>
+                {
+                    SiteData fresh = FarmStore.Site(farm, site.Id);
+                    PrincipalData existing = fresh.Users.FirstOrDefault(u => string.Equals(u.LoginName, login, StringComparison.OrdinalIgnoreCase));
+                    if (existing != null) { user.Id = existing.Id; return; }
+                    user.Id = fresh.NextPrincipalId++;
+                    fresh.Users.Add(FarmStore.Copy(user));
+                });
+                site.Users.Add(user);
+                site.NextPrincipalId = Math.Max(site.NextPrincipalId, user.Id + 1);
+            }
+            return new SPUser(this, user);
+        }
+
         public SPNavigation Navigation => new SPNavigation(this);
 
         public SPGroupCollection SiteGroups => new SPGroupCollection(this);
@@ -79,6 +117,7 @@ namespace Microsoft.SharePoint
                 SiteData fresh = FarmStore.Site(farm, site.Id);
                 WebData web = fresh.Webs.First(w => w.Id == mine.Id);
                 web.Title = mine.Title;
+                web.Properties = mine.Properties;
                 web.TopNavigationBar = mine.TopNavigationBar;
                 web.QuickLaunch = mine.QuickLaunch;
                 web.NextNodeId = mine.NextNodeId;

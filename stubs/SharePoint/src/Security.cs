@@ -141,6 +141,10 @@ namespace Microsoft.SharePoint
 
         public string Email => Data.Email;
 
+        public string Notes => Data.Description;
+
+        public SPUserToken UserToken => new SPUserToken();
+
         public bool IsSiteAdmin => Data.IsSiteAdmin;
     }
 
@@ -149,6 +153,29 @@ namespace Microsoft.SharePoint
         internal SPGroup(SPWeb web, PrincipalData data) : base(web, data) { }
 
         public string Description => Data.Description;
+
+        /// <summary>
+        /// Adds the user (or domain group) to the group at once.
+        /// </summary>
+        public void AddUser(SPUser user)
+        {
+            int member = user.ID;
+            if (!Data.Members.Contains(member)) Data.Members.Add(member);
+            Guid site = Web.Site.ID;
+            string name = Data.Name;
+            FarmStore.Change(farm =>
+            {
+                PrincipalData group = FarmStore.Site(farm, site).Groups.First(g => g.Name == name);
+                if (!group.Members.Contains(member)) group.Members.Add(member);
+            });
+        }
+
+        public void AddUser(string loginName, string email, string name, string notes)
+        {
+            AddUser(Web.EnsureUser(loginName));
+        }
+
+        public void Update() { }
 
         public SPUserCollection Users => new SPUserCollection(Web, Web.Site.Data.Users.Where(u => Data.Members.Contains(u.Id)));
     }

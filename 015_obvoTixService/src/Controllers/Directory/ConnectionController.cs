@@ -1,3 +1,4 @@
+using objectClass = obvoTix.Shared.Enums.objectClass;
 using obvoTix.Service.Helper;
 using obvoTix.Service.Models;
 using obvoTix.Service.Repositories;

@@ -1,3 +1,4 @@
+using objectClass = obvoTix.Shared.Enums.objectClass;
 using obvoTix.Service.Models;
 using System;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using obvoTix.DirectoryService.Classes;
 using System;
 using System.Collections.Generic;
 using System.Linq;

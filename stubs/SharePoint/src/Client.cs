@@ -1,0 +1,140 @@
+// Stand-in for the SharePoint 2013 object model (not part of the product): the little of the
+// client object model (CSOM) the parts use, answered from the same farm as the server side.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Microsoft.SharePoint.Client
+{
+    public class ClientContext : IDisposable
+    {
+        public ClientContext(string webFullUrl)
+        {
+            Url = webFullUrl;
+            Web = new Web(this);
+        }
+
+        public string Url { get; }
+
+        public Web Web { get; }
+
+        public void Load<T>(T clientObject, params object[] retrievals)
+        {
+            (clientObject as ListItemCollection)?.Requested();
+        }
+
+        /// <summary>
+        /// Fetches what was loaded, as one round trip to the server would.
+        /// </summary>
+        public void ExecuteQuery()
+        {
+            foreach (ListItemCollection items in pending) items.Fetch();
+            pending.Clear();
+        }
+
+        internal readonly List<ListItemCollection> pending = new List<ListItemCollection>();
+
+        public void Dispose() { }
+    }
+
+    public class Web
+    {
+        internal Web(ClientContext context)
+        {
+            Lists = new ListCollection(context);
+        }
+
+        public ListCollection Lists { get; }
+    }
+
+    public class ListCollection
+    {
+        private readonly ClientContext context;
+
+        internal ListCollection(ClientContext context)
+        {
+            this.context = context;
+        }
+
+        public List GetByTitle(string title) => new List(context, title);
+    }
+
+    public class List
+    {
+        private readonly ClientContext context;
+        private readonly string title;
+
+        internal List(ClientContext context, string title)
+        {
+            this.context = context;
+            this.title = title;
+        }
+
+        public ListItemCollection GetItems(CamlQuery query) => new ListItemCollection(context, title);
+    }
+
+    public class CamlQuery
+    {
+        public static CamlQuery CreateAllItemsQuery() => new CamlQuery();
+    }
+
+    public class ListItemCollection : IEnumerable<ListItem>
+    {
+        private readonly ClientContext context;
+        private readonly string title;
+        private List<ListItem> items;
+
+        internal ListItemCollection(ClientContext context, string title)
+        {
+            this.context = context;
+            this.title = title;
+        }
+
+        internal void Requested() => context.pending.Add(this);
+
+        internal void Fetch()
+        {
+            using (var site = new SPSite(context.Url))
+            {
+                SPList list = site.OpenWeb().Lists[title];
+                items = list.Items.Cast<SPListItem>().Select(item => new ListItem(
+                    list.Data.Fields.ToDictionary(f => f.InternalName, f => item[f.InternalName]), item.ID)).ToList();
+            }
+        }
+
+        public IEnumerator<ListItem> GetEnumerator() => (items ?? throw new InvalidOperationException("The collection has not been initialized: ExecuteQuery after Load.")).GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class ListItem
+    {
+        internal ListItem(Dictionary<string, object> values, int id)
+        {
+            FieldValues = values;
+            Id = id;
+        }
+
+        public int Id { get; }
+
+        public Dictionary<string, object> FieldValues { get; }
+
+        public object this[string fieldName]
+        {
+            get { object value; return FieldValues.TryGetValue(fieldName, out value) ? value : null; }
+            set { FieldValues[fieldName] = value; }
+        }
+    }
+}
+
+namespace Microsoft.SharePoint.Utilities
+{
+    public static class SPUtility
+    {
+        /// <summary>
+        /// The stand-in issues no form digests, so there is none to check.
+        /// </summary>
+        public static bool ValidateFormDigest() => true;
+    }
+}
