@@ -28,8 +28,10 @@ static const char *map(const char *p, int slot)
     const char *root = getenv("WINDRIVES");
     const char *drive = is_drive(p) ? p : NULL;
     /* Mono makes "D:\x" absolute by putting the working folder before it. */
-    for (const char *s = strchr(p, '/'); !drive && s; s = strchr(s + 1, '/'))
-        if (is_drive(s + 1)) drive = s + 1;
+    char cwd[4096];
+    size_t len;
+    if (!drive && getcwd(cwd, sizeof cwd) && strncmp(p, cwd, len = strlen(cwd)) == 0 && p[len] == '/' && is_drive(p + len + 1))
+        drive = p + len + 1;
     if (!drive && !strchr(p, '\\')) return p;
     char *out = buf[slot];
     size_t n = 0;

@@ -177,8 +177,9 @@ namespace obvoTix.DirectoryService.Services
                     foreach (string home in Directory.EnumerateDirectories(schoolClass))
                     {
                         string user = Path.GetFileName(home);
+                        string schoolName = Path.GetFileName(school), className = Path.GetFileName(schoolClass);
                         if (CleanupMethod == "All" || System.DirectoryServices.AccountManagement.UserPrincipal.FindByIdentity(ctx, user) == null)
-                            folders.Add(new FolderCleanup { School = Path.GetFileName(school), SchoolClass = Path.GetFileName(schoolClass), User = user, Path = home });
+                            folders.Add(new FolderCleanup { School = schoolName, SchoolClass = className, User = user, Path = root + schoolName + "\\" + className + "\\" + user });
                     }
             return folders;
         }
