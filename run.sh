@@ -9,7 +9,8 @@
 #   ./run.sh spfarm <command> ...     the SharePoint stand-in's command line (./run.sh spfarm for its usage)
 #   ./run.sh services                 the service stack: the directory (slapd), nginx with TLS, the
 #                                     005 WCF services (https://services.example:43123/Services/*.svc)
-#                                     and the client PC agent stand-in
+#                                     and the client PC agent stand-in, the 015 Web API
+#                                     (https://service.example:43000/)
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
 export WINDRIVES=${WINDRIVES:-$here/work}
@@ -55,10 +56,24 @@ services() {
     pkill -f "fastcgi-mono-server4.exe" || true
     pkill -f "ClientAgent.exe" || true
     nohup mono "$here/stubs/ClientAgent/bin/Debug/ClientAgent.exe" "$WINDRIVES/clientagent.log" > "$WINDRIVES/clientagent.out" 2>&1 &
-    for site in 005_obvoTixDirectoryService:9005; do
+    # Each site: its folder, the port its FastCGI server listens on, the port nginx serves it on.
+    sites="005_obvoTixDirectoryService:9005:43123 015_obvoTixService:9015:43000"
+    servers=""
+    for site in $sites; do
+        IFS=: read -r folder fastcgi port <<< "$site"
         MONO_EVENTLOG_TYPE="local:$WINDRIVES/eventlog" LD_PRELOAD="$WINDRIVES/winpath.so" POWERSHELL_LOG="$WINDRIVES/powershell.log" SETACL_LOG="$WINDRIVES/SetACL.log" \
-            nohup fastcgi-mono-server4 --applications="/:$here/${site%%:*}" --socket="tcp:127.0.0.1:${site##*:}" \
-            --logfile="$WINDRIVES/${site%%:*}.log" --loglevels=Standard > "$WINDRIVES/${site%%:*}.out" 2>&1 &
+            nohup fastcgi-mono-server4 --applications="/:$here/$folder" --socket="tcp:127.0.0.1:$fastcgi" \
+            --logfile="$WINDRIVES/$folder.log" --loglevels=Standard > "$WINDRIVES/$folder.out" 2>&1 &
+        servers="$servers
+    server {
+        listen 127.0.0.1:$port ssl;
+        location / {
+            include /etc/nginx/fastcgi_params;
+            fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+            fastcgi_param PATH_INFO \"\";
+            fastcgi_pass 127.0.0.1:$fastcgi;
+        }
+    }"
     done
     cat > "$WINDRIVES/nginx.conf" <<CONF
 pid $WINDRIVES/nginx.pid;
@@ -69,15 +84,7 @@ http {
     client_max_body_size 200m;
     ssl_certificate $tls/cert.pem;
     ssl_certificate_key $tls/key.pem;
-    server {
-        listen 127.0.0.1:43123 ssl;
-        location / {
-            include /etc/nginx/fastcgi_params;
-            fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
-            fastcgi_param PATH_INFO "";
-            fastcgi_pass 127.0.0.1:9005;
-        }
-    }
+$servers
 }
 CONF
     pkill -f "nginx -c .*/nginx.conf" && sleep 1 || true

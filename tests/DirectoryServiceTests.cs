@@ -212,14 +212,22 @@ namespace Tests
         }
 
         [Fact]
-        public void J005_2_lists_teachers_computers_rooms_and_exams_of_the_school_lists()
+        public void J005_2_lists_students_teachers_computers_rooms_and_exams()
         {
             AddItem("Lehrer", ("Title", "Sommer"), ("Benutzername", "asommer"), ("Vorname", "Anna"), ("Nachname", "Sommer"), ("SchulartenLookup", "1;#Realschule"));
             AddItem("Räume", ("Title", "R202"), ("BSA", true));
             AddItem("Computer", ("Title", "PC2021"), ("IpAdresse", "127.0.0.21"), ("MACAdresse", "00-11-22-33-44-55"), ("RaumLookup", "1;#R202"));
             AddItem("Klassenarbeiten", ("Title", "Mathe 7b"), ("Teilnehmer", "1;#Administrator"), ("Anmeldekonten", "ka.mathe1\nka.mathe2\n"), ("Aktiv", true));
-            foreach (string key in new[] { "obvoTixTeacherCacheKey", "obvoTixRoomsCacheKey", "obvoTixComputerCacheKey", "obvoTixExamsCacheKey" })
+            // 015 lists the directory's accounts marked as pupils.
+            var pupil = new System.DirectoryServices.DirectoryEntry("LDAP://OU=Schueler,OU=Benutzer" + Base).Children.Add("CN=jonas.kraft", "user");
+            pupil.Properties["sAMAccountName"].Value = "jonas.kraft";
+            pupil.Properties["givenName"].Value = "Jonas";
+            pupil.Properties["employeeType"].Value = "Student";
+            pupil.CommitChanges();
+            foreach (string key in new[] { "obvoTixStudentsCacheKey", "obvoTixTeacherCacheKey", "obvoTixRoomsCacheKey", "obvoTixComputerCacheKey", "obvoTixExamsCacheKey" })
                 Common.RemoveCache(key);
+
+            Assert.Contains(Common.GetStudents(), s => s.Username == "jonas.kraft" && s.Firstname == "Jonas");
 
             Assert.Contains(Common.GetTeacher(), t => t.Username == "asommer" && t.Firstname == "Anna" && t.SchoolId == 1);
             Assert.Contains(Common.GetRooms(), r => r.Name == "R202" && r.BSA);
