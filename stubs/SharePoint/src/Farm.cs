@@ -233,7 +233,5 @@ namespace Microsoft.SharePoint.Farm
         public static SiteData Site(FarmData farm, Guid id) => farm.Sites.First(s => s.Id == id);
 
         public static WebData Web(FarmData farm, Guid site, Guid web) => Site(farm, site).Webs.First(w => w.Id == web);
-
-        public static ListData List(FarmData farm, Guid site, Guid web, Guid list) => Web(farm, site, web).Lists.First(l => l.Id == list);
     }
 }

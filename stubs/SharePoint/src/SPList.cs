@@ -34,11 +34,7 @@ namespace Microsoft.SharePoint
 
         public string InternalName => Data.InternalName;
 
-        public string StaticName => Data.InternalName;
-
         public string Title => Data.Title ?? Data.InternalName;
-
-        public string TypeAsString => Data.Type;
     }
 
     public class SPFieldCollection : IEnumerable
@@ -53,11 +49,6 @@ namespace Microsoft.SharePoint
         public int Count => list.Data.Fields.Count;
 
         public SPField this[string displayName] => new SPField(list.Data.Fields.FirstOrDefault(f => f.Title == displayName) ?? list.FindField(displayName));
-
-        public bool ContainsField(string fieldName) => list.Data.Fields.Any(f => f.InternalName == fieldName || f.Title == fieldName);
-
-        public SPField GetFieldByInternalName(string internalName) => new SPField(list.Data.Fields.FirstOrDefault(f => f.InternalName == internalName)
-            ?? throw new ArgumentException("Value does not fall within the expected range."));
 
         public IEnumerator GetEnumerator() => list.Data.Fields.Select(f => new SPField(f)).GetEnumerator();
     }
@@ -98,8 +89,6 @@ namespace Microsoft.SharePoint
         public int ItemCount => Data.Items.Count;
 
         public SPListItem GetItemById(int id) => Items.GetItemById(id);
-
-        public SPListItem AddItem() => Items.Add();
 
         /// <summary>
         /// A field by internal name or display name, as SharePoint's item indexer finds it.

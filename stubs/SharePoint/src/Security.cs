@@ -144,8 +144,6 @@ namespace Microsoft.SharePoint
         public string Notes => Data.Description;
 
         public SPUserToken UserToken => new SPUserToken();
-
-        public bool IsSiteAdmin => Data.IsSiteAdmin;
     }
 
     public class SPGroup : SPPrincipal
