@@ -28,6 +28,9 @@ setup() {
     for account in adminuser administrator; do
         [ -e "$WINDRIVES/D:/obvoTix/_api/opsi.$account.txt" ] || echo "stand-in" > "$WINDRIVES/D:/obvoTix/_api/opsi.$account.txt"
     done
+    # 015's databases (SQLite stands in for SQL Server), made from its schema when missing.
+    mkdir -p "$WINDRIVES/db" && ln -sfn "$WINDRIVES/db" "$here/015_obvoTixService/App_Data"
+    for db in exams jobs sharefiles; do sqlite3 "$WINDRIVES/db/$db.db" < "$here/015_obvoTixService/Schema.sql"; done
     gcc -shared -fPIC -O2 -o "$WINDRIVES/winpath.so" "$here/stubs/winpath/winpath.c" -ldl
     ln -sf "$here/stubs/bin/SetACL.exe" "$WINDRIVES/D:/Skripte/Tools/SetACL.exe"
     ln -sf "$here/018_RechteBereinigung/Rechte-Bereinigung.ps1" "$WINDRIVES/D:/Skripte/Rechte-Bereinigung.ps1"
@@ -98,7 +101,7 @@ case "$1" in
     test)
         dotnet build "$here/BackEnd.slnx"
         export SHAREPOINT_FARM=$WINDRIVES/testfarm LDAP_DATA=$WINDRIVES/testldap
-        rm -rf "$SHAREPOINT_FARM" "$LDAP_DATA"
+        rm -rf "$SHAREPOINT_FARM" "$LDAP_DATA" "$WINDRIVES/db"
         services
         LD_PRELOAD="$WINDRIVES/winpath.so" xvfb-run -a dotnet test --no-build "$here/BackEnd.slnx"
         ;;
