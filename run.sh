@@ -40,7 +40,7 @@ setup() {
 }
 
 # Host names the code names, on this machine.
-hosts="services.example coreservice.example service.example server.example intranet.example dc01 sp01 mysites arbeitsbereiche exam-portal.example portal.example logserver.example clients.example"
+hosts="services.example coreservice.example service.example server.example intranet.example dc01 sp01 mysites arbeitsbereiche exam-portal.example portal.example logserver.example clients.example schulkonsole klassenarbeiten meineschule"
 
 services() {
     setup
@@ -58,15 +58,20 @@ services() {
     cert-sync --quiet "$tls/trust.pem"
     pkill -f "fastcgi-mono-server4.exe" || true
     pkill -f "ClientAgent.exe" || true
+    pkill -f "stubs/sqlserver/sqlserver.py" || true
+    nohup python3 "$here/stubs/sqlserver/sqlserver.py" > "$WINDRIVES/sqlserver.out" 2>&1 &
     nohup mono "$here/stubs/ClientAgent/bin/Debug/ClientAgent.exe" "$WINDRIVES/clientagent.log" > "$WINDRIVES/clientagent.out" 2>&1 &
     # Each site: its folder, the port its FastCGI server listens on, the port nginx serves it on.
-    sites="005_obvoTixDirectoryService:9005:43123 015_obvoTixService:9015:43000"
+    # The SharePoint stand-in's site (sp01:443) runs from the stand-in's build folder.
+    ln -sfn ../bin/Debug "$here/stubs/SharePoint/site/bin"
+    sites="005_obvoTixDirectoryService:9005:43123 015_obvoTixService:9015:43000 stubs/SharePoint/site:9443:443"
     servers=""
     for site in $sites; do
         IFS=: read -r folder fastcgi port <<< "$site"
+        log=${folder//\//_}
         MONO_EVENTLOG_TYPE="local:$WINDRIVES/eventlog" LD_PRELOAD="$WINDRIVES/winpath.so" POWERSHELL_LOG="$WINDRIVES/powershell.log" SETACL_LOG="$WINDRIVES/SetACL.log" \
             nohup fastcgi-mono-server4 --applications="/:$here/$folder" --socket="tcp:127.0.0.1:$fastcgi" \
-            --logfile="$WINDRIVES/$folder.log" --loglevels=Standard > "$WINDRIVES/$folder.out" 2>&1 &
+            --logfile="$WINDRIVES/$log.log" --loglevels=Standard > "$WINDRIVES/$log.out" 2>&1 &
         servers="$servers
     server {
         listen 127.0.0.1:$port ssl;

@@ -5,13 +5,18 @@ namespace obvoTix.Service
     public static class WebApiConfig
     {
         /// <summary>
-        /// The attribute routes of the controllers (no api/ prefix), and the convention route
-        /// "DefaultApi" at the root that CreatedAtRoute names; the convention actions take their
-        /// id from the path and a name from the path's second form or the query string.
+        /// The attribute routes of the controllers (no api/ prefix), and the convention routes at
+        /// the root: the controllers whose actions take a name ("Students/{name}", "Settings/{Name}")
+        /// first, then "DefaultApi" with an id, which CreatedAtRoute names.
         /// </summary>
         public static void Register(HttpConfiguration config)
         {
             config.MapHttpAttributeRoutes();
+            config.Routes.MapHttpRoute(
+                name: "NameApi",
+                routeTemplate: "{controller}/{name}",
+                defaults: new { name = RouteParameter.Optional },
+                constraints: new { controller = "Students|Teachers|Logs|Settings|Jobs" });
             config.Routes.MapHttpRoute(
                 name: "DefaultApi",
                 routeTemplate: "{controller}/{id}",

@@ -65,7 +65,7 @@ namespace obvoTix.Service.Helper
             // default.
             SPListItem newItem = ClassList.Items.Add();
             newItem["Title"] = ClassTitle;
-            newItem["SchulartenLookup"] = SchoolList;
+            newItem["SchulartenLookup"] = new SPFieldLookupValue(SchoolList.ID, SchoolList.Title);
             newItem["FirewallKategorie"] = "";
             newItem["FirewallPriorities"] = "";
             newItem["RechteLaufwerk"] = "Schüler lesend und schreibend";
