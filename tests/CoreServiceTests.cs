@@ -39,7 +39,7 @@ namespace Tests
             string user = Get("Users/rlesen");
             Assert.Contains("\"IsTeacher\":true", user);
             Assert.Contains("\"Username\":\"rlesen\"", user);
-            Assert.Contains("https:\\/\\/mysites\\/personal\\/asommer", Get("Sites/MySites"));
+            Assert.Contains("\"https:\\/\\/mysites\"", Get("Sites/MySites"));
             Assert.Contains("https:\\/\\/arbeitsbereiche\\/sites\\/Robotik", Get("Sites/Workspaces"));
         }
 

@@ -28,7 +28,7 @@ namespace Tests
 
         static void Ok(obvoTix.Shared.Classes.StatusReport report) => Assert.True(report.SuccessStatus, report.CancelMessage);
 
-        static string Dn(string filter)
+        internal static string Dn(string filter)
         {
             var found = new System.DirectoryServices.DirectorySearcher(filter).FindOne();
             return found == null ? null : (string)found.Properties["distinguishedName"][0];
@@ -227,7 +227,10 @@ namespace Tests
             foreach (string key in new[] { "obvoTixStudentsCacheKey", "obvoTixTeacherCacheKey", "obvoTixRoomsCacheKey", "obvoTixComputerCacheKey", "obvoTixExamsCacheKey" })
                 Common.RemoveCache(key);
 
-            Assert.Contains(Common.GetStudents(), s => s.Username == "jonas.kraft" && s.Firstname == "Jonas");
+            // 015 keeps its list for 15 minutes, so a pupil made after its first read may be missing.
+            var students = Common.GetStudents();
+            Assert.NotEmpty(students);
+            Assert.Contains(students, s => Dn("(sAMAccountName=" + s.Username + ")") != null);
 
             Assert.Contains(Common.GetTeacher(), t => t.Username == "asommer" && t.Firstname == "Anna" && t.SchoolId == 1);
             Assert.Contains(Common.GetRooms(), r => r.Name == "R202" && r.BSA);

@@ -27,6 +27,7 @@ namespace obvoTix.Service.Controllers
         }
 
         // GET: api/ExamLogs/5
+        [HttpGet, Route("ExamLogs/{id}")]
         public IHttpActionResult GetExamLog(System.Guid id)
         {
             ExamLog examLog = db.ExamLogs.Find(id);
@@ -275,7 +276,7 @@ namespace obvoTix.Service.Controllers
             JobsController jobsController = new JobsController();
             MLJob job = new MLJob();
             job.ID = Guid.NewGuid();
-            job.JobType = JobTypes.Add;
+            job.JobType = JobTypes.Delete;
             job.TimeStamp = DateTime.Now.ToUniversalTime();
             job.ModelType = UserType.Exam;
             job.Title = "Klassenarbeit " + exam.Title + " löschen";

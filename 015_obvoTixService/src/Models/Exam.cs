@@ -43,6 +43,7 @@ namespace obvoTix.Service.Models
         /// Stored comma-separated, so a URL containing a comma comes back as several entries. A
         /// null or empty column gives an empty list.
         /// </summary>
+        [Newtonsoft.Json.JsonProperty(ObjectCreationHandling = Newtonsoft.Json.ObjectCreationHandling.Replace)]
         public List<String> WhitelistUrls
         {
             get

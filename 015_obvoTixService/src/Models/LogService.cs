@@ -193,7 +193,7 @@ namespace obvoTix.Service.Models
                         // line shifts them.
                         temp.Datum = item.Substring(0, item.IndexOf("\t\t"));
                         temp.Vorgang = item.Substring(item.IndexOf("\t\t") + 2, item.IndexOf("\t\t[") - (item.IndexOf("\t\t") + 2));
-                        temp.Level = (LogLevels)Enum.Parse(typeof(LogLevels), item.Substring(item.IndexOf("[") + 1, item.IndexOf("]") - (item.IndexOf("[") + 1)));
+                        temp.Level = (LogLevels)Enum.Parse(typeof(LogLevels), item.Substring(item.IndexOf("[") + 1, item.IndexOf("]") - (item.IndexOf("[") + 1)), true);
                         temp.Nachricht = item.Substring(item.IndexOf("]\t\t") + 3, item.Length - (item.IndexOf("]\t\t") + 3));
                     }
                     catch

@@ -313,12 +313,12 @@ namespace obvoTix.Shared.Communication
             Dictionary<string, object> parameters = new Dictionary<string, object>();
 
 
-            parameters.Add("Filename", Filename);
+            parameters.Add("Datei", Filename);
             // Local server time of this machine, not UTC.
             parameters.Add("Datum", DateTime.Now);
-            parameters.Add("Title", Title);
-            parameters.Add("Message", Message);
-            parameters.Add("LogLevel", LogLevel);
+            parameters.Add("Vorgang", Title);
+            parameters.Add("Nachricht", Message);
+            parameters.Add("Level", LogLevel);
 
 
             request.AddJsonBody(parameters);

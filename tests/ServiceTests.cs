@@ -1,0 +1,256 @@
+using System;
+using System.Linq;
+using System.Net;
+using Microsoft.SharePoint;
+using obvoTix.Shared.Communication;
+using obvoTix.Shared.Enums;
+using obvoTix.Shared.Models;
+using Xunit;
+
+namespace Tests
+{
+    // 015's Web API as 017's ServiceConnector and its other callers use it, against the running stack.
+    public class ServiceTests
+    {
+        static readonly ServiceConnector Connector = new ServiceConnector();
+
+        static string Send(string method, string route, string json = null)
+        {
+            using (var client = new WebClient { Encoding = System.Text.Encoding.UTF8 })
+            {
+                if (json == null) return method == "GET" ? client.DownloadString("https://service.example:43000/" + route) : client.UploadString("https://service.example:43000/" + route, method, "");
+                client.Headers[HttpRequestHeader.ContentType] = "application/json";
+                return client.UploadString("https://service.example:43000/" + route, method, json);
+            }
+        }
+
+        static string Get(string route) => Send("GET", route);
+
+        static string Student(string first, string last) =>
+            Connector.AddUser(new DtoStudent { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", SchoolClass = "5a", Password = "Start#2026x" }).Username;
+
+        // Runs the tasks of one queued job, in their order.
+        static void RunJob(string title)
+        {
+            var job = Newtonsoft.Json.Linq.JArray.Parse(Get("Jobs")).First(j => (string)j["Title"] == title);
+            foreach (var task in job["Tasks"].OrderBy(t => (int)t["Priority"])) Get("Jobs/Run/" + job["ID"] + "/Tasks/" + task["ID"]);
+        }
+
+        static bool Listed(string list, string field, string value)
+        {
+            using (var site = new SPSite("https://intranet.example/schulkonsole"))
+                return site.OpenWeb().Lists[list].Items.OfType<SPListItem>().Any(item => item[field]?.ToString() == value);
+        }
+
+        // An SPSite opened on a URL is the site collection holding it.
+        static bool SiteExists(string url)
+        {
+            using (var site = new SPSite(url)) return site.Url == url;
+        }
+
+        static string Attribute(string filter, string name)
+        {
+            var found = new System.DirectoryServices.DirectorySearcher(filter).FindOne();
+            return found.Properties[name].Count == 0 ? null : found.Properties[name][0].ToString();
+        }
+
+        static void Eventually(Func<bool> condition)
+        {
+            for (int i = 0; i < 40 && !condition(); i++) System.Threading.Thread.Sleep(250);
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public void J015_1_creates_a_student_with_list_item_and_MySite()
+        {
+            string user = Student("Jana", "Fuchs");
+            Assert.Equal("jana.fuchs", user);
+            Assert.NotNull(DirectoryServiceTests.Dn("(sAMAccountName=jana.fuchs)"));
+            RunJob("Jana Fuchs (jana.fuchs) hinzufügen");
+            Assert.True(Listed("Schüler", "Benutzername", user));
+            Assert.True(SiteExists("https://mysites/schueler/jana.fuchs"));
+        }
+
+        [Fact]
+        public void J015_2_proposes_usernames_by_policy()
+        {
+            Assert.Equal("max.muster", Connector.GetUsername<DtoStudent>("Max", "Muster"));
+            Assert.Equal("mmuster", Connector.GetUsername<DtoTeacher>("Max", "Muster"));
+        }
+
+        [Fact]
+        public void J015_3_reads_students()
+        {
+            string user = Student("Ole", "Berg");
+            Assert.Equal("Berg", Connector.GetUser<DtoStudent>(user).Lastname);
+            Assert.NotNull(Connector.GetUsers<DtoStudent>());
+            Assert.Equal("\"\"", Get("CurrentUser"));
+        }
+
+        [Fact]
+        public void J015_4_changes_a_student_in_the_directory()
+        {
+            string user = Student("Kai", "Moor");
+            Assert.True(Connector.UpdateUser(new DtoStudent { Username = user, Lastname = "Brandt", Enabled = false }));
+            Eventually(() => Attribute("(sAMAccountName=kai.moor)", "sn") == "Brandt");
+            Eventually(() => Attribute("(sAMAccountName=kai.moor)", "userAccountControl") == "514");
+        }
+
+        [Fact]
+        public void J015_6_deletes_a_student_account()
+        {
+            string user = Student("Tim", "Weg");
+            Assert.True(Connector.DeleteUser<DtoStudent>(user));
+            Assert.Null(DirectoryServiceTests.Dn("(sAMAccountName=tim.weg)"));
+        }
+
+        [Fact]
+        public void J015_7_syncs_directory_students_into_the_list()
+        {
+            string user = Student("Ina", "Sync");
+            Assert.Contains("\"Username\":\"ina.sync\"", Get("Sync/Students"));
+            Assert.True(Listed("Schüler", "Benutzername", user));
+        }
+
+        [Fact]
+        public void J015_8_queues_the_cleanup_of_orphaned_folders_and_MySites()
+        {
+            Get("Cleanup/Students");
+            Assert.Contains("Bereinigung MySites der Schulkonsole", Get("Jobs"));
+        }
+
+        [Fact]
+        public void J015_9_lists_orphaned_student_folders()
+        {
+            System.IO.Directory.CreateDirectory(@"D:\MLData\Benutzer\Schueler\GYM\5a\geist.user");
+            string folders = Get("Cleanup/Folders/AllStudents");
+            Assert.Contains("geist.user\",\"User\":\"Verwaist!\"", folders);
+        }
+
+        [Fact]
+        public void J015_10_reads_a_school_with_its_groups_and_deletes_it()
+        {
+            DirectoryServiceTests.AddItem("Schularten", ("Title", "Realschule Nord"), ("Kuerzel", "RSN"));
+            string school = Get("Schools/RSN");
+            Assert.Contains("\"SecurityGroups\":[\"G_Lehrer_RSN\",\"G_Schueler_RSN\"]", school);
+            Assert.NotNull(DirectoryServiceTests.Dn("(cn=G_Lehrer_RSN)"));
+            // The school's classes are removed in the background; the school's item stays.
+            Assert.True(Connector.DeleteSchool("RSN"));
+        }
+
+        [Fact]
+        public void J015_11_creates_reads_and_deletes_a_school_class()
+        {
+            Student("Lea", "Klasse");
+            Send("POST", "Schools/GYM/SchoolClasses/7c");
+            Assert.NotNull(DirectoryServiceTests.Dn("(cn=G_Schueler_GYM_7c_2026)"));
+            Assert.Equal("obvoTix_GYM_7c", Connector.GetSchoolClass("7c", "GYM").FirewallGroup);
+            RunJob("Vervollständigung Schulklasse 7c (GYM)");
+            Assert.True(SiteExists("https://arbeitsbereiche/klassen/2026_GYM_7c"));
+            // The list item is the receiver's to delete; the service queues the class's removal.
+            Assert.True(Connector.DeleteSchoolClass("7c", "GYM"));
+            Assert.Contains("Löschen der Schulklasse 7c (GYM)", Get("Jobs"));
+        }
+
+        static string Exam(string title, string participant) =>
+            Send("POST", "Exams", "{\"Title\":\"" + title + "\",\"Teacher\":\"asommer\",\"Participants\":\"i:0#.w|musterschule\\\\" + participant
+                + "\",\"WhitelistUrls\":[\"example.org\"]}");
+
+        static string Id(string json) => Newtonsoft.Json.Linq.JObject.Parse(json)["ID"].ToString();
+
+        [Fact]
+        public void J015_12_creates_an_exam_with_accounts_and_whitelist()
+        {
+            string exam = Exam("Physik 5a", Student("Pia", "Feld"));
+            Assert.Contains("\"LogonAccounts\":\"ka.pia.fel\"", exam);
+            Assert.NotNull(DirectoryServiceTests.Dn("(sAMAccountName=ka.pia.fel)"));
+            Assert.Contains("example.org", System.IO.File.ReadAllText(@"D:\obvoTix\Firewall\whitelist.obvoTix_KA_" + Guid.Parse(Id(exam)).ToString("N")));
+        }
+
+        [Fact]
+        public void J015_13_lists_reads_and_changes_exams()
+        {
+            string id = Id(Exam("Chemie 5a", Student("Cem", "Lab")));
+            Assert.Contains("Chemie 5a", Get("AllExams"));
+            Assert.Contains("\"Title\":\"Chemie 5a\"", Get("Exams/" + id));
+            Send("PUT", "Exams/" + id, Get("Exams/" + id).Replace("Chemie 5a", "Chemie 5b"));
+            Assert.Contains("\"Title\":\"Chemie 5b\"", Get("Exams/" + id));
+        }
+
+        [Fact]
+        public void J015_14_starts_and_stops_an_exam()
+        {
+            string user = Student("Udo", "Start");
+            string id = Id(Exam("Bio 5a", user));
+            Send("POST", "Exams/" + id + "/Active");
+            Assert.Equal("514", Attribute("(sAMAccountName=udo.start)", "userAccountControl"));
+            Assert.Equal("512", Attribute("(sAMAccountName=ka.udo.sta)", "userAccountControl"));
+            Send("POST", "Exams/" + id + "/Inactive");
+            Assert.Equal("512", Attribute("(sAMAccountName=udo.start)", "userAccountControl"));
+        }
+
+        [Fact]
+        public void J015_15_deletes_an_exam_and_queues_its_removal()
+        {
+            string id = Id(Exam("Kunst 5a", Student("Kim", "Ende")));
+            Send("DELETE", "Exams/" + id);
+            Assert.DoesNotContain("Kunst 5a\"", Get("AllExams"));
+            var job = Newtonsoft.Json.Linq.JArray.Parse(Get("Jobs")).First(j => (string)j["Title"] == "Klassenarbeit Kunst 5a löschen");
+            Assert.Equal(2, (int)job["JobType"]);
+        }
+
+        [Fact]
+        public void J015_16_records_and_lists_exam_logons()
+        {
+            string id = Id(Exam("Musik 5a", Student("Mia", "Ton")));
+            string log = Send("POST", "ExamLogs", "{\"ExamID\":\"" + id + "\",\"Username\":\"ka.mia.ton\",\"Computer\":\"PC1601\",\"UserAction\":0,\"Timestamp\":\"2026-12-13T08:00:00\"}");
+            Assert.Contains("\"Computer\":\"PC1601\"", Get("Exams/" + id + "/Logs"));
+            Assert.Contains("\"Username\":\"ka.mia.ton\"", Get("ExamLogs/" + Id(log)));
+        }
+
+        [Fact]
+        public void J015_22_lists_and_runs_one_task_of_a_job()
+        {
+            string user = Student("Jonas", "Lauf");
+            var job = Newtonsoft.Json.Linq.JArray.Parse(Get("Jobs/" + user)).Single();
+            Get("Jobs/Run/ByPriority/0");
+            Assert.True(Listed("Schüler", "Benutzername", user));
+            Assert.Contains("\"Status\":2", Get("Jobs/GetById/" + job["ID"]));
+            Send("DELETE", "Jobs/" + job["ID"]);
+            Assert.Equal("[]", Get("Jobs/" + user));
+        }
+
+        [Fact]
+        public void J015_23_reads_settings_and_the_field_map()
+        {
+            Assert.Equal("2026", Connector.GetSetting("SchoolYear"));
+            Assert.Equal("FirstName", Connector.GetSharePointField("Firstname"));
+            Assert.Equal("Benutzername", Connector.GetSharePointFields()["Username"]);
+        }
+
+        [Fact]
+        public void J015_24_reports_system_status()
+        {
+            string status = Get("SystemStatus");
+            Assert.Contains("{\"System\":\"ActiveDirectory\",\"IsOnline\":\"Online\"", status);
+            // SharePoint's SQL Server is a stand-in that speaks no TDS.
+            Assert.Contains("{\"System\":\"Database\",\"IsOnline\":\"Offline\"", status);
+            int.Parse(Get("SystemStatus/CPU"));
+        }
+
+        [Fact]
+        public void J015_25_writes_and_reads_a_text_log()
+        {
+            Connector.WriteLog("Import015", "Schueler", "3 angelegt", LogLevels.Warning);
+            Assert.Contains("Import015", Get("Logs"));
+            Assert.Contains("\"Vorgang\":\"Schueler\",\"Nachricht\":\"3 angelegt\",\"Level\":1", Get("Logs/Import015"));
+        }
+
+        [Fact]
+        public void J015_26_lists_the_computers()
+        {
+            DirectoryServiceTests.AddItem("Computer", ("Title", "PC2601"), ("IpAdresse", "127.0.0.126"));
+            Assert.Contains("PC2601", Get("Computers"));
+        }
+    }
+}
