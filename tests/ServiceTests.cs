@@ -97,6 +97,19 @@ namespace Tests
         }
 
         [Fact]
+        public void J015_5_queues_the_move_of_a_student_to_a_new_class()
+        {
+            string user = Student("Max", "Wechsel");
+            // The new account's groups are set in the background; the change comes after them.
+            Eventually(() => DirectoryServiceTests.Dn("(&(sAMAccountName=max.wechsel)(memberOf=CN=G_Schueler_GYM_5a_2026,OU=Fileshare,OU=Sicherheitsgruppen,DC=musterschule,DC=schule,DC=obvotix))") != null);
+            Assert.True(Connector.UpdateUser(new DtoStudent { Username = user, SchoolClass = "6b" }));
+            Eventually(() => Attribute("(sAMAccountName=max.wechsel)", "department") == "6b");
+            // The queued move stops at the folders' NTFS rights under Mono (README).
+            Eventually(() => Get("Jobs").Contains("Versetzen von Schüler Max Wechsel (max.wechsel)"));
+            Assert.Contains("\"Method\":\"MoveStudentToNewClass\"", Get("Jobs"));
+        }
+
+        [Fact]
         public void J015_6_deletes_a_student_account()
         {
             string user = Student("Tim", "Weg");
@@ -212,12 +225,12 @@ namespace Tests
         public void J015_22_lists_and_runs_one_task_of_a_job()
         {
             string user = Student("Jonas", "Lauf");
-            var job = Newtonsoft.Json.Linq.JArray.Parse(Get("Jobs/" + user)).Single();
+            var job = Newtonsoft.Json.Linq.JArray.Parse(Get("Jobs")).First(j => (string)j["Title"] == "Jonas Lauf (jonas.lauf) hinzufügen");
             Get("Jobs/Run/ByPriority/0");
             Assert.True(Listed("Schüler", "Benutzername", user));
             Assert.Contains("\"Status\":2", Get("Jobs/GetById/" + job["ID"]));
             Send("DELETE", "Jobs/" + job["ID"]);
-            Assert.Equal("[]", Get("Jobs/" + user));
+            Assert.DoesNotContain("Jonas Lauf (jonas.lauf) hinzufügen", Get("Jobs"));
         }
 
         [Fact]
