@@ -51,7 +51,7 @@ namespace obvoTix.Service.Controllers
             foreach (MLJob job in db.MLJobs.Include(j => j.Tasks.Select(t => t.Methods)))
             {
                 dynamic user = JsonConvert.DeserializeObject(job.Item, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All });
-                if (user.GetType() == typeof(Student) || user.GetType() == typeof(Teacher))
+                if (user != null && (user.GetType() == typeof(Student) || user.GetType() == typeof(Teacher)))
                 {
                     if (!string.IsNullOrEmpty(user.Username))
                     {

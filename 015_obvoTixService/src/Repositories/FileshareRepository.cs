@@ -303,10 +303,9 @@ namespace obvoTix.Service.Repositories
         /// <returns>String</returns>
         public static string GetLastFolderNameFromPath(string FullPath)
         {
-            // For "C:\Folder\SubFolder", LastIndexOf gives 9, so the substring starts at 10 with
-            // length 19 - 9 - 1 = 9, which is "SubFolder". A trailing backslash gives an empty
-            // string, and a path without one gives the whole string.
-            return FullPath.Substring((FullPath.LastIndexOf("\\")) + 1, FullPath.Length - (FullPath.LastIndexOf("\\")) - 1);
+            // For "C:\Folder\SubFolder" this is "SubFolder". A trailing separator gives an empty
+            // string, and a path without one gives the whole string. Mono lists children with "/".
+            return FullPath.Substring(FullPath.LastIndexOfAny(new[] { '\\', '/' }) + 1);
         }
 
         /// <summary>
