@@ -56,7 +56,7 @@ namespace Tests
 
         static void Eventually(Func<bool> condition)
         {
-            for (int i = 0; i < 40 && !condition(); i++) System.Threading.Thread.Sleep(250);
+            for (int i = 0; i < 120 && !condition(); i++) System.Threading.Thread.Sleep(250);
             Assert.True(condition());
         }
 

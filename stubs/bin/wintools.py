@@ -38,6 +38,18 @@ def robocopy(args):
     out = ['robocopy ' + ' '.join(args)]
     copied = 0
     if os.path.isdir(src):
+        # Extras are what the destination holds beyond the source as it was before the copy.
+        if purge and os.path.isdir(dst):
+            for here, dirs, files in os.walk(dst, topdown=False):
+                rel = os.path.relpath(here, dst)
+                for name in files:
+                    if not os.path.exists(os.path.join(src, rel, name)):
+                        os.remove(os.path.join(here, name))
+                        out.append('  *EXTRA File ' + os.path.join(rel, name))
+                for name in dirs:
+                    if not os.path.isdir(os.path.join(src, rel, name)):
+                        shutil.rmtree(os.path.join(here, name))
+                        out.append('  *EXTRA Dir ' + os.path.join(rel, name))
         for here, dirs, files in os.walk(src, topdown=True):
             rel = os.path.relpath(here, src)
             target = os.path.normpath(os.path.join(dst, rel))
@@ -51,17 +63,6 @@ def robocopy(args):
                         os.remove(os.path.join(here, name))
             if not recurse:
                 dirs[:] = []
-        if purge:
-            for here, dirs, files in os.walk(dst, topdown=False):
-                rel = os.path.relpath(here, dst)
-                for name in files:
-                    if not os.path.exists(os.path.join(src, rel, name)):
-                        os.remove(os.path.join(here, name))
-                        out.append('  *EXTRA File ' + os.path.join(rel, name))
-                for name in dirs:
-                    if not os.path.isdir(os.path.join(src, rel, name)):
-                        shutil.rmtree(os.path.join(here, name))
-                        out.append('  *EXTRA Dir ' + os.path.join(rel, name))
         if '/move' in flags and recurse:
             for here, dirs, files in os.walk(src, topdown=False):
                 if not os.listdir(here):

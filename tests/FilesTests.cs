@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using obvoTix.Shared.Models;
+using Xunit;
+
+namespace Tests
+{
+    // 015's file distribution and share records, called as a signed-in teacher.
+    public class FilesTests
+    {
+        static string Send(string account, string method, string route, string json = null)
+        {
+            using (var client = new WebClient { Encoding = System.Text.Encoding.UTF8 })
+            {
+                if (account != "") client.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(account + ":Start#2026x"));
+                if (json == null && method == "GET") return client.DownloadString("https://service.example:43000/" + route);
+                client.Headers[HttpRequestHeader.ContentType] = "application/json";
+                return client.UploadString("https://service.example:43000/" + route, method, json ?? "");
+            }
+        }
+
+        static string Teacher(string first, string last) =>
+            new obvoTix.Shared.Communication.ServiceConnector().AddUser(new DtoTeacher { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", Password = "Start#2026x" }).Username;
+
+        // A pupil with the home folder that the share tasks can't finish under Mono (NTFS rights).
+        static string Pupil(string first, string last)
+        {
+            string user = new obvoTix.Shared.Communication.ServiceConnector().AddUser(new DtoStudent { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", SchoolClass = "5a", Password = "Start#2026x" }).Username;
+            Directory.CreateDirectory(Home(user));
+            // The account's class and groups are set in the background; sharing reads them.
+            Eventually(() => DirectoryServiceTests.Dn("(&(sAMAccountName=" + user + ")(memberOf=CN=G_Schueler_GYM_5a_2026,OU=Fileshare,OU=Sicherheitsgruppen,DC=musterschule,DC=schule,DC=obvotix))") != null);
+            return user;
+        }
+
+        static string Home(string pupil) => @"D:\MLData\Benutzer\Schueler\GYM\2026_GYM_5a\" + pupil;
+
+        static string Claim(string account) => @"i:0#.w|musterschule\" + account;
+
+        static void Eventually(Func<bool> condition)
+        {
+            for (int i = 0; i < 120 && !condition(); i++) System.Threading.Thread.Sleep(250);
+            Assert.True(condition());
+        }
+
+        // The teacher's _Austeilen folder with one sheet, handed out to one pupil.
+        static string HandOut(string teacher, string pupil, string title)
+        {
+            string folder = @"D:\MLData\Benutzer\Lehrer\GYM\" + teacher + @"\_Austeilen\" + title;
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(folder + @"\aufgabe.txt", "Aufgabe 1");
+            Assert.Equal("true", Send(teacher, "GET", "Files/PrivateShareFolderStatus"));
+            Send(teacher, "POST", "Files/PrivateShareFolder", "{\"Title\":\"" + title + "\",\"Mode\":0,\"Item\":\"" + Claim(pupil).Replace(@"\", @"\\") + "\"}");
+            return Home(pupil) + @"\_Ausgeteilt\" + teacher + @"\" + title + @"\" + title + @"\aufgabe.txt";
+        }
+
+        [Fact]
+        public void J015_17_distributes_an_uploaded_file_to_pupils()
+        {
+            string teacher = Teacher("Ute", "Upload"), first = Pupil("Ali", "Eins"), second = Pupil("Bea", "Zwei");
+            using (var client = new HttpClient())
+            using (var form = new MultipartFormDataContent())
+            {
+                client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(teacher + ":x")));
+                form.Add(new StringContent("filesystem"), "mode");
+                form.Add(new StringContent(Claim(first) + ";" + Claim(second)), "shareTarget");
+                form.Add(new StringContent("Blatt 7!"), "uploadContext");
+                form.Add(new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes("Text")) { Headers = { ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("text/plain") } }, "file", "blatt.txt");
+                Assert.Contains("\"Title\":\"Blatt7\"", client.PostAsync("https://service.example:43000/Files/ShareFileUpload", form).Result.Content.ReadAsStringAsync().Result);
+            }
+            Assert.Equal("Text", File.ReadAllText(Home(second) + @"\_Ausgeteilt\" + teacher + @"\Blatt7\blatt.txt"));
+            Assert.True(File.Exists(Home(first) + @"\_Ausgeteilt\" + teacher + @"\Blatt7\blatt.txt"));
+        }
+
+        [Fact]
+        public void J015_18_distributes_the_teachers_hand_out_folder()
+        {
+            string sheet = HandOut(Teacher("Hans", "Aus"), Pupil("Cem", "Drei"), "Blatt 8");
+            Eventually(() => File.Exists(sheet));
+        }
+
+        [Fact]
+        public void J015_19_collects_handed_out_files()
+        {
+            string teacher = Teacher("Eva", "Ein"), pupil = Pupil("Dan", "Vier");
+            string sheet = HandOut(teacher, pupil, "Blatt 9");
+            Eventually(() => File.Exists(sheet));
+            var share = Newtonsoft.Json.Linq.JArray.Parse(Send(teacher, "GET", "Files/ShareFileUploadFolders"))[0];
+            Assert.Equal("Blatt 9", (string)share["Title"]);
+            Send(teacher, "DELETE", "Files/ShareFileUploadFolders/" + share["ID"]);
+            Eventually(() => File.Exists(@"D:\MLData\Benutzer\Lehrer\GYM\" + teacher + @"\_Eingesammelt\Blatt 9\" + pupil + @"\Blatt 9\aufgabe.txt"));
+            Eventually(() => !File.Exists(sheet));
+        }
+
+        [Fact]
+        public void J015_20_keeps_share_file_records()
+        {
+            string id = Guid.NewGuid().ToString();
+            string record = "{\"ID\":\"" + id + "\",\"TimeStamp\":\"2026-12-13T10:00:00\",\"Title\":\"Blatt 10\",\"Mode\":0,\"Initiator\":\"hlehr\"}";
+            Send("", "POST", "ShareFiles", record);
+            Send("", "PUT", "ShareFiles/" + id, record.Replace("Blatt 10", "Blatt 11"));
+            Assert.Contains("\"Title\":\"Blatt 11\"", Send("", "GET", "ShareFiles/" + id));
+            Send("", "DELETE", "ShareFiles/" + id);
+            Assert.DoesNotContain(id, Send("", "GET", "ShareFiles"));
+        }
+
+        [Fact]
+        public void J015_21_lists_and_deletes_a_pupils_share_folder()
+        {
+            string pupil = Pupil("Eli", "Fuenf");
+            Assert.Contains("\"Name\":\"" + pupil + "\"", Send("", "GET", "Files/GetByStudent/" + pupil));
+            Send("", "DELETE", "Files", "{\"Name\":\"" + pupil + "\",\"FullPath\":\"" + Home(pupil).Replace(@"\", @"\\") + "\"}");
+            Eventually(() => !Directory.Exists(Home(pupil)));
+        }
+    }
+}
