@@ -11,6 +11,7 @@ namespace obvoTix.Service
             Database.SetInitializer<Models.ExamContext>(null);
             Database.SetInitializer<Models.MLJobContext>(null);
             Database.SetInitializer<Models.ShareFileContext>(null);
+            System.Web.Mvc.AreaRegistration.RegisterAllAreas();
             GlobalConfiguration.Configure(WebApiConfig.Register);
         }
     }

@@ -260,6 +260,13 @@ namespace Tests
         }
 
         [Fact]
+        public void J015_27_shows_the_API_help_pages()
+        {
+            Assert.Contains("<a href=\"/Help/Api/GET-Jobs-Run-ByPriority-priority\">Jobs/Run/ByPriority/{priority}</a>", Get("Help"));
+            Assert.Contains("application/bson: Binary JSON content.", Get("Help/Api/POST-Computers"));
+        }
+
+        [Fact]
         public void J015_26_lists_the_computers()
         {
             DirectoryServiceTests.AddItem("Computer", ("Title", "PC2601"), ("IpAdresse", "127.0.0.126"));
