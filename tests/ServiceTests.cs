@@ -110,11 +110,19 @@ namespace Tests
         }
 
         [Fact]
-        public void J015_6_deletes_a_student_account()
+        public void J015_6_deletes_student_and_teacher_accounts()
         {
             string user = Student("Tim", "Weg");
             Assert.True(Connector.DeleteUser<DtoStudent>(user));
             Assert.Null(DirectoryServiceTests.Dn("(sAMAccountName=tim.weg)"));
+
+            // A teacher's list item goes with the queued task, from the teacher list.
+            string teacher = Connector.AddUser(new DtoTeacher { Firstname = "Rolf", Lastname = "Ende", School = "GYM", SchoolLong = "Gymnasium", Password = "Start#2026x" }).Username;
+            RunJob("Rolf Ende (rende) hinzufügen");
+            Assert.True(Listed("Lehrer", "Benutzername", teacher));
+            Assert.True(Connector.DeleteUser<DtoTeacher>(teacher));
+            Get("Jobs/Run/ByPriority/0");
+            Assert.False(Listed("Lehrer", "Benutzername", teacher));
         }
 
         [Fact]

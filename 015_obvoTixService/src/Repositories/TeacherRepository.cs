@@ -253,10 +253,10 @@ namespace obvoTix.Service.Repositories
         }
 
         /// <summary>
-        /// Deletes only the portal list item for the user. Returns true only when an item was found
-        /// and deleted. Not found or any exception gives false, and the error is logged.
+        /// Deletes only the portal list item for the user, as a queued task. Completed only when an
+        /// item was found and deleted. Not found or any exception gives Error, and the error is logged.
         /// </summary>
-        public bool RemoveSharePointUser(string Username)
+        public MLTaskStatus RemoveSharePointUser(string Username)
         {
             try
             {
@@ -285,15 +285,15 @@ namespace obvoTix.Service.Repositories
 
                         oListItem.Web.AllowUnsafeUpdates = false;
                         oListItem.Web.Site.AllowUnsafeUpdates = false;
-                        return true;
+                        return MLTaskStatus.Completed;
                     }
-                    return false;
+                    return MLTaskStatus.Error;
                 }
             }
             catch (Exception oEX)
             {
                 LogService.WriteError(oEX);
-                return false;
+                return MLTaskStatus.Error;
             }
         }
 
@@ -448,6 +448,7 @@ namespace obvoTix.Service.Repositories
                     // method list.
                     if (lstaction.Count > 0)
                     {
+                        lstaction[0].ClassName = "obvoTix.Service.Repositories.TeacherRepository";
                         lstaction[0].Params = JsonConvert.SerializeObject(sUsername, new JsonSerializerSettings
                         {
                             TypeNameHandling = TypeNameHandling.All
