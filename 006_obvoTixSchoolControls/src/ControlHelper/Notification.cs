@@ -15,7 +15,13 @@ namespace obvoTix.School.Controls.ControlHelper
         {
             Success,
             Warning,
-            Error
+            Error,
+            // Plain messages (blue), and the other spellings the receivers use.
+            Information,
+            Info = Information,
+            INFO = Information,
+            Warn = Warning,
+            ERROR = Error
         }
 
         private static StatusBarWebpart statusBarWebPart;
@@ -23,7 +29,7 @@ namespace obvoTix.School.Controls.ControlHelper
         /// <summary>
         /// Statusbarmeldung zum Eventproperties-Webpart hinzufügen
         /// </summary>
-        public static void AddStatusBarNotification(SPItemEventProperties properties, string message, DisplayMessageType notificationType)
+        public static void AddStatusBarNotification(this SPItemEventProperties properties, string message, DisplayMessageType notificationType)
         {
             try
             {

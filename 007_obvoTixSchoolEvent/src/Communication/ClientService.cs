@@ -2,7 +2,6 @@ using System;
 using Microsoft.SharePoint;
 using obvoTix.ServiceReferences.ClientWebService;
 using obvoTix.ServiceReferences.CommonService;
-using obvoTix.ServiceReferences.FileDirectoryService;
 using obvoTix.Shared.Classes;
 using System.Security.Principal;
 using System.Security.Permissions;

@@ -27,7 +27,7 @@ namespace obvoTix.School.Event.Communication
         /// URL and settings such as "ExamUrl" and "SchoolYear" used to build group names, URLs and
         /// navigation.
         /// </summary>
-        private CommonService.CommonServiceClient CommonService = WebServicesConfiguration.CommonService;
+        private ServiceReferences.CommonService.CommonServiceClient CommonService = WebServicesConfiguration.CommonService;
         private static SPValueHelper spValueHelper = new SPValueHelper();
 
         /// <summary>

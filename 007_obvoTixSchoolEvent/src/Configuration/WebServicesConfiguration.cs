@@ -2,7 +2,6 @@ using System;
 using obvoTix.ServiceReferences.ClientWebService;
 using obvoTix.ServiceReferences.CommonService;
 using obvoTix.ServiceReferences.ComputerDirectoryService;
-using obvoTix.ServiceReferences.FileDirectoryService;
 using obvoTix.ServiceReferences.GroupDirectoryService;
 using obvoTix.ServiceReferences.PrinterDirectoryService;
 using obvoTix.ServiceReferences.RoomDirectoryService;

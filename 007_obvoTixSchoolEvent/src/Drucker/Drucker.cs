@@ -5,9 +5,7 @@ using obvoTix.School.Event.Configuration;
 using obvoTix.School.Event.Enums;
 using obvoTix.School.Event.Helper;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.Workflow;
 
 
 namespace obvoTix.School.Event.Drucker

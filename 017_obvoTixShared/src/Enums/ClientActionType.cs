@@ -51,6 +51,8 @@ namespace obvoTix.Shared.Enums
         GetSchoolListItems,
         SetNewSelfAuthUserInfo,
         SetSelfAuthUserInfo,
-        LogOffWeb
+        LogOffWeb,
+        RequestInfo,
+        MessageUser
     }
 }

@@ -16,6 +16,7 @@ namespace obvoTix.Shared.Enums
         firewall,
         global,
         sharepoint,
-        team
+        team,
+        admin
     }
 }

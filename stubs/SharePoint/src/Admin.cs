@@ -17,17 +17,14 @@ namespace Microsoft.SharePoint.SoapServer
         [WebMethod]
         public string CreateSite(string Url, string Title, string Description, int Lcid, string WebTemplate, string OwnerLogin, string OwnerName, string OwnerEmail, string PortalUrl, string PortalName)
         {
-            string url = Url.TrimEnd('/');
-            FarmStore.Change(farm =>
+            try
             {
-                if (farm.Sites.Any(s => string.Equals(s.Url.TrimEnd('/'), url, StringComparison.OrdinalIgnoreCase)))
-                    throw new SoapException("A site collection already exists at " + url + ".", SoapException.ClientFaultCode);
-                var site = new SiteData { Url = url, NextPrincipalId = 2 };
-                site.Users.Add(new PrincipalData { Id = 1, Name = OwnerName, LoginName = OwnerLogin, Email = OwnerEmail, IsSiteAdmin = true });
-                site.Webs.Add(new WebData { Url = "/", Title = Title, Properties = { ["Description"] = Description, ["WebTemplate"] = WebTemplate } });
-                farm.Sites.Add(site);
-            });
-            return url;
+                return FarmStore.AddSite(Url, Title, Description, WebTemplate, OwnerLogin, OwnerName, OwnerEmail).ToString().TrimEnd('/');
+            }
+            catch (SPException e)
+            {
+                throw new SoapException(e.Message, SoapException.ClientFaultCode);
+            }
         }
     }
 }

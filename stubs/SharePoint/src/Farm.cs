@@ -96,6 +96,8 @@ namespace Microsoft.SharePoint.Farm
         public string InternalName;
         public string Title;
         public string Type = "Text";
+        public string LookupList;
+        public string LookupField;
     }
 
     public class ReceiverData
@@ -199,6 +201,24 @@ namespace Microsoft.SharePoint.Farm
                     cache = null;
                 }
             }
+        }
+
+        /// <summary>
+        /// Adds a site collection with its root web, owned by the given login; its URL as a Uri.
+        /// </summary>
+        public static Uri AddSite(string url, string title, string description, string template, string ownerLogin, string ownerName, string ownerEmail)
+        {
+            url = url.TrimEnd('/');
+            Change(farm =>
+            {
+                if (farm.Sites.Any(s => string.Equals(s.Url.TrimEnd('/'), url, StringComparison.OrdinalIgnoreCase)))
+                    throw new SPException("A site collection already exists at " + url + ".");
+                var site = new SiteData { Url = url, NextPrincipalId = 2 };
+                site.Users.Add(new PrincipalData { Id = 1, Name = ownerName, LoginName = ownerLogin, Email = ownerEmail, IsSiteAdmin = true });
+                site.Webs.Add(new WebData { Url = "/", Title = title, Properties = { ["Description"] = description, ["WebTemplate"] = template } });
+                farm.Sites.Add(site);
+            });
+            return new Uri(url);
         }
 
         public static T Copy<T>(T data)

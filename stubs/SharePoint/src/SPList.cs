@@ -35,6 +35,34 @@ namespace Microsoft.SharePoint
         public string InternalName => Data.InternalName;
 
         public string Title => Data.Title ?? Data.InternalName;
+
+        public SPFieldType Type => Enum.TryParse(Data.Type, true, out SPFieldType type) ? type : SPFieldType.Text;
+
+        /// <summary>
+        /// The fields every list has from its base type; the content file declares only Title of them.
+        /// </summary>
+        public bool FromBaseType => InternalName == "Title" || InternalName == "ID";
+
+        internal static SPField Of(FieldData data) => data.Type == "Lookup" ? new SPFieldLookup(data) : new SPField(data);
+    }
+
+    public enum SPFieldType
+    {
+        Text, Note, Number, Integer, Boolean, DateTime, Choice, MultiChoice, Lookup, User, URL, Counter
+    }
+
+    public class SPFieldLookup : SPField
+    {
+        internal SPFieldLookup(FieldData data) : base(data) { }
+
+        public string LookupList => Data.LookupList;
+
+        public string LookupField => Data.LookupField ?? "Title";
+    }
+
+    public class SPQuery
+    {
+        public string Query { get; set; }
     }
 
     public class SPFieldCollection : IEnumerable
@@ -48,9 +76,11 @@ namespace Microsoft.SharePoint
 
         public int Count => list.Data.Fields.Count;
 
-        public SPField this[string displayName] => new SPField(list.Data.Fields.FirstOrDefault(f => f.Title == displayName) ?? list.FindField(displayName));
+        public SPField this[string displayName] => SPField.Of(list.Data.Fields.FirstOrDefault(f => f.Title == displayName) ?? list.FindField(displayName));
 
-        public IEnumerator GetEnumerator() => list.Data.Fields.Select(f => new SPField(f)).GetEnumerator();
+        public SPField GetField(string name) => SPField.Of(list.FindField(name));
+
+        public IEnumerator GetEnumerator() => list.Data.Fields.Select(SPField.Of).GetEnumerator();
     }
 
     public class SPList : SPSecurableObject
@@ -89,6 +119,19 @@ namespace Microsoft.SharePoint
         public int ItemCount => Data.Items.Count;
 
         public SPListItem GetItemById(int id) => Items.GetItemById(id);
+
+        public SPListItemCollection GetItems() => Items;
+
+        /// <summary>
+        /// Honours the query's OrderBy on one field; other CAML is not read.
+        /// </summary>
+        public SPListItemCollection GetItems(SPQuery query)
+        {
+            var order = System.Text.RegularExpressions.Regex.Match(query.Query ?? "", @"<OrderBy><FieldRef Name='([^']+)'");
+            if (!order.Success) return Items;
+            string field = FindField(order.Groups[1].Value).InternalName;
+            return new SPListItemCollection(this, Data.Items.OrderBy(i => i.Values.TryGetValue(field, out object value) ? value?.ToString() : null).ToList());
+        }
 
         /// <summary>
         /// A field by internal name or display name, as SharePoint's item indexer finds it.
@@ -138,6 +181,8 @@ namespace Microsoft.SharePoint
         internal SPItem(SecurableData securable) : base(securable) { }
 
         public abstract object this[string fieldName] { get; set; }
+
+        public abstract void Delete();
     }
 
     public class SPListItem : SPItem
@@ -231,9 +276,20 @@ namespace Microsoft.SharePoint
             SPEvents.Save(this);
         }
 
-        public void Delete()
+        public override void Delete()
         {
             SPEvents.Delete(this);
+        }
+
+        public SPFieldCollection Fields => List.Fields;
+
+        /// <summary>
+        /// The value as text: a lookup's or user's value without its id.
+        /// </summary>
+        public string GetFormattedValue(string fieldName)
+        {
+            string value = this[fieldName]?.ToString() ?? "";
+            return System.Text.RegularExpressions.Regex.IsMatch(value, @"^\d+;#") ? new SPFieldLookupValue(value).LookupValue : value;
         }
     }
 

@@ -50,6 +50,22 @@ namespace Microsoft.SharePoint
 
         public string Url => Data.Url.TrimEnd('/');
 
+        public string ServerRelativeUrl => new Uri(Url + "/").AbsolutePath;
+
+        public static bool Exists(Uri url) => FarmStore.Load().Sites.Any(s => string.Equals(s.Url.TrimEnd('/'), url.AbsoluteUri.TrimEnd('/'), StringComparison.OrdinalIgnoreCase));
+
+        public static bool Exists(Uri url, bool checkIfDeleted) => Exists(url);
+
+        /// <summary>
+        /// Creates a site collection under this one's host, as self-service site creation does.
+        /// </summary>
+        public SPSite SelfServiceCreateSite(string siteUrl, string title, string description, uint nLCID, string webTemplate, string ownerLogin, string ownerName, string ownerEmail, string contactLogin, string contactName, string contactEmail)
+        {
+            var host = new Uri(Url);
+            string url = siteUrl.StartsWith("http", StringComparison.OrdinalIgnoreCase) ? siteUrl : host.Scheme + "://" + host.Authority + "/" + siteUrl.TrimStart('/');
+            return new SPSite(FarmStore.AddSite(url, title, description, webTemplate, ownerLogin, ownerName, ownerEmail).ToString());
+        }
+
         public SPWeb RootWeb => new SPWeb(this, Data.Webs.First(w => w.Url == "/"));
 
         /// <summary>
@@ -103,6 +119,13 @@ namespace Microsoft.SharePoint.Administration
 
         public SPJobDefinitionCollection JobDefinitions => new SPJobDefinitionCollection(authority);
 
+        public bool SelfServiceSiteCreationEnabled => true;
+
+        /// <summary>
+        /// The farm's service account (setting SharePointServiceAccount) runs every web application.
+        /// </summary>
+        public SPApplicationPool ApplicationPool => new SPApplicationPool();
+
         public SPSiteCollection Sites => new SPSiteCollection(FarmStore.Load().Sites
             .Where(s => s.Url.StartsWith(authority, StringComparison.OrdinalIgnoreCase)).Select(s => s.Id).ToList());
     }
@@ -118,8 +141,22 @@ namespace Microsoft.SharePoint.Administration
 
         public int Count => ids.Count;
 
+        public SPSite this[int index] => new SPSite(ids[index]);
+
         public System.Collections.Generic.IEnumerator<SPSite> GetEnumerator() => ids.Select(id => new SPSite(id)).GetEnumerator();
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class SPApplicationPool
+    {
+        public SPManagedAccount ManagedAccount => new SPManagedAccount();
+    }
+
+    public class SPManagedAccount
+    {
+        public string Username => FarmStore.Setting("SharePointServiceAccount", "SHAREPOINT_SERVICE_ACCOUNT", @"MUSTERSCHULE\administrator");
+
+        public string DisplayName => Username.Substring(Username.IndexOf('\\') + 1);
     }
 }

@@ -82,6 +82,11 @@ namespace Microsoft.SharePoint
 
         public SPGroupCollection SiteGroups => new SPGroupCollection(this);
 
+        /// <summary>
+        /// The stand-in keeps groups per site collection, so a web's groups are its site's.
+        /// </summary>
+        public SPGroupCollection Groups => SiteGroups;
+
         public SPUserCollection SiteUsers => new SPUserCollection(this, SiteObject.Data.Users);
 
         public SPUserCollection SiteAdministrators => new SPUserCollection(this, SiteObject.Data.Users.Where(u => u.IsSiteAdmin));
@@ -154,6 +159,10 @@ namespace Microsoft.SharePoint
         public SPList this[string title] => All().FirstOrDefault(l => l.Title == title) ?? throw new ArgumentException("List '" + title + "' does not exist at site with URL '" + web.Url + "'.");
 
         public SPList this[Guid id] => All().First(l => l.ID == id);
+
+        public SPList GetList(Guid id, bool fetchMetadata) => this[id];
+
+        public SPList TryGetList(string title) => All().FirstOrDefault(l => l.Title == title);
 
         private IEnumerable<SPList> All() => web.Data.Lists.Select(l => new SPList(web, l));
 

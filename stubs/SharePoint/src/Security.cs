@@ -18,6 +18,8 @@ namespace Microsoft.SharePoint
         {
             secureCode();
         }
+
+        public static bool CatchAccessDeniedException { get; set; } = true;
     }
 
     public enum SPRoleType
@@ -77,6 +79,12 @@ namespace Microsoft.SharePoint
                 s.RoleAssignments.RemoveAll(r => r.PrincipalId == data.PrincipalId);
                 s.RoleAssignments.Add(data);
             });
+        }
+
+        public void Remove(SPPrincipal principal)
+        {
+            int id = principal.ID;
+            owner.CommitSecurity(s => s.RoleAssignments.RemoveAll(r => r.PrincipalId == id));
         }
     }
 
@@ -173,7 +181,31 @@ namespace Microsoft.SharePoint
             AddUser(Web.EnsureUser(loginName));
         }
 
-        public void Update() { }
+        public void RemoveUser(SPUser user)
+        {
+            int member = user.ID;
+            Data.Members.Remove(member);
+            Guid site = Web.Site.ID;
+            int id = Data.Id;
+            FarmStore.Change(farm => FarmStore.Site(farm, site).Groups.First(g => g.Id == id).Members.Remove(member));
+        }
+
+        public new string Name
+        {
+            get { return Data.Name; }
+            set { Data.Name = value; }
+        }
+
+        /// <summary>
+        /// Saves the group's name.
+        /// </summary>
+        public void Update()
+        {
+            Guid site = Web.Site.ID;
+            int id = Data.Id;
+            string name = Data.Name;
+            FarmStore.Change(farm => FarmStore.Site(farm, site).Groups.First(g => g.Id == id).Name = name);
+        }
 
         public SPUserCollection Users => new SPUserCollection(Web, Web.Site.Data.Users.Where(u => Data.Members.Contains(u.Id)));
     }
@@ -218,6 +250,15 @@ namespace Microsoft.SharePoint
             ?? throw new SPException("Group cannot be found."));
 
         public SPGroup this[int index] => new SPGroup(web, Groups[index]);
+
+        public SPGroup GetByName(string name) => this[name];
+
+        public void RemoveByID(int id)
+        {
+            Groups.RemoveAll(g => g.Id == id);
+            Guid site = web.Site.ID;
+            FarmStore.Change(farm => FarmStore.Site(farm, site).Groups.RemoveAll(g => g.Id == id));
+        }
 
         public void Add(string name, SPMember owner, SPUser defaultUser, string description)
         {

@@ -6,9 +6,7 @@ using obvoTix.School.Event.Configuration;
 using obvoTix.School.Event.Enums;
 using obvoTix.School.Event.Helper;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.Workflow;
 
 namespace obvoTix.School.Event.Events.GlobalWhitelist
 {

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Workflow;
 using System.Security.Permissions;
 
 using System.Collections.Generic;
@@ -10,9 +9,7 @@ using obvoTix.Shared.Models;
 using obvoTix.School.Controls.ControlHelper;
 using obvoTix.Shared.Classes;
 using obvoTix.School.Event.Enums;
-using obvoTix.Shared.ControlHelper;
 using obvoTix.School.Event.Helper;
-using obvoTix.School.Event.Security.SPWorkerRunner;
 using obvoTix.School.Event.Communication;
 using Microsoft.SharePoint.Administration;
 

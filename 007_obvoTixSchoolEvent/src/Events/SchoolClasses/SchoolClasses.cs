@@ -1,13 +1,11 @@
 using System;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Workflow;
 using System.Security.Permissions;
 using obvoTix.Shared.Communication;
 using obvoTix.Shared.Enums;
 using obvoTix.Shared.Models;
 using obvoTix.School.Controls.ControlHelper;
 using obvoTix.School.Event.Helper;
-using obvoTix.School.Event.Controls;
 using obvoTix.School.Event.Enums;
 using obvoTix.School.Event.Communication;
 

@@ -1,5 +1,4 @@
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Workflow;
 using System;
 using System.Security.Permissions;
 using obvoTix.Shared.Communication;
