@@ -201,13 +201,14 @@ namespace Tests
             Assert.Null(Dn("(&(objectClass=printQueue)(cn=SP01-DR3001))"));
         }
 
-        internal static void AddItem(string list, params (string Field, object Value)[] values)
+        internal static int AddItem(string list, params (string Field, object Value)[] values)
         {
             using (var site = new Microsoft.SharePoint.SPSite("https://intranet.example/schulkonsole"))
             {
                 var item = site.OpenWeb().Lists[list].Items.Add();
                 foreach (var value in values) item[value.Field] = value.Value;
                 item.Update();
+                return item.ID;
             }
         }
 
@@ -215,8 +216,8 @@ namespace Tests
         public void J005_2_lists_students_teachers_computers_rooms_and_exams()
         {
             AddItem("Lehrer", ("Title", "Sommer"), ("Benutzername", "asommer"), ("Vorname", "Anna"), ("Nachname", "Sommer"), ("SchulartenLookup", "1;#Realschule"));
-            AddItem("Räume", ("Title", "R202"), ("BSA", true));
-            AddItem("Computer", ("Title", "PC2021"), ("IpAdresse", "127.0.0.21"), ("MACAdresse", "00-11-22-33-44-55"), ("RaumLookup", "1;#R202"));
+            int room = AddItem("Räume", ("Title", "R202"), ("BSA", true));
+            AddItem("Computer", ("Title", "PC2021"), ("IpAdresse", "127.0.0.21"), ("MACAdresse", "00-11-22-33-44-55"), ("RaumLookup", room + ";#R202"));
             AddItem("Klassenarbeiten", ("Title", "Mathe 7b"), ("Teilnehmer", "1;#Administrator"), ("Anmeldekonten", "ka.mathe1\nka.mathe2\n"), ("Aktiv", true));
             // 015 lists the directory's accounts marked as pupils.
             var pupil = new System.DirectoryServices.DirectoryEntry("LDAP://OU=Schueler,OU=Benutzer" + Base).Children.Add("CN=jonas.kraft", "user");

@@ -30,7 +30,7 @@ namespace Tests
             string user = new obvoTix.Shared.Communication.ServiceConnector().AddUser(new DtoStudent { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", SchoolClass = "5a", Password = "Start#2026x" }).Username;
             Directory.CreateDirectory(Home(user));
             // The account's class and groups are set in the background; sharing reads them.
-            Eventually(() => DirectoryServiceTests.Dn("(&(sAMAccountName=" + user + ")(memberOf=CN=G_Schueler_GYM_5a_2026,OU=Fileshare,OU=Sicherheitsgruppen,DC=musterschule,DC=schule,DC=obvotix))") != null);
+            Eventually(() => DirectoryServiceTests.Dn("(&(sAMAccountName=" + user + ")(memberOf=CN=obvoTix_GYM_5a,OU=Firewall,OU=Sicherheitsgruppen,DC=musterschule,DC=schule,DC=obvotix))") != null);
             return user;
         }
 

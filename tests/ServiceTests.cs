@@ -26,8 +26,13 @@ namespace Tests
 
         static string Get(string route) => Send("GET", route);
 
-        static string Student(string first, string last) =>
-            Connector.AddUser(new DtoStudent { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", SchoolClass = "5a", Password = "Start#2026x" }).Username;
+        static string Student(string first, string last)
+        {
+            string user = Connector.AddUser(new DtoStudent { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", SchoolClass = "5a", Password = "Start#2026x" }).Username;
+            // The new account's class and groups are set in the background; changes come after them.
+            Eventually(() => DirectoryServiceTests.Dn("(&(sAMAccountName=" + user + ")(memberOf=CN=obvoTix_GYM_5a,OU=Firewall,OU=Sicherheitsgruppen,DC=musterschule,DC=schule,DC=obvotix))") != null);
+            return user;
+        }
 
         // Runs the tasks of one queued job, in their order.
         static void RunJob(string title)
@@ -100,8 +105,6 @@ namespace Tests
         public void J015_5_queues_the_move_of_a_student_to_a_new_class()
         {
             string user = Student("Max", "Wechsel");
-            // The new account's groups are set in the background; the change comes after them.
-            Eventually(() => DirectoryServiceTests.Dn("(&(sAMAccountName=max.wechsel)(memberOf=CN=G_Schueler_GYM_5a_2026,OU=Fileshare,OU=Sicherheitsgruppen,DC=musterschule,DC=schule,DC=obvotix))") != null);
             Assert.True(Connector.UpdateUser(new DtoStudent { Username = user, SchoolClass = "6b" }));
             Eventually(() => Attribute("(sAMAccountName=max.wechsel)", "department") == "6b");
             // The queued move stops at the folders' NTFS rights under Mono (README).
