@@ -55,6 +55,32 @@ namespace Tests
             using (var site = new SPSite("https://arbeitsbereiche/klassen/2026_GSO_8d")) Assert.Equal("https://arbeitsbereiche/klassen/2026_GSO_8d", site.Url);
         }
 
+        // A pupil's item in a school type and class of its own, as the school's secretary enters it.
+        static SPListItem Pupil(string first, string last, string school)
+        {
+            var type = Add("Schularten", ("Title", "Schule " + school), ("Kuerzel", school));
+            var klass = Add("Klassen", ("Title", "9" + school.ToLowerInvariant()), ("SchulartenLookup", type.ID.ToString()), ("FirewallKategorie", "1;#Schule"), ("RechteLaufwerk", "Schüler lesend und schreibend"));
+            return Add("Schüler", ("Vorname", first), ("Nachname", last), ("SchulartenLookup", type.ID.ToString()), ("KlassenLookup", klass.ID.ToString()));
+        }
+
+        [Fact]
+        public void J007_10_creates_the_account_of_a_new_pupil_item()
+        {
+            var pupil = Pupil("Nina", "Neu", "NNA");
+            Assert.Equal("nina.neu", Item("Schüler", pupil.ID)["Benutzername"]);
+            Assert.NotNull(Dn("(sAMAccountName=nina.neu)"));
+        }
+
+        [Fact]
+        public void J007_13_deactivates_a_pupil_on_the_first_delete_and_deletes_on_the_second()
+        {
+            var pupil = Pupil("Olaf", "Ohne", "OOA");
+            try { pupil.Delete(); } catch (SPException) { }
+            Assert.Equal("514", new System.DirectoryServices.DirectorySearcher("(sAMAccountName=olaf.ohne)").FindOne().Properties["userAccountControl"][0].ToString());
+            Item("Schüler", pupil.ID).Delete();
+            Assert.Null(Dn("(sAMAccountName=olaf.ohne)"));
+        }
+
         [Fact]
         public void J007_15_registers_a_classroom()
         {

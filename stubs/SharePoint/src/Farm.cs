@@ -228,24 +228,34 @@ namespace Microsoft.SharePoint.Farm
 
         private static void Write(FarmData data)
         {
-            string temp = FilePath + ".tmp";
+            string temp = FilePath + "." + System.Diagnostics.Process.GetCurrentProcess().Id + ".tmp";
             File.WriteAllText(temp, JsonConvert.SerializeObject(data, Formatting.Indented));
             if (File.Exists(FilePath)) File.Delete(FilePath);
             File.Move(temp, FilePath);
         }
 
+        /// <summary>
+        /// The farm's lock across processes: a lock file made exclusively (Mono keeps file sharing
+        /// within one process only), removed when released; one left by a dead process expires.
+        /// </summary>
         private static FileStream Lock()
         {
             Directory.CreateDirectory(Folder);
+            string path = Path.Combine(Folder, "farm.lock");
             for (int i = 0; ; i++)
             {
                 try
                 {
-                    return new FileStream(Path.Combine(Folder, "farm.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+                    return new FileStream(path, FileMode.CreateNew, FileAccess.Write, FileShare.None, 1, FileOptions.DeleteOnClose);
                 }
-                catch (IOException) when (i < 200)
+                catch (IOException) when (i < 2000)
                 {
-                    Thread.Sleep(50);
+                    try
+                    {
+                        if (File.GetLastWriteTimeUtc(path) < DateTime.UtcNow.AddSeconds(-30)) File.Delete(path);
+                    }
+                    catch (IOException) { }
+                    Thread.Sleep(10);
                 }
             }
         }

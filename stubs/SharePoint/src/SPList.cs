@@ -223,7 +223,9 @@ namespace Microsoft.SharePoint
                 if (fieldName == "ID") return Data.Id;
                 FieldData field = List.FindField(fieldName);
                 object value;
-                return Data.Values.TryGetValue(field.InternalName, out value) ? Read(field, value) : null;
+                if (Data.Values.TryGetValue(field.InternalName, out value)) return Read(field, value);
+                // A yes/no column's default is no, as in SharePoint.
+                return field.Type == "Boolean" ? (object)false : null;
             }
             set
             {
@@ -235,6 +237,8 @@ namespace Microsoft.SharePoint
         private static object Store(object value)
         {
             if (value is DateTime) return ((DateTime)value).ToString("o", CultureInfo.InvariantCulture);
+            // Lookup, user and URL values are kept in SharePoint's text form ("id;#value").
+            if (value is SPFieldLookupValue || value is SPFieldLookupValueCollection || value is SPFieldUserValueCollection || value is SPFieldUrlValue) return value.ToString();
             return value;
         }
 
