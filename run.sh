@@ -18,7 +18,8 @@ export PATH=$here/stubs/bin:$PATH
 # The SharePoint stand-in's farm, filled from the site content file when empty.
 # Receivers and features are loaded from the parts' build folders.
 export SHAREPOINT_FARM=${SHAREPOINT_FARM:-$WINDRIVES/farm} SHAREPOINT_CONTENT=$here/sharepoint/SiteContent.json
-export SHAREPOINT_BIN=${SHAREPOINT_BIN:-$(printf '%s:' "$here"/0*/bin/Debug)}
+# (SHAREPOINT_BIN is set once the parts are built: see bins.)
+bins() { export SHAREPOINT_BIN=${SHAREPOINT_BIN:-$(printf '%s:' "$here"/0*/bin/Debug)}; }
 
 setup() {
     mkdir -p "$WINDRIVES"/D:/MLData/Benutzer/{Schueler,Lehrer} "$WINDRIVES"/D:/MLData/Tausch/_Projekte \
@@ -43,6 +44,7 @@ setup() {
 hosts="services.example coreservice.example service.example server.example intranet.example dc01 sp01 mysites arbeitsbereiche exam-portal.example portal.example logserver.example clients.example schulkonsole klassenarbeiten meineschule"
 
 services() {
+    bins
     setup
     grep -q "obvoTix stand-ins" /etc/hosts || echo "127.0.0.1 $hosts # obvoTix stand-ins" >> /etc/hosts
     "$here/stubs/ldap/start.sh" "${LDAP_DATA:-$WINDRIVES/ldap}"
@@ -106,12 +108,14 @@ case "$1" in
     setup) setup ;;
     test)
         dotnet build "$here/BackEnd.slnx"
+        bins
         export SHAREPOINT_FARM=$WINDRIVES/testfarm LDAP_DATA=$WINDRIVES/testldap
         rm -rf "$SHAREPOINT_FARM" "$LDAP_DATA" "$WINDRIVES/db"
         services
         LD_PRELOAD="$WINDRIVES/winpath.so" xvfb-run -a dotnet test --no-build "$here/BackEnd.slnx"
         ;;
     *)
+        bins
         setup
         program=$1; shift
         exe=$(ls "$here"/0*/bin/Debug/"$program".exe "$here"/stubs/*/*/bin/Debug/"$program".exe 2>/dev/null | head -1)
