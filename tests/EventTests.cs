@@ -82,10 +82,39 @@ namespace Tests
         }
 
         [Fact]
+        public void J007_14_clears_the_settings_cache_when_the_settings_change()
+        {
+            var common = new obvoTix.ServiceReferences.CommonService.CommonServiceClient(new obvoTix.Shared.Helper.ConfigurationHelper().GetWsHttpBinding(),
+                new System.ServiceModel.EndpointAddress("https://services.example:43123/Services/CommonService.svc"));
+            var settings = Item("Basiseinstellungen", 1);
+            object length = settings["Kennwortlaenge"];
+            common.GetSettingItem("PasswordLength");
+            settings["Kennwortlaenge"] = 11;
+            settings.Update();
+            try
+            {
+                Assert.Equal("11", common.GetSettingItem("PasswordLength").ToString());
+            }
+            finally
+            {
+                settings["Kennwortlaenge"] = length;
+                settings.Update();
+            }
+        }
+
+        [Fact]
         public void J007_15_registers_a_classroom()
         {
             Add("Räume", ("Title", "R301"));
             Assert.NotNull(Dn("(&(ou=R301)(objectClass=organizationalUnit))"));
+        }
+
+        [Fact]
+        public void J007_23_creates_a_free_security_group_in_the_directory_and_the_site()
+        {
+            Add("Rechteverwaltung", ("Title", "G_Technik"), ("CreateADGroup", true), ("CreateSPGroup", true), ("Projektteilnehmer", ""));
+            Assert.Equal("CN=G_Technik,OU=Active Directory,OU=Sicherheitsgruppen,DC=musterschule,DC=schule,DC=obvotix", Dn("(cn=G_Technik)"));
+            using (var site = new SPSite(School)) Assert.Equal("G_Technik", site.OpenWeb().SiteGroups["G_Technik"].Name);
         }
 
         [Fact]

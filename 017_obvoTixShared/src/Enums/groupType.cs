@@ -17,6 +17,7 @@ namespace obvoTix.Shared.Enums
         global,
         sharepoint,
         team,
-        admin
+        // The directory's own security groups, under the name 007 sends.
+        admin = activedirectory
     }
 }
