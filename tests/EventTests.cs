@@ -110,6 +110,13 @@ namespace Tests
         }
 
         [Fact]
+        public void J007_22_writes_the_school_wide_whitelist()
+        {
+            Add("Globale Whitelist", ("Title", "Schule"), ("Beschreibung", "lernen.example"));
+            Assert.Contains("lernen.example", File.ReadAllText(@"D:\obvoTix\Firewall\whitelist"));
+        }
+
+        [Fact]
         public void J007_23_creates_a_free_security_group_in_the_directory_and_the_site()
         {
             Add("Rechteverwaltung", ("Title", "G_Technik"), ("CreateADGroup", true), ("CreateSPGroup", true), ("Projektteilnehmer", ""));

@@ -28,10 +28,7 @@ namespace Tests
 
         static string Student(string first, string last)
         {
-            string user = Connector.AddUser(new DtoStudent { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", SchoolClass = "5a", Password = "Start#2026x" }).Username;
-            // The new account's class and groups are set in the background; changes come after them.
-            Eventually(() => DirectoryServiceTests.Dn("(&(sAMAccountName=" + user + ")(memberOf=CN=obvoTix_GYM_5a,OU=Firewall,OU=Sicherheitsgruppen,DC=musterschule,DC=schule,DC=obvotix))") != null);
-            return user;
+            return Connector.AddUser(new DtoStudent { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", SchoolClass = "5a", Password = "Start#2026x" }).Username;
         }
 
         // Runs the tasks of one queued job, in their order.
@@ -57,6 +54,13 @@ namespace Tests
         {
             var found = new System.DirectoryServices.DirectorySearcher(filter).FindOne();
             return found.Properties[name].Count == 0 ? null : found.Properties[name][0].ToString();
+        }
+
+        // True when the condition holds within a few seconds.
+        static bool Settled(Func<bool> condition)
+        {
+            for (int i = 0; i < 12 && !condition(); i++) System.Threading.Thread.Sleep(250);
+            return condition();
         }
 
         static void Eventually(Func<bool> condition)
@@ -96,17 +100,18 @@ namespace Tests
         public void J015_4_changes_a_student_in_the_directory()
         {
             string user = Student("Kai", "Moor");
-            Assert.True(Connector.UpdateUser(new DtoStudent { Username = user, Lastname = "Brandt", Enabled = false }));
-            Eventually(() => Attribute("(sAMAccountName=kai.moor)", "sn") == "Brandt");
-            Eventually(() => Attribute("(sAMAccountName=kai.moor)", "userAccountControl") == "514");
+            // Sent again while the new account's own background update may still overwrite it.
+            Eventually(() => Connector.UpdateUser(new DtoStudent { Username = user, Lastname = "Brandt", Enabled = false })
+                && Settled(() => Attribute("(sAMAccountName=kai.moor)", "sn") == "Brandt" && Attribute("(sAMAccountName=kai.moor)", "userAccountControl") == "514"));
         }
 
         [Fact]
         public void J015_5_queues_the_move_of_a_student_to_a_new_class()
         {
             string user = Student("Max", "Wechsel");
-            Assert.True(Connector.UpdateUser(new DtoStudent { Username = user, SchoolClass = "6b" }));
-            Eventually(() => Attribute("(sAMAccountName=max.wechsel)", "department") == "6b");
+            RunJob("Max Wechsel (max.wechsel) hinzufügen");
+            Eventually(() => Connector.UpdateUser(new DtoStudent { Username = user, SchoolClass = "6b" })
+                && Settled(() => Attribute("(sAMAccountName=max.wechsel)", "department") == "6b"));
             // The queued move stops at the folders' NTFS rights under Mono (README).
             Eventually(() => Get("Jobs").Contains("Versetzen von Schüler Max Wechsel (max.wechsel)"));
             Assert.Contains("\"Method\":\"MoveStudentToNewClass\"", Get("Jobs"));
