@@ -18,16 +18,7 @@ namespace Tests
 
         public void Dispose() => Microsoft.SharePoint.Farm.Features.Deactivate(Feature, School);
 
-        static SPListItem Add(string list, params (string Field, object Value)[] values)
-        {
-            using (var site = new SPSite(School))
-            {
-                var item = site.OpenWeb().Lists[list].Items.Add();
-                foreach (var value in values) item[value.Field] = value.Value;
-                item.Update();
-                return item;
-            }
-        }
+        static SPListItem Add(string list, params (string Field, object Value)[] values) => Item(list, DirectoryServiceTests.AddItem(list, values));
 
         static SPListItem Item(string list, int id)
         {

@@ -30,19 +30,13 @@ namespace Tests
             string user = new obvoTix.Shared.Communication.ServiceConnector().AddUser(new DtoStudent { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", SchoolClass = "5a", Password = "Start#2026x" }).Username;
             Directory.CreateDirectory(Home(user));
             // The account's class and groups are set in the background; sharing reads them.
-            Eventually(() => DirectoryServiceTests.Dn("(&(sAMAccountName=" + user + ")(memberOf=CN=obvoTix_GYM_5a,OU=Firewall,OU=Sicherheitsgruppen,DC=musterschule,DC=schule,DC=obvotix))") != null);
+            ServiceTests.Eventually(() => DirectoryServiceTests.Dn("(&(sAMAccountName=" + user + ")(memberOf=CN=obvoTix_GYM_5a,OU=Firewall,OU=Sicherheitsgruppen,DC=musterschule,DC=schule,DC=obvotix))") != null);
             return user;
         }
 
         static string Home(string pupil) => @"D:\MLData\Benutzer\Schueler\GYM\2026_GYM_5a\" + pupil;
 
         static string Claim(string account) => @"i:0#.w|musterschule\" + account;
-
-        static void Eventually(Func<bool> condition)
-        {
-            for (int i = 0; i < 120 && !condition(); i++) System.Threading.Thread.Sleep(250);
-            Assert.True(condition());
-        }
 
         // The teacher's _Austeilen folder with one sheet, handed out to one pupil.
         static string HandOut(string teacher, string pupil, string title)
@@ -77,7 +71,7 @@ namespace Tests
         public void J015_18_distributes_the_teachers_hand_out_folder()
         {
             string sheet = HandOut(Teacher("Hans", "Aus"), Pupil("Cem", "Drei"), "Blatt 8");
-            Eventually(() => File.Exists(sheet));
+            ServiceTests.Eventually(() => File.Exists(sheet));
         }
 
         [Fact]
@@ -85,12 +79,12 @@ namespace Tests
         {
             string teacher = Teacher("Eva", "Ein"), pupil = Pupil("Dan", "Vier");
             string sheet = HandOut(teacher, pupil, "Blatt 9");
-            Eventually(() => File.Exists(sheet));
+            ServiceTests.Eventually(() => File.Exists(sheet));
             var share = Newtonsoft.Json.Linq.JArray.Parse(Send(teacher, "GET", "Files/ShareFileUploadFolders"))[0];
             Assert.Equal("Blatt 9", (string)share["Title"]);
             Send(teacher, "DELETE", "Files/ShareFileUploadFolders/" + share["ID"]);
-            Eventually(() => File.Exists(@"D:\MLData\Benutzer\Lehrer\GYM\" + teacher + @"\_Eingesammelt\Blatt 9\" + pupil + @"\Blatt 9\aufgabe.txt"));
-            Eventually(() => !File.Exists(sheet));
+            ServiceTests.Eventually(() => File.Exists(@"D:\MLData\Benutzer\Lehrer\GYM\" + teacher + @"\_Eingesammelt\Blatt 9\" + pupil + @"\Blatt 9\aufgabe.txt"));
+            ServiceTests.Eventually(() => !File.Exists(sheet));
         }
 
         [Fact]
@@ -111,7 +105,7 @@ namespace Tests
             string pupil = Pupil("Eli", "Fuenf");
             Assert.Contains("\"Name\":\"" + pupil + "\"", Send("", "GET", "Files/GetByStudent/" + pupil));
             Send("", "DELETE", "Files", "{\"Name\":\"" + pupil + "\",\"FullPath\":\"" + Home(pupil).Replace(@"\", @"\\") + "\"}");
-            Eventually(() => !Directory.Exists(Home(pupil)));
+            ServiceTests.Eventually(() => !Directory.Exists(Home(pupil)));
         }
     }
 }

@@ -63,7 +63,7 @@ namespace Tests
             return condition();
         }
 
-        static void Eventually(Func<bool> condition)
+        internal static void Eventually(Func<bool> condition)
         {
             for (int i = 0; i < 120 && !condition(); i++) System.Threading.Thread.Sleep(250);
             Assert.True(condition());

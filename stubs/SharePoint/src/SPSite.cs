@@ -52,9 +52,7 @@ namespace Microsoft.SharePoint
 
         public string ServerRelativeUrl => new Uri(Url + "/").AbsolutePath;
 
-        public static bool Exists(Uri url) => FarmStore.Load().Sites.Any(s => string.Equals(s.Url.TrimEnd('/'), url.AbsoluteUri.TrimEnd('/'), StringComparison.OrdinalIgnoreCase));
-
-        public static bool Exists(Uri url, bool checkIfDeleted) => Exists(url);
+        public static bool Exists(Uri url, bool checkIfDeleted) => FarmStore.Load().Sites.Any(s => string.Equals(s.Url.TrimEnd('/'), url.AbsoluteUri.TrimEnd('/'), StringComparison.OrdinalIgnoreCase));
 
         /// <summary>
         /// Creates a site collection under this one's host, as self-service site creation does.
