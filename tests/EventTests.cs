@@ -37,6 +37,28 @@ namespace Tests
         }
 
         [Fact]
+        public void J007_2_keeps_the_teacher_group_in_step_with_the_teachers_field()
+        {
+            var school = Add("Schularten", ("Title", "Realschule West"), ("Kuerzel", "RSW"));
+            string teacher = ServiceTests.Connector.AddUser(new obvoTix.Shared.Models.DtoTeacher { Firstname = "Lena", Lastname = "Lehr", School = "GYM", SchoolLong = "Gymnasium", Password = "Start#2026x" }).Username;
+            SPUser user;
+            using (var site = new SPSite(School)) user = site.OpenWeb().EnsureUser("i:0#.w|musterschule\\" + teacher);
+            school["Lehrer"] = user.ID + ";#" + user.Name;
+            school.Update();
+            ServiceTests.Eventually(() => Dn("(&(cn=G_Lehrer_RSW)(member=" + Dn("(sAMAccountName=" + teacher + ")") + "))") != null);
+        }
+
+        [Fact]
+        public void J007_3_deletes_a_school_type_with_its_classes_groups()
+        {
+            var school = Add("Schularten", ("Title", "Hauptschule Süd"), ("Kuerzel", "HSS"));
+            Add("Klassen", ("Title", "7a"), ("SchulartenLookup", school.ID.ToString()), ("FirewallKategorie", "1;#Schule"), ("RechteLaufwerk", "Schüler lesend und schreibend"));
+            school.Delete();
+            Assert.Null(Dn("(cn=G_Schueler_HSS_HSS_7a_2026)"));
+            using (var site = new SPSite(School)) Assert.Null(site.OpenWeb().Lists["Schularten"].Items.OfType<SPListItem>().FirstOrDefault(item => item.ID == school.ID));
+        }
+
+        [Fact]
         public void J007_4_creates_a_class_with_groups_and_site()
         {
             var school = Add("Schularten", ("Title", "Gesamtschule Ost"), ("Kuerzel", "GSO"));

@@ -12,7 +12,7 @@ namespace Tests
     // 015's Web API as 017's ServiceConnector and its other callers use it, against the running stack.
     public class ServiceTests
     {
-        static readonly ServiceConnector Connector = new ServiceConnector();
+        internal static readonly ServiceConnector Connector = new ServiceConnector();
 
         static string Send(string method, string route, string json = null)
         {
@@ -211,6 +211,8 @@ namespace Tests
         {
             string user = Student("Udo", "Start");
             string id = Id(Exam("Bio 5a", user));
+            // AddUser finishes each exam account in a task it does not await; a teacher starts an exam later.
+            System.Threading.Thread.Sleep(3000);
             Send("POST", "Exams/" + id + "/Active");
             Assert.Equal("514", Attribute("(sAMAccountName=udo.start)", "userAccountControl"));
             Assert.Equal("512", Attribute("(sAMAccountName=ka.udo.sta)", "userAccountControl"));

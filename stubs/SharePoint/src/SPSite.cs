@@ -71,17 +71,27 @@ namespace Microsoft.SharePoint
         /// </summary>
         public SPWeb OpenWeb()
         {
-            string serverRelative = Uri.UnescapeDataString(path).TrimEnd('/');
+            string siteRelative = SiteRelative(Uri.UnescapeDataString(path)).TrimEnd('/');
             WebData web = Data.Webs
-                .Where(w => (serverRelative + "/").StartsWith(w.Url.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase))
+                .Where(w => (siteRelative + "/").StartsWith(w.Url.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase))
                 .OrderByDescending(w => w.Url.Length).First();
             return new SPWeb(this, web);
         }
 
+        /// <summary>
+        /// A web by its server-relative URL or its URL below the site.
+        /// </summary>
         public SPWeb OpenWeb(string strUrl)
         {
-            string url = strUrl.StartsWith("/") ? strUrl : "/" + strUrl;
+            string url = SiteRelative(strUrl.StartsWith("/") ? strUrl : "/" + strUrl);
             return new SPWeb(this, Data.Webs.First(w => string.Equals(w.Url.TrimEnd('/'), url.TrimEnd('/'), StringComparison.OrdinalIgnoreCase) || (url == "/" && w.Url == "/")));
+        }
+
+        // The webs' URLs are stored below their site: a server-relative path loses the site's path.
+        private string SiteRelative(string serverRelative)
+        {
+            string site = ServerRelativeUrl.TrimEnd('/');
+            return site.Length > 0 && (serverRelative + "/").StartsWith(site + "/", StringComparison.OrdinalIgnoreCase) ? "/" + serverRelative.Substring(site.Length).TrimStart('/') : serverRelative;
         }
 
         public Administration.SPWebApplication WebApplication => new Administration.SPWebApplication(new Uri(Url).GetLeftPart(UriPartial.Authority));

@@ -34,7 +34,14 @@ namespace Microsoft.SharePoint
             set { Data.Title = value; }
         }
 
-        public string ServerRelativeUrl => Data.Url;
+        public string ServerRelativeUrl
+        {
+            get
+            {
+                string url = SiteObject.ServerRelativeUrl.TrimEnd('/') + (Data.Url == "/" ? "" : Data.Url);
+                return url.Length > 0 ? url : "/";
+            }
+        }
 
         public string Url => SiteObject.Url + (Data.Url == "/" ? "" : Data.Url);
 
