@@ -27,6 +27,41 @@ namespace Tests
 
         static string Dn(string filter) => DirectoryServiceTests.Dn(filter);
 
+        static string Attribute(string filter, string name) => new System.DirectoryServices.DirectorySearcher(filter).FindOne().Properties[name][0].ToString();
+
+        // A teacher's account, as 015 makes it: it finishes the account (its groups) in a task it does not await, so the test waits that out.
+        static string Teacher(string first, string last)
+        {
+            string username = ServiceTests.Connector.AddUser(new obvoTix.Shared.Models.DtoTeacher { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", Password = "Start#2026x" }).Username;
+            System.Threading.Thread.Sleep(2500);
+            return username;
+        }
+
+        static SPListItem Class(string school, string title)
+        {
+            var type = Add("Schularten", ("Title", "Schule " + school), ("Kuerzel", school));
+            return Add("Klassen", ("Title", title), ("SchulartenLookup", type.ID.ToString()), ("FirewallKategorie", "1;#Schule"), ("RechteLaufwerk", "Schüler lesend und schreibend"));
+        }
+
+        // A project led by one teacher with another as member, as the new form posts it (person fields as claims, empty fields empty).
+        static SPListItem Project(string title, string leader, string member) =>
+            Add("Projekte", ("Title", title), ("Projektleiter", Person(leader)), ("Projektteilnehmer", Person(member)),
+                ("FirewallKategorie", "1;#Schule"), ("FirewallPriorities", ""), ("RechteLaufwerk", "Schüler lesend und schreibend"));
+
+        static string Person(string account)
+        {
+            using (var site = new SPSite(School))
+            {
+                SPUser user = site.OpenWeb().EnsureUser("i:0#.w|musterschule\\" + account);
+                return user.ID + ";#" + user.LoginName;
+            }
+        }
+
+        static bool SiteExists(string url)
+        {
+            using (var site = new SPSite(url)) return site.Url == url;
+        }
+
         [Fact]
         public void J007_1_registers_a_school_type_with_its_groups()
         {
@@ -40,10 +75,8 @@ namespace Tests
         public void J007_2_keeps_the_teacher_group_in_step_with_the_teachers_field()
         {
             var school = Add("Schularten", ("Title", "Realschule West"), ("Kuerzel", "RSW"));
-            string teacher = ServiceTests.Connector.AddUser(new obvoTix.Shared.Models.DtoTeacher { Firstname = "Lena", Lastname = "Lehr", School = "GYM", SchoolLong = "Gymnasium", Password = "Start#2026x" }).Username;
-            SPUser user;
-            using (var site = new SPSite(School)) user = site.OpenWeb().EnsureUser("i:0#.w|musterschule\\" + teacher);
-            school["Lehrer"] = user.ID + ";#" + user.Name;
+            string teacher = Teacher("Lena", "Lehr");
+            school["Lehrer"] = Person(teacher);
             school.Update();
             ServiceTests.Eventually(() => Dn("(&(cn=G_Lehrer_RSW)(member=" + Dn("(sAMAccountName=" + teacher + ")") + "))") != null);
         }
@@ -66,6 +99,53 @@ namespace Tests
             Assert.NotNull(Dn("(cn=G_Schueler_GSO_GSO_8d_2026)"));
             Assert.NotNull(Dn("(cn=obvoTix_GSO8d)"));
             using (var site = new SPSite("https://arbeitsbereiche/klassen/2026_GSO_8d")) Assert.Equal("https://arbeitsbereiche/klassen/2026_GSO_8d", site.Url);
+        }
+
+        [Fact]
+        public void J007_5_changes_a_class_firewall_categories()
+        {
+            var klass = Class("FSK", "6b");
+            klass["FirewallKategorie"] = "1;#Schule;#2;#Medien";
+            klass.Update();
+            Assert.StartsWith("Schule,Medien,", Attribute("(cn=obvoTix_FSK6b)", "description"));
+        }
+
+        [Fact]
+        public void J007_6_deletes_a_class_with_its_groups_and_site()
+        {
+            var klass = Class("DKS", "5c");
+            Item("Klassen", klass.ID).Delete();
+            Assert.Null(Dn("(cn=obvoTix_DKS5c)"));
+            Assert.Null(Dn("(cn=G_Schueler_DKS_DKS_5c_2026)"));
+            Assert.False(SiteExists("https://arbeitsbereiche/klassen/2026_DKS_5c"));
+        }
+
+        [Fact]
+        public void J007_7_creates_a_project_with_its_groups_and_site()
+        {
+            string member = Teacher("Mara", "Mitglied");
+            Project("Bio AG", Teacher("Pia", "Projekt"), member);
+            Assert.NotNull(Dn("(&(cn=G_Projekte_BioAG_Mitglieder)(member=" + Dn("(sAMAccountName=" + member + ")") + "))"));
+            Assert.NotNull(Dn("(cn=obvoTix_BioAG)"));
+        }
+
+        [Fact]
+        public void J007_8_changes_a_project_members()
+        {
+            var project = Project("Chor AG", Teacher("Carl", "Chor"), Teacher("Clara", "Chor"));
+            string member = Teacher("Conny", "Chor");
+            project["Projektteilnehmer"] = Person(member);
+            project.Update();
+            Assert.NotNull(Dn("(&(cn=G_Projekte_ChorAG_Mitglieder)(member=" + Dn("(sAMAccountName=" + member + ")") + "))"));
+        }
+
+        [Fact]
+        public void J007_9_deletes_a_project_with_its_groups()
+        {
+            var project = Project("Foto AG", Teacher("Finn", "Foto"), Teacher("Fiona", "Foto"));
+            Item("Projekte", project.ID).Delete();
+            Assert.Null(Dn("(cn=G_Projekte_FotoAG_Mitglieder)"));
+            Assert.Null(Dn("(cn=obvoTix_FotoAG)"));
         }
 
         // A pupil's item in a school type and class of its own, as the school's secretary enters it.

@@ -642,7 +642,7 @@ namespace obvoTix.School.Event.Communication
                                 // the title before this edit. If the title changes in the same
                                 // save, old and new groups are still resolved against the old
                                 // name.
-                                WebServicesConfiguration.UserDirectoryServiceClient.removeFromGroup(oldTeacherName, "G_Projekte_" + RemoveSpecialCharacters(properties.ListItem[Enums.FieldNames.Title].ToString()) + "_Leiter");
+                                WebServicesConfiguration.UserDirectoryServiceClient.removeFromGroup(oldTeacherName, "G_Projekte_" + DirectoryService.RemoveSpecialCharacters(properties.ListItem[Enums.FieldNames.Title].ToString()) + "_Leiter");
                             }
 
                             SPUser newTeacher = null;
@@ -656,7 +656,7 @@ namespace obvoTix.School.Event.Communication
                             newTeacherName = Regex.Replace(newTeacherName, @".*\\(.*)", "$1");
 
                             teacherGroup.AddUser(newTeacher);
-                            WebServicesConfiguration.UserDirectoryServiceClient.addtoGroup(newTeacherName, "G_Projekte_" + RemoveSpecialCharacters(properties.ListItem[Enums.FieldNames.Title].ToString()) + "_Leiter");
+                            WebServicesConfiguration.UserDirectoryServiceClient.addtoGroup(newTeacherName, "G_Projekte_" + DirectoryService.RemoveSpecialCharacters(properties.ListItem[Enums.FieldNames.Title].ToString()) + "_Leiter");
                         }
 
                         if (properties.AfterProperties["Projektteilnehmer"] != null)
@@ -685,7 +685,7 @@ namespace obvoTix.School.Event.Communication
                                     userName = Regex.Replace(userName, @".*\\(.*)", "$1");
 
                                     studentGroup.RemoveUser(user);
-                                    WebServicesConfiguration.UserDirectoryServiceClient.removeFromGroup(userName, "G_Projekte_" + RemoveSpecialCharacters(properties.ListItem[Enums.FieldNames.Title].ToString()) + "_Mitglieder");
+                                    WebServicesConfiguration.UserDirectoryServiceClient.removeFromGroup(userName, "G_Projekte_" + DirectoryService.RemoveSpecialCharacters(properties.ListItem[Enums.FieldNames.Title].ToString()) + "_Mitglieder");
 
                                     // The three filter-group removals run for each old member only
                                     // when "Firewallaktivieren" is set, and they mirror the
@@ -694,7 +694,7 @@ namespace obvoTix.School.Event.Communication
                                     {
                                         WebServicesConfiguration.UserDirectoryServiceClient.removeFromGroup(userName, "OCTO_projekte_no_internet");
                                         WebServicesConfiguration.UserDirectoryServiceClient.removeFromGroup(userName, Enums.FieldNames.ProjectInternetGroup);
-                                        WebServicesConfiguration.UserDirectoryServiceClient.removeFromGroup(userName, getFirewallPrefix(properties) + RemoveSpecialCharacters(properties.ListItem[Enums.FieldNames.Title].ToString()));
+                                        WebServicesConfiguration.UserDirectoryServiceClient.removeFromGroup(userName, getFirewallPrefix(properties) + DirectoryService.RemoveSpecialCharacters(properties.ListItem[Enums.FieldNames.Title].ToString()));
                                     }
                                 }
 
@@ -724,14 +724,14 @@ namespace obvoTix.School.Event.Communication
                                 userName = Regex.Replace(userName, @".*\\(.*)", "$1");
 
                                 studentGroup.AddUser(user);
-                                WebServicesConfiguration.UserDirectoryServiceClient.addtoGroup(userName, "G_Projekte_" + RemoveSpecialCharacters(properties.ListItem[Enums.FieldNames.Title].ToString()) + "_Mitglieder");
+                                WebServicesConfiguration.UserDirectoryServiceClient.addtoGroup(userName, "G_Projekte_" + DirectoryService.RemoveSpecialCharacters(properties.ListItem[Enums.FieldNames.Title].ToString()) + "_Mitglieder");
 
 
                                 if (IsFirewallActivated(properties))
                                 {
 
                                     WebServicesConfiguration.UserDirectoryServiceClient.addtoGroup(userName, Enums.FieldNames.ProjectInternetGroup);
-                                    WebServicesConfiguration.UserDirectoryServiceClient.addtoGroup(userName, getFirewallPrefix(properties) + RemoveSpecialCharacters(properties.ListItem[Enums.FieldNames.Title].ToString()));
+                                    WebServicesConfiguration.UserDirectoryServiceClient.addtoGroup(userName, getFirewallPrefix(properties) + DirectoryService.RemoveSpecialCharacters(properties.ListItem[Enums.FieldNames.Title].ToString()));
 
                                     // Members are added to the no-internet group only while the
                                     // InternetAccessLock field of the edit is true. Otherwise the
