@@ -14,7 +14,14 @@ namespace Tests
         const string School = "https://intranet.example/schulkonsole";
         static readonly string Feature = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../007_obvoTixSchoolEvent/Features/SchoolEvents"));
 
-        public EventTests() => Microsoft.SharePoint.Farm.Features.Activate(Feature, School);
+        public EventTests()
+        {
+            Microsoft.SharePoint.Farm.Features.Activate(Feature, School);
+            // Mono's WCF caches each loaded assembly's config types in a list on first use and breaks for
+            // the process when two threads add at once (the receivers open clients in tasks): one client
+            // from configuration, before any receiver runs, fills that cache.
+            new obvoTix.ServiceReferences.CommonService.CommonServiceClient().Close();
+        }
 
         public void Dispose() => Microsoft.SharePoint.Farm.Features.Deactivate(Feature, School);
 
@@ -29,7 +36,7 @@ namespace Tests
 
         static string Attribute(string filter, string name) => new System.DirectoryServices.DirectorySearcher(filter).FindOne().Properties[name][0].ToString();
 
-        // A teacher's account, as 015 makes it: it finishes the account (its groups) in a task it does not await, so the test waits that out.
+        // A teacher's account, as 015 makes it: it finishes the account (names, groups) in a task it does not await, so the test waits that out.
         static string Teacher(string first, string last)
         {
             string username = ServiceTests.Connector.AddUser(new obvoTix.Shared.Models.DtoTeacher { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", Password = "Start#2026x" }).Username;
@@ -153,7 +160,10 @@ namespace Tests
         {
             var type = Add("Schularten", ("Title", "Schule " + school), ("Kuerzel", school));
             var klass = Add("Klassen", ("Title", "9" + school.ToLowerInvariant()), ("SchulartenLookup", type.ID.ToString()), ("FirewallKategorie", "1;#Schule"), ("RechteLaufwerk", "Schüler lesend und schreibend"));
-            return Add("Schüler", ("Vorname", first), ("Nachname", last), ("SchulartenLookup", type.ID.ToString()), ("KlassenLookup", klass.ID.ToString()));
+            var pupil = Add("Schüler", ("Vorname", first), ("Nachname", last), ("SchulartenLookup", type.ID.ToString()), ("KlassenLookup", klass.ID.ToString()));
+            // 015 finishes the account in a task it does not await (see Teacher).
+            System.Threading.Thread.Sleep(2500);
+            return pupil;
         }
 
         [Fact]
@@ -162,6 +172,32 @@ namespace Tests
             var pupil = Pupil("Nina", "Neu", "NNA");
             Assert.Equal("nina.neu", Item("Schüler", pupil.ID)["Benutzername"]);
             Assert.NotNull(Dn("(sAMAccountName=nina.neu)"));
+        }
+
+        [Fact]
+        public void J007_11_changes_a_pupil_name_and_internet_lock_in_the_directory()
+        {
+            var pupil = Item("Schüler", Pupil("Emil", "Eins", "EEA").ID);
+            string account = "(sAMAccountName=" + pupil["Benutzername"] + ")";
+            // as the edit form posts it: the empty mail field comes along
+            pupil["Nachname"] = "Zwei";
+            pupil["EMail"] = "";
+            pupil["Internetsperre"] = true;
+            pupil.Update();
+            Assert.Equal("Zwei", Attribute(account, "sn"));
+            Assert.NotNull(Dn("(&(cn=G_Kein_Internet)(member=" + Dn(account) + "))"));
+        }
+
+        [Fact]
+        public void J007_12_moves_a_pupil_to_another_class()
+        {
+            var pupil = Item("Schüler", Pupil("Mia", "Wechsel", "MWA").ID);
+            string account = "(sAMAccountName=" + pupil["Benutzername"] + ")";
+            var target = Add("Klassen", ("Title", "9b"), ("SchulartenLookup", pupil["SchulartenLookup"]), ("FirewallKategorie", "1;#Schule"), ("RechteLaufwerk", "Schüler lesend und schreibend"));
+            pupil["KlassenLookup"] = target.ID.ToString();
+            pupil["EMail"] = "";
+            pupil.Update();
+            Assert.NotNull(Dn("(&(cn=G_Schueler_MWA_MWA_9b_2026)(member=" + Dn(account) + "))"));
         }
 
         [Fact]

@@ -2219,8 +2219,8 @@ namespace obvoTix.School.Event.Communication
                         // leaves the old group, which uses the source year, and joins the new one,
                         // which uses the configured year; the school type groups are swapped the
                         // same way.
-                        WebServicesConfiguration.UserDirectoryServiceClient.removeFromGroup(Username, "G_Schueler_" + RemoveSpecialCharacters(sourceSchool["Kuerzel"].ToString()) + "_" + RemoveSpecialCharacters(sourceClass.Title) + "_" + currentSourceClassSchoolYear);
-                        WebServicesConfiguration.UserDirectoryServiceClient.addtoGroup(Username, "G_Schueler_" + RemoveSpecialCharacters(targetSchool["Kuerzel"].ToString()) + "_" + RemoveSpecialCharacters(targetClass.Title) + "_" + getSchuljahr());
+                        WebServicesConfiguration.UserDirectoryServiceClient.removeFromGroup(Username, "G_Schueler_" + RemoveSpecialCharacters(sourceSchool["Kuerzel"].ToString()) + "_" + sourceClass.Title + "_" + currentSourceClassSchoolYear);
+                        WebServicesConfiguration.UserDirectoryServiceClient.addtoGroup(Username, "G_Schueler_" + RemoveSpecialCharacters(targetSchool["Kuerzel"].ToString()) + "_" + targetClass.Title + "_" + getSchuljahr());
 
 
                         WebServicesConfiguration.UserDirectoryServiceClient.removeFromGroup(Username, "G_Schueler_" + RemoveSpecialCharacters(sourceSchool["Kuerzel"].ToString()));
