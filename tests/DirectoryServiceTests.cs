@@ -148,7 +148,7 @@ namespace Tests
         }
 
         static RoomDirectoryServiceClient Rooms => Client((b, a) => new RoomDirectoryServiceClient(b, a), "RoomDirectoryService");
-        static ComputerDirectoryServiceClient Computers => Client((b, a) => new ComputerDirectoryServiceClient(b, a), "ComputerDirectoryService");
+        internal static ComputerDirectoryServiceClient Computers => Client((b, a) => new ComputerDirectoryServiceClient(b, a), "ComputerDirectoryService");
         static PrinterDirectoryServiceClient Printers => Client((b, a) => new PrinterDirectoryServiceClient(b, a), "PrinterDirectoryService");
 
         [Fact]

@@ -253,6 +253,55 @@ namespace Tests
             using (var site = new SPSite(School)) Assert.Equal("G_Technik", site.OpenWeb().SiteGroups["G_Technik"].Name);
         }
 
+        // A PC that joined the domain in a room, and its item, as the new form posts it (a lookup as its id).
+        static SPListItem Computer(string name, string joinedIn, SPListItem room, params (string Field, object Value)[] values)
+        {
+            DirectoryServiceTests.Computers.addComputer(name, joinedIn);
+            return Add("Computer", new[] { ("Title", (object)name), ("RaumLookup", room.ID.ToString()), ("IpAdresse", ""), ("Internetsperre", false) }.Concat(values).ToArray());
+        }
+
+        [Fact]
+        public void J007_16_locks_internet_for_the_computers_of_a_room()
+        {
+            var room = Add("Räume", ("Title", "R116"));
+            var computer = Computer("PC1161", "R116", room);
+            room["Internetsperre"] = true;
+            room.Update();
+            Assert.True(Convert.ToBoolean(Item("Computer", computer.ID)["Internetsperre"]));
+            Assert.NotNull(Dn("(&(cn=OCTO_PC_Kein_Internet)(member=" + Dn("(&(objectClass=computer)(cn=PC1161))") + "))"));
+        }
+
+        [Fact]
+        public void J007_17_enables_the_BSA_account_while_a_room_is_in_BSA_mode()
+        {
+            var room = Add("Räume", ("Title", "R117"));
+            room["BSA"] = true;
+            room.Update();
+            Assert.Equal("512", Attribute("(sAMAccountName=BSA)", "userAccountControl"));
+            room = Item("Räume", room.ID);
+            room["BSA"] = false;
+            room.Update();
+            Assert.Equal("514", Attribute("(sAMAccountName=BSA)", "userAccountControl"));
+        }
+
+        [Fact]
+        public void J007_18_registers_and_removes_a_computer()
+        {
+            Add("Räume", ("Title", "R118a"));
+            var computer = Computer("PC1181", "R118a", Add("Räume", ("Title", "R118")));
+            Assert.Equal("R118", DirectoryServiceTests.Computers.getComputerRoom("PC1181"));
+            Assert.NotNull(Dn("(&(cn=OCTO_PC_Internet)(member=" + Dn("(&(objectClass=computer)(cn=PC1181))") + "))"));
+            Item("Computer", computer.ID).Delete();
+            Assert.Null(Dn("(&(objectClass=computer)(cn=PC1181))"));
+        }
+
+        [Fact]
+        public void J007_19_asks_a_new_computer_for_its_info()
+        {
+            Computer("PC1191", "R119", Add("Räume", ("Title", "R119")), ("IpAdresse", "127.0.0.1"));
+            Assert.Contains("PC1191 GetClientInfo", File.ReadAllText(Environment.GetEnvironmentVariable("WINDRIVES") + "/clientagent.log"));
+        }
+
         [Fact]
         public void J007_20_removes_a_printer_in_two_steps()
         {

@@ -701,8 +701,8 @@ namespace obvoTix.School.Event.Communication
 
         internal StatusReport deleteComputer(SPItemEventProperties properties)
         {
-            if (properties.AfterProperties[SPFieldNames.Title] != null && !string.IsNullOrEmpty(properties.AfterProperties[SPFieldNames.Title].ToString()))
-                return WebServicesConfiguration.ComputerDirectoryServiceClient.deleteComputer(properties.AfterProperties[SPFieldNames.Title].ToString());
+            if (properties.ListItem[SPFieldNames.Title] != null && !string.IsNullOrEmpty(properties.ListItem[SPFieldNames.Title].ToString()))
+                return WebServicesConfiguration.ComputerDirectoryServiceClient.deleteComputer(properties.ListItem[SPFieldNames.Title].ToString());
             else
                 return statusReport.CreateCanceledStatusReport("Computer wurde nicht gefunden!");
         }

@@ -52,7 +52,8 @@ namespace obvoTix.Shared.Enums
         SetNewSelfAuthUserInfo,
         SetSelfAuthUserInfo,
         LogOffWeb,
-        RequestInfo,
-        MessageUser
+        MessageUser,
+        // 007's name for GetClientInfo
+        RequestInfo = GetClientInfo
     }
 }

@@ -223,7 +223,7 @@ namespace Microsoft.SharePoint
                 if (fieldName == "ID") return Data.Id;
                 FieldData field = List.FindField(fieldName);
                 object value;
-                if (Data.Values.TryGetValue(field.InternalName, out value)) return Read(field, value);
+                if (Data.Values.TryGetValue(field.InternalName, out value)) return Read(field, Lookup(field, value));
                 // A yes/no column's default is no, as in SharePoint.
                 return field.Type == "Boolean" ? (object)false : null;
             }
@@ -232,6 +232,15 @@ namespace Microsoft.SharePoint
                 if (fieldName == "ID") return;
                 Data.Values[List.FindField(fieldName).InternalName] = Store(value);
             }
+        }
+
+        // A lookup stored as its item's id (as a new form posts it) reads as SharePoint gives it: "id;#value".
+        private object Lookup(FieldData field, object value)
+        {
+            int id;
+            if (field.Type != "Lookup" || field.LookupList == null || value == null || !int.TryParse(value.ToString(), out id)) return value;
+            SPListItem target = List.ParentWeb.Lists[field.LookupList].Items.Cast<SPListItem>().FirstOrDefault(i => i.ID == id);
+            return target == null ? value : id + ";#" + target[field.LookupField ?? "Title"];
         }
 
         private static object Store(object value)
