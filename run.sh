@@ -64,8 +64,16 @@ services() {
     nohup python3 "$here/stubs/sqlserver/sqlserver.py" > "$WINDRIVES/sqlserver.out" 2>&1 &
     nohup mono "$here/stubs/ClientAgent/bin/Debug/ClientAgent.exe" "$WINDRIVES/clientagent.log" > "$WINDRIVES/clientagent.out" 2>&1 &
     # Each site: its folder, the port its FastCGI server listens on, the port nginx serves it on.
-    # The SharePoint stand-in's site (sp01:443) runs from the stand-in's build folder.
-    ln -sfn ../bin/Debug "$here/stubs/SharePoint/site/bin"
+    # The SharePoint stand-in's site (sp01:443 and the other SharePoint hosts) runs the stand-in and the
+    # parts' application pages: each part's Layouts folder is served under _layouts/15, its assemblies from bin.
+    spsite="$here/stubs/SharePoint/site"
+    rm -rf "$spsite/bin" "$spsite/_layouts" && mkdir -p "$spsite/bin" "$spsite/_layouts/15"
+    for layouts in "$here"/0*/Layouts; do
+        [ -d "$layouts" ] || continue
+        ln -sf "$(dirname "$layouts")"/bin/Debug/*.dll "$spsite/bin/"
+        ln -sfn "$layouts"/* "$spsite/_layouts/15/"
+    done
+    ln -sf "$here"/stubs/SharePoint/bin/Debug/* "$spsite/bin/"
     sites="005_obvoTixDirectoryService:9005:43123 015_obvoTixService:9015:43000 stubs/SharePoint/site:9443:443"
     servers=""
     for site in $sites; do

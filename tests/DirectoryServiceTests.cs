@@ -36,7 +36,7 @@ namespace Tests
 
         static System.DirectoryServices.DirectoryEntry Entry(string filter) => new System.DirectoryServices.DirectorySearcher(filter).FindOne().GetDirectoryEntry();
 
-        const string Base = ",DC=musterschule,DC=schule,DC=obvotix";
+        internal const string Base = ",DC=musterschule,DC=schule,DC=obvotix";
 
         // NTFS rights can't be set under Mono: a job that sets them reports that and stops there.
         static void StoppedAtRights(obvoTix.Shared.Classes.StatusReport report) =>
@@ -149,7 +149,7 @@ namespace Tests
 
         static RoomDirectoryServiceClient Rooms => Client((b, a) => new RoomDirectoryServiceClient(b, a), "RoomDirectoryService");
         internal static ComputerDirectoryServiceClient Computers => Client((b, a) => new ComputerDirectoryServiceClient(b, a), "ComputerDirectoryService");
-        static PrinterDirectoryServiceClient Printers => Client((b, a) => new PrinterDirectoryServiceClient(b, a), "PrinterDirectoryService");
+        internal static PrinterDirectoryServiceClient Printers => Client((b, a) => new PrinterDirectoryServiceClient(b, a), "PrinterDirectoryService");
 
         [Fact]
         public void J005_15_manages_computer_accounts()

@@ -238,6 +238,31 @@ namespace Tests
             Assert.NotNull(Dn("(&(ou=R301)(objectClass=organizationalUnit))"));
         }
 
+        // 007's application page as the browser opens it (a redirect is not followed).
+        static System.Net.HttpWebResponse Page(string page)
+        {
+            var request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(School + "/_layouts/15/obvoTix.School.Event/" + page);
+            request.AllowAutoRedirect = false;
+            return (System.Net.HttpWebResponse)request.GetResponse();
+        }
+
+        [Fact]
+        public void J007_21_allows_a_printer_for_students()
+        {
+            var printer = Add("Drucker", ("Title", "DR2101"));
+            using (var page = Page("EnableDisablePrinter.aspx?mode=EnableForStudents&itemids=" + printer.ID + "|&Source=" + School + "/Lists/Drucker"))
+                Assert.Equal(School + "/Lists/Drucker", page.Headers["Location"]);
+            Assert.True(Convert.ToBoolean(Item("Drucker", printer.ID)["Druckenzugelassen"]));
+            Assert.Contains("object DR2101 type 3; action 1; ace trustee=G_Schueler permission=print", File.ReadAllText(Environment.GetEnvironmentVariable("WINDRIVES") + "/SetACL.log"));
+        }
+
+        [Fact]
+        public void J007_25_shows_the_notification_test_page()
+        {
+            using (var page = Page("Notification.aspx"))
+                Assert.Contains("value=\"Test\"", new StreamReader(page.GetResponseStream()).ReadToEnd());
+        }
+
         [Fact]
         public void J007_22_writes_the_school_wide_whitelist()
         {
@@ -303,9 +328,19 @@ namespace Tests
         }
 
         [Fact]
-        public void J007_20_removes_a_printer_in_two_steps()
+        public void J007_20_moves_a_printer_and_removes_it_in_two_steps()
         {
-            var printer = Add("Drucker", ("Title", "DR2001"));
+            var from = Add("Räume", ("Title", "R201"));
+            var to = Add("Räume", ("Title", "R202"));
+            // The print server publishes its queue as SP01-<name>.
+            var queue = new System.DirectoryServices.DirectoryEntry("LDAP://OU=R201,OU=Drucker" + DirectoryServiceTests.Base).Children.Add("CN=SP01-DR2001", "printQueue");
+            queue.Properties["printerName"].Value = "SP01-DR2001";
+            queue.CommitChanges();
+            var printer = Add("Drucker", ("Title", "DR2001"), ("Room", from.ID.ToString()));
+            printer["Room"] = to.ID.ToString();
+            printer.Update();
+            Assert.Equal("R202", DirectoryServiceTests.Printers.getPrinterRoom("DR2001"));
+            printer = Item("Drucker", printer.ID);
             var cancelled = Assert.Throws<SPException>(() => printer.Delete());
             Assert.StartsWith("Der Drucker wurde deaktiviert.", cancelled.Message);
             Assert.True(Convert.ToBoolean(Item("Drucker", printer.ID)["Disabled"]));

@@ -40,3 +40,26 @@ namespace Microsoft.SharePoint.Utilities
         UseSource = 1
     }
 }
+
+namespace Microsoft.SharePoint.Farm
+{
+    /// <summary>
+    /// Serves /&lt;web&gt;/_layouts/15/&lt;page&gt; from the site's one _layouts folder, as SharePoint maps it under every web.
+    /// </summary>
+    public class LayoutsModule : IHttpModule
+    {
+        public void Init(HttpApplication application)
+        {
+            application.BeginRequest += (sender, e) =>
+            {
+                HttpContext context = ((HttpApplication)sender).Context;
+                string path = context.Request.Path;
+                int layouts = path.IndexOf("/_layouts/", StringComparison.OrdinalIgnoreCase);
+                if (layouts > 0)
+                    context.RewritePath(path.Substring(layouts), null, context.Request.QueryString.ToString());
+            };
+        }
+
+        public void Dispose() { }
+    }
+}

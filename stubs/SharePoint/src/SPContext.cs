@@ -23,8 +23,9 @@ namespace Microsoft.SharePoint
             {
                 HttpContext http = HttpContext.Current;
                 if (http == null) return null;
-                Uri url = http.Request.Url;
-                SPWeb web = new SPSite(url.GetLeftPart(UriPartial.Authority) + http.Request.Path).OpenWeb();
+                // The path as requested: an application page is served from the site's one _layouts folder.
+                string path = http.Request.RawUrl.Split('?')[0];
+                SPWeb web = new SPSite(http.Request.Url.GetLeftPart(UriPartial.Authority) + path).OpenWeb();
                 Guid list;
                 string id = http.Request.QueryString["List"] ?? http.Request.QueryString["ListId"];
                 return new SPContext(web, id != null && Guid.TryParse(id, out list) ? web.Lists[list] : null);
