@@ -306,7 +306,9 @@ namespace Tests
             room = Item("Räume", room.ID);
             room["BSA"] = false;
             room.Update();
-            Assert.Equal("514", Attribute("(sAMAccountName=BSA)", "userAccountControl"));
+            bool otherRoomInBsaMode;
+            using (var site = new SPSite(School)) otherRoomInBsaMode = site.OpenWeb().Lists["Räume"].Items.OfType<SPListItem>().Any(item => Convert.ToBoolean(item["BSA"]));
+            Assert.Equal(otherRoomInBsaMode ? "512" : "514", Attribute("(sAMAccountName=BSA)", "userAccountControl"));
         }
 
         [Fact]

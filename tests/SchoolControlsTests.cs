@@ -38,36 +38,44 @@ namespace Tests
         public void J006_1_a_list_action_shows_its_message_in_the_status_bar_of_the_default_view()
         {
             Features.Activate("Features/StatusBarTest", School);
-            int id;
-            using (SPSite site = new SPSite(School))
+            try
             {
-                SPListItem room = site.OpenWeb().Lists["Räume"].Items.Add();
-                room["Title"] = "R101";
-                room["BSA"] = false;
-                room.Update();
-                id = room.ID;
+                int id;
+                using (SPSite site = new SPSite(School))
+                {
+                    SPListItem room = site.OpenWeb().Lists["Räume"].Items.Add();
+                    room["Title"] = "R101";
+                    room["BSA"] = false;
+                    room.Update();
+                    id = room.ID;
+                }
+
+                using (SPSite site = new SPSite(School))
+                {
+                    StatusBarWebpart bar = StatusBars(site.OpenWeb().Lists["Räume"]).Single();
+                    Assert.False(bar.Hidden);
+                    Assert.Equal("Erfolgsmeldung: ", bar.Action);
+                    Assert.Equal("Raum R101 angelegt", bar.Message);
+                    Assert.Equal(SPPageStatusColor.Green, bar.StatusColor);
+
+                    SPListItem room = site.OpenWeb().Lists["Räume"].GetItemById(id);
+                    room["Title"] = "R102";
+                    room.Update();
+                }
+
+                using (SPSite site = new SPSite(School))
+                {
+                    SPList rooms = site.OpenWeb().Lists["Räume"];
+                    StatusBarWebpart bar = StatusBars(rooms).Single();
+                    Assert.Equal("Raum R101 nicht geändert", bar.Message);
+                    Assert.Equal(SPPageStatusColor.Red, bar.StatusColor);
+                    Assert.Equal("R101", rooms.GetItemById(id)["Title"]);
+                }
             }
-
-            using (SPSite site = new SPSite(School))
+            finally
             {
-                StatusBarWebpart bar = StatusBars(site.OpenWeb().Lists["Räume"]).Single();
-                Assert.False(bar.Hidden);
-                Assert.Equal("Erfolgsmeldung: ", bar.Action);
-                Assert.Equal("Raum R101 angelegt", bar.Message);
-                Assert.Equal(SPPageStatusColor.Green, bar.StatusColor);
-
-                SPListItem room = site.OpenWeb().Lists["Räume"].GetItemById(id);
-                room["Title"] = "R102";
-                room.Update();
-            }
-
-            using (SPSite site = new SPSite(School))
-            {
-                SPList rooms = site.OpenWeb().Lists["Räume"];
-                StatusBarWebpart bar = StatusBars(rooms).Single();
-                Assert.Equal("Raum R101 nicht geändert", bar.Message);
-                Assert.Equal(SPPageStatusColor.Red, bar.StatusColor);
-                Assert.Equal("R101", rooms.GetItemById(id)["Title"]);
+                // Its receivers would cancel the other tests' room changes.
+                Features.Deactivate("Features/StatusBarTest", School);
             }
         }
     }

@@ -53,7 +53,8 @@ namespace obvoTix.Shared.Enums
         SetSelfAuthUserInfo,
         LogOffWeb,
         MessageUser,
-        // 007's name for GetClientInfo
-        RequestInfo = GetClientInfo
+        // 007's and 013's names for GetClientInfo
+        RequestInfo = GetClientInfo,
+        GetStatus = GetClientInfo
     }
 }

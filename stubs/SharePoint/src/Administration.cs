@@ -34,6 +34,18 @@ namespace Microsoft.SharePoint.Administration
         public override string ToString() => "every " + Interval + " minutes";
     }
 
+    public class SPDailySchedule : SPSchedule
+    {
+        public int BeginHour { get; set; }
+        public int BeginMinute { get; set; }
+        public int BeginSecond { get; set; }
+        public int EndHour { get; set; }
+        public int EndMinute { get; set; }
+        public int EndSecond { get; set; }
+
+        public override string ToString() => "daily between " + BeginHour + ":" + BeginMinute.ToString("00") + " and " + EndHour + ":" + EndMinute.ToString("00");
+    }
+
     public class SPJobDefinition
     {
         public SPJobDefinition() { }

@@ -63,6 +63,8 @@ namespace Microsoft.SharePoint
     public class SPQuery
     {
         public string Query { get; set; }
+
+        public bool ViewFieldsOnly { get; set; }
     }
 
     public class SPFieldCollection : IEnumerable
