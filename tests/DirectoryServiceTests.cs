@@ -147,7 +147,7 @@ namespace Tests
             Assert.False(Groups.GroupExists("G_Robotik"));
         }
 
-        static RoomDirectoryServiceClient Rooms => Client((b, a) => new RoomDirectoryServiceClient(b, a), "RoomDirectoryService");
+        internal static RoomDirectoryServiceClient Rooms => Client((b, a) => new RoomDirectoryServiceClient(b, a), "RoomDirectoryService");
         internal static ComputerDirectoryServiceClient Computers => Client((b, a) => new ComputerDirectoryServiceClient(b, a), "ComputerDirectoryService");
         internal static PrinterDirectoryServiceClient Printers => Client((b, a) => new PrinterDirectoryServiceClient(b, a), "PrinterDirectoryService");
 

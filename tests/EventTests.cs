@@ -326,7 +326,8 @@ namespace Tests
         public void J007_19_asks_a_new_computer_for_its_info()
         {
             Computer("PC1191", "R119", Add("Räume", ("Title", "R119")), ("IpAdresse", "127.0.0.1"));
-            Assert.Contains("PC1191 GetClientInfo", File.ReadAllText(Environment.GetEnvironmentVariable("WINDRIVES") + "/clientagent.log"));
+            // (the agent logs the action's name; GetClientInfo has others: RequestInfo, GetStatus)
+            Assert.Contains("PC1191 " + obvoTix.Shared.Enums.ClientActionType.GetClientInfo, File.ReadAllText(Environment.GetEnvironmentVariable("WINDRIVES") + "/clientagent.log"));
         }
 
         [Fact]

@@ -627,7 +627,7 @@ namespace obvoTix.School.Synchronization.Helper
             {
                 foreach (SPListItem currentComputer in computerListItems.Cast<SPListItem>().ToList())
                 {
-                    if (!DirectoryEntry.Exists("LDAP://<CN=" + currentComputer["Title"].ToString() + ">"))
+                    if (new DirectorySearcher("(&(objectCategory=computer)(cn=" + currentComputer["Title"].ToString() + "))").FindOne() == null)
                     {
                         currentComputer.Delete();
                     }

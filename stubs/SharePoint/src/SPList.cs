@@ -125,14 +125,24 @@ namespace Microsoft.SharePoint
         public SPListItemCollection GetItems() => Items;
 
         /// <summary>
-        /// Honours the query's OrderBy on one field; other CAML is not read.
+        /// Honours the query's Where with one Eq and its OrderBy on one field; other CAML is not read.
         /// </summary>
         public SPListItemCollection GetItems(SPQuery query)
         {
+            IEnumerable<ItemData> items = Data.Items;
+            var eq = System.Text.RegularExpressions.Regex.Match(query.Query ?? "", @"<Eq>\s*<FieldRef Name='([^']+)'\s*/>\s*<Value[^>]*>(.*?)</Value>\s*</Eq>", System.Text.RegularExpressions.RegexOptions.Singleline);
+            if (eq.Success)
+            {
+                string field = FindField(eq.Groups[1].Value).InternalName, wanted = System.Net.WebUtility.HtmlDecode(eq.Groups[2].Value);
+                items = items.Where(i => i.Values.TryGetValue(field, out object value) && value?.ToString() == wanted);
+            }
             var order = System.Text.RegularExpressions.Regex.Match(query.Query ?? "", @"<OrderBy><FieldRef Name='([^']+)'");
-            if (!order.Success) return Items;
-            string field = FindField(order.Groups[1].Value).InternalName;
-            return new SPListItemCollection(this, Data.Items.OrderBy(i => i.Values.TryGetValue(field, out object value) ? value?.ToString() : null).ToList());
+            if (order.Success)
+            {
+                string field = FindField(order.Groups[1].Value).InternalName;
+                items = items.OrderBy(i => i.Values.TryGetValue(field, out object value) ? value?.ToString() : null);
+            }
+            return new SPListItemCollection(this, items.ToList());
         }
 
         /// <summary>

@@ -57,5 +57,17 @@ namespace obvoTix.School.Synchronization.Features.Timer
                             TraceSeverity.Unexpected, ex.Message, ex.StackTrace);
             }
         }
+
+        public override void FeatureDeactivating(SPFeatureReceiverProperties properties)
+        {
+            SPSite site = properties.Feature.Parent as SPSite;
+            if (site == null)
+            { site = (properties.Feature.Parent as SPWebApplication).Sites[0]; }
+
+            foreach (SPJobDefinition job in site.WebApplication.JobDefinitions)
+            {
+                if (job.Name == Constants.COMPUTER_JOB_NAME || job.Name == Constants.PRINTER_JOB_NAME) job.Delete();
+            }
+        }
     }
 }

@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
+using Xunit;
+
+namespace Tests
+{
+    // 013's timer jobs, registered by its feature and run as the timer service runs them, against the
+    // running directory and 005.
+    public class SynchronizationTests
+    {
+        const string School = "https://intranet.example/schulkonsole";
+        static readonly string Feature = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../013_obvoTixSchoolSynchronization/Features/Timer"));
+
+        static string[] Jobs()
+        {
+            using (var site = new SPSite(School)) return site.WebApplication.JobDefinitions.Select(job => job.Name).ToArray();
+        }
+
+        static SPListItem Listed(string list, string title)
+        {
+            using (var site = new SPSite(School)) return site.OpenWeb().Lists[list].Items.OfType<SPListItem>().FirstOrDefault(item => item.Title == title);
+        }
+
+        // Runs a job of the feature as the timer service does, with the feature active for that run only.
+        static void Run(string job)
+        {
+            Microsoft.SharePoint.Farm.Features.Activate(Feature, School);
+            try { SPJobDefinition.Run(job); }
+            finally { Microsoft.SharePoint.Farm.Features.Deactivate(Feature, School); }
+        }
+
+        [Fact]
+        public void J013_3_registers_and_removes_the_synchronization_jobs()
+        {
+            Microsoft.SharePoint.Farm.Features.Activate(Feature, School);
+            Assert.Contains("obvoTix.School.Synchronization.Computer", Jobs());
+            Assert.Contains("obvoTix.School.Synchronization.Printer", Jobs());
+            Microsoft.SharePoint.Farm.Features.Deactivate(Feature, School);
+            Assert.DoesNotContain("obvoTix.School.Synchronization.Computer", Jobs());
+        }
+
+        [Fact]
+        public void J013_1_syncs_computers_from_the_directory_into_the_list()
+        {
+            DirectoryServiceTests.Rooms.addRoom("R131");
+            DirectoryServiceTests.Computers.addComputer("PC1311", "R131");
+            DirectoryServiceTests.AddItem("Computer", ("Title", "PC1399"));
+            Run("obvoTix.School.Synchronization.Computer");
+            Assert.Equal("R131", new SPFieldLookupValue(Listed("Computer", "PC1311")["RaumLookup"].ToString()).LookupValue);
+            Assert.Null(Listed("Computer", "PC1399"));
+        }
+
+        [Fact]
+        public void J013_2_syncs_printers_from_the_directory_into_the_list()
+        {
+            DirectoryServiceTests.Rooms.addRoom("R132");
+            // The print server publishes its queue as SP01-<name>, with the printer's own name.
+            var queue = new System.DirectoryServices.DirectoryEntry("LDAP://OU=R132,OU=Drucker" + DirectoryServiceTests.Base).Children.Add("CN=SP01-DR1321", "printQueue");
+            queue.Properties["printerName"].Value = "DR1321";
+            queue.CommitChanges();
+            Run("obvoTix.School.Synchronization.Printer");
+            Assert.Equal("R132", new SPFieldLookupValue(Listed("Drucker", "DR1321")["Room"].ToString()).LookupValue);
+        }
+    }
+}
