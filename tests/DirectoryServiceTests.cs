@@ -190,15 +190,20 @@ namespace Tests
         {
             Ok(Rooms.addRoom("R30"));
             Ok(Rooms.addRoom("R31"));
-            // The print server publishes its queues as SP01-<name>.
-            var queue = new System.DirectoryServices.DirectoryEntry("LDAP://OU=R30,OU=Drucker" + Base).Children.Add("CN=SP01-DR3001", "printQueue");
-            queue.Properties["printerName"].Value = "SP01-DR3001";
-            queue.CommitChanges();
+            PublishPrinter("R30", "DR3001", "SP01-DR3001");
             Assert.Equal("R30", Printers.getPrinterRoom("DR3001"));
             Ok(Printers.movePrinter("DR3001", "R31"));
             Assert.Equal("R31", Printers.getPrinterRoom("DR3001"));
             Ok(Printers.deletePrinter("DR3001", "R31"));
             Assert.Null(Dn("(&(objectClass=printQueue)(cn=SP01-DR3001))"));
+        }
+
+        // The print server publishes a printer's queue in its room as SP01-<name>.
+        internal static void PublishPrinter(string room, string name, string printerName)
+        {
+            var queue = new System.DirectoryServices.DirectoryEntry("LDAP://OU=" + room + ",OU=Drucker" + Base).Children.Add("CN=SP01-" + name, "printQueue");
+            queue.Properties["printerName"].Value = printerName;
+            queue.CommitChanges();
         }
 
         internal static int AddItem(string list, params (string Field, object Value)[] values)

@@ -34,7 +34,7 @@ namespace Tests
 
         static string Dn(string filter) => DirectoryServiceTests.Dn(filter);
 
-        static string Attribute(string filter, string name) => new System.DirectoryServices.DirectorySearcher(filter).FindOne().Properties[name][0].ToString();
+        static string Attribute(string filter, string name) => ServiceTests.Attribute(filter, name);
 
         // A teacher's account, as 015 makes it: it finishes the account (names, groups) in a task it does not await, so the test waits that out.
         static string Teacher(string first, string last)
@@ -62,11 +62,6 @@ namespace Tests
                 SPUser user = site.OpenWeb().EnsureUser("i:0#.w|musterschule\\" + account);
                 return user.ID + ";#" + user.LoginName;
             }
-        }
-
-        static bool SiteExists(string url)
-        {
-            using (var site = new SPSite(url)) return site.Url == url;
         }
 
         [Fact]
@@ -124,7 +119,7 @@ namespace Tests
             Item("Klassen", klass.ID).Delete();
             Assert.Null(Dn("(cn=obvoTix_DKS5c)"));
             Assert.Null(Dn("(cn=G_Schueler_DKS_DKS_5c_2026)"));
-            Assert.False(SiteExists("https://arbeitsbereiche/klassen/2026_DKS_5c"));
+            Assert.False(ServiceTests.SiteExists("https://arbeitsbereiche/klassen/2026_DKS_5c"));
         }
 
         [Fact]
@@ -158,9 +153,8 @@ namespace Tests
         // A pupil's item in a school type and class of its own, as the school's secretary enters it.
         static SPListItem Pupil(string first, string last, string school)
         {
-            var type = Add("Schularten", ("Title", "Schule " + school), ("Kuerzel", school));
-            var klass = Add("Klassen", ("Title", "9" + school.ToLowerInvariant()), ("SchulartenLookup", type.ID.ToString()), ("FirewallKategorie", "1;#Schule"), ("RechteLaufwerk", "Schüler lesend und schreibend"));
-            var pupil = Add("Schüler", ("Vorname", first), ("Nachname", last), ("SchulartenLookup", type.ID.ToString()), ("KlassenLookup", klass.ID.ToString()));
+            var klass = Class(school, "9" + school.ToLowerInvariant());
+            var pupil = Add("Schüler", ("Vorname", first), ("Nachname", last), ("SchulartenLookup", klass["SchulartenLookup"]), ("KlassenLookup", klass.ID.ToString()));
             // 015 finishes the account in a task it does not await (see Teacher).
             System.Threading.Thread.Sleep(2500);
             return pupil;
@@ -335,10 +329,7 @@ namespace Tests
         {
             var from = Add("Räume", ("Title", "R201"));
             var to = Add("Räume", ("Title", "R202"));
-            // The print server publishes its queue as SP01-<name>.
-            var queue = new System.DirectoryServices.DirectoryEntry("LDAP://OU=R201,OU=Drucker" + DirectoryServiceTests.Base).Children.Add("CN=SP01-DR2001", "printQueue");
-            queue.Properties["printerName"].Value = "SP01-DR2001";
-            queue.CommitChanges();
+            DirectoryServiceTests.PublishPrinter("R201", "DR2001", "SP01-DR2001");
             var printer = Add("Drucker", ("Title", "DR2001"), ("Room", from.ID.ToString()));
             printer["Room"] = to.ID.ToString();
             printer.Update();

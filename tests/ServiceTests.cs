@@ -45,12 +45,12 @@ namespace Tests
         }
 
         // An SPSite opened on a URL is the site collection holding it.
-        static bool SiteExists(string url)
+        internal static bool SiteExists(string url)
         {
             using (var site = new SPSite(url)) return site.Url == url;
         }
 
-        static string Attribute(string filter, string name)
+        internal static string Attribute(string filter, string name)
         {
             var found = new System.DirectoryServices.DirectorySearcher(filter).FindOne();
             return found.Properties[name].Count == 0 ? null : found.Properties[name][0].ToString();

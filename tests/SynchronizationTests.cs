@@ -57,10 +57,8 @@ namespace Tests
         public void J013_2_syncs_printers_from_the_directory_into_the_list()
         {
             DirectoryServiceTests.Rooms.addRoom("R132");
-            // The print server publishes its queue as SP01-<name>, with the printer's own name.
-            var queue = new System.DirectoryServices.DirectoryEntry("LDAP://OU=R132,OU=Drucker" + DirectoryServiceTests.Base).Children.Add("CN=SP01-DR1321", "printQueue");
-            queue.Properties["printerName"].Value = "DR1321";
-            queue.CommitChanges();
+            // with the printer's own name
+            DirectoryServiceTests.PublishPrinter("R132", "DR1321", "DR1321");
             Run("obvoTix.School.Synchronization.Printer");
             Assert.Equal("R132", new SPFieldLookupValue(Listed("Drucker", "DR1321")["Room"].ToString()).LookupValue);
         }

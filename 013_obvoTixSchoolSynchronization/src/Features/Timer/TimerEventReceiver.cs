@@ -14,16 +14,10 @@ namespace obvoTix.School.Synchronization.Features.Timer
         {
             try
             {
-                SPSite site = properties.Feature.Parent as SPSite;
-                if (site == null)
-                { site = (properties.Feature.Parent as SPWebApplication).Sites[0]; }
+                SPSite site = Site(properties);
 
                 // Destroy jobs
-                foreach (SPJobDefinition job in site.WebApplication.JobDefinitions)
-                {
-                    if (job.Name == Constants.COMPUTER_JOB_NAME) job.Delete();
-                    else if (job.Name == Constants.PRINTER_JOB_NAME) job.Delete();
-                }
+                DeleteJobs(site);
 
                 // Instanciate and register the computer synchronization job
                 ComputerSynchronization computerSynchronization = new obvoTix.School.Synchronization.Jobs.ComputerSynchronization(Constants.COMPUTER_JOB_NAME, site.WebApplication);
@@ -60,13 +54,23 @@ namespace obvoTix.School.Synchronization.Features.Timer
 
         public override void FeatureDeactivating(SPFeatureReceiverProperties properties)
         {
+            DeleteJobs(Site(properties));
+        }
+
+        private static SPSite Site(SPFeatureReceiverProperties properties)
+        {
             SPSite site = properties.Feature.Parent as SPSite;
             if (site == null)
             { site = (properties.Feature.Parent as SPWebApplication).Sites[0]; }
+            return site;
+        }
 
+        private static void DeleteJobs(SPSite site)
+        {
             foreach (SPJobDefinition job in site.WebApplication.JobDefinitions)
             {
-                if (job.Name == Constants.COMPUTER_JOB_NAME || job.Name == Constants.PRINTER_JOB_NAME) job.Delete();
+                if (job.Name == Constants.COMPUTER_JOB_NAME) job.Delete();
+                else if (job.Name == Constants.PRINTER_JOB_NAME) job.Delete();
             }
         }
     }
