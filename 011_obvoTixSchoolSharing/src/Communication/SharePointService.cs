@@ -253,7 +253,7 @@ namespace obvoTix.School.Sharing.Communication
 
                             foreach (SPDocumentLibrary item in lists)
                             {
-                                if (!item.Hidden && item.Title != "Formatbibliothek") {
+                                if (!item.Hidden && item.Title != "Formatbibliothek" && !item.IsSiteAssetsLibrary) {
                                     foreach (SPListItem listItem in _items)
                                     {
                                         if (listItem.ContentTypeId.Parent == SPBuiltInContentTypeId.Folder)

@@ -136,5 +136,14 @@ namespace Microsoft.SharePoint.Utilities
         /// The stand-in issues no form digests, so there is none to check.
         /// </summary>
         public static bool ValidateFormDigest() => true;
+
+        /// <summary>
+        /// Sends the browser to the URL and ends the page, as SharePoint does.
+        /// </summary>
+        public static bool Redirect(string url, SPRedirectFlags flags, System.Web.HttpContext context)
+        {
+            context.Response.Redirect(url, true);
+            return true;
+        }
     }
 }

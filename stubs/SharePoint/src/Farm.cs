@@ -18,6 +18,8 @@ namespace Microsoft.SharePoint.Farm
     {
         public List<SiteData> Sites = new List<SiteData>();
         public List<JobData> Jobs = new List<JobData>();
+        /// <summary>The lists a new site collection of a web template starts with.</summary>
+        public Dictionary<string, List<ListData>> Templates = new Dictionary<string, List<ListData>>();
     }
 
     public class JobData
@@ -124,6 +126,9 @@ namespace Microsoft.SharePoint.Farm
         public List<FieldData> Fields = new List<FieldData>();
         public List<ItemData> Items = new List<ItemData>();
         public int NextItemId = 1;
+        public bool DocumentLibrary;
+        public bool Hidden;
+        public bool IsSiteAssetsLibrary;
         public List<ReceiverData> Receivers = new List<ReceiverData>();
     }
 
@@ -191,6 +196,7 @@ namespace Microsoft.SharePoint.Farm
         /// </summary>
         public static void Change(Action<FarmData> change)
         {
+            Load();
             lock (sync)
             {
                 using (Lock())
@@ -215,7 +221,10 @@ namespace Microsoft.SharePoint.Farm
                     throw new SPException("A site collection already exists at " + url + ".");
                 var site = new SiteData { Url = url, NextPrincipalId = 2 };
                 site.Users.Add(new PrincipalData { Id = 1, Name = ownerName, LoginName = ownerLogin, Email = ownerEmail, IsSiteAdmin = true });
-                site.Webs.Add(new WebData { Url = "/", Title = title, Properties = { ["Description"] = description, ["WebTemplate"] = template } });
+                var web = new WebData { Url = "/", Title = title, Properties = { ["Description"] = description, ["WebTemplate"] = template } };
+                if (template != null && farm.Templates.TryGetValue(template, out List<ListData> lists))
+                    foreach (ListData list in Copy(lists)) { list.Id = Guid.NewGuid(); web.Lists.Add(list); }
+                site.Webs.Add(web);
                 farm.Sites.Add(site);
             });
             return new Uri(url);

@@ -1,6 +1,9 @@
 // Stand-in for the SharePoint 2013 server object model (not part of the product).
 // Application pages (_layouts): plain ASP.NET pages, with SPContext.Current from the request.
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Web;
 using System.Web.UI;
 using Microsoft.SharePoint.Utilities;
@@ -9,6 +12,51 @@ namespace Microsoft.SharePoint.WebControls
 {
     public class LayoutsPageBase : Page
     {
+    }
+
+    /// <summary>
+    /// The request digest of a form: rendered as its hidden field, not checked.
+    /// </summary>
+    public class FormDigest : Control
+    {
+        protected override void Render(HtmlTextWriter writer)
+        {
+            writer.Write("<input type=\"hidden\" name=\"__REQUESTDIGEST\" value=\"\" />");
+        }
+    }
+
+    public class PickerEntity
+    {
+        public string Key { get; set; }
+
+        public string DisplayText { get; set; }
+
+        public object EntityType { get; set; }
+    }
+
+    /// <summary>
+    /// The people picker's resolved entities, posted in its hidden field as SharePoint's client
+    /// picker posts them: a JSON array of { Key, DisplayText, EntityType }.
+    /// </summary>
+    public class ClientPeoplePicker : Control, IPostBackDataHandler
+    {
+        public ArrayList ResolvedEntities { get; } = new ArrayList();
+
+        public bool LoadPostData(string postDataKey, NameValueCollection postCollection)
+        {
+            ResolvedEntities.Clear();
+            string posted = postCollection[postDataKey];
+            if (!string.IsNullOrEmpty(posted))
+                ResolvedEntities.AddRange(Newtonsoft.Json.JsonConvert.DeserializeObject<List<PickerEntity>>(posted));
+            return false;
+        }
+
+        public void RaisePostDataChangedEvent() { }
+
+        protected override void Render(HtmlTextWriter writer)
+        {
+            writer.Write("<input type=\"hidden\" name=\"" + UniqueID + "\" value=\"\" />");
+        }
     }
 
     /// <summary>

@@ -8,21 +8,6 @@ using Microsoft.SharePoint.Farm;
 
 namespace Microsoft.SharePoint
 {
-    public class SPFolder
-    {
-        private readonly SPList list;
-
-        internal SPFolder(SPList list)
-        {
-            this.list = list;
-        }
-
-        /// <summary>Web-relative, e.g. Lists/Klassen.</summary>
-        public string Url => list.Data.Url;
-
-        public string ServerRelativeUrl => list.ParentWeb.ServerRelativeUrl.TrimEnd('/') + "/" + list.Data.Url;
-    }
-
     public class SPField
     {
         internal readonly FieldData Data;
@@ -110,7 +95,13 @@ namespace Microsoft.SharePoint
 
         public SPWeb ParentWeb => Web;
 
-        public SPFolder RootFolder => new SPFolder(this);
+        public SPFolder RootFolder => new SPFolder(Web, Data.Url);
+
+        public bool Hidden => Data.Hidden;
+
+        public SPListTemplateType BaseTemplate => Data.DocumentLibrary ? SPListTemplateType.DocumentLibrary : SPListTemplateType.GenericList;
+
+        internal static SPList Of(SPWeb web, ListData data) => data.DocumentLibrary ? new SPDocumentLibrary(web, data) : new SPList(web, data);
 
         public string DefaultViewUrl => RootFolder.ServerRelativeUrl + "/AllItems.aspx";
 
@@ -185,6 +176,12 @@ namespace Microsoft.SharePoint
         /// </summary>
         public SPListItem Add() => new SPListItem(list, new ItemData());
 
+        /// <summary>
+        /// A new file or folder item in a library folder ("" is the root folder); stored on Update().
+        /// </summary>
+        public SPListItem Add(string folderUrl, SPFileSystemObjectType underlyingObjectType, string leafName) =>
+            new SPListItem(list, SPFolder.NewEntry(string.IsNullOrEmpty(folderUrl) ? list.Data.Url : list.Web.WebRelative(folderUrl), leafName, underlyingObjectType == SPFileSystemObjectType.Folder, null));
+
         public IEnumerator GetEnumerator() => items.Select(i => new SPListItem(list, i)).GetEnumerator();
     }
 
@@ -226,7 +223,18 @@ namespace Microsoft.SharePoint
 
         public string Title => this["Title"] as string;
 
-        public string Name => Title;
+        public string Name => Data.Values.TryGetValue(SPFolder.Leaf, out object leaf) ? (string)leaf : Title;
+
+        public SPFolder Folder => SPFolder.IsFolder(Data) ? new SPFolder(List.Web, SPFolder.PathOf(Data)) : null;
+
+        public SPFile File => Data.Values.ContainsKey(SPFolder.Leaf) && !SPFolder.IsFolder(Data) ? new SPFile(List.Web, SPFolder.PathOf(Data)) : null;
+
+        public SPContentTypeId ContentTypeId => new SPContentTypeId((SPFolder.IsFolder(Data) ? SPBuiltInContentTypeId.Folder : SPBuiltInContentTypeId.Document) + "00" + List.ID.ToString("N"));
+
+        /// <summary>
+        /// Copies the item's file to an absolute URL in any site of the farm.
+        /// </summary>
+        public void CopyTo(string destinationUrl) => File.CopyTo(destinationUrl);
 
         public override object this[string fieldName]
         {
@@ -235,7 +243,8 @@ namespace Microsoft.SharePoint
                 if (fieldName == "ID") return Data.Id;
                 FieldData field = List.FindField(fieldName);
                 object value;
-                if (Data.Values.TryGetValue(field.InternalName, out value)) return Read(field, Lookup(field, value));
+                if (Data.Values.TryGetValue(field.InternalName, out value))
+                    return field.Type == "UserMulti" && value != null ? new SPFieldUserValueCollection(List.Web, value.ToString()) : Read(field, Lookup(field, value));
                 // A yes/no column's default is no, as in SharePoint.
                 return field.Type == "Boolean" ? (object)false : null;
             }
@@ -427,6 +436,8 @@ namespace Microsoft.SharePoint
     {
         public static readonly Guid Title = new Guid("fa564e0f-0c70-4ab9-b863-0177e6ddd247");
 
-        internal static string Name(Guid id) => id == Title ? "Title" : throw new ArgumentException("Value does not fall within the expected range.");
+        public static readonly Guid URL = new Guid("c29e077d-f466-4d8e-8bbe-72b66c5f205c");
+
+        internal static string Name(Guid id) => id == Title ? "Title" : id == URL ? "URL" : throw new ArgumentException("Value does not fall within the expected range.");
     }
 }

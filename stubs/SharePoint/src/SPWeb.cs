@@ -47,6 +47,22 @@ namespace Microsoft.SharePoint
 
         public SPListCollection Lists => new SPListCollection(this);
 
+        public SPListCollection GetListsOfType(SPBaseType baseType) => new SPListCollection(this, baseType);
+
+        /// <summary>
+        /// A folder by its URL: below the web, server-relative or absolute (escaped or not).
+        /// </summary>
+        public SPFolder GetFolder(string strUrl) => new SPFolder(this, WebRelative(strUrl));
+
+        internal string WebRelative(string url)
+        {
+            if (url.StartsWith("http", StringComparison.OrdinalIgnoreCase)) url = new Uri(url).AbsolutePath;
+            url = Uri.UnescapeDataString(url);
+            string web = ServerRelativeUrl.TrimEnd('/') + "/";
+            if (url.StartsWith(web, StringComparison.OrdinalIgnoreCase)) url = url.Substring(web.Length);
+            return url.Trim('/');
+        }
+
         public bool AllowUnsafeUpdates { get; set; }
 
         public string SiteLogoUrl
@@ -156,9 +172,23 @@ namespace Microsoft.SharePoint
     {
         private readonly SPWeb web;
 
-        internal SPListCollection(SPWeb web)
+        private readonly SPBaseType? baseType;
+
+        internal SPListCollection(SPWeb web, SPBaseType? baseType = null)
         {
             this.web = web;
+            this.baseType = baseType;
+        }
+
+        /// <summary>
+        /// A new list, or a document library at the URL of its name; its GUID.
+        /// </summary>
+        public Guid Add(string title, string description, SPListTemplateType templateType)
+        {
+            bool library = templateType == SPListTemplateType.DocumentLibrary;
+            var list = new ListData { Title = title, Url = library ? title : "Lists/" + title, DocumentLibrary = library, Fields = { new FieldData { InternalName = "Title" } } };
+            web.Commit(w => w.Lists.Add(FarmStore.Copy(list)));
+            return list.Id;
         }
 
         public int Count => web.Data.Lists.Count;
@@ -171,7 +201,7 @@ namespace Microsoft.SharePoint
 
         public SPList TryGetList(string title) => All().FirstOrDefault(l => l.Title == title);
 
-        private IEnumerable<SPList> All() => web.Data.Lists.Select(l => new SPList(web, l));
+        private IEnumerable<SPList> All() => web.Data.Lists.Where(l => baseType == null || l.DocumentLibrary == (baseType == SPBaseType.DocumentLibrary)).Select(l => SPList.Of(web, l));
 
         public IEnumerator GetEnumerator() => All().GetEnumerator();
     }

@@ -1,7 +1,6 @@
 namespace obvoTix.School.Sharing.Layouts.obvoTix.School.Sharing
 {
     using Microsoft.SharePoint;
-    using Microsoft.SharePoint.Client.Utilities;
     using Microsoft.SharePoint.Utilities;
     using Microsoft.SharePoint.WebControls;
     using global::obvoTix.School.Sharing.Communication;

@@ -1,7 +1,6 @@
 namespace obvoTix.School.Sharing.Layouts.obvoTix.School.Sharing
 {
     using Microsoft.SharePoint;
-    using Microsoft.SharePoint.Client.Utilities;
     using Microsoft.SharePoint.Utilities;
     using Microsoft.SharePoint.WebControls;
     using global::obvoTix.School.Sharing.Communication;
@@ -24,6 +23,11 @@ namespace obvoTix.School.Sharing.Layouts.obvoTix.School.Sharing
             SharePointService harePointService = new SharePointService(SPContext.Current.Web, listId, ids);
             harePointService.ProcessCollecting();
             SPUtility.Redirect(Microsoft.SharePoint.SPContext.Current.Web.Lists["Eingesammelte Dokumente"].DefaultViewUrl, SPRedirectFlags.Default, this.Context);
+        }
+
+        protected void btn_Cancel_Click(object sender, EventArgs e)
+        {
+            SPUtility.Redirect(Microsoft.SharePoint.SPContext.Current.Web.Url, SPRedirectFlags.Default, this.Context);
         }
     }
 }
