@@ -23,7 +23,7 @@ namespace Tests
         static T Client<T>(Func<System.ServiceModel.Channels.Binding, EndpointAddress, T> create, string service) =>
             create(new ConfigurationHelper().GetWsHttpBinding(), new EndpointAddress("https://services.example:43123/Services/" + service + ".svc"));
 
-        static CommonServiceClient Common => Client((b, a) => new CommonServiceClient(b, a), "CommonService");
+        internal static CommonServiceClient Common => Client((b, a) => new CommonServiceClient(b, a), "CommonService");
         internal static UserDirectoryServiceClient Users => Client((b, a) => new UserDirectoryServiceClient(b, a), "UserDirectoryService");
 
         static void Ok(obvoTix.Shared.Classes.StatusReport report) => Assert.True(report.SuccessStatus, report.CancelMessage);
@@ -128,7 +128,7 @@ namespace Tests
             Assert.Null(Dn("(cn=G_Schueler_Grundschule_1a_2026)"));
         }
 
-        static GroupDirectoryServiceClient Groups => Client((b, a) => new GroupDirectoryServiceClient(b, a), "GroupDirectoryService");
+        internal static GroupDirectoryServiceClient Groups => Client((b, a) => new GroupDirectoryServiceClient(b, a), "GroupDirectoryService");
 
         [Fact]
         public void J005_14_creates_describes_lists_and_deletes_security_groups()
@@ -206,9 +206,11 @@ namespace Tests
             queue.CommitChanges();
         }
 
-        internal static int AddItem(string list, params (string Field, object Value)[] values)
+        internal static int AddItem(string list, params (string Field, object Value)[] values) => AddItem("https://intranet.example/schulkonsole", list, values);
+
+        internal static int AddItem(string url, string list, params (string Field, object Value)[] values)
         {
-            using (var site = new Microsoft.SharePoint.SPSite("https://intranet.example/schulkonsole"))
+            using (var site = new Microsoft.SharePoint.SPSite(url))
             {
                 var item = site.OpenWeb().Lists[list].Items.Add();
                 foreach (var value in values) item[value.Field] = value.Value;
@@ -223,7 +225,7 @@ namespace Tests
             AddItem("Lehrer", ("Title", "Sommer"), ("Benutzername", "asommer"), ("Vorname", "Anna"), ("Nachname", "Sommer"), ("SchulartenLookup", "1;#Realschule"));
             int room = AddItem("Räume", ("Title", "R202"), ("BSA", true));
             AddItem("Computer", ("Title", "PC2021"), ("IpAdresse", "127.0.0.21"), ("MACAdresse", "00-11-22-33-44-55"), ("RaumLookup", room + ";#R202"));
-            AddItem("Klassenarbeiten", ("Title", "Mathe 7b"), ("Teilnehmer", "1;#Administrator"), ("Anmeldekonten", "ka.mathe1\nka.mathe2\n"), ("Aktiv", true));
+            AddItem("https://exam-portal.example", "Klassenarbeiten", ("Title", "Mathe 7b"), ("Teilnehmer", "1;#Administrator"), ("Anmeldekonten", "ka.mathe1\nka.mathe2\n"), ("Aktiv", true));
             // 015 lists the directory's accounts marked as pupils.
             var pupil = new System.DirectoryServices.DirectoryEntry("LDAP://OU=Schueler,OU=Benutzer" + Base).Children.Add("CN=jonas.kraft", "user");
             pupil.Properties["sAMAccountName"].Value = "jonas.kraft";
@@ -300,7 +302,7 @@ namespace Tests
 
         static ClientWebServiceClient Clients => Client((b, a) => new ClientWebServiceClient(b, a), "ClientWebService");
 
-        static string AgentLog => System.IO.File.ReadAllText(Environment.GetEnvironmentVariable("WINDRIVES") + "/clientagent.log");
+        internal static string AgentLog => System.IO.File.ReadAllText(Environment.GetEnvironmentVariable("WINDRIVES") + "/clientagent.log");
 
         [Fact]
         public void J005_21_relays_commands_to_client_pcs_and_returns_their_answers()
@@ -342,7 +344,7 @@ namespace Tests
             Assert.Contains("PC2201 ClassMode", AgentLog);
         }
 
-        static FirewallDirectoryServiceClient Firewall => Client((b, a) => new FirewallDirectoryServiceClient(b, a), "FirewallDirectoryService");
+        internal static FirewallDirectoryServiceClient Firewall => Client((b, a) => new FirewallDirectoryServiceClient(b, a), "FirewallDirectoryService");
 
         [Fact]
         public void J005_19_writes_and_clears_white_and_black_list_files()

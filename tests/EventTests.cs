@@ -173,7 +173,8 @@ namespace Tests
         {
             var pupil = Item("Schüler", Pupil("Emil", "Eins", "EEA").ID);
             string account = "(sAMAccountName=" + pupil["Benutzername"] + ")";
-            // as the edit form posts it: the empty mail field comes along
+            // as the edit form posts it: every field comes along, the empty mail field too
+            foreach (SPField field in pupil.Fields) pupil[field.InternalName] = pupil[field.InternalName];
             pupil["Nachname"] = "Zwei";
             pupil["EMail"] = "";
             pupil["Internetsperre"] = true;

@@ -110,7 +110,7 @@ namespace Tests
             string exam = "https://exam-portal.example/sites/" + Stamp;
             using (var site = new SPSite("https://exam-portal.example").SelfServiceCreateSite(exam, "Mathe", "", 1031, "STS#1", @"MUSTERSCHULE\Administrator", "Administrator", "", "", "", ""))
                 site.RootWeb.Lists.Add(PupilLogin, "Klassenarbeitsbereich", SPListTemplateType.DocumentLibrary);
-            int item = DirectoryServiceTests.AddItem("Klassenarbeiten", ("Title", "Mathe " + Stamp), ("URL", exam + ", Mathe"));
+            int item = DirectoryServiceTests.AddItem("https://exam-portal.example", "Klassenarbeiten", ("Title", "Mathe " + Stamp), ("URL", exam + ", Mathe"));
             var form = Page("StartAusteilen.aspx", Selection(Teacher, "Dokumente", "Blatt.txt")).Submit(("__EVENTTARGET", "ShareMode$1"), ("ShareMode", "exam"));
             Assert.Contains("value=\"" + item + "\"", form.Html);
             form.Submit(("ShareMode", "exam"), ("ddl_ExamList", item.ToString()), ("StartSharing", "Austeilen"));

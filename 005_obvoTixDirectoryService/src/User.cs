@@ -720,6 +720,7 @@ namespace obvoTix.DirectoryService
 
                     break;
 
+                case userType.exam:
                 case userType.studentWork:
 
                     _ldapPath = "OU=Klassenarbeiten," + _Configuration.StudentOU + "," + _Configuration.UserOU + "," + new CommonService().GetSettingItem("LDAPFQDN");
@@ -768,6 +769,7 @@ namespace obvoTix.DirectoryService
 
                     break;
 
+                case userType.exam:
                 case userType.studentWork:
 
                     _ldapPath = "OU=Klassenarbeiten," + _Configuration.StudentOU + "," + _Configuration.UserOU + "," + new CommonService().GetSettingItem("LDAPFQDN");

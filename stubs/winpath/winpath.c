@@ -2,7 +2,7 @@
  * Loaded with LD_PRELOAD under Mono, it lets the programs' hard-coded Windows paths
  * (D:\MLData\..., D:\obvoTix\Logs\...) reach this machine's files: every path handed to
  * the C library has its backslashes turned into slashes, and a drive letter "D:" is looked
- * up as the folder "D:" under $WINDRIVES (default: the working folder); "x\\.." is resolved by name.
+ * up as the folder "D:" under $WINDRIVES (any case) (default: the working folder); "x\\.." is resolved by name.
  * Mono 6.8's MONO_IOMAP maps only some calls, so this takes its place. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
@@ -38,6 +38,8 @@ static const char *map(const char *p, int slot)
     if (drive && root && *root) n = (size_t)snprintf(out, sizeof buf[0], "%s/", root), p = drive;
     for (; *p && n < sizeof buf[0] - 1; p++) out[n++] = (*p == '\\') ? '/' : *p;
     out[n] = 0;
+    /* Drive letters are case-insensitive on Windows: "d:\x" is the folder "D:". */
+    if (drive && root && *root) out[strlen(root) + 1] &= ~32;
     /* Windows resolves "folder\.." by name, even when folder is a file or missing. */
     for (char *dots; (dots = strstr(out, "/..")) && (dots[3] == '/' || dots[3] == 0);) {
         char *start = dots;

@@ -13,7 +13,7 @@ namespace obvoTix.DirectoryService.Common
             Log.WriteInformation("Loading exams to cache... (Cache expires in 1 minute)");
             List<Exam> newCacheEntry = new List<Exam>();
 
-            using (SPSite site = new SPSite(new Services.CommonService().GetSchoolUrl()))
+            using (SPSite site = new SPSite(new Services.CommonService().GetSettingItem("ExamUrl")))
             using (SPWeb web = site.OpenWeb())
             {
                 foreach (SPListItem item in web.Lists["Klassenarbeiten"].Items)

@@ -78,7 +78,7 @@ namespace obvoTix.School.Exam.Classes
         {
             var CommonService = WebServicesConfiguration.CommonService;
 
-            var activeExam = CommonService.GetExams().Where(e => e.Active && e.ID == _ExamItem.ID).FirstOrDefault();
+            var activeExam = CommonService.GetExams().Where(e => e.Active && e.ID == _ExamItem.ID.ToString()).FirstOrDefault();
             if (activeExam == null) return;
 
             var teacher = CommonService.GetTeacher().Where(t => t.Username.ToLower() == activeExam.Teacher.ToLower()).FirstOrDefault();

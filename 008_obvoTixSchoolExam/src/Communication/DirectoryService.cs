@@ -120,10 +120,10 @@ namespace obvoTix.School.Exam.Communication
 
         internal void removeGroups(string ExamTitle, string siteNumber)
         {
-            Configuration.WebServicesConfiguration.GroupDirectoryServiceClient.deleteGroup("G_Klassenarbeiten_" + siteNumber);
+            Configuration.WebServicesConfiguration.GroupDirectoryServiceClient.deleteGroup("G_KA_" + siteNumber);
             if (IsFirewallActivated())
             {
-                Configuration.WebServicesConfiguration.GroupDirectoryServiceClient.deleteGroup(getFirewallPrefix() + "Klassenarbeiten_" + siteNumber);
+                Configuration.WebServicesConfiguration.GroupDirectoryServiceClient.deleteGroup(getFirewallPrefix() + "KA_" + siteNumber);
             }
         }
 

@@ -489,7 +489,7 @@ namespace obvoTix.School.Exam.Communication
             ExamInfo.ExamParticipants = new List<obvoTix.Shared.Classes.UserInfo>();
             try
             {
-                ExamInfo.ExamUrl = properties.AfterProperties["URL"].ToString();
+                ExamInfo.ExamUrl = new SPFieldUrlValue(properties.AfterProperties["URL"].ToString()).Url;
             }
             catch
             {
@@ -503,7 +503,7 @@ namespace obvoTix.School.Exam.Communication
         internal void disableSite(string URL, SPItemEventProperties properties)
         {
             SPFieldMultiLineText multiLineField = ((SPItem)properties.ListItem).Fields.GetField("Anmeldekonten") as SPFieldMultiLineText;
-            string currentUsers = multiLineField.GetFieldValueAsHtml(((SPItem)properties.ListItem)["Anmeldekonten"], properties.ListItem);
+            string currentUsers = multiLineField.GetFieldValueAsText(((SPItem)properties.ListItem)["Anmeldekonten"]);
 
             List<SPUser> Participants = ParseExamUsers(properties, currentUsers);
 
@@ -590,7 +590,7 @@ namespace obvoTix.School.Exam.Communication
             catch
             {
                 SPFieldMultiLineText multiLineField = ((SPItem)properties.ListItem).Fields.GetField("Anmeldekonten") as SPFieldMultiLineText;
-                currentUsers = multiLineField.GetFieldValueAsHtml(((SPItem)properties.ListItem)["Anmeldekonten"], properties.ListItem);
+                currentUsers = multiLineField.GetFieldValueAsText(((SPItem)properties.ListItem)["Anmeldekonten"]);
             }
 
             List<SPUser> Participants = ParseExamUsers(properties, currentUsers);

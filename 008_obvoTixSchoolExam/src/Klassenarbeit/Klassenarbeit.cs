@@ -343,9 +343,9 @@ namespace obvoTix.School.Exam.Klassenarbeit
                     Communication.DirectoryService directoryService = new obvoTix.School.Exam.Communication.DirectoryService();
 
                     SPFieldMultiLineText multiLineTextField = properties.ListItem.Fields.GetField("Anmeldekonten") as SPFieldMultiLineText;
-                    // Reads the current login list as HTML text. This value is later replaced by
-                    // the rebuilt list, before passwords are changed and accounts are disabled.
-                    string LoginNames = multiLineTextField.GetFieldValueAsHtml(properties.ListItem["Anmeldekonten"], properties.ListItem);
+                    // Reads the current login list as text, one login per line. This value is later
+                    // replaced by the rebuilt list, before passwords are changed and accounts are disabled.
+                    string LoginNames = multiLineTextField.GetFieldValueAsText(properties.ListItem["Anmeldekonten"]);
 
                     SPFieldUserValueCollection spDirtyUsers;
                     String examSiteNumber = Communication.SharePointService.GetSiteNumberFromUrl((new SPFieldUrlValue(properties.ListItem["URL"].ToString())).Url);
@@ -381,6 +381,10 @@ namespace obvoTix.School.Exam.Klassenarbeit
                         bool isTeacher = directoryService.IsTeacher(loginName);
                         if (!isTeacher) users.Add(spUser);
                     }
+
+                    // The participants whose accounts a start locks and an end unlocks; users is cut
+                    // down to the newly added pupils below.
+                    List<SPUser> participants = new List<SPUser>(users);
 
                     // Participant and account handling only runs when the form sent the
                     // participant field.
@@ -509,7 +513,7 @@ namespace obvoTix.School.Exam.Klassenarbeit
 
                         sharePointService.handleExam(properties);
 
-                        directoryService.disableUsers(users);
+                        directoryService.disableUsers(participants);
                     }
                     //Reihenfolge nicht verdrehen
                     //Vorher aktiv und NEU NICHT aktiv
@@ -517,7 +521,7 @@ namespace obvoTix.School.Exam.Klassenarbeit
                         // Active to inactive is the mirror image: unlock the regular accounts
                         // first and disable the exam accounts last. If Aktiv did not change,
                         // neither branch runs.
-                        directoryService.enableUsers(users);
+                        directoryService.enableUsers(participants);
 
                         sharePointService.handleExam(properties);
 

@@ -6,6 +6,8 @@ namespace obvoTix.Shared.Enums
         /// Only member, value 0, which is also the default of this type.
         /// </summary>
         ActivateClients,
-        IsAlive
+        IsAlive,
+        // 008's name for the action the server handles.
+        EXAM_PREPARE = IsAlive
     }
 }

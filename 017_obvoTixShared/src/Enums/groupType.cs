@@ -18,6 +18,9 @@ namespace obvoTix.Shared.Enums
         sharepoint,
         team,
         // The directory's own security groups, under the name 007 sends.
-        admin = activedirectory
+        admin = activedirectory,
+        // 008's names: an exam's device group is a firewall group, its no-internet group a directory group.
+        Device = firewall,
+        Other = activedirectory
     }
 }

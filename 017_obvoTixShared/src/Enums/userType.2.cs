@@ -12,6 +12,8 @@ namespace obvoTix.Shared.Enums
         student,
         teacher,
         exam,
-        studentWork
+        studentWork,
+        // 008's name for its exam accounts.
+        Researcher = exam
     }
 }

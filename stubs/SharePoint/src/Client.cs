@@ -140,6 +140,8 @@ namespace Microsoft.SharePoint.Utilities
         /// <summary>
         /// Sends the browser to the URL and ends the page, as SharePoint does.
         /// </summary>
+        public static void TransferToErrorPage(string message) => throw new SPException(message);
+
         public static bool Redirect(string url, SPRedirectFlags flags, System.Web.HttpContext context)
         {
             context.Response.Redirect(url, true);

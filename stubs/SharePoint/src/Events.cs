@@ -77,9 +77,12 @@ namespace Microsoft.SharePoint
 
         public string ErrorMessage { get; set; }
 
-        public string UserLoginName => Environment.UserName;
+        /// <summary>
+        /// The user who makes the change: the setting SharePointUser (SHAREPOINT_USER), else the process's account.
+        /// </summary>
+        public string UserLoginName => Farm.FarmStore.Setting("SharePointUser", "SHAREPOINT_USER", Environment.UserName);
 
-        public string UserDisplayName => Environment.UserName;
+        public string UserDisplayName => UserLoginName.Substring(UserLoginName.IndexOf('\\') + 1);
 
         public void Dispose() { }
     }
@@ -116,7 +119,8 @@ namespace Microsoft.SharePoint
         internal static void Save(SPListItem item)
         {
             bool adding = item.Data.Id == 0;
-            var before = Fire(item, adding ? SPEventReceiverType.ItemAdding : SPEventReceiverType.ItemUpdating, item.Data.Values);
+            var before = Fire(item, adding ? SPEventReceiverType.ItemAdding : SPEventReceiverType.ItemUpdating,
+                adding ? item.Data.Values : item.Data.Values.Where(v => item.Changed.Contains(v.Key)).ToDictionary(v => v.Key, v => v.Value));
             if (before != null && before.Status != SPEventReceiverStatus.Continue)
             {
                 Cancelled(before);
@@ -138,6 +142,7 @@ namespace Microsoft.SharePoint
                 fresh.Items.Add(FarmStore.Copy(data));
                 fresh.Items.Sort((a, b) => a.Id.CompareTo(b.Id));
             });
+            item.Changed.Clear();
             Fire(item, adding ? SPEventReceiverType.ItemAdded : SPEventReceiverType.ItemUpdated, item.Data.Values);
         }
 

@@ -49,6 +49,7 @@ namespace Microsoft.SharePoint.Farm
         public string Email;
         public string Description;
         public bool IsSiteAdmin;
+        public bool IsDomainGroup;
         public List<int> Members = new List<int>();
     }
 

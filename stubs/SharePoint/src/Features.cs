@@ -25,12 +25,21 @@ namespace Microsoft.SharePoint
 
     public class SPFeatureReceiverProperties
     {
-        internal SPFeatureReceiverProperties(SPFeature feature)
+        internal SPFeatureReceiverProperties(SPFeature feature, string folder = null)
         {
             Feature = feature;
+            Definition = new SPFeatureDefinition { RootDirectory = folder };
         }
 
         public SPFeature Feature { get; }
+
+        public SPFeatureDefinition Definition { get; }
+    }
+
+    public class SPFeatureDefinition
+    {
+        /// <summary>The feature's folder.</summary>
+        public string RootDirectory { get; internal set; }
     }
 
     public class SPFeatureReceiver
@@ -86,7 +95,7 @@ namespace Microsoft.SharePoint.Farm
                 }
                 web.Commit(w => { if (!w.Features.Contains(id.ToString())) w.Features.Add(id.ToString()); });
 
-                Receiver(feature, site, web)?.FeatureActivated(new SPFeatureReceiverProperties(new SPFeature(id, Parent(feature, site, web))));
+                Receiver(feature, site, web)?.FeatureActivated(new SPFeatureReceiverProperties(new SPFeature(id, Parent(feature, site, web)), Path.GetFullPath(featureFolder)));
             }
         }
 

@@ -19,7 +19,9 @@ namespace Microsoft.SharePoint
     public enum SPListTemplateType
     {
         GenericList = 100,
-        DocumentLibrary = 101
+        DocumentLibrary = 101,
+        Tasks = 107,
+        WorkflowHistory = 140
     }
 
     public enum SPFileSystemObjectType
@@ -73,6 +75,8 @@ namespace Microsoft.SharePoint
         internal const string Leaf = "FileLeafRef", Dir = "FileDirRef", Type = "FSObjType", Content = "Content";
         private readonly SPWeb web;
 
+        internal SPWeb Web => web;
+
         internal SPFolder(SPWeb web, string url)
         {
             this.web = web;
@@ -94,6 +98,17 @@ namespace Microsoft.SharePoint
         public bool Exists => List != null && (Same(Url, List.Data.Url) || List.Data.Items.Any(i => IsFolder(i) && Same(PathOf(i), Url)));
 
         public SPFileCollection Files => new SPFileCollection(this);
+
+        /// <summary>The web's welcome page (on the web's own folder).</summary>
+        public string WelcomePage { get; set; }
+
+        public void Update()
+        {
+            string page = WelcomePage;
+            if (Url == "") web.Commit(w => w.Properties["WelcomePage"] = page);
+        }
+
+        public override string ToString() => Url;
 
         public SPFolderCollection SubFolders => new SPFolderCollection(this);
 
@@ -148,6 +163,8 @@ namespace Microsoft.SharePoint
         }
 
         public SPFolder Add(string url) => new SPFolder(folder.List.Web, folder.Store(url, true, null));
+
+        public SPFolder this[string url] => new SPFolder(folder.Web, folder.Web.WebRelative(url));
 
         public IEnumerator GetEnumerator() => folder.Children(true).Select(i => new SPFolder(folder.List.Web, SPFolder.PathOf(i))).ToList().GetEnumerator();
     }

@@ -28,12 +28,24 @@ namespace Microsoft.SharePoint
         /// </summary>
         public bool FromBaseType => InternalName == "Title" || InternalName == "ID";
 
-        internal static SPField Of(FieldData data) => data.Type == "Lookup" ? new SPFieldLookup(data) : new SPField(data);
+        internal static SPField Of(FieldData data) => data.Type == "Lookup" ? new SPFieldLookup(data) : data.Type == "Note" ? new SPFieldMultiLineText(data) : new SPField(data);
     }
 
     public enum SPFieldType
     {
         Text, Note, Number, Integer, Boolean, DateTime, Choice, MultiChoice, Lookup, User, URL, Counter
+    }
+
+    /// <summary>
+    /// A plain multi-line text field: as HTML its text is encoded and its line breaks are &lt;br/&gt;.
+    /// </summary>
+    public class SPFieldMultiLineText : SPField
+    {
+        internal SPFieldMultiLineText(FieldData data) : base(data) { }
+
+        public string GetFieldValueAsText(object value) => value?.ToString() ?? "";
+
+        public string GetFieldValueAsHtml(object value, SPListItem item) => System.Web.HttpUtility.HtmlEncode(GetFieldValueAsText(value)).Replace("\r\n", "<br/>").Replace("\n", "<br/>");
     }
 
     public class SPFieldLookup : SPField
@@ -98,6 +110,25 @@ namespace Microsoft.SharePoint
         public SPFolder RootFolder => new SPFolder(Web, Data.Url);
 
         public bool Hidden => Data.Hidden;
+
+        public bool IsApplicationList => false;
+
+        public bool IsSiteAssetsLibrary => Data.IsSiteAssetsLibrary;
+
+        // Display settings, kept for the object's life: no job reads them back.
+        public bool OnQuickLaunch { get; set; }
+
+        public bool EnableVersioning { get; set; }
+
+        public bool EnableMinorVersions { get; set; }
+
+        public bool NoCrawl { get; set; }
+
+        public bool NavigateForFormsPages { get; set; }
+
+        public void Delete() => Web.Lists.Delete(ID);
+
+        public Workflow.SPWorkflowAssociationCollection WorkflowAssociations => new Workflow.SPWorkflowAssociationCollection();
 
         public SPListTemplateType BaseTemplate => Data.DocumentLibrary ? SPListTemplateType.DocumentLibrary : SPListTemplateType.GenericList;
 
@@ -192,12 +223,17 @@ namespace Microsoft.SharePoint
         public abstract object this[string fieldName] { get; set; }
 
         public abstract void Delete();
+
+        public abstract SPFieldCollection Fields { get; }
     }
 
     public class SPListItem : SPItem
     {
         internal readonly SPList List;
         internal ItemData Data;
+
+        /// <summary>The fields set since the item was read: an update's AfterProperties, as the object model sends them.</summary>
+        internal readonly HashSet<string> Changed = new HashSet<string>();
 
         internal SPListItem(SPList list, ItemData data) : base(new SecurableData())
         {
@@ -251,7 +287,9 @@ namespace Microsoft.SharePoint
             set
             {
                 if (fieldName == "ID") return;
-                Data.Values[List.FindField(fieldName).InternalName] = Store(value);
+                string name = List.FindField(fieldName).InternalName;
+                Data.Values[name] = Store(value);
+                Changed.Add(name);
             }
         }
 
@@ -315,7 +353,7 @@ namespace Microsoft.SharePoint
             SPEvents.Delete(this);
         }
 
-        public SPFieldCollection Fields => List.Fields;
+        public override SPFieldCollection Fields => List.Fields;
 
         /// <summary>
         /// The value as text: a lookup's or user's value without its id.

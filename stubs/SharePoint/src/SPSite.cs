@@ -48,6 +48,8 @@ namespace Microsoft.SharePoint
 
         public bool AllowUnsafeUpdates { get; set; }
 
+        public bool CatchAccessDeniedException { get; set; } = true;
+
         public string Url => Data.Url.TrimEnd('/');
 
         public string ServerRelativeUrl => new Uri(Url + "/").AbsolutePath;
@@ -77,6 +79,8 @@ namespace Microsoft.SharePoint
                 .OrderByDescending(w => w.Url.Length).First();
             return new SPWeb(this, web);
         }
+
+        public SPWeb OpenWeb(Guid gWebId) => new SPWeb(this, Data.Webs.First(w => w.Id == gWebId));
 
         /// <summary>
         /// A web by its server-relative URL or its URL below the site.
@@ -125,6 +129,8 @@ namespace Microsoft.SharePoint.Administration
 
         internal string Authority => authority;
 
+        public static SPWebApplication Lookup(Uri requestUri) => new SPWebApplication(requestUri.GetLeftPart(UriPartial.Authority));
+
         public SPJobDefinitionCollection JobDefinitions => new SPJobDefinitionCollection(authority);
 
         public bool SelfServiceSiteCreationEnabled => true;
@@ -138,7 +144,12 @@ namespace Microsoft.SharePoint.Administration
             .Where(s => s.Url.StartsWith(authority, StringComparison.OrdinalIgnoreCase)).Select(s => s.Id).ToList());
     }
 
-    public class SPSiteCollection : System.Collections.Generic.IEnumerable<SPSite>
+    public abstract class SPBaseCollection : System.Collections.IEnumerable
+    {
+        public abstract System.Collections.IEnumerator GetEnumerator();
+    }
+
+    public class SPSiteCollection : SPBaseCollection, System.Collections.Generic.IEnumerable<SPSite>
     {
         private readonly System.Collections.Generic.List<Guid> ids;
 
@@ -151,9 +162,9 @@ namespace Microsoft.SharePoint.Administration
 
         public SPSite this[int index] => new SPSite(ids[index]);
 
-        public System.Collections.Generic.IEnumerator<SPSite> GetEnumerator() => ids.Select(id => new SPSite(id)).GetEnumerator();
+        System.Collections.Generic.IEnumerator<SPSite> System.Collections.Generic.IEnumerable<SPSite>.GetEnumerator() => ids.Select(id => new SPSite(id)).GetEnumerator();
 
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+        public override System.Collections.IEnumerator GetEnumerator() => ids.Select(id => new SPSite(id)).GetEnumerator();
     }
 
     public class SPApplicationPool

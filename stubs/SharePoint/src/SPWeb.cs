@@ -47,6 +47,32 @@ namespace Microsoft.SharePoint
 
         public SPListCollection Lists => new SPListCollection(this);
 
+        public SPPropertyBag Properties => new SPPropertyBag(this);
+
+        public SPFeatureCollection Features => new SPFeatureCollection(this);
+
+        public SPUserCollection AllUsers => SiteUsers;
+
+        /// <summary>The web's own folder; its welcome page is kept with the web.</summary>
+        public SPFolder RootFolder => new SPFolder(this, "");
+
+        /// <summary>The lists below the web, by their URL, as folders.</summary>
+        public SPFolderCollection Folders => RootFolder.SubFolders;
+
+        /// <summary>The farm's list templates: the site content's templates of one list.</summary>
+        public SPListTemplateCollection ListTemplates => new SPListTemplateCollection(FarmStore.Load().Templates.Where(t => !t.Key.Contains("#")).Select(t => new SPListTemplate(t.Key, t.Value[0])).ToList());
+
+        // The site's group roles and anonymous rights; set up by a feature nothing here activates.
+        public SPGroup AssociatedOwnerGroup { get; set; }
+
+        public SPGroup AssociatedMemberGroup { get; set; }
+
+        public SPGroup AssociatedVisitorGroup { get; set; }
+
+        public SPBasePermissions AnonymousPermMask64 { get; set; }
+
+        public Workflow.SPWorkflowTemplateCollection WorkflowTemplates => new Workflow.SPWorkflowTemplateCollection();
+
         public SPListCollection GetListsOfType(SPBaseType baseType) => new SPListCollection(this, baseType);
 
         /// <summary>
@@ -81,6 +107,8 @@ namespace Microsoft.SharePoint
         /// </summary>
         public SPUser EnsureUser(string logonName)
         {
+            if (logonName.Substring(logonName.IndexOf('\\') + 1).Trim().Length == 0)
+                throw new SPException("The user does not exist or is not unique.");
             SiteData site = SiteObject.Data;
             PrincipalData user = site.Users.FirstOrDefault(u => string.Equals(u.LoginName, logonName, StringComparison.OrdinalIgnoreCase));
             if (user == null)
@@ -197,6 +225,23 @@ namespace Microsoft.SharePoint
 
         public SPList this[Guid id] => All().First(l => l.ID == id);
 
+        public SPList this[int index] => All().ElementAt(index);
+
+        public void Delete(Guid id) => web.Commit(w => w.Lists.RemoveAll(l => l.Id == id));
+
+        /// <summary>
+        /// A new list from a list template, with the template's fields.
+        /// </summary>
+        public Guid Add(string title, string description, SPListTemplate template)
+        {
+            ListData list = FarmStore.Copy(template.Data);
+            list.Id = Guid.NewGuid();
+            list.Title = title;
+            list.Url = "Lists/" + title;
+            web.Commit(w => w.Lists.Add(FarmStore.Copy(list)));
+            return list.Id;
+        }
+
         public SPList GetList(Guid id, bool fetchMetadata) => this[id];
 
         public SPList TryGetList(string title) => All().FirstOrDefault(l => l.Title == title);
@@ -204,5 +249,85 @@ namespace Microsoft.SharePoint
         private IEnumerable<SPList> All() => web.Data.Lists.Where(l => baseType == null || l.DocumentLibrary == (baseType == SPBaseType.DocumentLibrary)).Select(l => SPList.Of(web, l));
 
         public IEnumerator GetEnumerator() => All().GetEnumerator();
+    }
+}
+
+namespace Microsoft.SharePoint
+{
+    /// <summary>
+    /// The web's properties; Update() writes them to the farm.
+    /// </summary>
+    public class SPPropertyBag
+    {
+        private readonly SPWeb web;
+
+        internal SPPropertyBag(SPWeb web)
+        {
+            this.web = web;
+        }
+
+        public bool ContainsKey(string key) => web.Data.Properties.ContainsKey(key);
+
+        public void Add(string key, string value) => web.Data.Properties.Add(key, value);
+
+        public string this[string key]
+        {
+            get { return web.Data.Properties.TryGetValue(key, out string value) ? value : null; }
+            set { web.Data.Properties[key] = value; }
+        }
+
+        public void Update()
+        {
+            var properties = new Dictionary<string, string>(web.Data.Properties);
+            web.Commit(w => w.Properties = properties);
+        }
+    }
+
+    /// <summary>
+    /// The features activated on a web; one added by id has no folder here, so it is recorded as active.
+    /// </summary>
+    public class SPFeatureCollection
+    {
+        private readonly SPWeb web;
+
+        internal SPFeatureCollection(SPWeb web)
+        {
+            this.web = web;
+        }
+
+        public SPFeature this[Guid featureId] => web.Data.Features.Contains(featureId.ToString()) ? new SPFeature(featureId, web) : null;
+
+        public SPFeature Add(Guid featureId)
+        {
+            web.Commit(w => { if (!w.Features.Contains(featureId.ToString())) w.Features.Add(featureId.ToString()); });
+            return this[featureId];
+        }
+    }
+
+    public class SPListTemplate
+    {
+        internal readonly ListData Data;
+
+        internal SPListTemplate(string name, ListData data)
+        {
+            Name = name;
+            Data = data;
+        }
+
+        public string Name { get; }
+    }
+
+    public class SPListTemplateCollection
+    {
+        private readonly List<SPListTemplate> templates;
+
+        internal SPListTemplateCollection(List<SPListTemplate> templates)
+        {
+            this.templates = templates;
+        }
+
+        public int Count => templates.Count;
+
+        public SPListTemplate this[int index] => templates[index];
     }
 }

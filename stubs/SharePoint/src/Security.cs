@@ -22,6 +22,18 @@ namespace Microsoft.SharePoint
         public static bool CatchAccessDeniedException { get; set; } = true;
     }
 
+    [Flags]
+    public enum SPBasePermissions : ulong
+    {
+        EmptyMask = 0,
+        ViewListItems = 0x1,
+        OpenItems = 0x20,
+        ViewVersions = 0x40,
+        ViewFormPages = 0x1000,
+        Open = 0x10000,
+        UseClientIntegration = 0x1000000000
+    }
+
     public enum SPRoleType
     {
         None, Guest, Reader, Contributor, WebDesigner, Administrator, Editor
@@ -152,6 +164,8 @@ namespace Microsoft.SharePoint
         public string Notes => Data.Description;
 
         public SPUserToken UserToken => new SPUserToken();
+
+        public bool IsDomainGroup => Data.IsDomainGroup;
     }
 
     public class SPGroup : SPPrincipal

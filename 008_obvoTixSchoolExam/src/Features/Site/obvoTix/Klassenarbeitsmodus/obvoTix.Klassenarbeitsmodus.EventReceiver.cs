@@ -287,7 +287,7 @@ namespace obvoTix.School.Exam.Features.Site.obvoTix.Klassenarbeitsmodus
                         }
                     }
                 }
-                var deployNavigation = new NavigationHandler();
+                var deployNavigation = new global::obvoTix.School.Exam.Shared.NavigationHandler();
                 deployNavigation.DeployNavigation(site.RootWeb, navItemsCollection);
             }
             catch (Exception e)

@@ -1,0 +1,174 @@
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.SharePoint;
+using Xunit;
+
+namespace Tests
+{
+    // 008's exam list receiver, registered by its feature on the exam portal and fired by item
+    // events in the SharePoint stand-in against the running services; the exam site lands in the farm.
+    public class ExamTests : IDisposable
+    {
+        const string Portal = "https://exam-portal.example";
+        static readonly string Feature = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../008_obvoTixSchoolExam/Features/Klassenarbeit"));
+
+        public ExamTests()
+        {
+            Microsoft.SharePoint.Farm.Features.Activate(Feature, Portal);
+            new obvoTix.ServiceReferences.CommonService.CommonServiceClient().Close();
+        }
+
+        public void Dispose() => Microsoft.SharePoint.Farm.Features.Deactivate(Feature, Portal);
+
+        // A pupil's account, and the pupil as the exam form's people picker posts it: "id;#login" of
+        // the site user, who carries the directory's display name.
+        static string Pupil(string first, string last)
+        {
+            string username = ServiceTests.Connector.AddUser(new obvoTix.Shared.Models.DtoStudent { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", SchoolClass = "5a", Password = "Start#2026x", Enabled = true }).Username;
+            System.Threading.Thread.Sleep(2500);
+            using (var site = new SPSite(Portal))
+            {
+                SPUser user = site.OpenWeb().EnsureUser("i:0#.w|musterschule\\" + username);
+                Microsoft.SharePoint.Farm.FarmStore.Change(farm => farm.Sites.First(s => s.Url == Portal).Users.First(u => u.Id == user.ID).Name = first + " " + last);
+                return user.ID + ";#" + user.LoginName;
+            }
+        }
+
+        static SPListItem Exam(int id)
+        {
+            using (var site = new SPSite(Portal)) return site.OpenWeb().Lists["Klassenarbeiten"].GetItemById(id);
+        }
+
+        const string Whitelist = @"D:\obvoTix\Firewall\whitelist.obvoTix_Klassenarbeiten_";
+
+        static string Url(SPListItem exam) => new SPFieldUrlValue(exam["URL"].ToString()).Url;
+
+        static string Attribute(string filter, string name) => ServiceTests.Attribute(filter, name);
+
+        static bool ItemsOff(Action change)
+        {
+            var firing = new SPItemEventReceiver { EventFiringEnabled = false };
+            try { change(); } finally { firing.EventFiringEnabled = true; }
+            return true;
+        }
+
+        // An exam as 008's add makes it where the directory can set NTFS rights (here the add stops
+        // there, see J008_1): its exam account, groups, whitelist and site with the account's library,
+        // and the item, written with the receivers off.
+        static int next = 1000 + (int)(DateTime.Now.Ticks / 10000000 % 8000);
+
+        static (SPListItem Item, string Account, string Pupil) Created(string first, string last, bool active)
+        {
+            string pupil = Pupil(first, last), number = System.Threading.Interlocked.Increment(ref next).ToString();
+            string account = "ka." + number + "." + first.Substring(0, 3).ToLower() + "." + last.Substring(0, 3).ToLower(), url = Portal + "/sites/" + number;
+            DirectoryServiceTests.Users.addStudent(first, last + " (KA)", account, "Exam#2026x", "", "Klassenarbeiten", "KA_" + number);
+            DirectoryServiceTests.Groups.addGroupWithDescription("obvoTix_KA_" + number, "octo-prio:1000, whitelist-only", obvoTix.Shared.Enums.groupType.Device);
+            DirectoryServiceTests.Firewall.CreateWhitelist("Klassenarbeiten_" + number, new[] { "alt.example" });
+            using (var site = new SPSite(Portal).SelfServiceCreateSite(url, "Mathe", "", 1031, "STS#1", @"MUSTERSCHULE\administrator", "Administrator", "", "", "", ""))
+            {
+                SPList library = site.RootWeb.Lists[site.RootWeb.Lists.Add(account, "", SPListTemplateType.DocumentLibrary)];
+                library.BreakRoleInheritance(true);
+                library.RootFolder.Files.Add("Loesung.txt", System.Text.Encoding.UTF8.GetBytes("x = 2"));
+            }
+            int id = 0;
+            ItemsOff(() => id = DirectoryServiceTests.AddItem(Portal, "Klassenarbeiten", ("Title", "Mathe"), ("Beschreibung", "Test"), ("Teilnehmer", pupil), ("Anmeldekonten", account + "\n"),
+                ("Passwort", "Exam#2026x"), ("WhitelistUrls", "alt.example"), ("Aktiv", active), ("URL", url + ", Mathe")));
+            return (Exam(id), account, pupil.Substring(pupil.LastIndexOf('\\') + 1));
+        }
+
+        static void Change(SPListItem exam, params (string Field, object Value)[] values)
+        {
+            foreach (var value in values) exam[value.Field] = value.Value;
+            exam.Update();
+        }
+
+        [Fact]
+        public void J008_1_creates_the_exam_account_group_and_whitelist_and_stops_at_the_folder_rights()
+        {
+            int before = new SPSite(Portal).OpenWeb().Lists["Klassenarbeiten"].ItemCount;
+            DirectoryServiceTests.AddItem(Portal, "Klassenarbeiten", ("Title", "Mathe 9a"), ("Beschreibung", "Test"), ("Teilnehmer", Pupil("Ida", "Kern")),
+                ("Passwort", "Exam#2026x"), ("WhitelistUrls", "mathe.example"), ("Internetsperre", true), ("Aktiv", false));
+            string dn = DirectoryServiceTests.Dn("(sAMAccountName=ka.*.ida.ker)"), number = dn.Split('.')[1];
+            Assert.Contains("OU=Klassenarbeiten", dn);
+            Assert.NotNull(DirectoryServiceTests.Dn("(cn=obvoTix_KA_" + number + ")"));
+            Assert.NotNull(DirectoryServiceTests.Dn("(cn=G_KA_" + number + ")"));
+            Assert.Contains("mathe.example", File.ReadAllText(Whitelist + number));
+            // The directory creates the account and stops at the exam folder's NTFS rights without
+            // naming it, so the receiver can't find the account in the site and cancels the add.
+            Assert.Equal(before, new SPSite(Portal).OpenWeb().Lists["Klassenarbeiten"].ItemCount);
+        }
+
+        [Fact]
+        public void J008_2_changes_an_exams_whitelist_and_password()
+        {
+            var exam = Created("Ole", "Sand", false);
+            // The edit form sends every field, the participants too.
+            Change(exam.Item, ("Teilnehmer", exam.Item["Teilnehmer"]), ("WhitelistUrls", "neu.example"), ("Passwort", "Neu#2026xy"));
+            string number = exam.Account.Split('.')[1];
+            Assert.Contains("neu.example", File.ReadAllText(Whitelist + number));
+            Assert.Equal(exam.Account + "\n", Exam(exam.Item.ID)["Anmeldekonten"]);
+            Assert.Equal("514", Attribute("(sAMAccountName=" + exam.Account + ")", "userAccountControl"));
+            Assert.NotNull(new SPSite(Url(exam.Item)).OpenWeb().Lists.TryGetList(exam.Account));
+        }
+
+        [Fact]
+        public void J008_3_starts_an_exam_enabling_its_accounts_locking_the_pupils_and_preparing_their_pcs()
+        {
+            var exam = Created("Eva", "Rost", false);
+            DirectoryServiceTests.AddItem("Computer", ("Title", "PCKA01"), ("IpAdresse", "127.0.0.131"));
+            DirectoryServiceTests.Common.RemoveCache("obvoTixComputerCacheKey");
+            DirectoryServiceTests.Common.GetComputer();
+            DirectoryServiceTests.Common.UpdateComputer("PCKA01", "127.0.0.131", "", "MUSTERSCHULE\\" + exam.Account);
+            // Started by setting Aktiv alone, as code does (the edit form would also send the participants).
+            Change(exam.Item, ("Aktiv", true));
+            Assert.Equal("512", Attribute("(sAMAccountName=" + exam.Account + ")", "userAccountControl"));
+            Assert.Equal("514", Attribute("(sAMAccountName=" + exam.Pupil + ")", "userAccountControl"));
+            Assert.Contains("PCKA01 ClassMode", DirectoryServiceTests.AgentLog);
+        }
+
+        [Fact]
+        public void J008_4_ends_an_exam_and_zips_the_pupils_files_into_the_teachers_MySite()
+        {
+            string teacher = "https://mysites/lehrer/tzip";
+            if (!ServiceTests.SiteExists(teacher)) Microsoft.SharePoint.Farm.FarmStore.AddSite(teacher, "MySite", "", "obvoTix.Templates.MySite.Teacher#0", @"MUSTERSCHULE\administrator", "Administrator", "");
+            Microsoft.SharePoint.Farm.Features.Activate(Path.Combine(Feature, "../Klassenarbeitsmodus"), Portal);
+            // The zip folder exists already: made new, it would get NTFS rights, which Mono can't set.
+            Directory.CreateDirectory(@"D:\MLData\FileManagerTemp");
+            var exam = Created("Tom", "Hahn", true);
+            Environment.SetEnvironmentVariable("SHAREPOINT_USER", "i:0#.w|musterschule\\tzip");
+            try { Change(exam.Item, ("Aktiv", false)); }
+            finally { Environment.SetEnvironmentVariable("SHAREPOINT_USER", null); }
+            Assert.Equal("514", Attribute("(sAMAccountName=" + exam.Account + ")", "userAccountControl"));
+            Assert.Equal("512", Attribute("(sAMAccountName=" + exam.Pupil + ")", "userAccountControl"));
+            SPFile zip = new SPSite(teacher).OpenWeb().GetFolder("Eingesammelte Dokumente").Files.Cast<SPFile>().Single(f => f.Name.EndsWith("Mathe_" + DateTime.Now.ToString("dd-MM-yyyy") + ".zip"));
+            using (var archive = new System.IO.Compression.ZipArchive(new MemoryStream(zip.OpenBinary())))
+                Assert.Contains(archive.Entries, e => e.FullName.Replace('\\', '/').EndsWith(exam.Account + "/Loesung.txt"));
+        }
+
+        [Fact]
+        public void J008_5_deletes_an_exam_with_its_groups_site_and_whitelist()
+        {
+            var exam = Created("Max", "Lund", true);
+            string number = exam.Account.Split('.')[1];
+            exam.Item.Delete();
+            Assert.False(ServiceTests.SiteExists(Url(exam.Item)));
+            Assert.Null(DirectoryServiceTests.Dn("(cn=obvoTix_KA_" + number + ")"));
+            Assert.Null(DirectoryServiceTests.Dn("(cn=G_KA_" + number + ")"));
+            Assert.DoesNotContain("alt.example", File.ReadAllText(Whitelist + number));
+            Assert.Equal("512", Attribute("(sAMAccountName=" + exam.Pupil + ")", "userAccountControl"));
+        }
+
+        [Fact]
+        public void J008_6_sets_up_the_exam_portal()
+        {
+            Microsoft.SharePoint.Farm.Features.Activate(Path.Combine(Feature, "../Klassenarbeitsmodus"), Portal);
+            SPWeb web = new SPSite(Portal).OpenWeb();
+            Assert.Equal(@"d:\MLData\FileManagerTemp", web.Properties["ZIPRootFolder"]);
+            Assert.Equal("CustomPage.aspx", web.Properties["WelcomePage"]);
+            Assert.Equal(Portal + "/_layouts/15/Images/obvoTix.School.Exam/WELLANO-klein.png", web.SiteLogoUrl);
+            Assert.Equal("Klassenarbeiten", web.Navigation.TopNavigationBar[0].Title);
+            Assert.Equal("Übersicht", web.Navigation.QuickLaunch[0].Children[0].Title);
+        }
+    }
+}
