@@ -170,5 +170,26 @@ namespace Tests
             Assert.Equal("Klassenarbeiten", web.Navigation.TopNavigationBar[0].Title);
             Assert.Equal("Übersicht", web.Navigation.QuickLaunch[0].Children[0].Title);
         }
+
+        [Fact]
+        public void J008_7_shows_who_is_logged_on_to_an_exam()
+        {
+            string url = Portal + "/sites/" + System.Threading.Interlocked.Increment(ref next);
+            using (var site = new SPSite(Portal).SelfServiceCreateSite(url, "Mathe", "", 1031, "STS#1", @"MUSTERSCHULE\administrator", "Administrator", "", "", "", ""))
+            {
+                SPWeb web = site.RootWeb;
+                SPList status = web.Lists[web.Lists.Add("Teilnehmerstatus", "", web.ListTemplates[web.ListTemplates.Count - 1])];
+                var entry = status.Items.Add();
+                entry["UserDisplayName"] = "Ida Kern";
+                entry["ComputerNetworkName"] = "PCKA07";
+                entry["EnteringDateTime"] = new DateTime(2026, 12, 13, 8, 0, 0);
+                entry.Update();
+                var part = (System.Web.UI.WebControls.WebParts.WebPart)Activator.CreateInstance(Type.GetType("obvoTix.School.Exam.LogDefinition.UIParts.ParticipantsStatusWebPart.ParticipantsStatusWebPart, obvoTix.School.Exam", true));
+                web.GetLimitedWebPartManager(url + "/default.aspx", System.Web.UI.WebControls.WebParts.PersonalizationScope.Shared).AddWebPart(part, "Left", 0);
+            }
+            string page = new System.Net.WebClient { Encoding = System.Text.Encoding.UTF8 }.DownloadString(url + "/default.aspx");
+            Assert.Contains("Ida Kern", page);
+            Assert.Contains("PCKA07", page);
+        }
     }
 }

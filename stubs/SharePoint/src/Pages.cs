@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Web;
 using System.Web.UI;
 using Microsoft.SharePoint.Utilities;
@@ -105,9 +106,43 @@ namespace Microsoft.SharePoint.Farm
                 int layouts = path.IndexOf("/_layouts/", StringComparison.OrdinalIgnoreCase);
                 if (layouts > 0)
                     context.RewritePath(path.Substring(layouts), null, context.Request.QueryString.ToString());
+                else if (path.EndsWith("/default.aspx", StringComparison.OrdinalIgnoreCase) && path.Length > "/default.aspx".Length)
+                    // Served by the site's default.aspx under its own URL, which the page's web parts read.
+                    context.RemapHandler(PageParser.GetCompiledPageInstance("/default.aspx", context.Server.MapPath("/default.aspx"), context));
             };
         }
 
         public void Dispose() { }
+    }
+}
+
+namespace Microsoft.SharePoint.WebPartPages
+{
+    /// <summary>
+    /// A web's page (default.aspx of any web) with the web parts stored for it, as SharePoint renders a web part page.
+    /// </summary>
+    public class WebPartPage : Page
+    {
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+            SPWeb web = SPContext.Current.Web;
+            string path = Context.Request.RawUrl.Split('?')[0], url = Context.Request.Url.GetLeftPart(UriPartial.Authority) + path;
+            var manager = new SPLimitedWebPartManager(web, web.Data.WebParts.ContainsKey(url.ToLowerInvariant()) ? url : path);
+            for (int i = 0; i < manager.WebParts.Count; i++) Form.Controls.Add(manager.WebParts[i]);
+        }
+
+        // Mono can't render a web part's own frame (WebPart.Direction is not implemented): its content is shown without it.
+        protected override void OnPreRenderComplete(EventArgs e)
+        {
+            base.OnPreRenderComplete(e);
+            foreach (var part in Form.Controls.OfType<System.Web.UI.WebControls.WebParts.WebPart>().ToList())
+            {
+                var content = new System.Web.UI.WebControls.PlaceHolder();
+                while (part.Controls.Count > 0) content.Controls.Add(part.Controls[0]);
+                Form.Controls.AddAt(Form.Controls.IndexOf(part), content);
+                part.Visible = false;
+            }
+        }
     }
 }

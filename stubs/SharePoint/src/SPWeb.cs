@@ -145,11 +145,11 @@ namespace Microsoft.SharePoint
         public SPRoleDefinitionCollection RoleDefinitions => new SPRoleDefinitionCollection();
 
         /// <summary>
-        /// A list by its server-relative URL, e.g. /schulkonsole/Lists/Klassen.
+        /// A list by its server-relative or absolute URL, e.g. /schulkonsole/Lists/Klassen.
         /// </summary>
         public SPList GetList(string strUrl)
         {
-            string url = strUrl.TrimEnd('/');
+            string url = (strUrl.StartsWith("http", StringComparison.OrdinalIgnoreCase) ? new Uri(strUrl).AbsolutePath : strUrl).TrimEnd('/');
             SPList list = Lists.Cast<SPList>().FirstOrDefault(l => string.Equals(l.RootFolder.ServerRelativeUrl, url, StringComparison.OrdinalIgnoreCase));
             if (list == null)
                 throw new System.IO.FileNotFoundException("List does not exist: " + strUrl);
