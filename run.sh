@@ -24,7 +24,8 @@ bins() { export SHAREPOINT_BIN=${SHAREPOINT_BIN:-$(printf '%s:' "$here"/0*/bin/D
 setup() {
     mkdir -p "$WINDRIVES"/D:/MLData/Benutzer/{Schueler,Lehrer} "$WINDRIVES"/D:/MLData/Tausch/_Projekte \
         "$WINDRIVES"/D:/obvoTix/{Apps,Firewall,SKTools/Ordnernamen-Bereinigung,Logs/Rechte-Bereinigung} "$WINDRIVES"/D:/Skripte/Tools \
-        "$WINDRIVES"/D:/{ZuLang,tmp} "$WINDRIVES"/C:/tmp "$WINDRIVES"/D:/obvoTix/_api
+        "$WINDRIVES"/D:/{ZuLang,tmp} "$WINDRIVES"/C:/tmp "$WINDRIVES"/D:/obvoTix/_api \
+        "$WINDRIVES"/DC01/netlogon/obvoTix_3.0/Skripte/Lokaler_Administrator
     # The deployment server's accounts (its stand-in checks no password).
     for account in adminuser administrator; do
         [ -e "$WINDRIVES/D:/obvoTix/_api/opsi.$account.txt" ] || echo "stand-in" > "$WINDRIVES/D:/obvoTix/_api/opsi.$account.txt"
@@ -38,6 +39,8 @@ setup() {
     for exe in "$here"/0*/bin/Debug/*.exe; do ln -sf "$exe" "$WINDRIVES/D:/obvoTix/Apps/"; done
     # Mono's Process.Start reads a started program's path D:\X as /X: the folders programs are started from.
     for dir in Skripte obvoTix; do ln -sfn "$WINDRIVES/D:/$dir" "/$dir"; done
+    # The domain controller's netlogon share \\DC01\netlogon reads as /DC01/netlogon.
+    ln -sfn "$WINDRIVES/DC01" /DC01
 }
 
 # Host names the code names, on this machine.
@@ -71,7 +74,7 @@ services() {
     for layouts in "$here"/0*/Layouts; do
         [ -d "$layouts" ] || continue
         ln -sf "$(dirname "$layouts")"/bin/Debug/*.dll "$spsite/bin/"
-        ln -sfn "$layouts"/* "$spsite/_layouts/15/"
+        cp -rs "$layouts"/. "$spsite/_layouts/15/"
     done
     ln -sf "$here"/stubs/SharePoint/bin/Debug/* "$spsite/bin/"
     sites="005_obvoTixDirectoryService:9005:43123 015_obvoTixService:9015:43000 stubs/SharePoint/site:9443:443"

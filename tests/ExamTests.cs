@@ -72,7 +72,7 @@ namespace Tests
                 library.RootFolder.Files.Add("Loesung.txt", System.Text.Encoding.UTF8.GetBytes("x = 2"));
             }
             int id = 0;
-            ItemsOff(() => id = DirectoryServiceTests.AddItem(Portal, "Klassenarbeiten", ("Title", "Mathe"), ("Beschreibung", "Test"), ("Teilnehmer", pupil), ("Anmeldekonten", account + "\n"),
+            ItemsOff(() => id = DirectoryServiceTests.AddItem(Portal, "Klassenarbeiten", ("Title", "Mathe"), ("Beschreibung", "Test"), ("Lehrer", "1;#MUSTERSCHULE\\administrator"), ("Teilnehmer", pupil), ("Anmeldekonten", account + "\n"),
                 ("Passwort", "Exam#2026x"), ("WhitelistUrls", "alt.example"), ("Aktiv", active), ("URL", url + ", Mathe")));
             return (Exam(id), account, pupil.Substring(pupil.LastIndexOf('\\') + 1));
         }

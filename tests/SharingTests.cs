@@ -11,7 +11,7 @@ namespace Tests
 {
     // 011's pages, opened from a teacher's MySite library as its ribbon opens them and submitted like a
     // browser does, served by the SharePoint stand-in's site; the files land in the pupil's MySite.
-    public class SharingTests
+    public class SharingTests : IDisposable
     {
         readonly string Stamp = DateTime.Now.Ticks.ToString("x");
         string Teacher => "https://mysites/lehrer/tshare" + Stamp;
@@ -22,7 +22,7 @@ namespace Tests
         {
             Microsoft.SharePoint.Farm.FarmStore.AddSite(Teacher, "MySite", "", "obvoTix.Templates.MySite.Teacher#0", @"MUSTERSCHULE\Administrator", "Administrator", "");
             Microsoft.SharePoint.Farm.FarmStore.AddSite(Pupil, "MySite", "", "obvoTix.Templates.MySite.Student#0", @"MUSTERSCHULE\Administrator", "Administrator", "");
-            DirectoryServiceTests.AddItem("Schüler", ("Title", PupilLogin), ("Benutzername", PupilLogin), ("Netzlaufwerk", Pupil));
+            pupilItem = DirectoryServiceTests.AddItem("Schüler", ("Title", PupilLogin), ("Benutzername", PupilLogin), ("Netzlaufwerk", Pupil));
             using (var site = new SPSite(Teacher))
             {
                 SPFolder documents = site.OpenWeb().GetFolder("Dokumente");
@@ -30,6 +30,11 @@ namespace Tests
                 documents.SubFolders.Add("Mappe").Files.Add("Teil.txt", Encoding.UTF8.GetBytes("Aufgabe 2"));
             }
         }
+
+        readonly int pupilItem;
+
+        // The pupil has no class, which the school lists' receivers don't expect: the item goes again.
+        public void Dispose() => Web("https://intranet.example/schulkonsole").Lists["Schüler"].GetItemById(pupilItem).Delete();
 
         static SPWeb Web(string url) => new SPSite(url).OpenWeb();
 

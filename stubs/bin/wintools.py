@@ -7,6 +7,7 @@ One script, called under the tool's name (the other names are links to it):
   SetACL.exe      ACLs can't be had here: reports the folders whose inherited rights it would reset
   powershell.exe  runs no PowerShell: records the command it was given
   cmd.exe         runs the one command the programs give it: /C rd /S /Q <folder>
+  net             net user <name> <password>: sets a local account's password (the file local-users)
 Windows paths are read as PLAN's working folder holds them: backslashes become slashes and the
 drive "D:" is the folder "D:" under $WINDRIVES (default: the working folder).
 """
@@ -109,6 +110,18 @@ def cmd(args):
     return 0
 
 
+def net(args):
+    if len(args) != 3 or args[0].lower() != 'user':
+        print('net stand-in: only net user <name> <password> is supported', file=sys.stderr)
+        return 1
+    users = path(os.path.join(os.environ.get('WINDRIVES', '.'), 'local-users'))
+    accounts = dict(l.rstrip('\n').split('=', 1) for l in open(users)) if os.path.exists(users) else {}
+    accounts[args[1].lower()] = args[2]
+    log(users, ['%s=%s' % a for a in accounts.items()], append=False)
+    print('Der Befehl wurde erfolgreich ausgeführt.')
+    return 0
+
+
 tool = os.path.basename(sys.argv[0]).lower()
 sys.exit({'robocopy': robocopy, 'robocopy.exe': robocopy, 'setacl.exe': setacl,
-          'powershell.exe': powershell, 'cmd.exe': cmd}[tool](sys.argv[1:]))
+          'powershell.exe': powershell, 'cmd.exe': cmd, 'net': net}[tool](sys.argv[1:]))

@@ -137,6 +137,14 @@ namespace Microsoft.SharePoint.Utilities
         /// </summary>
         public static bool ValidateFormDigest() => true;
 
+        public static string ContextLayoutsFolder => "_layouts/15";
+
+        /// <summary>
+        /// A path below SharePoint's setup folder: TEMPLATE\LAYOUTS is the site's _layouts/15 folder.
+        /// </summary>
+        public static string GetVersionedGenericSetupPath(string path, int version) =>
+            System.IO.Path.Combine(System.Web.Hosting.HostingEnvironment.MapPath("~/_layouts/" + version), path.Replace('\\', '/').Substring("TEMPLATE/LAYOUTS/".Length));
+
         /// <summary>
         /// Sends the browser to the URL and ends the page, as SharePoint does.
         /// </summary>

@@ -13,6 +13,15 @@ namespace Microsoft.SharePoint.WebControls
 {
     public class LayoutsPageBase : Page
     {
+        /// <summary>A page that requires it is refused unless the current user is a site administrator.</summary>
+        protected virtual bool RequireSiteAdministrator => false;
+
+        protected override void OnPreInit(EventArgs e)
+        {
+            if (RequireSiteAdministrator && !SPContext.Current.Web.CurrentUser.IsSiteAdmin)
+                throw new UnauthorizedAccessException("Access denied.");
+            base.OnPreInit(e);
+        }
     }
 
     /// <summary>
@@ -104,7 +113,10 @@ namespace Microsoft.SharePoint.Farm
                 HttpContext context = ((HttpApplication)sender).Context;
                 string path = context.Request.Path;
                 int layouts = path.IndexOf("/_layouts/", StringComparison.OrdinalIgnoreCase);
-                if (layouts > 0)
+                // A page keeps its URL, which its form posts back to; other files are read from the folder.
+                if (layouts > 0 && path.EndsWith(".aspx", StringComparison.OrdinalIgnoreCase))
+                    context.RemapHandler(PageParser.GetCompiledPageInstance(path.Substring(layouts), context.Server.MapPath(path.Substring(layouts)), context));
+                else if (layouts > 0)
                     context.RewritePath(path.Substring(layouts), null, context.Request.QueryString.ToString());
                 else if (path.EndsWith("/default.aspx", StringComparison.OrdinalIgnoreCase) && path.Length > "/default.aspx".Length)
                     // Served by the site's default.aspx under its own URL, which the page's web parts read.

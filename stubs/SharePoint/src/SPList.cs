@@ -136,6 +136,10 @@ namespace Microsoft.SharePoint
 
         public string DefaultViewUrl => RootFolder.ServerRelativeUrl + "/AllItems.aspx";
 
+        public string DefaultNewFormUrl => RootFolder.ServerRelativeUrl + "/NewForm.aspx";
+
+        public string DefaultEditFormUrl => RootFolder.ServerRelativeUrl + "/EditForm.aspx";
+
         public SPFieldCollection Fields => new SPFieldCollection(this);
 
         public SPListItemCollection Items => new SPListItemCollection(this, Data.Items);

@@ -174,8 +174,33 @@ namespace Microsoft.SharePoint.Administration
 
     public class SPManagedAccount
     {
+        public enum EventProcessingOptions { None }
+
         public string Username => FarmStore.Setting("SharePointServiceAccount", "SHAREPOINT_SERVICE_ACCOUNT", @"MUSTERSCHULE\administrator");
 
         public string DisplayName => Username.Substring(Username.IndexOf('\\') + 1);
+
+        /// <summary>
+        /// The farm takes the account's new password; the stand-in notes the change in its log.
+        /// </summary>
+        public void ChangePassword(System.Security.SecureString newPassword, EventProcessingOptions options)
+        {
+            SPDiagnosticsService.Local.WriteTrace(0, new SPDiagnosticsCategory("Managed Accounts", TraceSeverity.Medium, EventSeverity.Information), TraceSeverity.Medium,
+                "Password of managed account " + Username + " changed (" + newPassword.Length + " characters).");
+        }
+    }
+
+    public class SPFarm
+    {
+        public static SPFarm Local { get; } = new SPFarm();
+    }
+
+    /// <summary>The farm's managed accounts: its service account.</summary>
+    public class SPFarmManagedAccountCollection : System.Collections.Generic.List<SPManagedAccount>
+    {
+        public SPFarmManagedAccountCollection(SPFarm farm)
+        {
+            Add(new SPManagedAccount());
+        }
     }
 }

@@ -166,6 +166,8 @@ namespace Microsoft.SharePoint
         public SPUserToken UserToken => new SPUserToken();
 
         public bool IsDomainGroup => Data.IsDomainGroup;
+
+        public bool IsSiteAdmin => Data.IsSiteAdmin;
     }
 
     public class SPGroup : SPPrincipal

@@ -89,6 +89,12 @@ namespace Microsoft.SharePoint.WebPartPages
             Save();
         }
 
+        public void DeleteWebPart(System.Web.UI.WebControls.WebParts.WebPart webPart)
+        {
+            parts.Remove(webPart);
+            Save();
+        }
+
         public void SaveChanges(System.Web.UI.WebControls.WebParts.WebPart webPart)
         {
             Save();
