@@ -139,6 +139,9 @@ namespace obvoTix.Core.Layouts.obvoTix.Core
                 System.Web.HttpContext.Current.Response.End();
             }
 
+            // A postback keeps the tree, and the nodes checked in it, from its view state.
+            if (IsPostBack) return;
+
             if (this.Page.Request.QueryString["viewType"].ToString().ToLower()== "students")
             {
                 TabNavigation.Items[0].Selected = true;
