@@ -47,36 +47,51 @@ namespace Tests
 
         internal static string Text(SPWeb web, string url) => Encoding.UTF8.GetString(web.GetFolder(url.Substring(0, url.LastIndexOf('/'))).Files.Cast<SPFile>().First(f => f.Url == url).OpenBinary());
 
-        // A page as a browser keeps it: its form's hidden fields are posted back with the next submit.
+        // A page as a browser keeps it: its form's hidden fields are posted back with the next submit,
+        // its cookies (the session) with every request; a file goes as multipart form data.
         internal class Form
         {
             readonly string url;
+            readonly CookieContainer cookies = new CookieContainer();
             public string Html, Location;
 
             public Form(string url)
             {
                 this.url = url;
-                Send(null);
+                Send(null, null);
             }
 
-            public Form Submit(params (string Name, string Value)[] fields)
+            public Form Submit(params (string Name, string Value)[] fields) => Upload(null, fields);
+
+            public Form Upload((string Name, string FileName, string Content)? file, params (string Name, string Value)[] fields)
             {
                 var values = Regex.Matches(Html, "<input type=\"hidden\" name=\"([^\"]+)\"[^>]*?value=\"([^\"]*)\"").Cast<Match>()
                     .ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
                 foreach (var field in fields) values[field.Name] = field.Value;
-                Send(string.Join("&", values.Select(v => v.Key + "=" + Uri.EscapeDataString(v.Value))));
+                Send(values, file);
                 return this;
             }
 
-            void Send(string body)
+            void Send(System.Collections.Generic.Dictionary<string, string> values, (string Name, string FileName, string Content)? file)
             {
                 var request = (HttpWebRequest)WebRequest.Create(url);
                 request.AllowAutoRedirect = false;
-                if (body != null)
+                request.CookieContainer = cookies;
+                if (values != null)
                 {
+                    string body = string.Join("&", values.Select(v => v.Key + "=" + Uri.EscapeDataString(v.Value)));
                     request.Method = "POST";
                     request.ContentType = "application/x-www-form-urlencoded";
-                    using (var stream = request.GetRequestStream()) stream.Write(Encoding.UTF8.GetBytes(body), 0, Encoding.UTF8.GetByteCount(body));
+                    if (file != null)
+                    {
+                        const string boundary = "----form";
+                        body = string.Concat(values.Select(v => "--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + v.Key + "\"\r\n\r\n" + v.Value + "\r\n"))
+                            + "--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + file.Value.Name + "\"; filename=\"" + file.Value.FileName + "\"\r\nContent-Type: text/plain\r\n\r\n"
+                            + file.Value.Content + "\r\n--" + boundary + "--\r\n";
+                        request.ContentType = "multipart/form-data; boundary=" + boundary;
+                    }
+                    byte[] bytes = Encoding.UTF8.GetBytes(body);
+                    using (var stream = request.GetRequestStream()) stream.Write(bytes, 0, bytes.Length);
                 }
                 using (var response = (HttpWebResponse)request.GetResponse())
                 {

@@ -131,6 +131,7 @@ namespace Microsoft.SharePoint
                     item[value.Key] = value.Value;
 
             ItemData data = item.Data;
+            if (adding) data.Values["Created"] = DateTime.Now.ToString("o", System.Globalization.CultureInfo.InvariantCulture);
             Guid list = item.List.ID;
             item.List.Web.Commit(web =>
             {

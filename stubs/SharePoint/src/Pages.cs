@@ -76,7 +76,13 @@ namespace Microsoft.SharePoint.WebControls
     {
         public SPLongOperation(Page page) { }
 
+        public string LeadingHTML { get; set; }
+
+        public string TrailingHTML { get; set; }
+
         public void Begin() { }
+
+        public void End(string url) => HttpContext.Current.Response.Redirect(url, false);
 
         public void End(string url, SPRedirectFlags flags, HttpContext context, string queryString)
         {
@@ -95,7 +101,8 @@ namespace Microsoft.SharePoint.Utilities
     public enum SPRedirectFlags
     {
         Default = 0,
-        UseSource = 1
+        UseSource = 1,
+        Static = 2
     }
 }
 

@@ -160,7 +160,8 @@ namespace Microsoft.SharePoint
             if (eq.Success)
             {
                 string field = FindField(eq.Groups[1].Value).InternalName, wanted = System.Net.WebUtility.HtmlDecode(eq.Groups[2].Value);
-                items = items.Where(i => i.Values.TryGetValue(field, out object value) && value?.ToString() == wanted);
+                // A lookup matches by its item's value too, as a Text value compares it.
+                items = items.Where(i => i.Values.TryGetValue(field, out object value) && (value?.ToString() == wanted || new SPListItem(this, i).GetFormattedValue(field) == wanted));
             }
             var order = System.Text.RegularExpressions.Regex.Match(query.Query ?? "", @"<OrderBy><FieldRef Name='([^']+)'");
             if (order.Success)
@@ -210,6 +211,27 @@ namespace Microsoft.SharePoint
         /// A new item; it is stored, and gets its ID, on Update().
         /// </summary>
         public SPListItem Add() => new SPListItem(list, new ItemData());
+
+        /// <summary>
+        /// The items as a table: ID, Title, LinkTitle and a column per field, values as text.
+        /// </summary>
+        public System.Data.DataTable GetDataTable()
+        {
+            if (items.Count == 0) return null;
+            var table = new System.Data.DataTable();
+            table.Columns.Add("ID");
+            table.Columns.Add("LinkTitle");
+            foreach (FieldData field in list.Data.Fields) table.Columns.Add(field.InternalName);
+            foreach (SPListItem item in this)
+            {
+                var row = table.NewRow();
+                row["ID"] = item.ID;
+                row["LinkTitle"] = item.Title;
+                foreach (FieldData field in list.Data.Fields) row[field.InternalName] = item.GetFormattedValue(field.InternalName);
+                table.Rows.Add(row);
+            }
+            return table;
+        }
 
         /// <summary>
         /// A new file or folder item in a library folder ("" is the root folder); stored on Update().
@@ -281,6 +303,7 @@ namespace Microsoft.SharePoint
             get
             {
                 if (fieldName == "ID") return Data.Id;
+                if (fieldName == "Created") return Data.Values.TryGetValue("Created", out object created) ? DateTime.Parse(created.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind) : (object)null;
                 FieldData field = List.FindField(fieldName);
                 object value;
                 if (Data.Values.TryGetValue(field.InternalName, out value))
@@ -480,6 +503,8 @@ namespace Microsoft.SharePoint
 
         public static readonly Guid URL = new Guid("c29e077d-f466-4d8e-8bbe-72b66c5f205c");
 
-        internal static string Name(Guid id) => id == Title ? "Title" : id == URL ? "URL" : throw new ArgumentException("Value does not fall within the expected range.");
+        public static readonly Guid Created = new Guid("8c06beca-0777-48f7-91c7-6da68bc07b69");
+
+        internal static string Name(Guid id) => id == Title ? "Title" : id == URL ? "URL" : id == Created ? "Created" : throw new ArgumentException("Value does not fall within the expected range.");
     }
 }
