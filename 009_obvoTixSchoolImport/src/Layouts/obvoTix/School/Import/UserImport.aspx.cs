@@ -431,6 +431,8 @@ namespace obvoTix.School.Import.Layouts.obvoTix.School.Import
                         // One setting applies to every imported user.
                         if (ChangePasswordYes.Checked) tmpStudent.ExpirePasswordNow = true;
                         else tmpStudent.ExpirePasswordNow = false;
+                        tmpStudent.UserCannotChangePassword = NeverChangePasswordYes.Checked;
+                        tmpStudent.PasswordNeverExpires = NeverExpirePasswordYes.Checked;
 
                         // When no password column is mapped (value 0), the fixed password from the
                         // text box is used for every row.
@@ -469,6 +471,8 @@ namespace obvoTix.School.Import.Layouts.obvoTix.School.Import
 
                         if (ChangePasswordYes.Checked) tmpTeacher.ExpirePasswordNow = true;
                         else tmpTeacher.ExpirePasswordNow = false;
+                        tmpTeacher.UserCannotChangePassword = NeverChangePasswordYes.Checked;
+                        tmpTeacher.PasswordNeverExpires = NeverExpirePasswordYes.Checked;
 
                         if (tbPassword.Text.Length >= 0 && Convert.ToInt32(ddl_Password.SelectedValue) == 0)
                         {
