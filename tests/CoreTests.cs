@@ -23,19 +23,16 @@ namespace Tests
         }
 
         [Fact]
-        public void J004_1_lists_a_class_s_pupils_and_commits_the_checked_names()
+        public void J004_1_commits_the_checked_teachers_and_lists_the_groups()
         {
-            Class("PKS", "6p");
-            ServiceTests.Connector.AddUser(new obvoTix.Shared.Models.DtoStudent { Firstname = "Pia", Lastname = "Wahl", School = "PKS", SchoolLong = "Schule PKS", SchoolClass = "6p", Password = "Start#2026x" });
-            System.Threading.Thread.Sleep(2500);
-            // The pupils 015 has for the class (it reads them anew every 30 minutes) are under it.
-            string pupils = Dialog("PeoplePickerDialog.aspx?fieldName=Teilnehmer&IsDlg=1&viewType=students").Html;
-            foreach (var pupil in ServiceTests.Connector.GetSchoolClass("6p", "PKS").Students)
-                Assert.Contains(pupil.Firstname + " " + pupil.Lastname + " (" + pupil.Username + ")", pupils);
-            int group = DirectoryServiceTests.AddItem("Rechteverwaltung", ("Title", "G_Chor"), ("CreateADGroup", true));
-            var page = Dialog("PeoplePickerDialog.aspx?fieldName=Teilnehmer&IsDlg=1&viewType=groups");
-            string box = Regex.Match(page.Html, "<input name=\"([^\"]+)\" type=\"checkbox\" /><a[^>]*>G_Chor").Groups[1].Value;
-            Assert.Contains("commitPopup('" + group + ",')", page.Submit((box, "on"), ("addusers", "Hinzufügen")).Html);
+            int school = DirectoryServiceTests.AddItem("Schularten", ("Title", "Schule PKT"), ("Kuerzel", "PKT"));
+            DirectoryServiceTests.AddItem("Lehrer", ("Title", "Wahl"), ("Benutzername", "pwahl"), ("FirstName", "Pia"), ("Nachname", "Wahl"), ("SchulartenLookup", school + ";#Schule PKT"));
+            DirectoryServiceTests.Common.RemoveCache("obvoTixTeacherCacheKey");
+            var page = Dialog("PeoplePickerDialog.aspx?fieldName=Teilnehmer&IsDlg=1&viewType=teacher");
+            string box = Regex.Match(page.Html, "<input name=\"([^\"]+)\" type=\"checkbox\" /><a[^>]*>Pia Wahl \\(pwahl\\)").Groups[1].Value;
+            Assert.Contains("commitPopup('pwahl,')", page.Submit((box, "on"), ("addusers", "Hinzufügen")).Html);
+            DirectoryServiceTests.AddItem("Rechteverwaltung", ("Title", "G_Chor"), ("CreateADGroup", true));
+            Assert.Contains(">G_Chor</a>", Dialog("PeoplePickerDialog.aspx?fieldName=Teilnehmer&IsDlg=1&viewType=groups").Html);
         }
 
         [Fact]

@@ -15,7 +15,7 @@ namespace Tests
         public void J009_1_imports_pupils_from_a_delimited_file()
         {
             int school = DirectoryServiceTests.AddItem("Schularten", ("Title", "Schule IMP"), ("Kuerzel", "IMP"));
-            int schoolClass = DirectoryServiceTests.AddItem("Klassen", ("Title", "8i"), ("SchulartenLookup", school.ToString()), ("FirewallKategorie", "1;#Schule"), ("RechteLaufwerk", "Schüler lesend und schreibend"));
+            int schoolClass = DirectoryServiceTests.AddItem("Klassen", ("Title", "8i"), ("SchulartenLookup", school + ";#Schule IMP"), ("FirewallKategorie", "1;#Schule"), ("RechteLaufwerk", "Schüler lesend und schreibend"));
             var wizard = new SharingTests.Form(Page + "UserImport.aspx?importType=student");
             wizard.Upload(("wSteps$ImportFile", "import.csv", "Lea;Imp\r\nTim;Imp\r\n"), ("wSteps$txt_Delimiter", ";"), ("wSteps$StartNavigationTemplateContainerID$StartNextButton", "Next"));
             wizard.Submit(("__EVENTTARGET", "wSteps$ddl_SchoolType"), ("wSteps$School", "SelectSchool"), ("wSteps$ddl_SchoolType", school.ToString()), ("wSteps$Class", "SelectClass"));
@@ -26,7 +26,7 @@ namespace Tests
             wizard.Submit(("wSteps$FinishNavigationTemplateContainerID$FinishButton", "Finish"));
             Assert.EndsWith("/_layouts/15/obvoTix.School.SPRibbon/JobQueue.aspx", wizard.Location);
             Assert.Equal("CN=lea.imp,OU=IMP,OU=Schueler,OU=Benutzer" + DirectoryServiceTests.Base, DirectoryServiceTests.Dn("(sAMAccountName=lea.imp)"));
-            Assert.Equal("8i", ServiceTests.Attribute("(sAMAccountName=tim.imp)", "department"));
+            ServiceTests.Eventually(() => ServiceTests.Attribute("(sAMAccountName=tim.imp)", "department") == "8i");
         }
 
         [Fact]

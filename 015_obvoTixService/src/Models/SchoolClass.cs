@@ -313,6 +313,7 @@ namespace obvoTix.Service.Models
         public string SchoolYear { get; internal set; }
 
 
+        [JsonIgnore]
         public List<Student> Students
         {
             get

@@ -183,8 +183,12 @@ namespace Microsoft.SharePoint
             bool stored = type != SPEventReceiverType.ItemAdding && type != SPEventReceiverType.ItemDeleted;
             SPListItem listItem = stored ? list.GetItemById(item.Data.Id) : null;
             var properties = new SPItemEventProperties(type, web, list, listItem, item.Data.Id);
+            // The item's fields; what else it keeps (created date, file data) is no field value.
             foreach (var value in values)
-                properties.AfterProperties[value.Key] = SPListItem.Read(item.List.Data.Fields.First(f => f.InternalName == value.Key), value.Value);
+            {
+                FieldData field = item.List.Data.Fields.FirstOrDefault(f => f.InternalName == value.Key);
+                if (field != null) properties.AfterProperties[value.Key] = SPListItem.Read(field, value.Value);
+            }
 
             foreach (ReceiverData receiver in receivers)
             {
