@@ -11,22 +11,36 @@ namespace Tests
         const string Page = "https://intranet.example/schulkonsole/_layouts/15/obvoTix/School/Import/";
         const string Next = "wSteps$StepNavigationTemplateContainerID$StepNextButton";
 
+        // A school type and a class of it, and pupils imported into them from lines "first;last", step by step.
+        static SharingTests.Form ImportPupils(string school, string schoolClass, string lines)
+        {
+            int type = DirectoryServiceTests.AddItem("Schularten", ("Title", "Schule " + school), ("Kuerzel", school));
+            int id = DirectoryServiceTests.AddItem("Klassen", ("Title", schoolClass), ("SchulartenLookup", type + ";#Schule " + school), ("FirewallKategorie", "1;#Schule"), ("RechteLaufwerk", "Schüler lesend und schreibend"));
+            var wizard = new SharingTests.Form(Page + "UserImport.aspx?importType=student");
+            wizard.Upload(("wSteps$ImportFile", "import.csv", lines), ("wSteps$txt_Delimiter", ";"), ("wSteps$StartNavigationTemplateContainerID$StartNextButton", "Next"));
+            wizard.Submit(("__EVENTTARGET", "wSteps$ddl_SchoolType"), ("wSteps$School", "SelectSchool"), ("wSteps$ddl_SchoolType", type.ToString()), ("wSteps$Class", "SelectClass"));
+            wizard.Submit(("wSteps$School", "SelectSchool"), ("wSteps$ddl_SchoolType", type.ToString()), ("wSteps$Class", "SelectClass"), ("wSteps$ddl_SchoolClass", id.ToString()), (Next, "Next"));
+            wizard.Submit(("wSteps$ddl_Firstname", "1"), ("wSteps$ddl_Lastname", "2"), ("wSteps$ddl_Username", "0"), ("wSteps$ddl_Password", "0"), ("wSteps$tbPassword", "Import#2026x"),
+                ("wSteps$ddl_EMail", "0"), ("wSteps$ddl_UserID", "0"), ("wSteps$ChangePassword", "ChangePasswordNo"), ("wSteps$NeverChangePassword", "NeverChangePasswordNo"), ("wSteps$NeverExpirePassword", "NeverExpirePasswordNo"), (Next, "Next"));
+            Assert.Contains(lines.Split(';')[0], wizard.Html);
+            return wizard.Submit(("wSteps$FinishNavigationTemplateContainerID$FinishButton", "Finish"));
+        }
+
         [Fact]
         public void J009_1_imports_pupils_from_a_delimited_file()
         {
-            int school = DirectoryServiceTests.AddItem("Schularten", ("Title", "Schule IMP"), ("Kuerzel", "IMP"));
-            int schoolClass = DirectoryServiceTests.AddItem("Klassen", ("Title", "8i"), ("SchulartenLookup", school + ";#Schule IMP"), ("FirewallKategorie", "1;#Schule"), ("RechteLaufwerk", "Schüler lesend und schreibend"));
-            var wizard = new SharingTests.Form(Page + "UserImport.aspx?importType=student");
-            wizard.Upload(("wSteps$ImportFile", "import.csv", "Lea;Imp\r\nTim;Imp\r\n"), ("wSteps$txt_Delimiter", ";"), ("wSteps$StartNavigationTemplateContainerID$StartNextButton", "Next"));
-            wizard.Submit(("__EVENTTARGET", "wSteps$ddl_SchoolType"), ("wSteps$School", "SelectSchool"), ("wSteps$ddl_SchoolType", school.ToString()), ("wSteps$Class", "SelectClass"));
-            wizard.Submit(("wSteps$School", "SelectSchool"), ("wSteps$ddl_SchoolType", school.ToString()), ("wSteps$Class", "SelectClass"), ("wSteps$ddl_SchoolClass", schoolClass.ToString()), (Next, "Next"));
-            wizard.Submit(("wSteps$ddl_Firstname", "1"), ("wSteps$ddl_Lastname", "2"), ("wSteps$ddl_Username", "0"), ("wSteps$ddl_Password", "0"), ("wSteps$tbPassword", "Import#2026x"),
-                ("wSteps$ddl_EMail", "0"), ("wSteps$ddl_UserID", "0"), ("wSteps$ChangePassword", "ChangePasswordNo"), ("wSteps$NeverChangePassword", "NeverChangePasswordNo"), ("wSteps$NeverExpirePassword", "NeverExpirePasswordNo"), (Next, "Next"));
-            Assert.Contains("Tim", wizard.Html);
-            wizard.Submit(("wSteps$FinishNavigationTemplateContainerID$FinishButton", "Finish"));
-            Assert.EndsWith("/_layouts/15/obvoTix.School.SPRibbon/JobQueue.aspx", wizard.Location);
+            Assert.EndsWith("/_layouts/15/obvoTix.School.SPRibbon/JobQueue.aspx", ImportPupils("IMP", "8i", "Lea;Imp\r\nTim;Imp\r\n").Location);
             Assert.Equal("CN=lea.imp,OU=IMP,OU=Schueler,OU=Benutzer" + DirectoryServiceTests.Base, DirectoryServiceTests.Dn("(sAMAccountName=lea.imp)"));
             ServiceTests.Eventually(() => ServiceTests.Attribute("(sAMAccountName=tim.imp)", "department") == "8i");
+        }
+
+        [Fact]
+        public void J009_2_reports_the_imported_pupils()
+        {
+            ImportPupils("REP", "8r", "Ina;Rep\r\n");
+            string report = new SharingTests.Form(Page + "UserImport.aspx?importType=reporting").Html;
+            Assert.Contains("import.csv", report);
+            Assert.Contains("<td>Ina</td><td>Rep</td><td>8r</td>", report);
         }
 
         [Fact]

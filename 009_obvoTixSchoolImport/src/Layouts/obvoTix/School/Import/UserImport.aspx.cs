@@ -117,6 +117,14 @@ namespace obvoTix.School.Import.Layouts.obvoTix.School.Import
                 currentImportType = ImportType.Teacher;
                 mTab.Items[1].Selected = true;
             }
+            else if (Request.QueryString["importType"].ToString().ToLower() == "reporting")
+            {
+                currentImportType = ImportType.Undefined;
+                mTab.Items[2].Selected = true;
+                wSteps.Visible = false;
+                ReportingPanel.Visible = true;
+                generateReport();
+            }
             else
             {
                 lbl_Status.ForeColor = Color.Red;
@@ -1047,6 +1055,7 @@ namespace obvoTix.School.Import.Layouts.obvoTix.School.Import
                             student.School = GetValidSchoolShortName(student.School);
 
                             serviceConnector.AddUser<DtoStudent>(student);
+                            ImportLog.WriteLog((string)Session["fileName"], (string)Session["fileHash"], new Hash(student.Username, student.Firstname, student.Lastname, student.SchoolClass, student.School), student.Firstname, student.Lastname, student.SchoolClass, student.SchoolLong);
                             global::obvoTix.School.Import.Communication.DirectoryService.WriteLog("Import", "IMPORT", student.Firstname + " " + student.Lastname + " wurde erfolgreich angelegt!", global::obvoTix.School.Import.Communication.LogLevels.Information, global::obvoTix.School.Import.Communication.LogTypes.Filesystem);
                         }
                         catch (Exception ex)
@@ -1109,6 +1118,7 @@ namespace obvoTix.School.Import.Layouts.obvoTix.School.Import
                         teacher.School = GetValidSchoolShortName(teacher.School);
 
                         serviceConnector.AddUser<DtoTeacher>(teacher);
+                        ImportLog.WriteLog((string)Session["fileName"], (string)Session["fileHash"], new Hash(teacher.Username, teacher.Firstname, teacher.Lastname, "", teacher.School), teacher.Firstname, teacher.Lastname, "", teacher.SchoolLong);
                         global::obvoTix.School.Import.Communication.DirectoryService.WriteLog("Import", "IMPORT", teacher.Firstname.ToString() + " " + teacher.Lastname.ToString() + " wurde erfolgreich angelegt!", global::obvoTix.School.Import.Communication.LogLevels.Information, global::obvoTix.School.Import.Communication.LogTypes.Filesystem);
                     }
                     catch (Exception ex)
