@@ -46,11 +46,10 @@ namespace Tests
 
         static string Attribute(string filter, string name) => ServiceTests.Attribute(filter, name);
 
-        static bool ItemsOff(Action change)
+        static void ItemsOff(Action change)
         {
             var firing = new SPItemEventReceiver { EventFiringEnabled = false };
             try { change(); } finally { firing.EventFiringEnabled = true; }
-            return true;
         }
 
         // An exam as 008's add makes it where the directory can set NTFS rights (here the add stops

@@ -34,8 +34,6 @@ namespace Microsoft.SharePoint
     public class SPDocumentLibrary : SPList
     {
         internal SPDocumentLibrary(SPWeb web, ListData data) : base(web, data) { }
-
-        public bool IsSiteAssetsLibrary => Data.IsSiteAssetsLibrary;
     }
 
     /// <summary>
@@ -95,7 +93,14 @@ namespace Microsoft.SharePoint
             .Where(l => Same(Url, l.Data.Url) || Url.StartsWith(l.Data.Url + "/", StringComparison.OrdinalIgnoreCase))
             .OrderByDescending(l => l.Data.Url.Length).FirstOrDefault();
 
-        public bool Exists => List != null && (Same(Url, List.Data.Url) || List.Data.Items.Any(i => IsFolder(i) && Same(PathOf(i), Url)));
+        public bool Exists
+        {
+            get
+            {
+                SPList list = List;
+                return list != null && (Same(Url, list.Data.Url) || list.Data.Items.Any(i => IsFolder(i) && Same(PathOf(i), Url)));
+            }
+        }
 
         public SPFileCollection Files => new SPFileCollection(this);
 
@@ -133,9 +138,10 @@ namespace Microsoft.SharePoint
             string path = url.Contains("/") ? url : Url + "/" + url;
             var target = new SPFolder(web, path.Substring(0, path.LastIndexOf('/')));
             if (!target.Exists) throw new FileNotFoundException("The folder " + target.Url + " does not exist.");
+            SPList list = target.List;
             ItemData entry = NewEntry(target.Url, path.Substring(path.LastIndexOf('/') + 1), folder, content);
-            entry.Id = target.List.Data.Items.FirstOrDefault(i => i.Values.ContainsKey(Dir) && Same(PathOf(i), path))?.Id ?? 0;
-            new SPListItem(target.List, entry).Update();
+            entry.Id = list.Data.Items.FirstOrDefault(i => i.Values.ContainsKey(Dir) && Same(PathOf(i), path))?.Id ?? 0;
+            new SPListItem(list, entry).Update();
             return path;
         }
 
