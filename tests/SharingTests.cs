@@ -77,6 +77,7 @@ namespace Tests
                 var request = (HttpWebRequest)WebRequest.Create(url);
                 request.AllowAutoRedirect = false;
                 request.CookieContainer = cookies;
+                request.Referer = url;
                 if (values != null)
                 {
                     string body = string.Join("&", values.Select(v => v.Key + "=" + Uri.EscapeDataString(v.Value)));

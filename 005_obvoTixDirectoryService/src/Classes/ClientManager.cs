@@ -191,6 +191,9 @@ namespace obvoTix.DirectoryService.Classes
                 {
                     SPListItem item = web.GetList("/schulkonsole/Lists/Benutzeranfragen").Items.Add();
                     item["Title"] = user.FirstName + " " + user.LastName;
+                    item["Vorname"] = user.FirstName;
+                    item["Nachname"] = user.LastName;
+                    item["Computer"] = computerInfo.Name;
                     item["Benutzer"] = user.UserName;
                     item["Beschreibung"] = kind + ": " + user.ClassName + " (" + computerInfo.Name + ")";
                     item.Update();

@@ -1,4 +1,3 @@
-using obvoTix.Shared.Extensions;
 
 namespace obvoTix.School.SPRibbon.Helper
 {

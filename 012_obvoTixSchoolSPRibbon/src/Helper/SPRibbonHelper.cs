@@ -1,9 +1,6 @@
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Workflow;
-using obvoTix.Adapters;
-using obvoTix.Helper;
-using obvoTix.School.SPRibbon.Classes;
 using obvoTix.School.SPRibbon.Communication;
 using obvoTix.School.SPRibbon.Configuration;
 using obvoTix.Shared;
@@ -11,7 +8,6 @@ using obvoTix.Shared.Classes;
 using obvoTix.Shared.Enums;
 using obvoTix.ServiceReferences.ClientWebService;
 using obvoTix.ServiceReferences.CommonService;
-using obvoTix.ServiceReferences.UserService;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -460,14 +456,7 @@ namespace obvoTix.School.SPRibbon.Helper
                             SPList studentList = oWeb.Lists[ListItemId.GetListByUrl(oWeb, FieldNames.Student)];
                             SPListItemCollection studentItemCol = studentList.Items;
                             SPListItem studentItem = studentItemCol.GetItemById(userItemId);
-                            if (accessType == InternetAccessLockType.Lock)
-                            {
-                                studentItem[FieldNames.InternetAccessLock] = false;
-                            }
-                            else
-                            {
-                                studentItem[FieldNames.InternetAccessLock] = true;
-                            }
+                            studentItem[FieldNames.InternetAccessLock] = accessType == InternetAccessLockType.Lock;
                             studentItem.Update();
 
                             oWeb.AllowUnsafeUpdates = false;

@@ -10,7 +10,6 @@ using Microsoft.SharePoint.Utilities;
 using obvoTix.School.SPRibbon.Helper;
 using obvoTix.Shared.Enums;
 using obvoTix.ServiceReferences.CommonService;
-using obvoTix.ServiceReferences.MemberOfService;
 using obvoTix.School.SPRibbon.Configuration;
 
 namespace obvoTix.School.SPRibbon.Layouts

@@ -88,21 +88,21 @@ namespace obvoTix.School.SPRibbon.Layouts
                             {
                                 if (ClientActionType.LockInternetAccessRooms.Equals(clientAction))
                                 {
-                                    HandleMultiInternetAccess(InternetAccessLockType.Sperren);
+                                    HandleRoomInternetAccess(InternetAccessLockType.Sperren);
                                 }
                                 else if (ClientActionType.UnlockInternetAccessRooms.Equals(clientAction))
                                 {
-                                    HandleMultiInternetAccess(InternetAccessLockType.Freigeben);
+                                    HandleRoomInternetAccess(InternetAccessLockType.Freigeben);
                                 }
 
 
                                 if (ClientActionType.LockInternetAccessComputers.Equals(clientAction))
                                 {
-                                    HandleRoomInternetAccess(InternetAccessLockType.Sperren);
+                                    HandleMultiInternetAccess(InternetAccessLockType.Sperren);
                                 }
                                 else if (ClientActionType.UnlockInternetAccessComputers.Equals(clientAction))
                                 {
-                                    HandleRoomInternetAccess(InternetAccessLockType.Freigeben);
+                                    HandleMultiInternetAccess(InternetAccessLockType.Freigeben);
                                 }
                                 else
                                 {

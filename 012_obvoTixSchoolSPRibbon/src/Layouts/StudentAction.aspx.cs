@@ -8,7 +8,6 @@ using obvoTix.School.SPRibbon.Configuration;
 using obvoTix.School.SPRibbon.Helper;
 using obvoTix.Shared.Enums;
 using obvoTix.ServiceReferences.CommonService;
-using obvoTix.ServiceReferences.StudentService;
 
 namespace obvoTix.School.SPRibbon.Layouts
 {

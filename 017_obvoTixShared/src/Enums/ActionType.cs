@@ -24,6 +24,16 @@ namespace obvoTix.Shared.Enums
     public enum InternetAccessLockType
     {
         DenyAccess,
-        AllowAccess
+        AllowAccess,
+        // the names the ribbon and system pages (012, 014) use
+        Lock = DenyAccess,
+        Locked = DenyAccess,
+        Sperren = DenyAccess,
+        NOACCESS = DenyAccess,
+        Unlock = AllowAccess,
+        Unlocked = AllowAccess,
+        Freigeben = AllowAccess,
+        ACCESS = AllowAccess,
+        Unlimited = AllowAccess
     }
 }

@@ -12,6 +12,11 @@ namespace obvoTix.Shared.Enums
 
         Ok = 1,
 
-        InvalidOrError = 2
+        InvalidOrError = 2,
+
+        OK = Ok,
+        Failed = InvalidOrError,
+        Error = InvalidOrError,
+        MessageOnly = 3
     }
 }

@@ -87,7 +87,7 @@ namespace Microsoft.SharePoint.Navigation
         }
     }
 
-    public class SPNavigationNodeCollection
+    public class SPNavigationNodeCollection : IEnumerable<SPNavigationNode>
     {
         private readonly List<NodeData> nodes;
 
@@ -111,6 +111,19 @@ namespace Microsoft.SharePoint.Navigation
             Navigation.Web.Update();
             return node;
         }
+
+        public SPNavigationNode Add(SPNavigationNode node, SPNavigationNode previousNode)
+        {
+            AddAsLast(node);
+            nodes.Remove(node.Data);
+            nodes.Insert(nodes.IndexOf(previousNode.Data) + 1, node.Data);
+            Navigation.Web.Update();
+            return node;
+        }
+
+        public IEnumerator<SPNavigationNode> GetEnumerator() => nodes.ToList().Select(n => new SPNavigationNode(Navigation, nodes, n)).GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 
         public SPNavigationNode AddAsLast(SPNavigationNode node)
         {

@@ -42,6 +42,12 @@ namespace Microsoft.SharePoint.WebControls
         public string DisplayText { get; set; }
 
         public object EntityType { get; set; }
+
+        public string Description { get; set; }
+
+        public bool IsResolved { get; set; }
+
+        public Hashtable EntityData { get; } = new Hashtable();
     }
 
     /// <summary>
@@ -63,18 +69,27 @@ namespace Microsoft.SharePoint.WebControls
 
         public void RaisePostDataChangedEvent() { }
 
+        /// <summary>
+        /// The entities the picker shows at first; they are posted back unless the user removes them.
+        /// </summary>
+        public void AddEntities(IEnumerable<PickerEntity> entities) => ResolvedEntities.AddRange(entities.ToList());
+
         protected override void Render(HtmlTextWriter writer)
         {
-            writer.Write("<input type=\"hidden\" name=\"" + UniqueID + "\" value=\"\" />");
+            writer.Write("<input type=\"hidden\" name=\"" + UniqueID + "\" value=\"" + HttpUtility.HtmlAttributeEncode(
+                Newtonsoft.Json.JsonConvert.SerializeObject(ResolvedEntities.Cast<PickerEntity>().Select(e => new { e.Key, e.DisplayText, e.EntityType }))) + "\" />");
         }
     }
+}
 
+namespace Microsoft.SharePoint
+{
     /// <summary>
     /// The page's work runs within the request; End sends the browser on as SharePoint does.
     /// </summary>
     public class SPLongOperation : IDisposable
     {
-        public SPLongOperation(Page page) { }
+        public SPLongOperation(System.Web.UI.Page page) { }
 
         public string LeadingHTML { get; set; }
 
@@ -83,6 +98,8 @@ namespace Microsoft.SharePoint.WebControls
         public void Begin() { }
 
         public void End(string url) => HttpContext.Current.Response.Redirect(url, false);
+
+        public void EndScript(string script) => HttpContext.Current.Response.Write("<script type=\"text/javascript\">" + script + "</script>");
 
         public void End(string url, SPRedirectFlags flags, HttpContext context, string queryString)
         {
@@ -102,7 +119,8 @@ namespace Microsoft.SharePoint.Utilities
     {
         Default = 0,
         UseSource = 1,
-        Static = 2
+        Static = 2,
+        DoNotEndResponse = 4
     }
 }
 

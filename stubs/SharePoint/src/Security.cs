@@ -7,10 +7,10 @@ using Microsoft.SharePoint.Farm;
 
 namespace Microsoft.SharePoint
 {
-    public delegate void CodeToRunElevated();
-
     public static class SPSecurity
     {
+        public delegate void CodeToRunElevated();
+
         /// <summary>
         /// The stand-in knows no users' rights: the code simply runs.
         /// </summary>
@@ -191,6 +191,8 @@ namespace Microsoft.SharePoint
                 if (!group.Members.Contains(member)) group.Members.Add(member);
             });
         }
+
+        public bool ContainsCurrentUser => Data.Members.Contains(Web.CurrentUser.ID);
 
         public void AddUser(string loginName, string email, string name, string notes)
         {

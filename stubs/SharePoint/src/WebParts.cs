@@ -48,7 +48,7 @@ namespace Microsoft.SharePoint.WebPartPages
     {
     }
 
-    public class SPLimitedWebPartCollection
+    public class SPLimitedWebPartCollection : IEnumerable<System.Web.UI.WebControls.WebParts.WebPart>
     {
         private readonly List<System.Web.UI.WebControls.WebParts.WebPart> parts;
 
@@ -60,6 +60,20 @@ namespace Microsoft.SharePoint.WebPartPages
         public int Count => parts.Count;
 
         public System.Web.UI.WebControls.WebParts.WebPart this[int index] => parts[index];
+
+        public IEnumerator<System.Web.UI.WebControls.WebParts.WebPart> GetEnumerator() => parts.ToList().GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    /// <summary>
+    /// Renders its Content (HTML and script) as it is.
+    /// </summary>
+    public class ScriptEditorWebPart : System.Web.UI.WebControls.WebParts.WebPart
+    {
+        public string Content { get; set; }
+
+        protected override void RenderContents(HtmlTextWriter writer) => writer.Write(Content);
     }
 
     /// <summary>

@@ -1,0 +1,94 @@
+using System;
+using System.Linq;
+using Microsoft.SharePoint;
+using Xunit;
+
+namespace Tests
+{
+    // 012's ribbon dialog pages and 014's system pages on the school console, opened as the ribbon
+    // opens them (?act=&ids= of the selected items) and submitted like a browser. A page ends with the
+    // dialog's close script: 1 done, 0 cancelled, -1 error.
+    public class RibbonTests
+    {
+        const string School = "https://intranet.example/schulkonsole";
+
+        static SharingTests.Form Ribbon(string page, string query) => new SharingTests.Form(School + "/_layouts/15/obvoTix.School.SPRibbon/" + page + "?" + query);
+
+        static SharingTests.Form SystemPage(string page, string query) => new SharingTests.Form(School + "/_layouts/15/obvoTix.School.SystemWebPart/" + page + "?" + query);
+
+        static string Closed(int result, string message) => "commonModalDialogClose(" + result + ", \"" + message;
+
+        static SPListItem Item(string list, int id)
+        {
+            using (var site = new SPSite(School)) return site.OpenWeb().Lists[list].GetItemById(id);
+        }
+
+        // An item written with the receivers off, as data the pages work on.
+        static int Quiet(string list, params (string Field, object Value)[] values)
+        {
+            var firing = new SPItemEventReceiver { EventFiringEnabled = false };
+            try { return DirectoryServiceTests.AddItem(list, values); } finally { firing.EventFiringEnabled = true; }
+        }
+
+        static readonly string Stamp = (DateTime.Now.Ticks / 10000000 % 90 + 10).ToString();
+
+        [Fact]
+        public void J012_1_switches_a_rooms_pupil_self_login_on_for_a_class_and_off()
+        {
+            int type = Quiet("Schularten", ("Title", "Grundschule Nord"), ("Kuerzel", "GSN"));
+            int schoolClass = Quiet("Klassen", ("Title", "2c"), ("SchulartenLookup", type + ";#Grundschule Nord"));
+            int room = Quiet("Räume", ("Title", "R1" + Stamp));
+            var page = Ribbon("BsaMode.aspx", "act=BSAON&ids=" + room);
+            page.Submit(("dropdownSchoolType", type.ToString()), ("__EVENTTARGET", "dropdownSchoolType"));
+            page.Submit(("dropdownSchoolType", type.ToString()), ("dropdownClass", schoolClass.ToString()), ("buttonActivate", "Aktivieren"));
+            Assert.Contains(Closed(1, "Selbstanmeldung wurde angeschaltet für: R1" + Stamp), page.Html);
+            var item = Item("Räume", room);
+            Assert.Equal((true, "GSN", "2c"), ((bool)item["BSA"], item["BsaSchulart"], item["BsaKlasse"]));
+            Assert.Contains(Closed(1, "Selbstanmeldung wurde ausgeschaltet für: R1" + Stamp), Ribbon("BsaMode.aspx", "act=BSAOFF&ids=" + room).Html);
+            Assert.False((bool)Item("Räume", room)["BSA"]);
+        }
+
+        [Fact]
+        public void J012_2_turns_a_pupils_account_request_into_a_pupil_item()
+        {
+            int type = Quiet("Schularten", ("Title", "Grundschule Nord"), ("Kuerzel", "GSN"));
+            int schoolClass = Quiet("Klassen", ("Title", "3c"), ("SchulartenLookup", type + ";#Grundschule Nord"));
+            int request = Quiet("Benutzeranfragen", ("Title", "Ida Anfrage"), ("Vorname", "Ida"), ("Nachname", "Anfrage" + Stamp), ("Klasse", schoolClass + ";#3c"));
+            Assert.Contains(Closed(1, "Ida Anfrage" + Stamp + " wurde als Benutzer angelegt."), Ribbon("StudentAction.aspx", "act=MCREATEUSER&ids=" + request).Html);
+            using (var site = new SPSite(School))
+            {
+                var web = site.OpenWeb();
+                var pupil = web.Lists["Schüler"].Items.Cast<SPListItem>().Single(i => (string)i["Nachname"] == "Anfrage" + Stamp);
+                Assert.Equal(("Ida", schoolClass + ";#3c"), (pupil["Vorname"], pupil["Klasse"]));
+                Assert.DoesNotContain(web.Lists["Benutzeranfragen"].Items.Cast<SPListItem>(), i => i.ID == request);
+            }
+        }
+
+        [Fact]
+        public void J012_3_locks_and_unlocks_the_internet_of_selected_pupils()
+        {
+            int pupil = Quiet("Schüler", ("Vorname", "Ole"), ("Nachname", "Sperre" + Stamp), ("Benutzername", "ole.sperre" + Stamp));
+            Assert.Contains(Closed(1, "1 von 1 Surfprofilen wurden aktualisiert"), Ribbon("StudentAction.aspx", "act=INETMINON&ids=" + pupil).Html);
+            Assert.True((bool)Item("Schüler", pupil)["Internetsperre"]);
+            Ribbon("StudentAction.aspx", "act=INETMINOFF&ids=" + pupil);
+            Assert.False((bool)Item("Schüler", pupil)["Internetsperre"]);
+        }
+
+        [Fact]
+        public void J012_4_resets_the_passwords_of_a_classes_pupils()
+        {
+            int type = Quiet("Schularten", ("Title", "Grundschule Nord"), ("Kuerzel", "GSN"));
+            int schoolClass = Quiet("Klassen", ("Title", "4c" + Stamp), ("SchulartenLookup", type + ";#Grundschule Nord"));
+            string account = "paul.reset" + Stamp;
+            var entry = new System.DirectoryServices.DirectoryEntry("LDAP://OU=Schueler,OU=Benutzer" + DirectoryServiceTests.Base).Children.Add("CN=" + account, "user");
+            entry.Properties["sAMAccountName"].Value = account;
+            entry.CommitChanges();
+            Quiet("Schüler", ("Vorname", "Paul"), ("Nachname", "Reset"), ("Benutzername", account), ("KlassenLookup", schoolClass + ";#4c" + Stamp));
+            var page = Ribbon("UserPasswordReset.aspx", "ids=" + schoolClass);
+            Assert.Contains("Reset, Paul", page.Html);
+            page.Submit(("txtNewPasswordInput", "Klasse#2026"), ("btnSubmit", "Zurücksetzen"));
+            Assert.Contains(Closed(1, "Die Kennwörter der Schüler wurden erfolgreich geändert."), page.Html);
+            Assert.Equal("Klasse#2026", ServiceTests.Attribute("(sAMAccountName=" + account + ")", "userPassword"));
+        }
+    }
+}
