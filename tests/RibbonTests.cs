@@ -90,5 +90,48 @@ namespace Tests
             Assert.Contains(Closed(1, "Die Kennwörter der Schüler wurden erfolgreich geändert."), page.Html);
             Assert.Equal("Klasse#2026", ServiceTests.Attribute("(sAMAccountName=" + account + ")", "userPassword"));
         }
+
+        [Fact]
+        public void J012_5_syncs_the_directorys_computers_into_the_list_from_the_sync_button()
+        {
+            DirectoryServiceTests.Rooms.addRoom("R125");
+            DirectoryServiceTests.Computers.addComputer("PC1251", "R125");
+            Quiet("Computer", ("Title", "PC1259"));
+            // the link of the button the feature puts on the computer list
+            Assert.Equal(School + "/Lists/Computer/AllItems.aspx", Ribbon("ComputerAction.aspx", "act=Sync").Location);
+            Assert.NotNull(SynchronizationTests.Listed("Computer", "PC1251"));
+            Assert.Null(SynchronizationTests.Listed("Computer", "PC1259"));
+        }
+
+        [Fact]
+        public void J012_6_and_7_answer_the_job_queue_and_log_pages_for_an_administrator()
+        {
+            // both pages' content was in markup and script the first commit doesn't hold
+            Assert.Null(Ribbon("JobQueue.aspx", "").Location);
+            // the administrator owns the school console: no redirect to the access-denied page
+            Assert.Null(Ribbon("LogResults.aspx", "").Location);
+        }
+
+        [Fact]
+        public void J012_8_adds_the_sync_button_and_the_log_and_job_queue_links()
+        {
+            string feature = System.IO.Path.GetFullPath(System.IO.Path.Combine(AppContext.BaseDirectory, "../../../012_obvoTixSchoolSPRibbon/Features/KlassenRibbonButton"));
+            Microsoft.SharePoint.Farm.Features.Activate(feature, School);
+            try
+            {
+                using (var site = new SPSite(School))
+                {
+                    var web = site.OpenWeb();
+                    var part = (Microsoft.SharePoint.WebPartPages.ScriptEditorWebPart)web.GetLimitedWebPartManager("Lists/Computer/AllItems.aspx", System.Web.UI.WebControls.WebParts.PersonalizationScope.Shared).WebParts.Cast<System.Web.UI.WebControls.WebParts.WebPart>().Single(p => p.Title == "ComputerSync");
+                    Assert.Contains("ComputerAction.aspx?act=Sync", part.Content);
+                    var links = web.Navigation.QuickLaunch.ToList();
+                    Assert.Equal("Log-Files", links[links.FindIndex(n => n.Title == "Import") + 1].Title);
+                    Assert.Contains(links.Single(n => n.Title == "Organisation").Children, n => n.Title == "JobQueue");
+                }
+            }
+            finally { Microsoft.SharePoint.Farm.Features.Deactivate(feature, School); }
+            using (var site = new SPSite(School))
+                Assert.Equal(0, site.OpenWeb().GetLimitedWebPartManager("Lists/Computer/AllItems.aspx", System.Web.UI.WebControls.WebParts.PersonalizationScope.Shared).WebParts.Count);
+        }
     }
 }

@@ -19,7 +19,7 @@ namespace Tests
             using (var site = new SPSite(School)) return site.WebApplication.JobDefinitions.Select(job => job.Name).ToArray();
         }
 
-        static SPListItem Listed(string list, string title)
+        internal static SPListItem Listed(string list, string title)
         {
             using (var site = new SPSite(School)) return site.OpenWeb().Lists[list].Items.OfType<SPListItem>().FirstOrDefault(item => item.Title == title);
         }

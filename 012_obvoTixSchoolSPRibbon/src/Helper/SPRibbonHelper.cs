@@ -735,9 +735,9 @@ namespace obvoTix.School.SPRibbon.Helper
         {
             try
             {
-                foreach (SPListItem item in computerListItems)
+                foreach (SPListItem item in computerListItems.Cast<SPListItem>().ToList())
                 {
-                    if (!(System.DirectoryServices.DirectoryEntry.Exists("LDAP://<CN=" + item["Title"].ToString() + ">")))
+                    if (new DirectorySearcher("(&(objectCategory=computer)(cn=" + item["Title"].ToString() + "))").FindOne() == null)
                     {
                         item.Delete();
                     }

@@ -136,7 +136,8 @@ namespace obvoTix.School.SPRibbon.Layouts
                 helper.ImportNewComputers();
 
 
-                RegisterAsyncTask(new PageAsyncTask(new Func<Task>(ExecuteComputerSynchronizationData)));
+                // The status query runs before the redirect below (as a page async task it never ran).
+                helper.ExecuteComputerSynchronization();
 
                 longOperation.End(CommonService.GetSchoolUrl() + "/Lists/Computer/AllItems.aspx");
             }

@@ -139,12 +139,12 @@ namespace Microsoft.SharePoint.WebPartPages
         }
 
         /// <summary>
-        /// What a web part keeps: Hidden and the part's own properties.
+        /// What a web part keeps: Hidden, Title and the part's own properties.
         /// </summary>
         private static IEnumerable<PropertyDescriptor> Properties(System.Web.UI.WebControls.WebParts.WebPart part)
         {
             return TypeDescriptor.GetProperties(part).Cast<PropertyDescriptor>()
-                .Where(p => !p.IsReadOnly && (p.Name == "Hidden" || p.ComponentType == part.GetType()) && p.Converter.CanConvertFrom(typeof(string)));
+                .Where(p => !p.IsReadOnly && (p.Name == "Hidden" || p.Name == "Title" || p.ComponentType == part.GetType()) && p.Converter.CanConvertFrom(typeof(string)));
         }
 
         public void Dispose() { }
