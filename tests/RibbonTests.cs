@@ -133,5 +133,87 @@ namespace Tests
             using (var site = new SPSite(School))
                 Assert.Equal(0, site.OpenWeb().GetLimitedWebPartManager("Lists/Computer/AllItems.aspx", System.Web.UI.WebControls.WebParts.PersonalizationScope.Shared).WebParts.Count);
         }
+
+        static string Account(string name)
+        {
+            var entry = new System.DirectoryServices.DirectoryEntry("LDAP://OU=Schueler,OU=Benutzer" + DirectoryServiceTests.Base).Children.Add("CN=" + name, "user");
+            entry.Properties["sAMAccountName"].Value = name;
+            entry.CommitChanges();
+            return name;
+        }
+
+        // A PC in a room, as the client agent stand-in answers it, with a pupil logged on.
+        static (int Room, int Computer, string Name) Computer(string number)
+        {
+            int room = Quiet("Räume", ("Title", "R" + number), ("Internetsperre", true));
+            string user;
+            using (var site = new SPSite(School)) { var pupil = site.OpenWeb().EnsureUser("MUSTERSCHULE\\" + Account("pc.user" + number)); user = pupil.ID + ";#" + pupil.Name; }
+            return (room, Quiet("Computer", ("Title", "PC" + number), ("IpAdresse", "127.0.0." + number.Substring(2)), ("RaumLookup", room + ";#R" + number), ("Benutzer", user)), "PC" + number);
+        }
+
+        [Fact]
+        public void J014_1_sends_a_command_to_the_selected_pcs()
+        {
+            var pc = Computer("14" + Stamp);
+            Assert.Contains(Closed(1, pc.Name), SystemPage("ComputerAction.aspx", "act=Status&ids=" + pc.Computer).Html);
+            Assert.Contains(pc.Name + " ", DirectoryServiceTests.AgentLog);
+            // an action the page doesn't know
+            Assert.Contains(Closed(-1, "Command [Explode] not known"), SystemPage("ComputerAction.aspx", "act=Explode&ids=" + pc.Computer).Html);
+        }
+
+        [Fact]
+        public void J014_2_locks_a_pcs_internet_and_unlocks_a_rooms()
+        {
+            var pc = Computer("15" + Stamp);
+            Assert.Contains(Closed(1, "1 von 1 Internetzugiffen wurden aktualisiert"), SystemPage("ComputerAction.aspx", "act=MultiInternetAccessLock&ids=" + pc.Computer).Html);
+            Assert.True((bool)Item("Computer", pc.Computer)["Internetsperre"]);
+            Assert.Contains(Closed(1, "1 von 1 Internetzugiffen wurden aktualisiert"), SystemPage("ComputerAction.aspx", "act=RoomInternetAccessUnlock&ids=" + pc.Room).Html);
+            Assert.False((bool)Item("Räume", pc.Room)["Internetsperre"]);
+        }
+
+        [Fact]
+        public void J014_3_locks_the_pcs_of_a_room_that_have_a_pupil_logged_on()
+        {
+            var pc = Computer("16" + Stamp);
+            Assert.Contains(Closed(1, "1 von 1 Computerzugriffen wurden aktualisiert"), SystemPage("ComputerAction.aspx", "act=RoomComputerAccessLock&ids=" + pc.Room).Html);
+            Assert.Contains(pc.Name + " ", DirectoryServiceTests.AgentLog);
+        }
+
+        [Fact]
+        public void J014_4_shows_a_pcs_screenshot()
+        {
+            var pc = Computer("17" + Stamp);
+            Assert.Contains("src=\"data:image/jpeg;base64,", SystemPage("ScreenShot.aspx", "ids=" + pc.Computer).Html);
+        }
+
+        [Fact]
+        public void J014_5_changes_one_users_password()
+        {
+            string account = Account("eva.kennwort" + Stamp);
+            var page = SystemPage("ChangeUserPassword.aspx", "userId=" + account);
+            Assert.Contains("Kennwörter stimmen nicht überein!", page.Submit(("tb_Password", "Eins#2026"), ("tb_Password_Retype", "Zwei#2026"), ("btn_Submit", "Speichern")).Html);
+            page = SystemPage("ChangeUserPassword.aspx", "userId=" + account);
+            Assert.Contains(Closed(1, "Kennwort wurde erfolgreich geändert!"), page.Submit(("tb_Password", "Eins#2026"), ("tb_Password_Retype", "Eins#2026"), ("btn_Submit", "Speichern")).Html);
+            Assert.Equal("Eins#2026", ServiceTests.Attribute("(sAMAccountName=" + account + ")", "userPassword"));
+        }
+
+        [Fact]
+        public void J014_6_sets_the_members_of_a_project()
+        {
+            int project = Quiet("Projekte", ("Title", "Chor" + Stamp));
+            string member = "MUSTERSCHULE\\" + Account("ben.chor" + Stamp);
+            var page = new SharingTests.Form(School + "/_layouts/15/obvoTix.School.SystemWebPart/ManageProjectMembers.aspx?pid=" + project);
+            page.Submit(("manageMembers", "[{\"Key\":\"" + member.Replace("\\", "\\\\") + "\",\"DisplayText\":\"Ben\",\"EntityType\":\"User\"}]"), ("submit", "Speichern"));
+            Assert.Contains("window.frameElement.commitPopup();", page.Html);
+            Assert.EndsWith(";#ben.chor" + Stamp, (string)Item("Projekte", project)["Projektteilnehmer"]);
+        }
+
+        [Fact]
+        public void J014_8_and_9_answer_the_upload_and_exam_manager_pages()
+        {
+            // both code-behinds are empty in the first commit
+            Assert.Contains("peoplepciker", SystemPage("FileUploader/FileUpload.aspx", "").Html);
+            Assert.Null(SystemPage("ExamManager.aspx", "").Location);
+        }
     }
 }

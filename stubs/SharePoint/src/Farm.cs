@@ -20,7 +20,7 @@ namespace Microsoft.SharePoint.Farm
         public List<JobData> Jobs = new List<JobData>();
         /// <summary>The lists a new site collection of a web template starts with.</summary>
         public Dictionary<string, List<ListData>> Templates = new Dictionary<string, List<ListData>>();
-        /// <summary>Other addresses of a web application (alternate access mappings): address → the one its sites are stored under.</summary>
+        /// <summary>Other addresses of sites (alternate access mappings): address → the one they are stored under.</summary>
         public Dictionary<string, string> AlternateUrls = new Dictionary<string, string>();
     }
 

@@ -30,8 +30,8 @@ namespace Microsoft.SharePoint
         {
             Farm = FarmStore.Copy(FarmStore.Load());
             Uri uri = new Uri(requestUrl.TrimEnd('/') + "/");
-            foreach (var alternate in Farm.AlternateUrls.Where(a => uri.GetLeftPart(UriPartial.Authority).Equals(a.Key, StringComparison.OrdinalIgnoreCase)))
-                uri = new Uri(alternate.Value + uri.PathAndQuery);
+            foreach (var alternate in Farm.AlternateUrls.Where(a => uri.AbsoluteUri.StartsWith(a.Key + "/", StringComparison.OrdinalIgnoreCase)))
+                uri = new Uri(alternate.Value + uri.AbsoluteUri.Substring(alternate.Key.Length));
             Data = Farm.Sites
                 .Where(s => uri.AbsoluteUri.StartsWith(s.Url.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase))
                 .OrderByDescending(s => s.Url.Length).FirstOrDefault();
