@@ -103,14 +103,13 @@ namespace Tests
             Assert.Null(SynchronizationTests.Listed("Computer", "PC1259"));
         }
 
+        // The job queue's and the log page's content was in markup and script the first commit doesn't hold.
         [Fact]
-        public void J012_6_and_7_answer_the_job_queue_and_log_pages_for_an_administrator()
-        {
-            // both pages' content was in markup and script the first commit doesn't hold
-            Assert.Null(Ribbon("JobQueue.aspx", "").Location);
-            // the administrator owns the school console: no redirect to the access-denied page
-            Assert.Null(Ribbon("LogResults.aspx", "").Location);
-        }
+        public void J012_6_answers_the_job_queue_page() => Assert.Null(Ribbon("JobQueue.aspx", "").Location);
+
+        // The administrator owns the school console: no redirect to the access-denied page.
+        [Fact]
+        public void J012_7_lets_an_administrator_open_the_log_page() => Assert.Null(Ribbon("LogResults.aspx", "").Location);
 
         [Fact]
         public void J012_8_adds_the_sync_button_and_the_log_and_job_queue_links()
@@ -208,12 +207,11 @@ namespace Tests
             Assert.EndsWith(";#ben.chor" + Stamp, (string)Item("Projekte", project)["Projektteilnehmer"]);
         }
 
+        // The upload and exam manager pages' code-behinds are empty in the first commit.
         [Fact]
-        public void J014_8_and_9_answer_the_upload_and_exam_manager_pages()
-        {
-            // both code-behinds are empty in the first commit
-            Assert.Contains("peoplepciker", SystemPage("FileUploader/FileUpload.aspx", "").Html);
-            Assert.Null(SystemPage("ExamManager.aspx", "").Location);
-        }
+        public void J014_8_answers_the_upload_page() => Assert.Contains("peoplepciker", SystemPage("FileUploader/FileUpload.aspx", "").Html);
+
+        [Fact]
+        public void J014_9_answers_the_exam_manager_page() => Assert.Null(SystemPage("ExamManager.aspx", "").Location);
     }
 }
