@@ -138,10 +138,17 @@ namespace obvoTix.DirectoryService.Services
                 return site.WebApplication.Sites.Select(s => s.Url).ToList();
         }
 
+        /// <summary>
+        /// Deletes the site collection at that address (not the one above it when there is none).
+        /// </summary>
         public bool DeleteMySite(string MySiteUrl)
         {
-            using (var site = new Microsoft.SharePoint.SPSite(Uri.UnescapeDataString(MySiteUrl)))
+            string url = Uri.UnescapeDataString(MySiteUrl).TrimEnd('/');
+            using (var site = new Microsoft.SharePoint.SPSite(url))
+            {
+                if (!site.Url.Equals(url, StringComparison.OrdinalIgnoreCase)) return false;
                 site.Delete();
+            }
             return true;
         }
         #endregion
@@ -206,15 +213,16 @@ namespace obvoTix.DirectoryService.Services
         }
 
         /// <summary>
-        /// Firewall list files of classes and projects that are no longer in the school's lists.
+        /// Firewall list files of classes and projects that are no longer in the school's lists: listed
+        /// here (GET), deleted one by one through Cleanup/Files.
         /// </summary>
         public List<string> DeleteFirewallFiles()
         {
             string folder = commonService.GetSettingItem("FirewallPath").ToString();
             string prefix = commonService.GetSettingItem("FirewallPrefix").ToString();
             List<string> known = GetSchoolClasses().Concat(GetProjects()).ToList();
-            var deleted = new List<string>();
-            if (!Directory.Exists(folder)) return deleted;
+            var orphaned = new List<string>();
+            if (!Directory.Exists(folder)) return orphaned;
             foreach (string file in Directory.EnumerateFiles(folder))
             {
                 string name = Path.GetFileName(file);
@@ -222,10 +230,9 @@ namespace obvoTix.DirectoryService.Services
                 if (at < 0) continue;
                 string title = name.Substring(at + prefix.Length).Split('.')[0];
                 if (known.Contains(title)) continue;
-                File.Delete(file);
-                deleted.Add(name);
+                orphaned.Add(file);
             }
-            return deleted;
+            return orphaned;
         }
 
         public void DeleteClasses(string className)

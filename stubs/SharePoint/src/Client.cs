@@ -31,9 +31,13 @@ namespace Microsoft.SharePoint.Client
         {
             foreach (ListItemCollection items in pending) items.Fetch();
             pending.Clear();
+            foreach (ListItem item in deletes)
+                using (var site = new SPSite(Url)) site.OpenWeb().Lists[item.ParentList.Title].GetItemById(item.Id).Delete();
+            deletes.Clear();
         }
 
         internal readonly List<ListItemCollection> pending = new List<ListItemCollection>();
+        internal readonly List<ListItem> deletes = new List<ListItem>();
 
         public void Dispose() { }
     }
@@ -71,7 +75,11 @@ namespace Microsoft.SharePoint.Client
             this.title = title;
         }
 
+        public string Title => title;
+
         public ListItemCollection GetItems(CamlQuery query) => new ListItemCollection(context, title);
+
+        public ListItem GetItemById(int id) => new ListItem(new Dictionary<string, object>(), id) { ParentList = this, Context = context };
     }
 
     public class CamlQuery
@@ -99,7 +107,7 @@ namespace Microsoft.SharePoint.Client
             {
                 SPList list = site.OpenWeb().Lists[title];
                 items = list.Items.Cast<SPListItem>().Select(item => new ListItem(
-                    list.Data.Fields.ToDictionary(f => f.InternalName, f => item[f.InternalName]), item.ID)).ToList();
+                    list.Data.Fields.ToDictionary(f => f.InternalName, f => item[f.InternalName]), item.ID) { ParentList = new List(context, title), Context = context }).ToList();
             }
         }
 
@@ -118,7 +126,16 @@ namespace Microsoft.SharePoint.Client
 
         public int Id { get; }
 
+        public List ParentList { get; internal set; }
+
+        internal ClientContext Context;
+
         public Dictionary<string, object> FieldValues { get; }
+
+        /// <summary>
+        /// The item is deleted with the context's next ExecuteQuery.
+        /// </summary>
+        public void DeleteObject() => Context.deletes.Add(this);
 
         public object this[string fieldName]
         {
