@@ -39,7 +39,9 @@ namespace Tests
         {
             Directory.CreateDirectory(@"D:\MLData\Benutzer\Schueler\GYM\5a\weg." + Stamp);
             File.WriteAllText(@"D:\obvoTix\Firewall\whitelist.obvoTix_Weg" + Stamp, "");
-            DirectoryServiceTests.AddItem("Schüler", ("Vorname", "Lea"), ("Nachname", "Weg"), ("Benutzername", "lea.weg" + Stamp));
+            int type = RibbonTests.Quiet("Schularten", ("Title", "Schule West"), ("Kuerzel", "SWE"));
+            int schoolClass = RibbonTests.Quiet("Klassen", ("Title", "5w" + Stamp), ("SchulartenLookup", type + ";#Schule West"));
+            DirectoryServiceTests.AddItem("Schüler", ("Vorname", "Lea"), ("Nachname", "Weg"), ("Benutzername", "lea.weg" + Stamp), ("KlassenLookup", schoolClass + ";#5w" + Stamp));
             Assert.NotEmpty(service.GetSystemAccountsAsync().Result);
             Assert.NotNull(service.GetStudentUsernamesAsync(ct).Result);
             Assert.NotNull(service.GetTeacherUsernamesAsync(ct).Result);

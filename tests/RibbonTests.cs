@@ -24,7 +24,7 @@ namespace Tests
         }
 
         // An item written with the receivers off, as data the pages work on.
-        static int Quiet(string list, params (string Field, object Value)[] values)
+        internal static int Quiet(string list, params (string Field, object Value)[] values)
         {
             var firing = new SPItemEventReceiver { EventFiringEnabled = false };
             try { return DirectoryServiceTests.AddItem(list, values); } finally { firing.EventFiringEnabled = true; }
@@ -67,7 +67,9 @@ namespace Tests
         [Fact]
         public void J012_3_locks_and_unlocks_the_internet_of_selected_pupils()
         {
-            int pupil = Quiet("Schüler", ("Vorname", "Ole"), ("Nachname", "Sperre" + Stamp), ("Benutzername", "ole.sperre" + Stamp));
+            int type = Quiet("Schularten", ("Title", "Grundschule Nord"), ("Kuerzel", "GSN"));
+            int schoolClass = Quiet("Klassen", ("Title", "3s" + Stamp), ("SchulartenLookup", type + ";#Grundschule Nord"));
+            int pupil = Quiet("Schüler", ("Vorname", "Ole"), ("Nachname", "Sperre" + Stamp), ("Benutzername", "ole.sperre" + Stamp), ("KlassenLookup", schoolClass + ";#3s" + Stamp));
             Assert.Contains(Closed(1, "1 von 1 Surfprofilen wurden aktualisiert"), Ribbon("StudentAction.aspx", "act=INETMINON&ids=" + pupil).Html);
             Assert.True((bool)Item("Schüler", pupil)["Internetsperre"]);
             Ribbon("StudentAction.aspx", "act=INETMINOFF&ids=" + pupil);
