@@ -44,10 +44,11 @@ namespace Tests
                 return site.OpenWeb().Lists[list].Items.OfType<SPListItem>().Any(item => item[field]?.ToString() == value);
         }
 
-        // An SPSite opened on a URL is the site collection holding it.
+        // An SPSite opened on a URL is the site collection holding it; below a managed path there is none but its own.
         internal static bool SiteExists(string url)
         {
-            using (var site = new SPSite(url)) return site.Url == url;
+            try { using (var site = new SPSite(url)) return site.Url == url; }
+            catch (System.IO.FileNotFoundException) { return false; }
         }
 
         internal static string Attribute(string filter, string name)

@@ -22,6 +22,8 @@ namespace Microsoft.SharePoint.Farm
         public Dictionary<string, List<ListData>> Templates = new Dictionary<string, List<ListData>>();
         /// <summary>Other addresses of sites (alternate access mappings): address → the one they are stored under.</summary>
         public Dictionary<string, string> AlternateUrls = new Dictionary<string, string>();
+        /// <summary>Wildcard managed paths (e.g. https://mysites/personal): each site collection below one is a site of its own.</summary>
+        public List<string> ManagedPaths = new List<string>();
     }
 
     public class JobData

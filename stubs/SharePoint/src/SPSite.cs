@@ -35,6 +35,9 @@ namespace Microsoft.SharePoint
             Data = Farm.Sites
                 .Where(s => uri.AbsoluteUri.StartsWith(s.Url.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase))
                 .OrderByDescending(s => s.Url.Length).FirstOrDefault();
+            // Below a wildcard managed path only a site collection of its own answers, as in SharePoint.
+            if (Data != null && Farm.ManagedPaths.Any(m => uri.AbsoluteUri.StartsWith(m + "/", StringComparison.OrdinalIgnoreCase) && Data.Url.TrimEnd('/').Length <= m.Length))
+                Data = null;
             if (Data == null)
                 throw new System.IO.FileNotFoundException("The site " + requestUrl + " could not be found in the Web application.");
             path = uri.AbsolutePath;
