@@ -18,19 +18,13 @@ namespace Tests
         readonly DirectoryService service = new DirectoryService();
         readonly CancellationToken ct = CancellationToken.None;
 
-        static string Log(string file)
-        {
-            using (var client = new System.Net.WebClient { Encoding = System.Text.Encoding.UTF8 })
-                return client.DownloadString("https://services.example:43123/Services/Core.svc/Logs/" + file);
-        }
-
         [Fact]
         public void J003_1_checks_the_sign_in_logs_the_start_and_reads_the_systems_status()
         {
             // No Windows sign-in reaches the service from here, so 015 names no user.
             Assert.False(DirectoryService.IsAuthenticated());
             DirectoryService.WriteLog("Bereinigung", "INITIALISIERUNG", "Start " + Stamp, LogLevels.Warning, LogTypes.Filesystem);
-            Assert.Contains("Start " + Stamp, Log("Bereinigung"));
+            Assert.Contains("Start " + Stamp, CoreServiceTests.Get("Logs/Bereinigung"));
             Assert.Contains(DirectoryService.GetSystemStatus(), s => s.System == "ActiveDirectory" && s.IsOnline);
         }
 
@@ -94,7 +88,7 @@ namespace Tests
         public void J003_5_reads_the_school_years_with_their_classes()
         {
             // as 015 groups its pupils' classes by school year
-            var years = Newtonsoft.Json.Linq.JArray.Parse(new System.Net.WebClient { Encoding = System.Text.Encoding.UTF8 }.DownloadString("https://service.example:43000/SchoolYears"));
+            var years = Newtonsoft.Json.Linq.JArray.Parse(ServiceTests.Get("SchoolYears"));
             var read = service.GetSchoolClassesInSchoolYearAsync().Result;
             Assert.Equal(years.Select(y => (string)y["SchoolYear"] + ":" + string.Join(",", y["SchoolClasses"].Select(c => (string)c["School"] + "/" + (string)c["Title"]))),
                 read.Select(y => y.SchoolYear + ":" + string.Join(",", y.SchoolClasses.Select(c => c.School + "/" + c.Title))));

@@ -6,7 +6,7 @@ namespace Tests
     // Core.svc as its REST callers use it, against the running service stack.
     public class CoreServiceTests
     {
-        static string Get(string route)
+        internal static string Get(string route)
         {
             using (var client = new WebClient { Encoding = System.Text.Encoding.UTF8 })
                 return client.DownloadString("https://coreservice.example:43123/Services/Core.svc/" + route);

@@ -27,7 +27,7 @@ namespace Tests
 
         static SPListItem Add(string list, params (string Field, object Value)[] values) => Item(list, DirectoryServiceTests.AddItem(list, values));
 
-        static SPListItem Item(string list, int id)
+        internal static SPListItem Item(string list, int id)
         {
             using (var site = new SPSite(School)) return site.OpenWeb().Lists[list].GetItemById(id);
         }

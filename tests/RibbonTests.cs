@@ -18,11 +18,6 @@ namespace Tests
 
         static string Closed(int result, string message) => "commonModalDialogClose(" + result + ", \"" + message;
 
-        static SPListItem Item(string list, int id)
-        {
-            using (var site = new SPSite(School)) return site.OpenWeb().Lists[list].GetItemById(id);
-        }
-
         // An item written with the receivers off, as data the pages work on.
         internal static int Quiet(string list, params (string Field, object Value)[] values)
         {
@@ -42,10 +37,10 @@ namespace Tests
             page.Submit(("dropdownSchoolType", type.ToString()), ("__EVENTTARGET", "dropdownSchoolType"));
             page.Submit(("dropdownSchoolType", type.ToString()), ("dropdownClass", schoolClass.ToString()), ("buttonActivate", "Aktivieren"));
             Assert.Contains(Closed(1, "Selbstanmeldung wurde angeschaltet für: R1" + Stamp), page.Html);
-            var item = Item("Räume", room);
+            var item = EventTests.Item("Räume", room);
             Assert.Equal((true, "GSN", "2c"), ((bool)item["BSA"], item["BsaSchulart"], item["BsaKlasse"]));
             Assert.Contains(Closed(1, "Selbstanmeldung wurde ausgeschaltet für: R1" + Stamp), Ribbon("BsaMode.aspx", "act=BSAOFF&ids=" + room).Html);
-            Assert.False((bool)Item("Räume", room)["BSA"]);
+            Assert.False((bool)EventTests.Item("Räume", room)["BSA"]);
         }
 
         [Fact]
@@ -71,9 +66,9 @@ namespace Tests
             int schoolClass = Quiet("Klassen", ("Title", "3s" + Stamp), ("SchulartenLookup", type + ";#Grundschule Nord"));
             int pupil = Quiet("Schüler", ("Vorname", "Ole"), ("Nachname", "Sperre" + Stamp), ("Benutzername", "ole.sperre" + Stamp), ("KlassenLookup", schoolClass + ";#3s" + Stamp));
             Assert.Contains(Closed(1, "1 von 1 Surfprofilen wurden aktualisiert"), Ribbon("StudentAction.aspx", "act=INETMINON&ids=" + pupil).Html);
-            Assert.True((bool)Item("Schüler", pupil)["Internetsperre"]);
+            Assert.True((bool)EventTests.Item("Schüler", pupil)["Internetsperre"]);
             Ribbon("StudentAction.aspx", "act=INETMINOFF&ids=" + pupil);
-            Assert.False((bool)Item("Schüler", pupil)["Internetsperre"]);
+            Assert.False((bool)EventTests.Item("Schüler", pupil)["Internetsperre"]);
         }
 
         [Fact]
@@ -81,10 +76,7 @@ namespace Tests
         {
             int type = Quiet("Schularten", ("Title", "Grundschule Nord"), ("Kuerzel", "GSN"));
             int schoolClass = Quiet("Klassen", ("Title", "4c" + Stamp), ("SchulartenLookup", type + ";#Grundschule Nord"));
-            string account = "paul.reset" + Stamp;
-            var entry = new System.DirectoryServices.DirectoryEntry("LDAP://OU=Schueler,OU=Benutzer" + DirectoryServiceTests.Base).Children.Add("CN=" + account, "user");
-            entry.Properties["sAMAccountName"].Value = account;
-            entry.CommitChanges();
+            string account = Account("paul.reset" + Stamp);
             Quiet("Schüler", ("Vorname", "Paul"), ("Nachname", "Reset"), ("Benutzername", account), ("KlassenLookup", schoolClass + ";#4c" + Stamp));
             var page = Ribbon("UserPasswordReset.aspx", "ids=" + schoolClass);
             Assert.Contains("Reset, Paul", page.Html);
@@ -167,9 +159,9 @@ namespace Tests
         {
             var pc = Computer("15" + Stamp);
             Assert.Contains(Closed(1, "1 von 1 Internetzugiffen wurden aktualisiert"), SystemPage("ComputerAction.aspx", "act=MultiInternetAccessLock&ids=" + pc.Computer).Html);
-            Assert.True((bool)Item("Computer", pc.Computer)["Internetsperre"]);
+            Assert.True((bool)EventTests.Item("Computer", pc.Computer)["Internetsperre"]);
             Assert.Contains(Closed(1, "1 von 1 Internetzugiffen wurden aktualisiert"), SystemPage("ComputerAction.aspx", "act=RoomInternetAccessUnlock&ids=" + pc.Room).Html);
-            Assert.False((bool)Item("Räume", pc.Room)["Internetsperre"]);
+            Assert.False((bool)EventTests.Item("Räume", pc.Room)["Internetsperre"]);
         }
 
         [Fact]
@@ -206,7 +198,7 @@ namespace Tests
             var page = new SharingTests.Form(School + "/_layouts/15/obvoTix.School.SystemWebPart/ManageProjectMembers.aspx?pid=" + project);
             page.Submit(("manageMembers", "[{\"Key\":\"" + member.Replace("\\", "\\\\") + "\",\"DisplayText\":\"Ben\",\"EntityType\":\"User\"}]"), ("submit", "Speichern"));
             Assert.Contains("window.frameElement.commitPopup();", page.Html);
-            Assert.EndsWith(";#ben.chor" + Stamp, (string)Item("Projekte", project)["Projektteilnehmer"]);
+            Assert.EndsWith(";#ben.chor" + Stamp, (string)EventTests.Item("Projekte", project)["Projektteilnehmer"]);
         }
 
         // The upload and exam manager pages' code-behinds are empty in the first commit.

@@ -24,7 +24,7 @@ namespace Tests
             }
         }
 
-        static string Get(string route) => Send("GET", route);
+        internal static string Get(string route) => Send("GET", route);
 
         static string Student(string first, string last)
         {

@@ -18,12 +18,14 @@ namespace obvoTix.School
             get { return Request.QueryString["act"] ?? string.Empty; }
         }
 
+        private List<int> ids;
+
         protected List<int> IDPARAMS
         {
             get
             {
-                return (Request.QueryString["ids"] ?? string.Empty).Split(new[] { ',', '|' }, StringSplitOptions.RemoveEmptyEntries)
-                    .Select(id => int.Parse(id, CultureInfo.InvariantCulture)).ToList();
+                return ids ?? (ids = (Request.QueryString["ids"] ?? string.Empty).Split(new[] { ',', '|' }, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(id => int.Parse(id, CultureInfo.InvariantCulture)).ToList());
             }
         }
 
