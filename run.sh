@@ -19,6 +19,8 @@ export PATH=$here/stubs/bin:$PATH
 # Receivers and features are loaded from the parts' build folders.
 export SHAREPOINT_FARM=${SHAREPOINT_FARM:-$WINDRIVES/farm} SHAREPOINT_CONTENT=$here/sharepoint/SiteContent.json
 # (SHAREPOINT_BIN is set once the parts are built: see bins.)
+# The NTFS rights stand-in's store: each path's owner and rules.
+export NTFS_RIGHTS=${NTFS_RIGHTS:-$WINDRIVES/ntfs-rights.txt}
 bins() { export SHAREPOINT_BIN=${SHAREPOINT_BIN:-$(printf '%s:' "$here"/0*/bin/Debug)}; }
 
 setup() {
@@ -120,8 +122,8 @@ case "$1" in
     test)
         dotnet build "$here/BackEnd.slnx"
         bins
-        export SHAREPOINT_FARM=$WINDRIVES/testfarm LDAP_DATA=$WINDRIVES/testldap
-        rm -rf "$SHAREPOINT_FARM" "$LDAP_DATA" "$WINDRIVES/db"
+        export SHAREPOINT_FARM=$WINDRIVES/testfarm LDAP_DATA=$WINDRIVES/testldap NTFS_RIGHTS=$WINDRIVES/test-ntfs-rights.txt
+        rm -rf "$SHAREPOINT_FARM" "$LDAP_DATA" "$WINDRIVES/db" "$NTFS_RIGHTS"
         services
         LD_PRELOAD="$WINDRIVES/winpath.so" xvfb-run -a dotnet test --no-build "$here/BackEnd.slnx"
         ;;

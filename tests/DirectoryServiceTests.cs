@@ -38,19 +38,21 @@ namespace Tests
 
         internal const string Base = ",DC=musterschule,DC=schule,DC=obvotix";
 
-        // NTFS rights can't be set under Mono: a job that sets them reports that and stops there.
-        static void StoppedAtRights(obvoTix.Shared.Classes.StatusReport report) =>
-            Assert.Contains("Operation is not supported on this platform", report.CancelMessage);
+        // A folder's explicit rules as NTFS shows them ("MUSTERSCHULE\x Allow Modify"), read from the NTFS rights stand-in.
+        internal static string[] Rights(string folder) =>
+            NtfsRights.Ntfs.GetAccessRules(NtfsRights.Ntfs.GetAccessControl(new System.IO.DirectoryInfo(folder)), true, false, typeof(System.Security.Principal.NTAccount))
+                .Cast<System.Security.AccessControl.FileSystemAccessRule>().Select(r => r.IdentityReference + " " + r.AccessControlType + " " + r.FileSystemRights).ToArray();
 
         [Fact]
         public void J005_4_creates_students_and_teachers_with_policy_usernames()
         {
-            StoppedAtRights(Users.addStudent("Lena", "Neumann", "", "Start#2026", "", "Realschule", "7b"));
+            Ok(Users.addStudent("Lena", "Neumann", "", "Start#2026", "", "Realschule", "7b"));
             Assert.Equal("CN=lena.neumann,OU=Realschule,OU=Schueler,OU=Benutzer" + Base, Dn("(sAMAccountName=lena.neumann)"));
-            Assert.True(System.IO.Directory.Exists(@"D:\MLData\Tausch\Realschule"));
+            Assert.Contains(@"MUSTERSCHULE\lena.neumann Allow Modify", Rights(@"D:\MLData\Benutzer\Schueler\Realschule\2026_7b\lena.neumann"));
 
-            StoppedAtRights(Users.addTeacher("Paul", "Becker", "", "Start#2026", "", "Realschule"));
+            Ok(Users.addTeacher("Paul", "Becker", "", "Start#2026", "", "Realschule"));
             Assert.Equal("CN=pbecker,OU=Realschule,OU=Lehrer,OU=Benutzer" + Base, Dn("(sAMAccountName=pbecker)"));
+            Assert.Contains(@"MUSTERSCHULE\pbecker Allow Modify", Rights(@"D:\MLData\Benutzer\Lehrer\Realschule\pbecker"));
         }
 
         static string Student(string first, string last)
@@ -76,9 +78,10 @@ namespace Tests
         [Fact]
         public void J005_6_deletes_an_account()
         {
-            StoppedAtRights(Users.addTeacher("Ida", "Weg", "ida.weg", "Start#2026", "", "Hauptschule"));
+            Ok(Users.addTeacher("Ida", "Weg", "ida.weg", "Start#2026", "", "Hauptschule"));
             Assert.True(System.IO.Directory.Exists(@"D:\MLData\Benutzer\Lehrer\Hauptschule\ida.weg"));
-            StoppedAtRights(Users.deleteUser("ida.weg", userType.teacher));
+            Ok(Users.deleteUser("ida.weg", userType.teacher));
+            Assert.Null(Dn("(sAMAccountName=ida.weg)"));
             for (int i = 0; i < 50 && System.IO.Directory.Exists(@"D:\MLData\Benutzer\Lehrer\Hauptschule\ida.weg"); i++) System.Threading.Thread.Sleep(100);
             Assert.False(System.IO.Directory.Exists(@"D:\MLData\Benutzer\Lehrer\Hauptschule\ida.weg"));
         }
@@ -117,14 +120,16 @@ namespace Tests
         [Fact]
         public void J005_10_sets_up_and_removes_school_types_classes_and_projects()
         {
-            StoppedAtRights(Users.AddSchoolType("Grundschule"));
-            Assert.True(System.IO.Directory.Exists(@"D:\MLData\Benutzer\Schueler\Grundschule"));
-            StoppedAtRights(Users.AddClass("1a", "Grundschule", "2026"));
+            Ok(Users.AddSchoolType("Grundschule"));
+            Assert.Contains(@"MUSTERSCHULE\G_Lehrer_Grundschule Allow Modify", Rights(@"D:\MLData\Tausch\Grundschule\Lehrer"));
+            Ok(Users.AddClass("1a", "Grundschule", "2026"));
             Assert.NotNull(Dn("(cn=G_Schueler_Grundschule_1a_2026)"));
-            StoppedAtRights(Users.AddProject("Grundschule", "Theater"));
-            StoppedAtRights(Users.DeleteProject("Grundschule", "Theater"));
-            // The class folder was not made (the rights step stopped), so only the group goes.
-            Assert.Contains("nicht gelöscht", Users.DeleteClass("1a", "Grundschule", "2026").CancelMessage);
+            Assert.Contains(@"MUSTERSCHULE\G_Schueler_Grundschule_1a_2026 Allow ReadAndExecute", Rights(@"D:\MLData\Tausch\Grundschule\Klassen\2026_1a"));
+            Ok(Users.AddProject("Grundschule", "Theater"));
+            Assert.True(System.IO.Directory.Exists(@"D:\MLData\Tausch\Grundschule\_Projekte\Theater"));
+            // The folders are deleted in the background (rd), and the deny rules set on them after it.
+            Ok(Users.DeleteProject("Grundschule", "Theater"));
+            Ok(Users.DeleteClass("1a", "Grundschule", "2026"));
             Assert.Null(Dn("(cn=G_Schueler_Grundschule_1a_2026)"));
         }
 
@@ -260,34 +265,38 @@ namespace Tests
         }
 
         [Fact]
-        public void J005_11_promotes_a_student_until_the_new_class_folder_needs_its_rights()
+        public void J005_11_promotes_a_student_to_the_next_class()
         {
-            // A class that has its folder already.
-            System.IO.Directory.CreateDirectory(@"D:\MLData\Benutzer\Schueler\Gesamtschule\2026_5a");
             string name = Student("Nils", "Hoch");
             string home = @"D:\MLData\Benutzer\Schueler\Gesamtschule\2026_5a\" + name;
-            Assert.True(System.IO.Directory.Exists(home));
-            // The new class's folders are made first; setting their rights stops the move, and the
-            // promotion log says so.
-            Assert.Contains("konnte  nicht in die nächste Jahrgangsstufe versetzt werden", Users.UpgradeClass("Gesamtschule", "2026_5a", "Gesamtschule", "2027_6a", name).CancelMessage);
-            Assert.True(System.IO.Directory.Exists(home));
-            Assert.Contains("[FEHLER]", System.IO.File.ReadAllLines(@"D:\obvoTix\Logs\Versetzen.txt").Last());
+            System.IO.File.WriteAllText(home + @"\heft.txt", "Heft");
+            Ok(Users.UpgradeClass("Gesamtschule", "2026_5a", "Gesamtschule", "2027_6a", name));
+            string moved = @"D:\MLData\Benutzer\Schueler\Gesamtschule\2027_6a\" + name;
+            for (int i = 0; i < 50 && !System.IO.File.Exists(moved + @"\heft.txt"); i++) System.Threading.Thread.Sleep(100);
+            Assert.True(System.IO.File.Exists(moved + @"\heft.txt"));
+            Assert.Contains(@"MUSTERSCHULE\" + name + " Allow Modify", Rights(moved));
+            // The old class's exchange folder stays readable for the pupil after the year changed.
+            Assert.Contains(@"MUSTERSCHULE\" + name + " Allow ReadAndExecute", Rights(@"D:\MLData\Tausch\Gesamtschule\Klassen\2026_5a"));
         }
 
         [Fact]
         public void J005_12_moves_a_teachers_folder_to_another_school_type()
         {
-            StoppedAtRights(Users.addTeacher("Olga", "Wechsel", "owechsel", "Start#2026", "", "Realschule"));
-            Users.MoveTeacherToSchoolType("Realschule", "Gymnasium", "owechsel");
-            Assert.True(System.IO.Directory.Exists(@"D:\MLData\Benutzer\Lehrer\Gymnasium\owechsel"));
+            Ok(Users.addTeacher("Olga", "Wechsel", "owechsel", "Start#2026", "", "Realschule"));
+            Ok(Users.MoveTeacherToSchoolType("Realschule", "Gymnasium", "owechsel"));
+            Assert.Contains(@"MUSTERSCHULE\owechsel Allow Modify", Rights(@"D:\MLData\Benutzer\Lehrer\Gymnasium\owechsel"));
             Assert.False(System.IO.Directory.Exists(@"D:\MLData\Benutzer\Lehrer\Realschule\owechsel"));
         }
 
         [Fact]
-        public void J005_13_reports_that_folder_rights_cant_be_set_here()
+        public void J005_13_sets_a_groups_rights_on_a_class_exchange_folder()
         {
-            System.IO.Directory.CreateDirectory(@"D:\MLData\Tausch\Gesamtschule\Klassen\2026_5a");
-            Assert.Contains("Berechtigungen konnten nicht aktualisiert werden", Users.UpdateFolderPermissions("2026_5a", "Class", "Gesamtschule", "G_Schueler_Gesamtschule_5a_2026", "Read").CancelMessage);
+            const string folder = @"D:\MLData\Tausch\Gesamtschule\Klassen\2026_5b";
+            Ok(Users.UpdateFolderPermissions("2026_5b", "Class", "Gesamtschule", "G_Schueler_Gesamtschule_5b_2026", "Nothing"));
+            Assert.Contains(@"MUSTERSCHULE\G_Schueler_Gesamtschule_5b_2026 Deny DeleteSubdirectoriesAndFiles, Modify, ChangePermissions, TakeOwnership", Rights(folder));
+            // Read replaces the earlier deny: the group may read, not write.
+            Ok(Users.UpdateFolderPermissions("2026_5b", "Class", "Gesamtschule", "G_Schueler_Gesamtschule_5b_2026", "Read"));
+            Assert.Equal(new[] { @"MUSTERSCHULE\G_Schueler_Gesamtschule_5b_2026 Allow Modify", @"MUSTERSCHULE\G_Schueler_Gesamtschule_5b_2026 Deny DeleteSubdirectoriesAndFiles, Write, Delete, ChangePermissions, TakeOwnership" }, Rights(folder));
         }
 
         [Fact]

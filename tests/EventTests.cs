@@ -71,6 +71,7 @@ namespace Tests
             Assert.NotNull(Dn("(&(objectClass=organizationalUnit)(ou=OBS))"));
             Assert.NotNull(Dn("(cn=G_Lehrer_OBS)"));
             Assert.True(Directory.Exists(@"D:\MLData\Benutzer\Schueler\OBS"));
+            Assert.Contains(@"MUSTERSCHULE\G_Lehrer_OBS Allow Modify", DirectoryServiceTests.Rights(@"D:\MLData\Tausch\OBS\Lehrer"));
         }
 
         [Fact]
@@ -101,6 +102,7 @@ namespace Tests
             Assert.NotNull(Dn("(cn=G_Schueler_GSO_GSO_8d_2026)"));
             Assert.NotNull(Dn("(cn=obvoTix_GSO8d)"));
             using (var site = new SPSite("https://arbeitsbereiche/klassen/2026_GSO_8d")) Assert.Equal("https://arbeitsbereiche/klassen/2026_GSO_8d", site.Url);
+            Assert.Contains(@"MUSTERSCHULE\G_Schueler_GSO_GSO_8d_2026 Allow Modify", DirectoryServiceTests.Rights(@"D:\MLData\Tausch\GSO\Klassen\2026_GSO_8d"));
         }
 
         [Fact]
@@ -129,6 +131,7 @@ namespace Tests
             Project("Bio AG", Teacher("Pia", "Projekt"), member);
             Assert.NotNull(Dn("(&(cn=G_Projekte_BioAG_Mitglieder)(member=" + Dn("(sAMAccountName=" + member + ")") + "))"));
             Assert.NotNull(Dn("(cn=obvoTix_BioAG)"));
+            Assert.Contains(@"MUSTERSCHULE\G_Projekte_BioAG_Leiter Allow Modify", DirectoryServiceTests.Rights(@"D:\MLData\Tausch\_Projekte\BioAG"));
         }
 
         [Fact]
@@ -155,8 +158,7 @@ namespace Tests
         {
             var klass = Class(school, "9" + school.ToLowerInvariant());
             var pupil = Add("Schüler", ("Vorname", first), ("Nachname", last), ("SchulartenLookup", klass["SchulartenLookup"]), ("KlassenLookup", klass.ID.ToString()));
-            // 015 finishes the account in a task it does not await (see Teacher).
-            System.Threading.Thread.Sleep(2500);
+            ServiceTests.Finished(pupil["Benutzername"].ToString(), school, "9" + school.ToLowerInvariant());
             return pupil;
         }
 
@@ -173,8 +175,9 @@ namespace Tests
         {
             var pupil = Item("Schüler", Pupil("Emil", "Eins", "EEA").ID);
             string account = "(sAMAccountName=" + pupil["Benutzername"] + ")";
-            // as the edit form posts it: every field comes along, the empty mail field too
+            // as the edit form posts it: every field comes along, the empty mail field too, the class lookup as its id
             foreach (SPField field in pupil.Fields) pupil[field.InternalName] = pupil[field.InternalName];
+            pupil["KlassenLookup"] = new SPFieldLookupValue(pupil["KlassenLookup"].ToString()).LookupId.ToString();
             pupil["Nachname"] = "Zwei";
             pupil["EMail"] = "";
             pupil["Internetsperre"] = true;
@@ -193,6 +196,7 @@ namespace Tests
             pupil["EMail"] = "";
             pupil.Update();
             Assert.NotNull(Dn("(&(cn=G_Schueler_MWA_MWA_9b_2026)(member=" + Dn(account) + "))"));
+            Assert.Contains(@"MUSTERSCHULE\" + pupil["Benutzername"] + " Allow Modify", DirectoryServiceTests.Rights(@"D:\MLData\Benutzer\Schueler\MWA\2026_MWA_9b\" + pupil["Benutzername"]));
         }
 
         [Fact]

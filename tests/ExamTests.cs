@@ -25,8 +25,7 @@ namespace Tests
         // the site user, who carries the directory's display name.
         static string Pupil(string first, string last)
         {
-            string username = ServiceTests.Connector.AddUser(new obvoTix.Shared.Models.DtoStudent { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", SchoolClass = "5a", Password = "Start#2026x", Enabled = true }).Username;
-            System.Threading.Thread.Sleep(2500);
+            string username = ServiceTests.Finished(ServiceTests.Connector.AddUser(new obvoTix.Shared.Models.DtoStudent { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", SchoolClass = "5a", Password = "Start#2026x", Enabled = true }).Username, "GYM", "5a");
             using (var site = new SPSite(Portal))
             {
                 SPUser user = site.OpenWeb().EnsureUser("i:0#.w|musterschule\\" + username);
@@ -52,9 +51,8 @@ namespace Tests
             try { change(); } finally { firing.EventFiringEnabled = true; }
         }
 
-        // An exam as 008's add makes it where the directory can set NTFS rights (here the add stops
-        // there, see J008_1): its exam account, groups, whitelist and site with the account's library,
-        // and the item, written with the receivers off.
+        // An exam as 008's add makes it (J008_1): its exam account, groups, whitelist and site with the
+        // account's library holding a pupil's file, and the item, written with the receivers off.
         static int next = 1000 + (int)(DateTime.Now.Ticks / 10000000 % 8000);
 
         static (SPListItem Item, string Account, string Pupil) Created(string first, string last, bool active)
@@ -83,19 +81,20 @@ namespace Tests
         }
 
         [Fact]
-        public void J008_1_creates_the_exam_account_group_and_whitelist_and_stops_at_the_folder_rights()
+        public void J008_1_creates_an_exam_with_its_account_groups_whitelist_folder_and_site()
         {
-            int before = new SPSite(Portal).OpenWeb().Lists["Klassenarbeiten"].ItemCount;
-            DirectoryServiceTests.AddItem(Portal, "Klassenarbeiten", ("Title", "Mathe 9a"), ("Beschreibung", "Test"), ("Teilnehmer", Pupil("Ida", "Kern")),
-                ("Passwort", "Exam#2026x"), ("WhitelistUrls", "mathe.example"), ("Internetsperre", true), ("Aktiv", false));
-            string dn = DirectoryServiceTests.Dn("(sAMAccountName=ka.*.ida.ker)"), number = dn.Split('.')[1];
-            Assert.Contains("OU=Klassenarbeiten", dn);
+            var exam = Exam(DirectoryServiceTests.AddItem(Portal, "Klassenarbeiten", ("Title", "Mathe 9a"), ("Beschreibung", "Test"), ("Teilnehmer", Pupil("Ida", "Kern")),
+                ("Passwort", "Exam#2026x"), ("WhitelistUrls", "mathe.example"), ("Internetsperre", true), ("Aktiv", false)));
+            string account = exam["Anmeldekonten"].ToString().Trim(), number = account.Split('.')[1];
+            Assert.Contains("OU=Klassenarbeiten", DirectoryServiceTests.Dn("(sAMAccountName=" + account + ")"));
+            Assert.Equal("514", Attribute("(sAMAccountName=" + account + ")", "userAccountControl"));
             Assert.NotNull(DirectoryServiceTests.Dn("(cn=obvoTix_KA_" + number + ")"));
             Assert.NotNull(DirectoryServiceTests.Dn("(cn=G_KA_" + number + ")"));
             Assert.Contains("mathe.example", File.ReadAllText(Whitelist + number));
-            // The directory creates the account and stops at the exam folder's NTFS rights without
-            // naming it, so the receiver can't find the account in the site and cancels the add.
-            Assert.Equal(before, new SPSite(Portal).OpenWeb().Lists["Klassenarbeiten"].ItemCount);
+            Assert.Contains(@"MUSTERSCHULE\" + account + " Allow Modify", DirectoryServiceTests.Rights(@"D:\MLData\Klassenarbeiten\KA_" + number + @"\" + account));
+            Assert.NotNull(new SPSite(Url(exam)).OpenWeb().Lists.TryGetList(account));
+            // The tests' own exam sites are numbered after this one.
+            next = Math.Max(next, int.Parse(number));
         }
 
         [Fact]
@@ -132,8 +131,8 @@ namespace Tests
             string teacher = "https://mysites/lehrer/tzip";
             if (!ServiceTests.SiteExists(teacher)) Microsoft.SharePoint.Farm.FarmStore.AddSite(teacher, "MySite", "", "obvoTix.Templates.MySite.Teacher#0", @"MUSTERSCHULE\administrator", "Administrator", "");
             Microsoft.SharePoint.Farm.Features.Activate(Path.Combine(Feature, "../Klassenarbeitsmodus"), Portal);
-            // The zip folder exists already: made new, it would get NTFS rights, which Mono can't set.
-            Directory.CreateDirectory(@"D:\MLData\FileManagerTemp");
+            // The zip folder is made new, with full control for the farm's SQL account.
+            if (Directory.Exists(@"D:\MLData\FileManagerTemp")) Directory.Delete(@"D:\MLData\FileManagerTemp", true);
             var exam = Created("Tom", "Hahn", true);
             Environment.SetEnvironmentVariable("SHAREPOINT_USER", "i:0#.w|musterschule\\tzip");
             try { Change(exam.Item, ("Aktiv", false)); }

@@ -24,14 +24,13 @@ namespace Tests
         static string Teacher(string first, string last) =>
             new obvoTix.Shared.Communication.ServiceConnector().AddUser(new DtoTeacher { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", Password = "Start#2026x" }).Username;
 
-        // A pupil with the home folder that the share tasks can't finish under Mono (NTFS rights).
+        // A pupil with a home folder, as the queued share task leaves it (J015_1). The account's class and groups
+        // are set in the background; sharing reads them.
         static string Pupil(string first, string last)
         {
             string user = new obvoTix.Shared.Communication.ServiceConnector().AddUser(new DtoStudent { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", SchoolClass = "5a", Password = "Start#2026x" }).Username;
             Directory.CreateDirectory(Home(user));
-            // The account's class and groups are set in the background; sharing reads them.
-            ServiceTests.Eventually(() => DirectoryServiceTests.Dn("(&(sAMAccountName=" + user + ")(memberOf=CN=obvoTix_GYM_5a,OU=Firewall,OU=Sicherheitsgruppen,DC=musterschule,DC=schule,DC=obvotix))") != null);
-            return user;
+            return ServiceTests.Finished(user, "GYM", "5a");
         }
 
         static string Home(string pupil) => @"D:\MLData\Benutzer\Schueler\GYM\2026_GYM_5a\" + pupil;

@@ -28,7 +28,15 @@ namespace Tests
 
         static string Student(string first, string last)
         {
-            return Connector.AddUser(new DtoStudent { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", SchoolClass = "5a", Password = "Start#2026x" }).Username;
+            return Finished(Connector.AddUser(new DtoStudent { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", SchoolClass = "5a", Password = "Start#2026x" }).Username, "GYM", "5a");
+        }
+
+        // 015 finishes a new pupil's account in a task it does not await (class folders, names, groups); its last
+        // step puts the pupil in the class's share group.
+        internal static string Finished(string user, string school, string schoolClass)
+        {
+            Eventually(() => DirectoryServiceTests.Dn("(&(sAMAccountName=" + user + ")(memberOf=CN=G_Schueler_" + school + "_" + schoolClass + "_2026,OU=Fileshare,OU=Sicherheitsgruppen" + DirectoryServiceTests.Base + "))") != null);
+            return user;
         }
 
         // Runs the tasks of one queued job, in their order.
@@ -79,6 +87,7 @@ namespace Tests
             RunJob("Jana Fuchs (jana.fuchs) hinzufügen");
             Assert.True(Listed("Schüler", "Benutzername", user));
             Assert.True(SiteExists("https://mysites/schueler/jana.fuchs"));
+            Assert.Contains(@"MUSTERSCHULE\jana.fuchs Allow Modify", DirectoryServiceTests.Rights(@"D:\MLData\Benutzer\Schueler\GYM\2026_GYM_5a\jana.fuchs"));
         }
 
         [Fact]
@@ -113,9 +122,11 @@ namespace Tests
             RunJob("Max Wechsel (max.wechsel) hinzufügen");
             Eventually(() => Connector.UpdateUser(new DtoStudent { Username = user, SchoolClass = "6b" })
                 && Settled(() => Attribute("(sAMAccountName=max.wechsel)", "department") == "6b"));
-            // The queued move stops at the folders' NTFS rights under Mono (README).
             Eventually(() => Get("Jobs").Contains("Versetzen von Schüler Max Wechsel (max.wechsel)"));
             Assert.Contains("\"Method\":\"MoveStudentToNewClass\"", Get("Jobs"));
+            RunJob("Versetzen von Schüler Max Wechsel (max.wechsel)");
+            Eventually(() => !System.IO.Directory.Exists(@"D:\MLData\Benutzer\Schueler\GYM\2026_GYM_5a\max.wechsel"));
+            Assert.Contains(@"MUSTERSCHULE\max.wechsel Allow Modify", DirectoryServiceTests.Rights(@"D:\MLData\Benutzer\Schueler\GYM\2026_GYM_6b\max.wechsel"));
         }
 
         [Fact]
@@ -177,6 +188,7 @@ namespace Tests
             Assert.Equal("obvoTix_GYM_7c", Connector.GetSchoolClass("7c", "GYM").FirewallGroup);
             RunJob("Vervollständigung Schulklasse 7c (GYM)");
             Assert.True(SiteExists("https://arbeitsbereiche/klassen/2026_GYM_7c"));
+            Assert.Contains(@"MUSTERSCHULE\G_Schueler_GYM_7c_2026 Allow Modify", DirectoryServiceTests.Rights(@"D:\MLData\Tausch\GYM\Klassen\2026_GYM_7c"));
             // The list item is the receiver's to delete; the service queues the class's removal.
             Assert.True(Connector.DeleteSchoolClass("7c", "GYM"));
             Assert.Contains("Löschen der Schulklasse 7c (GYM)", Get("Jobs"));
@@ -195,6 +207,8 @@ namespace Tests
             Assert.Contains("\"LogonAccounts\":\"ka.pia.fel\"", exam);
             Assert.NotNull(DirectoryServiceTests.Dn("(sAMAccountName=ka.pia.fel)"));
             Assert.Contains("example.org", System.IO.File.ReadAllText(@"D:\obvoTix\Firewall\whitelist.obvoTix_KA_" + Guid.Parse(Id(exam)).ToString("N")));
+            RunJob("Klassenarbeit Physik 5a erstellen");
+            Assert.Contains(@"MUSTERSCHULE\ka.pia.fel Allow Modify", DirectoryServiceTests.Rights(@"D:\MLData\Klassenarbeiten\" + Guid.Parse(Id(exam)).ToString("N") + @"\ka.pia.fel"));
         }
 
         [Fact]
