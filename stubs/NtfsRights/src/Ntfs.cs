@@ -94,12 +94,12 @@ namespace NtfsRights
                 foreach (Rule rule in entry.Rules) rules.AddRule(Make(security, rule, false, rule.Inheritance));
             if (!includeInherited) return rules;
             Dictionary<string, Entry> store = Locked(Load);
+            InheritanceFlags reaches = entry.IsFolder ? InheritanceFlags.ContainerInherit : InheritanceFlags.ObjectInherit;
             int depth = 0;
             for (string parent = Parent(entry.Path); parent != null; parent = Parent(parent))
             {
                 depth++;
                 if (!store.TryGetValue(parent, out Entry above)) continue;
-                InheritanceFlags reaches = entry.IsFolder ? InheritanceFlags.ContainerInherit : InheritanceFlags.ObjectInherit;
                 foreach (Rule rule in above.Rules.Where(r => (r.Inheritance & reaches) != 0 && (depth == 1 || (r.Propagation & PropagationFlags.NoPropagateInherit) == 0)))
                 {
                     bool passedOn = entry.IsFolder && (rule.Propagation & PropagationFlags.NoPropagateInherit) == 0;
@@ -139,13 +139,13 @@ namespace NtfsRights
             {
                 Dictionary<string, Entry> store = Load();
                 store[entry.Path] = entry;
-                File.WriteAllLines(StorePath, store.Values.Select(e => string.Join("\t", new[] { e.Path, e.IsFolder ? "folder" : "file", e.Owner ?? "" }
+                File.WriteAllLines(StorePath, store.Values.Select(e => string.Join("\t", new[] { e.Path, e.Owner ?? "" }
                     .Concat(e.Rules.Select(r => string.Join("|", r.Identity, (int)r.Rights, (int)r.Inheritance, (int)r.Propagation, (int)r.Type))))));
                 return store;
             });
         }
 
-        // One line a path: path, kind, owner, then a rule a field (account|rights|inheritance|propagation|type).
+        // One line a path: path, owner, then a rule a field (account|rights|inheritance|propagation|type).
         private static Dictionary<string, Entry> Load()
         {
             var store = new Dictionary<string, Entry>(StringComparer.OrdinalIgnoreCase);
@@ -154,8 +154,8 @@ namespace NtfsRights
             {
                 store[fields[0]] = new Entry
                 {
-                    Path = fields[0], IsFolder = fields[1] == "folder", Owner = fields[2] == "" ? null : fields[2],
-                    Rules = fields.Skip(3).Select(f => f.Split('|')).Select(r => new Rule
+                    Path = fields[0], Owner = fields[1] == "" ? null : fields[1],
+                    Rules = fields.Skip(2).Select(f => f.Split('|')).Select(r => new Rule
                     {
                         Identity = r[0], Rights = (FileSystemRights)int.Parse(r[1]), Inheritance = (InheritanceFlags)int.Parse(r[2]),
                         Propagation = (PropagationFlags)int.Parse(r[3]), Type = (AccessControlType)int.Parse(r[4])
