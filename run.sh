@@ -123,7 +123,7 @@ case "$1" in
         dotnet build "$here/BackEnd.slnx"
         bins
         export SHAREPOINT_FARM=$WINDRIVES/testfarm LDAP_DATA=$WINDRIVES/testldap NTFS_RIGHTS=$WINDRIVES/test-ntfs-rights.txt
-        rm -rf "$SHAREPOINT_FARM" "$LDAP_DATA" "$WINDRIVES/db" "$NTFS_RIGHTS"
+        rm -rf "$SHAREPOINT_FARM" "$LDAP_DATA" "$WINDRIVES/db" "$NTFS_RIGHTS" "$WINDRIVES/D:/MLData"
         services
         LD_PRELOAD="$WINDRIVES/winpath.so" xvfb-run -a dotnet test --no-build "$here/BackEnd.slnx"
         ;;

@@ -125,8 +125,9 @@ namespace Tests
             Eventually(() => Get("Jobs").Contains("Versetzen von Schüler Max Wechsel (max.wechsel)"));
             Assert.Contains("\"Method\":\"MoveStudentToNewClass\"", Get("Jobs"));
             RunJob("Versetzen von Schüler Max Wechsel (max.wechsel)");
-            Eventually(() => !System.IO.Directory.Exists(@"D:\MLData\Benutzer\Schueler\GYM\2026_GYM_5a\max.wechsel"));
-            Assert.Contains(@"MUSTERSCHULE\max.wechsel Allow Modify", DirectoryServiceTests.Rights(@"D:\MLData\Benutzer\Schueler\GYM\2026_GYM_6b\max.wechsel"));
+            // robocopy moves the folder while the task goes on to set the new folder's rights.
+            Eventually(() => !System.IO.Directory.Exists(@"D:\MLData\Benutzer\Schueler\GYM\2026_GYM_5a\max.wechsel")
+                && DirectoryServiceTests.Rights(@"D:\MLData\Benutzer\Schueler\GYM\2026_GYM_6b\max.wechsel").Contains(@"MUSTERSCHULE\max.wechsel Allow Modify"));
         }
 
         [Fact]

@@ -44,6 +44,8 @@ namespace System.DirectoryServices
         private bool isNew;
         private Dictionary<string, List<object>> values;
         private readonly HashSet<string> changed = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        // The members as read, before this entry changed them (see CommitChanges).
+        private List<object> members;
 
         public DirectoryEntry() : this("LDAP://" + Ldap.BaseDn) { }
 
@@ -117,6 +119,8 @@ namespace System.DirectoryServices
 
         internal void Changed(string name)
         {
+            if (!isNew && members == null && name.Equals("member", StringComparison.OrdinalIgnoreCase))
+                members = Values.TryGetValue(name, out List<object> read) ? read.ToList() : new List<object>();
             changed.Add(name);
         }
 
@@ -163,23 +167,34 @@ namespace System.DirectoryServices
             }
             else if (changed.Count > 0)
             {
-                LdapModification[] modifications = changed.Select(name =>
+                LdapModification[] modifications = changed.SelectMany(name =>
                 {
                     List<object> list;
                     Values.TryGetValue(name, out list);
-                    return list == null || list.Count == 0
+                    list = list ?? new List<object>();
+                    // AD changes a group's members value by value, so members that others add or
+                    // remove meanwhile stay as they are.
+                    if (members != null && name.Equals("member", StringComparison.OrdinalIgnoreCase))
+                    {
+                        string[] now = list.Select(Ldap.Text).ToArray(), before = members.Select(Ldap.Text).ToArray();
+                        return new[] { (LdapModification.DELETE, before.Except(now, StringComparer.OrdinalIgnoreCase).ToArray()), (LdapModification.ADD, now.Except(before, StringComparer.OrdinalIgnoreCase).ToArray()) }
+                            .Where(change => change.Item2.Length > 0).Select(change => new LdapModification(change.Item1, new LdapAttribute(name, change.Item2)));
+                    }
+                    return new[] { list.Count == 0
                         ? new LdapModification(LdapModification.REPLACE, new LdapAttribute(name))
-                        : new LdapModification(LdapModification.REPLACE, new LdapAttribute(name, list.Select(Ldap.Text).ToArray()));
+                        : new LdapModification(LdapModification.REPLACE, new LdapAttribute(name, list.Select(Ldap.Text).ToArray())) };
                 }).ToArray();
-                Ldap.Run(c => c.Modify(dn, modifications));
+                if (modifications.Length > 0) Ldap.Run(c => c.Modify(dn, modifications));
             }
             changed.Clear();
+            members = null;
             values = null;
         }
 
         public void RefreshCache()
         {
             values = null;
+            members = null;
             changed.Clear();
         }
 
@@ -354,8 +369,8 @@ namespace System.DirectoryServices
 
         private void Store()
         {
-            entry.Values[PropertyName] = InnerList.Cast<object>().ToList();
             entry.Changed(PropertyName);
+            entry.Values[PropertyName] = InnerList.Cast<object>().ToList();
         }
     }
 }
