@@ -23,7 +23,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J004_1_commits_the_checked_teachers_and_lists_the_groups()
+        public void J004_1_commits_the_checked_pupils_and_teachers_and_lists_the_groups()
         {
             int school = DirectoryServiceTests.AddItem("Schularten", ("Title", "Schule PKT"), ("Kuerzel", "PKT"));
             DirectoryServiceTests.AddItem("Lehrer", ("Title", "Wahl"), ("Benutzername", "pwahl"), ("FirstName", "Pia"), ("Nachname", "Wahl"), ("SchulartenLookup", school + ";#Schule PKT"));
@@ -31,6 +31,15 @@ namespace Tests
             var page = Dialog("PeoplePickerDialog.aspx?fieldName=Teilnehmer&IsDlg=1&viewType=teacher");
             string box = Regex.Match(page.Html, "<input name=\"([^\"]+)\" type=\"checkbox\" /><a[^>]*>Pia Wahl \\(pwahl\\)").Groups[1].Value;
             Assert.Contains("commitPopup('pwahl,')", page.Submit((box, "on"), ("addusers", "Hinzufügen")).Html);
+
+            // The class's pupils, made through 015 as the console makes them; 015's sync drops its pupil list.
+            foreach (string last in new[] { "Eins", "Zwei" })
+                ServiceTests.Finished(ServiceTests.Connector.AddUser(new obvoTix.Shared.Models.DtoStudent { Firstname = "Pia", Lastname = last, School = "PKT", SchoolLong = "Schule PKT", SchoolClass = "7p", Password = "Start#2026x" }).Username, "PKT", "7p");
+            ServiceTests.Get("Sync/Students");
+            page = Dialog("PeoplePickerDialog.aspx?fieldName=Teilnehmer&IsDlg=1&viewType=students");
+            string[] boxes = new[] { "Pia Eins \\(pia.eins\\)", "Pia Zwei \\(pia.zwei\\)" }
+                .Select(name => Regex.Match(page.Html, "<input name=\"([^\"]+)\" type=\"checkbox\" /><a[^>]*>" + name).Groups[1].Value).ToArray();
+            Assert.Contains("commitPopup('pia.eins,pia.zwei,')", page.Submit((boxes[0], "on"), (boxes[1], "on"), ("addusers", "Hinzufügen")).Html);
             DirectoryServiceTests.AddItem("Rechteverwaltung", ("Title", "G_Chor"), ("CreateADGroup", true));
             Assert.Contains(">G_Chor</a>", Dialog("PeoplePickerDialog.aspx?fieldName=Teilnehmer&IsDlg=1&viewType=groups").Html);
         }

@@ -240,7 +240,8 @@ namespace Tests
             foreach (string key in new[] { "obvoTixStudentsCacheKey", "obvoTixTeacherCacheKey", "obvoTixRoomsCacheKey", "obvoTixComputerCacheKey", "obvoTixExamsCacheKey" })
                 Common.RemoveCache(key);
 
-            // 015 keeps its list for 15 minutes, so a pupil made after its first read may be missing.
+            // 015 keeps its list for 30 minutes from its first read; its sync drops it.
+            ServiceTests.Get("Sync/Students");
             var students = Common.GetStudents();
             Assert.NotEmpty(students);
             Assert.Contains(students, s => Dn("(sAMAccountName=" + s.Username + ")") != null);

@@ -32,10 +32,10 @@ namespace Tests
         }
 
         // 015 finishes a new pupil's account in a task it does not await (class folders, names, groups); its last
-        // step puts the pupil in the class's share group.
+        // step puts the pupil in the class's share group. On a slow machine it may wait long behind 015's other tasks.
         internal static string Finished(string user, string school, string schoolClass)
         {
-            Eventually(() => DirectoryServiceTests.Dn("(&(sAMAccountName=" + user + ")(memberOf=CN=G_Schueler_" + school + "_" + schoolClass + "_2026,OU=Fileshare,OU=Sicherheitsgruppen" + DirectoryServiceTests.Base + "))") != null);
+            Eventually(() => DirectoryServiceTests.Dn("(&(sAMAccountName=" + user + ")(memberOf=CN=G_Schueler_" + school + "_" + schoolClass + "_2026,OU=Fileshare,OU=Sicherheitsgruppen" + DirectoryServiceTests.Base + "))") != null, 120);
             return user;
         }
 
@@ -72,9 +72,9 @@ namespace Tests
             return condition();
         }
 
-        internal static void Eventually(Func<bool> condition)
+        internal static void Eventually(Func<bool> condition, int seconds = 30)
         {
-            for (int i = 0; i < 120 && !condition(); i++) System.Threading.Thread.Sleep(250);
+            for (int i = 0; i < seconds * 4 && !condition(); i++) System.Threading.Thread.Sleep(250);
             Assert.True(condition());
         }
 

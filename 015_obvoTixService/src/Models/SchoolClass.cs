@@ -313,7 +313,6 @@ namespace obvoTix.Service.Models
         public string SchoolYear { get; internal set; }
 
 
-        [JsonIgnore]
         public List<Student> Students
         {
             get
