@@ -36,6 +36,8 @@ setup() {
     mkdir -p "$WINDRIVES/db" && ln -sfn "$WINDRIVES/db" "$here/015_obvoTixService/App_Data"
     for db in exams jobs sharefiles; do sqlite3 "$WINDRIVES/db/$db.db" < "$here/015_obvoTixService/Schema.sql"; done
     gcc -shared -fPIC -O2 -o "$WINDRIVES/winpath.so" "$here/stubs/winpath/winpath.c" -ldl
+    # PowerShell, which the powershell.exe stand-in hands its command to: the .NET tool (7.7.0 fails here).
+    [ -x "$WINDRIVES/tools/pwsh" ] || dotnet tool install PowerShell --version 7.6.10 --tool-path "$WINDRIVES/tools" >/dev/null
     ln -sf "$here/stubs/bin/SetACL.exe" "$WINDRIVES/D:/Skripte/Tools/SetACL.exe"
     ln -sf "$here/018_RechteBereinigung/Rechte-Bereinigung.ps1" "$WINDRIVES/D:/Skripte/Rechte-Bereinigung.ps1"
     for exe in "$here"/0*/bin/Debug/*.exe; do ln -sf "$exe" "$WINDRIVES/D:/obvoTix/Apps/"; done

@@ -34,7 +34,7 @@ namespace Tests
             Directory.CreateDirectory(@"D:\MLData\Benutzer\Schueler\GYM\5a\weg." + Stamp);
             File.WriteAllText(@"D:\obvoTix\Firewall\whitelist.obvoTix_Weg" + Stamp, "");
             int type = RibbonTests.Quiet("Schularten", ("Title", "Schule West"), ("Kuerzel", "SWE"));
-            int schoolClass = RibbonTests.Quiet("Klassen", ("Title", "5w" + Stamp), ("SchulartenLookup", type + ";#Schule West"));
+            int schoolClass = RibbonTests.Quiet("Klassen", ("Title", "5w" + Stamp), ("SchulartenLookup", type + ";#Schule West"), ("FirewallKategorie", "1;#Schule"));
             DirectoryServiceTests.AddItem("Schüler", ("Vorname", "Lea"), ("Nachname", "Weg"), ("Benutzername", "lea.weg" + Stamp), ("KlassenLookup", schoolClass + ";#5w" + Stamp));
             Assert.NotEmpty(service.GetSystemAccountsAsync().Result);
             Assert.NotNull(service.GetStudentUsernamesAsync(ct).Result);

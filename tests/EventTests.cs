@@ -36,11 +36,12 @@ namespace Tests
 
         static string Attribute(string filter, string name) => ServiceTests.Attribute(filter, name);
 
-        // A teacher's account, as 015 makes it: it finishes the account (names, groups) in a task it does not await, so the test waits that out.
+        // A teacher's account, as 015 makes it: it finishes the account (names, groups) in a task it does not await,
+        // whose last step puts the teacher in the school's teacher group; the test waits that out.
         static string Teacher(string first, string last)
         {
             string username = ServiceTests.Connector.AddUser(new obvoTix.Shared.Models.DtoTeacher { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", Password = "Start#2026x" }).Username;
-            System.Threading.Thread.Sleep(2500);
+            ServiceTests.Eventually(() => Dn("(&(cn=G_Lehrer_GYM)(member=" + Dn("(sAMAccountName=" + username + ")") + "))") != null, 120);
             return username;
         }
 

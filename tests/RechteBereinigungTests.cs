@@ -1,4 +1,8 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.AccessControl;
 using System.Windows.Forms;
 using Rechte_Bereinigung;
 using Xunit;
@@ -18,6 +22,32 @@ namespace Tests
                 node = child;
             }
             return node;
+        }
+
+        // A folder's explicit rule in the NTFS rights stand-in's store.
+        internal static void Allow(string folder, string account)
+        {
+            var rights = NtfsRights.Ntfs.GetAccessControl(new DirectoryInfo(folder));
+            NtfsRights.Ntfs.AddAccessRule(rights, new FileSystemAccessRule(account, FileSystemRights.Modify, AccessControlType.Allow));
+            NtfsRights.Ntfs.SetAccessControl(new DirectoryInfo(folder), rights);
+        }
+
+        [Fact]
+        public void J018_1_resets_the_rights_below_the_chosen_class_folder()
+        {
+            string pupil = @"D:\MLData\Benutzer\Schueler\RBT\5r\rb.pupil";
+            Directory.CreateDirectory(pupil);
+            Allow(pupil, "rb.pupil");
+            Assert.NotEmpty(DirectoryServiceTests.Rights(pupil));
+
+            // The class folder chosen in the form and the button pressed: the script hands it to RightFix and SetACL.
+            var form = new MainForm();
+            var tree = (TreeView)form.Controls["treeView"];
+            tree.SelectedNode = tree.Nodes.Find(@"D:\MLData\Benutzer\Schueler\RBT\5r", true).Single();
+            typeof(MainForm).GetMethod("startButton_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+            const string log = @"D:\obvoTix\Logs\Rechte-Bereinigung\SetACL.txt";
+            ServiceTests.Eventually(() => File.Exists(log) && File.ReadAllText(log).Contains("5r/rb.pupil"), 120);
+            Assert.Empty(DirectoryServiceTests.Rights(pupil));
         }
 
         [Fact]

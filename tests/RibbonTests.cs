@@ -31,7 +31,7 @@ namespace Tests
         public void J012_1_switches_a_rooms_pupil_self_login_on_for_a_class_and_off()
         {
             int type = Quiet("Schularten", ("Title", "Grundschule Nord"), ("Kuerzel", "GSN"));
-            int schoolClass = Quiet("Klassen", ("Title", "2c"), ("SchulartenLookup", type + ";#Grundschule Nord"));
+            int schoolClass = Quiet("Klassen", ("Title", "2c"), ("SchulartenLookup", type + ";#Grundschule Nord"), ("FirewallKategorie", "1;#Schule"));
             int room = Quiet("Räume", ("Title", "R1" + Stamp));
             var page = Ribbon("BsaMode.aspx", "act=BSAON&ids=" + room);
             page.Submit(("dropdownSchoolType", type.ToString()), ("__EVENTTARGET", "dropdownSchoolType"));
@@ -47,7 +47,7 @@ namespace Tests
         public void J012_2_turns_a_pupils_account_request_into_a_pupil_item()
         {
             int type = Quiet("Schularten", ("Title", "Grundschule Nord"), ("Kuerzel", "GSN"));
-            int schoolClass = Quiet("Klassen", ("Title", "3c"), ("SchulartenLookup", type + ";#Grundschule Nord"));
+            int schoolClass = Quiet("Klassen", ("Title", "3c"), ("SchulartenLookup", type + ";#Grundschule Nord"), ("FirewallKategorie", "1;#Schule"));
             int request = Quiet("Benutzeranfragen", ("Title", "Ida Anfrage"), ("Vorname", "Ida"), ("Nachname", "Anfrage" + Stamp), ("Klasse", schoolClass + ";#3c"));
             Assert.Contains(Closed(1, "Ida Anfrage" + Stamp + " wurde als Benutzer angelegt."), Ribbon("StudentAction.aspx", "act=MCREATEUSER&ids=" + request).Html);
             using (var site = new SPSite(School))
@@ -63,7 +63,7 @@ namespace Tests
         public void J012_3_locks_and_unlocks_the_internet_of_selected_pupils()
         {
             int type = Quiet("Schularten", ("Title", "Grundschule Nord"), ("Kuerzel", "GSN"));
-            int schoolClass = Quiet("Klassen", ("Title", "3s" + Stamp), ("SchulartenLookup", type + ";#Grundschule Nord"));
+            int schoolClass = Quiet("Klassen", ("Title", "3s" + Stamp), ("SchulartenLookup", type + ";#Grundschule Nord"), ("FirewallKategorie", "1;#Schule"));
             int pupil = Quiet("Schüler", ("Vorname", "Ole"), ("Nachname", "Sperre" + Stamp), ("Benutzername", "ole.sperre" + Stamp), ("KlassenLookup", schoolClass + ";#3s" + Stamp));
             Assert.Contains(Closed(1, "1 von 1 Surfprofilen wurden aktualisiert"), Ribbon("StudentAction.aspx", "act=INETMINON&ids=" + pupil).Html);
             Assert.True((bool)EventTests.Item("Schüler", pupil)["Internetsperre"]);
@@ -75,7 +75,7 @@ namespace Tests
         public void J012_4_resets_the_passwords_of_a_classes_pupils()
         {
             int type = Quiet("Schularten", ("Title", "Grundschule Nord"), ("Kuerzel", "GSN"));
-            int schoolClass = Quiet("Klassen", ("Title", "4c" + Stamp), ("SchulartenLookup", type + ";#Grundschule Nord"));
+            int schoolClass = Quiet("Klassen", ("Title", "4c" + Stamp), ("SchulartenLookup", type + ";#Grundschule Nord"), ("FirewallKategorie", "1;#Schule"));
             string account = Account("paul.reset" + Stamp);
             Quiet("Schüler", ("Vorname", "Paul"), ("Nachname", "Reset"), ("Benutzername", account), ("KlassenLookup", schoolClass + ";#4c" + Stamp));
             var page = Ribbon("UserPasswordReset.aspx", "ids=" + schoolClass);
@@ -90,10 +90,13 @@ namespace Tests
         {
             DirectoryServiceTests.Rooms.addRoom("R125");
             DirectoryServiceTests.Computers.addComputer("PC1251", "R125");
+            DirectoryServiceTests.Computers.addComputer("PC1252", "R125");
             Quiet("Computer", ("Title", "PC1259"));
-            // the link of the button the feature puts on the computer list
-            Assert.Equal(School + "/Lists/Computer/AllItems.aspx", Ribbon("ComputerAction.aspx", "act=Sync").Location);
-            Assert.NotNull(SynchronizationTests.Listed("Computer", "PC1251"));
+            // the link of the button the feature puts on the computer list, with 007's receivers active
+            using (new EventTests())
+            using (new SynchronizationTests.Resolves("PC1251", "127.0.0.125"))
+                Assert.Equal(School + "/Lists/Computer/AllItems.aspx", Ribbon("ComputerAction.aspx", "act=Sync").Location);
+            SynchronizationTests.Imported("PC1251", "127.0.0.125", "R125", "PC1252");
             Assert.Null(SynchronizationTests.Listed("Computer", "PC1259"));
         }
 

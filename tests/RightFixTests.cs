@@ -1,6 +1,5 @@
 using System.IO;
 using System.Reflection;
-using System.Threading;
 using Xunit;
 
 namespace Tests
@@ -12,16 +11,16 @@ namespace Tests
         {
             const string log = @"D:\obvoTix\Logs\Rechte-Bereinigung\SetACL.txt";
             Directory.CreateDirectory(@"D:\MLData\Tausch\RightFixTest\Klassen");
+            RechteBereinigungTests.Allow(@"D:\MLData\Tausch\RightFixTest\Klassen", "G_Lehrer_RFT");
             File.Delete(log);
 
             typeof(RightFix.Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)
                 .Invoke(null, new object[] { new[] { @"D:\MLData\Tausch\RightFixTest\" } });
 
-            for (int i = 0; i < 100 && !File.Exists(log); i++) Thread.Sleep(100);
-            Thread.Sleep(200);
-            string written = File.ReadAllText(log);
-            Assert.Contains(@"SetACL D:\MLData\Tausch\RightFixTest\  -ot file -actn rstchldrn -rst dacl,sacl", written);
-            Assert.Contains("RightFixTest/Klassen", written);
+            ServiceTests.Eventually(() => File.Exists(log) && File.ReadAllText(log).Contains("RightFixTest/Klassen"));
+            Assert.Contains(@"SetACL D:\MLData\Tausch\RightFixTest\  -ot file -actn rstchldrn -rst dacl,sacl", File.ReadAllText(log));
+            // The folders below it inherit again: their explicit rules are gone.
+            Assert.Empty(DirectoryServiceTests.Rights(@"D:\MLData\Tausch\RightFixTest\Klassen"));
             Directory.Delete(@"D:\MLData\Tausch\RightFixTest", true);
         }
     }

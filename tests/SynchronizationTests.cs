@@ -42,14 +42,39 @@ namespace Tests
             Assert.DoesNotContain("obvoTix.School.Synchronization.Computer", Jobs());
         }
 
+        // A PC's name resolves as the school's DNS has it, here through /etc/hosts, to an address the client PC
+        // agent stand-in answers on; the entry goes when the test ends.
+        internal sealed class Resolves : IDisposable
+        {
+            readonly string line;
+
+            public Resolves(string name, string address) => File.AppendAllText("/etc/hosts", (line = address + " " + name + " # test PC") + "\n");
+
+            public void Dispose() => File.WriteAllLines("/etc/hosts", File.ReadAllLines("/etc/hosts").Where(l => l != line));
+        }
+
+        // The imported PC whose name resolves has its address, room and status; the other one lands without an address.
+        internal static void Imported(string resolved, string address, string room, string other)
+        {
+            Assert.Equal(address, Listed("Computer", resolved)["IpAdresse"]);
+            Assert.Equal(room, new SPFieldLookupValue(Listed("Computer", resolved)["RaumLookup"].ToString()).LookupValue);
+            Assert.Contains(resolved + " " + obvoTix.Shared.Enums.ClientActionType.GetStatus, DirectoryServiceTests.AgentLog);
+            Assert.Equal("", Listed("Computer", other)["IpAdresse"]);
+            Assert.DoesNotContain(other + " " + obvoTix.Shared.Enums.ClientActionType.GetStatus, DirectoryServiceTests.AgentLog);
+        }
+
         [Fact]
         public void J013_1_syncs_computers_from_the_directory_into_the_list()
         {
             DirectoryServiceTests.Rooms.addRoom("R131");
             DirectoryServiceTests.Computers.addComputer("PC1311", "R131");
+            DirectoryServiceTests.Computers.addComputer("PC1312", "R131");
             DirectoryServiceTests.AddItem("Computer", ("Title", "PC1399"));
-            Run("obvoTix.School.Synchronization.Computer");
-            Assert.Equal("R131", new SPFieldLookupValue(Listed("Computer", "PC1311")["RaumLookup"].ToString()).LookupValue);
+            // with 007's receivers active, as on a school's console
+            using (new EventTests())
+            using (new Resolves("PC1311", "127.0.0.131"))
+                Run("obvoTix.School.Synchronization.Computer");
+            Imported("PC1311", "127.0.0.131", "R131", "PC1312");
             Assert.Null(Listed("Computer", "PC1399"));
         }
 

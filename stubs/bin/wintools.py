@@ -4,14 +4,16 @@
 One script, called under the tool's name (the other names are links to it):
   robocopy        copies, moves and mirrors for real, for the switches the programs pass
                   (/e /s /move /mov /mir /purge /log:/log+: /tee, file filters)
-  SetACL.exe      ACLs can't be had here: reports the folders whose inherited rights it would reset
-  powershell.exe  runs no PowerShell: records the command it was given
+  SetACL.exe      -actn rstchldrn: drops the explicit rules the NTFS rights stand-in's store keeps
+                  below the folder, so that they inherit again, and reports each entry it reset
+  powershell.exe  records the command it was given and runs it with PowerShell (the .NET tool pwsh
+                  that run.sh installs under work/tools)
   cmd.exe         runs the one command the programs give it: /C rd /S /Q <folder>
   net             net user <name> <password>: sets a local account's password (the file local-users)
 Windows paths are read as PLAN's working folder holds them: backslashes become slashes and the
 drive "D:" is the folder "D:" under $WINDRIVES (default: the working folder).
 """
-import fnmatch, os, re, shutil, sys, time
+import fnmatch, os, re, shutil, subprocess, sys, time
 
 
 def path(p):
@@ -76,13 +78,47 @@ def robocopy(args):
     return 1 if copied else 0
 
 
+def rights_key(p):
+    """A path as the NTFS rights stand-in keys it: from its drive on, one backslash between names."""
+    p = re.sub(r'\\+', r'\\', p.replace('/', '\\'))
+    drive = p.rfind(':\\')
+    return (p[drive - 1:] if drive > 0 else p).rstrip('\\')
+
+
+def reset_children(folder):
+    """Drops the explicit rules stored for every path below the folder (owners stay), under the store's lock."""
+    store = os.environ.get('NTFS_RIGHTS') or os.path.join(os.environ.get('WINDRIVES', '.'), 'ntfs-rights.txt')
+    below = rights_key(folder).lower() + '\\'
+    while True:
+        try:
+            lock = os.open(store + '.lock', os.O_CREAT | os.O_EXCL | os.O_WRONLY)
+            break
+        except FileExistsError:
+            try:
+                if os.path.getmtime(store + '.lock') < time.time() - 30:
+                    os.remove(store + '.lock')
+            except OSError:
+                pass
+            time.sleep(0.01)
+    try:
+        if os.path.exists(store):
+            lines = [l.rstrip('\n').split('\t') for l in open(store, encoding='utf-8') if l.strip()]
+            with open(store, 'w', encoding='utf-8') as f:
+                f.writelines('\t'.join(l[:2] if l[0].lower().startswith(below) else l) + '\n' for l in lines)
+    finally:
+        os.close(lock)
+        os.remove(store + '.lock')
+
+
 def setacl(args):
     options = dict(zip(args[0::2], args[1::2]))
     folder = options.get('-on', '')
     out = ['SetACL %s  -ot %s -actn %s -rst %s' % (folder, options.get('-ot'), options.get('-actn'), options.get('-rst'))]
     if os.path.isdir(path(folder)):
+        # rstchldrn: every object below the folder loses its explicit rules and inherits again.
+        reset_children(os.path.realpath(path(folder)))
         for here, dirs, files in os.walk(path(folder)):
-            out += ['  would reset (inherit only): ' + os.path.join(here, n) for n in dirs + files]
+            out += ['  reset (inherit only): ' + os.path.join(here, n) for n in dirs + files]
     else:
         out.append('  not found: ' + folder)
     log(options.get('-log'), out)
@@ -90,11 +126,35 @@ def setacl(args):
     return 0
 
 
+# Run first in PowerShell: each drive of the working folder ("D:" as a PowerShell drive on a link
+# without the colon, as a root holding "D:" reads D:\x as .../D:/D:/x), and a .exe the script starts
+# runs under Mono.
+PRELUDE = """$ExecutionContext.InvokeCommand.PreCommandLookupAction = {
+    param($name, $lookup)
+    if ($name -like '*.exe' -and (Test-Path -LiteralPath $name -PathType Leaf)) {
+        $exe = (Resolve-Path -LiteralPath $name).ProviderPath
+        $lookup.CommandScriptBlock = { & mono $exe @args }.GetNewClosure()
+    }
+}
+"""
+
+
 def powershell(args):
     line = '%s powershell %s' % (time.strftime('%Y-%m-%dT%H:%M:%S'), ' '.join(args))
     log(os.environ.get('POWERSHELL_LOG', r'D:\obvoTix\Logs\powershell.txt'), [line])
     print(line)
-    return 0
+    windrives = os.environ.get('WINDRIVES', '.')
+    prelude = PRELUDE
+    for drive in sorted(d for d in os.listdir(windrives) if re.match(r'^[A-Za-z]:$', d)):
+        link = os.path.join(windrives, 'drives', drive[0])
+        if not os.path.islink(link):
+            os.makedirs(os.path.dirname(link), exist_ok=True)
+            os.symlink(os.path.join(windrives, drive), link)
+        prelude += "New-PSDrive -Name %s -PSProvider FileSystem -Root '%s' | Out-Null\n" % (drive[0], link)
+    # The switches before -Command stay; the command (the rest) runs after the prelude.
+    at = next((i for i, a in enumerate(args) if a.lower() == '-command'), len(args))
+    pwsh = os.path.join(windrives, 'tools', 'pwsh')
+    return subprocess.call([pwsh if os.path.exists(pwsh) else 'pwsh'] + args[:at] + ['-Command', prelude + ' '.join(args[at + 1:])])
 
 
 def cmd(args):

@@ -183,11 +183,15 @@ namespace Microsoft.SharePoint
             bool stored = type != SPEventReceiverType.ItemAdding && type != SPEventReceiverType.ItemDeleted;
             SPListItem listItem = stored ? list.GetItemById(item.Data.Id) : null;
             var properties = new SPItemEventProperties(type, web, list, listItem, item.Data.Id);
-            // The item's fields; what else it keeps (created date, file data) is no field value.
+            // The item's fields; what else it keeps (created date, file data) is no field value. A single-valued
+            // lookup comes as its id alone, in whatever form the code set it ("1;#R77" gives "1").
             foreach (var value in values)
             {
                 FieldData field = item.List.Data.Fields.FirstOrDefault(f => f.InternalName == value.Key);
-                if (field != null) properties.AfterProperties[value.Key] = SPListItem.Read(field, value.Value);
+                if (field == null) continue;
+                object read = SPListItem.Read(field, value.Value);
+                properties.AfterProperties[value.Key] = field.Type == "Lookup" && read != null
+                    ? System.Text.RegularExpressions.Regex.Replace(read.ToString(), @"^(\d+);#.*$", "$1", System.Text.RegularExpressions.RegexOptions.Singleline) : read;
             }
 
             foreach (ReceiverData receiver in receivers)
