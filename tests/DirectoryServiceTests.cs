@@ -240,9 +240,14 @@ namespace Tests
             foreach (string key in new[] { "obvoTixStudentsCacheKey", "obvoTixTeacherCacheKey", "obvoTixRoomsCacheKey", "obvoTixComputerCacheKey", "obvoTixExamsCacheKey" })
                 Common.RemoveCache(key);
 
-            // 015 keeps its list for 30 minutes from its first read; its sync drops it.
-            ServiceTests.Get("Sync/Students");
             var students = Common.GetStudents();
+            // 015 keeps its list for 30 minutes from its first read: read before any pupil was made, it stays empty until its sync drops it.
+            if (!students.Any())
+            {
+                ServiceTests.Get("Sync/Students");
+                Common.RemoveCache("obvoTixStudentsCacheKey");
+                students = Common.GetStudents();
+            }
             Assert.NotEmpty(students);
             Assert.Contains(students, s => Dn("(sAMAccountName=" + s.Username + ")") != null);
 

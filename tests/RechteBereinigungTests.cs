@@ -40,12 +40,14 @@ namespace Tests
             Allow(pupil, "rb.pupil");
             Assert.NotEmpty(DirectoryServiceTests.Rights(pupil));
 
+            const string log = @"D:\obvoTix\Logs\Rechte-Bereinigung\SetACL.txt";
+            File.Delete(log);
+
             // The class folder chosen in the form and the button pressed: the script hands it to RightFix and SetACL.
             var form = new MainForm();
             var tree = (TreeView)form.Controls["treeView"];
             tree.SelectedNode = tree.Nodes.Find(@"D:\MLData\Benutzer\Schueler\RBT\5r", true).Single();
             typeof(MainForm).GetMethod("startButton_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
-            const string log = @"D:\obvoTix\Logs\Rechte-Bereinigung\SetACL.txt";
             ServiceTests.Eventually(() => File.Exists(log) && File.ReadAllText(log).Contains("5r/rb.pupil"), 120);
             Assert.Empty(DirectoryServiceTests.Rights(pupil));
         }
