@@ -278,8 +278,7 @@ namespace Tests
             System.IO.File.WriteAllText(home + @"\heft.txt", "Heft");
             Ok(Users.UpgradeClass("Gesamtschule", "2026_5a", "Gesamtschule", "2027_6a", name));
             string moved = @"D:\MLData\Benutzer\Schueler\Gesamtschule\2027_6a\" + name;
-            for (int i = 0; i < 50 && !System.IO.File.Exists(moved + @"\heft.txt"); i++) System.Threading.Thread.Sleep(100);
-            Assert.True(System.IO.File.Exists(moved + @"\heft.txt"));
+            ServiceTests.Eventually(() => System.IO.File.Exists(moved + @"\heft.txt"), 5);
             Assert.Contains(@"MUSTERSCHULE\" + name + " Allow Modify", Rights(moved));
             // The old class's exchange folder stays readable for the pupil after the year changed.
             Assert.Contains(@"MUSTERSCHULE\" + name + " Allow ReadAndExecute", Rights(@"D:\MLData\Tausch\Gesamtschule\Klassen\2026_5a"));
