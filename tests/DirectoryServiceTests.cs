@@ -338,7 +338,8 @@ namespace Tests
 
             pc.ClientAction = ClientActionType.WakeUp;
             pc.MacAdress = "00-21-01-00-21-01";
-            Clients.ClientWeb(pc);
+            // The wake-up answers with its own report, not the failed reboot's before it.
+            Assert.Equal("PC2101 wurde geweckt.", Clients.ClientWeb(pc).SuccessMessage);
             for (int i = 0; i < 50 && !AgentLog.Contains("wake 00-21-01-00-21-01"); i++) System.Threading.Thread.Sleep(100);
             Assert.Contains("wake 00-21-01-00-21-01", AgentLog);
 

@@ -45,7 +45,7 @@ namespace Tests
             return username;
         }
 
-        static SPListItem Class(string school, string title)
+        internal static SPListItem Class(string school, string title)
         {
             var type = Add("Schularten", ("Title", "Schule " + school), ("Kuerzel", school));
             return Add("Klassen", ("Title", title), ("SchulartenLookup", type.ID.ToString()), ("FirewallKategorie", "1;#Schule"), ("RechteLaufwerk", "Schüler lesend und schreibend"));
@@ -154,11 +154,12 @@ namespace Tests
             Assert.Null(Dn("(cn=obvoTix_FotoAG)"));
         }
 
-        // A pupil's item in a school type and class of its own, as the school's secretary enters it.
-        static SPListItem Pupil(string first, string last, string school)
+        // A pupil's item in a school type and class of its own, as the school's secretary enters it in the
+        // new form (the empty mail field empty).
+        internal static SPListItem Pupil(string first, string last, string school)
         {
             var klass = Class(school, "9" + school.ToLowerInvariant());
-            var pupil = Add("Schüler", ("Vorname", first), ("Nachname", last), ("SchulartenLookup", klass["SchulartenLookup"]), ("KlassenLookup", klass.ID.ToString()));
+            var pupil = Add("Schüler", ("Vorname", first), ("Nachname", last), ("EMail", ""), ("SchulartenLookup", klass["SchulartenLookup"]), ("KlassenLookup", klass.ID.ToString()));
             ServiceTests.Finished(pupil["Benutzername"].ToString(), school, "9" + school.ToLowerInvariant());
             return pupil;
         }

@@ -21,17 +21,12 @@ namespace Tests
 
         public void Dispose() => Microsoft.SharePoint.Farm.Features.Deactivate(Feature, Portal);
 
-        // A pupil's account, and the pupil as the exam form's people picker posts it: "id;#login" of
-        // the site user, who carries the directory's display name.
-        static string Pupil(string first, string last)
+        // A pupil's account made through 015, and the site user that the exam form's people picker
+        // resolves it to ("id;#login" is what the form posts).
+        static SPUser Pupil(string first, string last)
         {
             string username = ServiceTests.Finished(ServiceTests.Connector.AddUser(new obvoTix.Shared.Models.DtoStudent { Firstname = first, Lastname = last, School = "GYM", SchoolLong = "Gymnasium", SchoolClass = "5a", Password = "Start#2026x", Enabled = true }).Username, "GYM", "5a");
-            using (var site = new SPSite(Portal))
-            {
-                SPUser user = site.OpenWeb().EnsureUser("i:0#.w|musterschule\\" + username);
-                Microsoft.SharePoint.Farm.FarmStore.Change(farm => farm.Sites.First(s => s.Url == Portal).Users.First(u => u.Id == user.ID).Name = first + " " + last);
-                return user.ID + ";#" + user.LoginName;
-            }
+            using (var site = new SPSite(Portal)) return site.OpenWeb().EnsureUser("i:0#.w|musterschule\\" + username);
         }
 
         static SPListItem Exam(int id)
@@ -52,12 +47,14 @@ namespace Tests
         }
 
         // An exam as 008's add makes it (J008_1): its exam account, groups, whitelist and site with the
-        // account's library holding a pupil's file, and the item, written with the receivers off.
+        // account's library (titled with the account's display name) holding a pupil's file, and the item
+        // with its participants as the add stores them, written with the receivers off.
         static int next = 1000 + (int)(DateTime.Now.Ticks / 10000000 % 8000);
 
         static (SPListItem Item, string Account, string Pupil) Created(string first, string last, bool active)
         {
-            string pupil = Pupil(first, last), number = System.Threading.Interlocked.Increment(ref next).ToString();
+            SPUser pupil = Pupil(first, last);
+            string number = System.Threading.Interlocked.Increment(ref next).ToString();
             string account = "ka." + number + "." + first.Substring(0, 3).ToLower() + "." + last.Substring(0, 3).ToLower(), url = Portal + "/sites/" + number;
             DirectoryServiceTests.Users.addStudent(first, last + " (KA)", account, "Exam#2026x", "", "Klassenarbeiten", "KA_" + number);
             DirectoryServiceTests.Groups.addGroupWithDescription("obvoTix_KA_" + number, "octo-prio:1000, whitelist-only", obvoTix.Shared.Enums.groupType.Device);
@@ -65,13 +62,15 @@ namespace Tests
             using (var site = new SPSite(Portal).SelfServiceCreateSite(url, "Mathe", "", 1031, "STS#1", @"MUSTERSCHULE\administrator", "Administrator", "", "", "", ""))
             {
                 SPList library = site.RootWeb.Lists[site.RootWeb.Lists.Add(account, "", SPListTemplateType.DocumentLibrary)];
+                library.Title = first + " " + last + " (KA)";
+                library.Update();
                 library.BreakRoleInheritance(true);
                 library.RootFolder.Files.Add("Loesung.txt", System.Text.Encoding.UTF8.GetBytes("x = 2"));
             }
             int id = 0;
-            ItemsOff(() => id = DirectoryServiceTests.AddItem(Portal, "Klassenarbeiten", ("Title", "Mathe"), ("Beschreibung", "Test"), ("Lehrer", "1;#MUSTERSCHULE\\administrator"), ("Teilnehmer", pupil), ("Anmeldekonten", account + "\n"),
+            ItemsOff(() => id = DirectoryServiceTests.AddItem(Portal, "Klassenarbeiten", ("Title", "Mathe"), ("Beschreibung", "Test"), ("Lehrer", "1;#MUSTERSCHULE\\administrator"), ("Teilnehmer", pupil.ID + ";#" + pupil.Name), ("Anmeldekonten", account + "\n"),
                 ("Passwort", "Exam#2026x"), ("WhitelistUrls", "alt.example"), ("Aktiv", active), ("URL", url + ", Mathe")));
-            return (Exam(id), account, pupil.Substring(pupil.LastIndexOf('\\') + 1));
+            return (Exam(id), account, pupil.LoginName.Substring(pupil.LoginName.LastIndexOf('\\') + 1));
         }
 
         static void Change(SPListItem exam, params (string Field, object Value)[] values)
@@ -83,8 +82,11 @@ namespace Tests
         [Fact]
         public void J008_1_creates_an_exam_with_its_account_groups_whitelist_folder_and_site()
         {
-            var exam = Exam(DirectoryServiceTests.AddItem(Portal, "Klassenarbeiten", ("Title", "Mathe 9a"), ("Beschreibung", "Test"), ("Teilnehmer", Pupil("Ida", "Kern")),
+            SPUser pupil = Pupil("Ida", "Kern");
+            var exam = Exam(DirectoryServiceTests.AddItem(Portal, "Klassenarbeiten", ("Title", "Mathe 9a"), ("Beschreibung", "Test"), ("Teilnehmer", pupil.ID + ";#" + pupil.LoginName),
                 ("Passwort", "Exam#2026x"), ("WhitelistUrls", "mathe.example"), ("Internetsperre", true), ("Aktiv", false)));
+            // The participants as 008 stores them: the site user's id and the directory's display name.
+            Assert.Equal(pupil.ID + ";#Ida Kern", exam["Teilnehmer"].ToString());
             string account = exam["Anmeldekonten"].ToString().Trim(), number = account.Split('.')[1];
             Assert.Contains("OU=Klassenarbeiten", DirectoryServiceTests.Dn("(sAMAccountName=" + account + ")"));
             Assert.Equal("514", Attribute("(sAMAccountName=" + account + ")", "userAccountControl"));
@@ -92,7 +94,7 @@ namespace Tests
             Assert.NotNull(DirectoryServiceTests.Dn("(cn=G_KA_" + number + ")"));
             Assert.Contains("mathe.example", File.ReadAllText(Whitelist + number));
             Assert.Contains(@"MUSTERSCHULE\" + account + " Allow Modify", DirectoryServiceTests.Rights(@"D:\MLData\Klassenarbeiten\KA_" + number + @"\" + account));
-            Assert.NotNull(new SPSite(Url(exam)).OpenWeb().Lists.TryGetList(account));
+            Assert.NotNull(new SPSite(Url(exam)).OpenWeb().Lists.TryGetList("Ida Kern (KA)"));
             // The tests' own exam sites are numbered after this one.
             next = Math.Max(next, int.Parse(number));
         }
@@ -107,7 +109,7 @@ namespace Tests
             Assert.Contains("neu.example", File.ReadAllText(Whitelist + number));
             Assert.Equal(exam.Account + "\n", Exam(exam.Item.ID)["Anmeldekonten"]);
             Assert.Equal("514", Attribute("(sAMAccountName=" + exam.Account + ")", "userAccountControl"));
-            Assert.NotNull(new SPSite(Url(exam.Item)).OpenWeb().Lists.TryGetList(exam.Account));
+            Assert.NotNull(new SPSite(Url(exam.Item)).OpenWeb().Lists.TryGetList("Ole Sand (KA)"));
         }
 
         [Fact]

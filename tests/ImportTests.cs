@@ -1,4 +1,6 @@
 using System;
+using System.Text.RegularExpressions;
+using Microsoft.SharePoint;
 using Xunit;
 
 namespace Tests
@@ -11,15 +13,20 @@ namespace Tests
         const string Page = "https://intranet.example/schulkonsole/_layouts/15/obvoTix/School/Import/";
         const string Next = "wSteps$StepNavigationTemplateContainerID$StepNextButton";
 
-        // A school type and a class of it, and pupils imported into them from lines "first;last", step by step.
+        // A school type and a class of it, added through the lists as the console adds them (007's receivers
+        // active), and pupils imported into them from lines "first;last", step by step; the class is
+        // picked from the wizard's drop-down.
         static SharingTests.Form ImportPupils(string school, string schoolClass, string lines)
         {
-            int type = DirectoryServiceTests.AddItem("Schularten", ("Title", "Schule " + school), ("Kuerzel", school));
-            int id = DirectoryServiceTests.AddItem("Klassen", ("Title", schoolClass), ("SchulartenLookup", type + ";#Schule " + school), ("FirewallKategorie", "1;#Schule"), ("RechteLaufwerk", "Schüler lesend und schreibend"));
+            SPListItem klass;
+            using (new EventTests()) klass = EventTests.Class(school, schoolClass);
+            string type = new SPFieldLookupValue(klass["SchulartenLookup"].ToString()).LookupId.ToString();
             var wizard = new SharingTests.Form(Page + "UserImport.aspx?importType=student");
             wizard.Upload(("wSteps$ImportFile", "import.csv", lines), ("wSteps$txt_Delimiter", ";"), ("wSteps$StartNavigationTemplateContainerID$StartNextButton", "Next"));
-            wizard.Submit(("__EVENTTARGET", "wSteps$ddl_SchoolType"), ("wSteps$School", "SelectSchool"), ("wSteps$ddl_SchoolType", type.ToString()), ("wSteps$Class", "SelectClass"));
-            wizard.Submit(("wSteps$School", "SelectSchool"), ("wSteps$ddl_SchoolType", type.ToString()), ("wSteps$Class", "SelectClass"), ("wSteps$ddl_SchoolClass", id.ToString()), (Next, "Next"));
+            wizard.Submit(("__EVENTTARGET", "wSteps$ddl_SchoolType"), ("wSteps$School", "SelectSchool"), ("wSteps$ddl_SchoolType", type), ("wSteps$Class", "SelectClass"));
+            string id = Regex.Match(wizard.Html, "<option value=\"(\\d+)\">" + schoolClass + "</option>").Groups[1].Value;
+            Assert.Equal(klass.ID.ToString(), id);
+            wizard.Submit(("wSteps$School", "SelectSchool"), ("wSteps$ddl_SchoolType", type), ("wSteps$Class", "SelectClass"), ("wSteps$ddl_SchoolClass", id), (Next, "Next"));
             wizard.Submit(("wSteps$ddl_Firstname", "1"), ("wSteps$ddl_Lastname", "2"), ("wSteps$ddl_Username", "0"), ("wSteps$ddl_Password", "0"), ("wSteps$tbPassword", "Import#2026x"),
                 ("wSteps$ddl_EMail", "0"), ("wSteps$ddl_UserID", "0"), ("wSteps$ChangePassword", "ChangePasswordNo"), ("wSteps$NeverChangePassword", "NeverChangePasswordNo"), ("wSteps$NeverExpirePassword", "NeverExpirePasswordNo"), (Next, "Next"));
             Assert.Contains(lines.Split(';')[0], wizard.Html);

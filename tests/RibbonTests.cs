@@ -62,13 +62,28 @@ namespace Tests
         [Fact]
         public void J012_3_locks_and_unlocks_the_internet_of_selected_pupils()
         {
-            int type = Quiet("Schularten", ("Title", "Grundschule Nord"), ("Kuerzel", "GSN"));
-            int schoolClass = Quiet("Klassen", ("Title", "3s" + Stamp), ("SchulartenLookup", type + ";#Grundschule Nord"), ("FirewallKategorie", "1;#Schule"));
-            int pupil = Quiet("Schüler", ("Vorname", "Ole"), ("Nachname", "Sperre" + Stamp), ("Benutzername", "ole.sperre" + Stamp), ("KlassenLookup", schoolClass + ";#3s" + Stamp));
-            Assert.Contains(Closed(1, "1 von 1 Surfprofilen wurden aktualisiert"), Ribbon("StudentAction.aspx", "act=INETMINON&ids=" + pupil).Html);
-            Assert.True((bool)EventTests.Item("Schüler", pupil)["Internetsperre"]);
-            Ribbon("StudentAction.aspx", "act=INETMINOFF&ids=" + pupil);
-            Assert.False((bool)EventTests.Item("Schüler", pupil)["Internetsperre"]);
+            // pupils made through the list, with 007's receivers active as on the console
+            using (new EventTests())
+            {
+                SPListItem[] pupils = { EventTests.Pupil("Lea", "Sperre", "LSP"), EventTests.Pupil("Tim", "Sperre", "TSP") };
+                string ids = "ids=" + pupils[0].ID + "," + pupils[1].ID;
+                Assert.Contains(Closed(1, "2 von 2 Surfprofilen wurden aktualisiert"), Ribbon("StudentAction.aspx", "act=INETMINON&" + ids).Html);
+                Locked(pupils, true);
+                Ribbon("StudentAction.aspx", "act=INETMINOFF&" + ids);
+                Locked(pupils, false);
+            }
+        }
+
+        // The pupils' lock in the list and their internet group in the directory.
+        static void Locked(SPListItem[] pupils, bool locked)
+        {
+            foreach (SPListItem pupil in pupils)
+            {
+                Assert.Equal(locked, (bool)EventTests.Item("Schüler", pupil.ID)["Internetsperre"]);
+                string account = DirectoryServiceTests.Dn("(sAMAccountName=" + pupil["Benutzername"] + ")");
+                Assert.NotNull(DirectoryServiceTests.Dn("(&(cn=" + (locked ? "G_Kein_Internet" : "G_Internet") + ")(member=" + account + "))"));
+                Assert.Null(DirectoryServiceTests.Dn("(&(cn=" + (locked ? "G_Internet" : "G_Kein_Internet") + ")(member=" + account + "))"));
+            }
         }
 
         [Fact]

@@ -162,11 +162,17 @@ namespace Tests
         }
 
         [Fact]
-        public void J015_9_lists_orphaned_student_folders()
+        public void J015_9_lists_student_folders_live_and_orphaned()
         {
-            System.IO.Directory.CreateDirectory(@"D:\MLData\Benutzer\Schueler\GYM\5a\geist.user");
-            string folders = Get("Cleanup/Folders/AllStudents");
-            Assert.Contains("geist.user\",\"User\":\"Verwaist!\"", folders);
+            string live = Student("Wanda", "Quirin"), gone = Student("Olaf", "Geist");
+            // Their queued jobs make their folders; the deleted pupil's stays until its delete job runs.
+            RunJob("Wanda Quirin (" + live + ") hinzufügen");
+            RunJob("Olaf Geist (" + gone + ") hinzufügen");
+            Assert.True(Connector.DeleteUser<DtoStudent>(gone));
+            var folders = Newtonsoft.Json.Linq.JArray.Parse(Get("Cleanup/Folders/AllStudents"));
+            Func<string, string> listed = user => folders.Where(f => ((string)f["Path"]).EndsWith(@"\2026_GYM_5a\" + user)).Select(f => f["School"] + " " + f["SchoolClass"] + " " + f["User"]).Single();
+            Assert.Equal("GYM 2026_GYM_5a " + live, listed(live));
+            Assert.Equal("GYM 2026_GYM_5a Verwaist!", listed(gone));
         }
 
         [Fact]
@@ -289,7 +295,7 @@ namespace Tests
         public void J015_25_writes_and_reads_a_text_log()
         {
             Connector.WriteLog("Import015", "Schueler", "3 angelegt", LogLevels.Warning);
-            Assert.Contains("Import015", Get("Logs"));
+            Assert.Contains("\"Import015\"", Get("Logs"));
             Assert.Contains("\"Vorgang\":\"Schueler\",\"Nachricht\":\"3 angelegt\",\"Level\":1", Get("Logs/Import015"));
         }
 

@@ -90,7 +90,7 @@ namespace obvoTix.DirectoryService.Services
                     statusReport = clientManager.ClientInfo(computerInfo);
                     break;
                 case ClientActionType.WakeUp:
-                    clientManager.WakeUpClient(computerInfo);
+                    statusReport = clientManager.WakeUpClient(computerInfo);
                     break;
                 case ClientActionType.GetUserNetworkDrives:
                     statusReport = clientManager.GetUserNetworDrives(computerInfo);

@@ -126,7 +126,10 @@ namespace obvoTix.School.Event.Communication
 
             SPList classesList = properties.Web.Lists.GetList(classesListID, true);
 
-            int classItemId = Convert.ToInt32(properties.AfterProperties[FieldNames.ClassLookup].ToString());
+            // An update that does not carry the class reads the stored item's class.
+            int classItemId = properties.AfterProperties[FieldNames.ClassLookup] != null
+                ? Convert.ToInt32(properties.AfterProperties[FieldNames.ClassLookup].ToString())
+                : new SPFieldLookupValue(properties.ListItem[FieldNames.ClassLookup].ToString()).LookupId;
 
             SPListItem schoolItem = classesList.GetItemById(classItemId);
 

@@ -36,19 +36,19 @@ namespace obvoTix.Service.Controllers
                     students = studentRepo.GetStudents();
                     try
                     {
-                        foreach (var tauschfolder in System.IO.Directory.EnumerateDirectories(FolderManager.GetStudentShareRootFolder()))
+                        foreach (var tauschfolder in System.IO.Directory.EnumerateDirectories(FolderManager.GetStudentShareRootFolder()).Select(d => d.Replace('/', '\\')))
                         {
                             // Takes the last path segment, e.g. "D:\\Share\\Tausch1" gives
                             // "Tausch1".
                             var currentTauschfolder = tauschfolder.Substring(tauschfolder.LastIndexOf("\\") + 1, tauschfolder.Length - tauschfolder.LastIndexOf("\\") - 1);
 
-                            foreach (var schoolYear in System.IO.Directory.EnumerateDirectories(tauschfolder))
+                            foreach (var schoolYear in System.IO.Directory.EnumerateDirectories(tauschfolder).Select(d => d.Replace('/', '\\')))
                             {
                                 var currentSchoolYear = schoolYear.Substring(schoolYear.LastIndexOf("\\") + 1, schoolYear.Length - schoolYear.LastIndexOf("\\") - 1);
 
                                 // Expects a layout of root\\school folder\\second level\\student,
                                 // three levels deep.
-                                foreach (var studentDir in System.IO.Directory.EnumerateDirectories(schoolYear))
+                                foreach (var studentDir in System.IO.Directory.EnumerateDirectories(schoolYear).Select(d => d.Replace('/', '\\')))
                                 {
 
                                     var currentStudent = studentDir.Substring(studentDir.LastIndexOf("\\") + 1, studentDir.Length - studentDir.LastIndexOf("\\") - 1).ToLower();
@@ -93,11 +93,11 @@ namespace obvoTix.Service.Controllers
                     students = studentRepo.GetStudents();
                     try
                     {
-                        foreach (var tauschfolder in System.IO.Directory.EnumerateDirectories(FolderManager.GetStudentShareRootFolder()))
+                        foreach (var tauschfolder in System.IO.Directory.EnumerateDirectories(FolderManager.GetStudentShareRootFolder()).Select(d => d.Replace('/', '\\')))
                         {
                             var currentTauschfolder = tauschfolder.Substring(tauschfolder.LastIndexOf("\\") + 1, tauschfolder.Length - tauschfolder.LastIndexOf("\\") - 1);
 
-                            foreach (var classDir in System.IO.Directory.EnumerateDirectories(tauschfolder))
+                            foreach (var classDir in System.IO.Directory.EnumerateDirectories(tauschfolder).Select(d => d.Replace('/', '\\')))
                             {
                                
 
@@ -111,7 +111,7 @@ namespace obvoTix.Service.Controllers
                                 var school = array[1].ToUpper();
                                 var schoolClass = array[2].ToLower();
 
-                                foreach (var studentDir in System.IO.Directory.EnumerateDirectories(classDir))
+                                foreach (var studentDir in System.IO.Directory.EnumerateDirectories(classDir).Select(d => d.Replace('/', '\\')))
                                 {
                                     var currentStudent = studentDir.Substring(studentDir.LastIndexOf("\\") + 1, studentDir.Length - studentDir.LastIndexOf("\\") - 1).ToLower();
 
@@ -157,13 +157,13 @@ namespace obvoTix.Service.Controllers
                     try
                     {
 
-                        foreach (var tauschfolder in System.IO.Directory.EnumerateDirectories(FolderManager.GetTeacherShareRootFolder()))
+                        foreach (var tauschfolder in System.IO.Directory.EnumerateDirectories(FolderManager.GetTeacherShareRootFolder()).Select(d => d.Replace('/', '\\')))
 
                         {
                             // The school is lower-cased here but upper-cased in "DeleteTeacher".
                             var currentSchool = tauschfolder.Substring(tauschfolder.LastIndexOf("\\") + 1, tauschfolder.Length - tauschfolder.LastIndexOf("\\") - 1).ToLower();
 
-                            foreach (var teacherDir in System.IO.Directory.EnumerateDirectories(tauschfolder))
+                            foreach (var teacherDir in System.IO.Directory.EnumerateDirectories(tauschfolder).Select(d => d.Replace('/', '\\')))
                             {
 
                                 var currentTeacher = teacherDir.Substring(teacherDir.LastIndexOf("\\") + 1, teacherDir.Length - teacherDir.LastIndexOf("\\") - 1);
@@ -205,11 +205,11 @@ namespace obvoTix.Service.Controllers
                     try
                     {
 
-                        foreach (var tauschfolder in System.IO.Directory.EnumerateDirectories(FolderManager.GetTeacherShareRootFolder()))
+                        foreach (var tauschfolder in System.IO.Directory.EnumerateDirectories(FolderManager.GetTeacherShareRootFolder()).Select(d => d.Replace('/', '\\')))
                         {
                             var currentSchool = tauschfolder.Substring(tauschfolder.LastIndexOf("\\") + 1, tauschfolder.Length - tauschfolder.LastIndexOf("\\") - 1).ToUpper();
 
-                            foreach (var teacherDir in System.IO.Directory.EnumerateDirectories(tauschfolder))
+                            foreach (var teacherDir in System.IO.Directory.EnumerateDirectories(tauschfolder).Select(d => d.Replace('/', '\\')))
                             {
 
                                 var currentTeacher = teacherDir.Substring(teacherDir.LastIndexOf("\\") + 1, teacherDir.Length - teacherDir.LastIndexOf("\\") - 1).ToLower();
@@ -243,7 +243,7 @@ namespace obvoTix.Service.Controllers
                     {
 
                         // Exam folders are read from a fixed path.
-                        var directories = System.IO.Directory.EnumerateDirectories(@"D:\MLData\Klassenarbeiten");
+                        var directories = System.IO.Directory.EnumerateDirectories(@"D:\MLData\Klassenarbeiten").Select(d => d.Replace('/', '\\'));
 
                         ExamsController examsController = new ExamsController();
 
@@ -292,7 +292,7 @@ namespace obvoTix.Service.Controllers
 
                     // This enumeration is outside any try, so a missing root throws out of the
                     // request.
-                    var tauschDirectories = System.IO.Directory.EnumerateDirectories(@"D:\MLData\Tausch");
+                    var tauschDirectories = System.IO.Directory.EnumerateDirectories(@"D:\MLData\Tausch").Select(d => d.Replace('/', '\\'));
 
                     foreach (var tauschDir in tauschDirectories)
                     {
@@ -304,7 +304,7 @@ namespace obvoTix.Service.Controllers
                             try
                             {
 
-                                var directories = System.IO.Directory.EnumerateDirectories(tauschDir + "\\Klassen");
+                                var directories = System.IO.Directory.EnumerateDirectories(tauschDir + "\\Klassen").Select(d => d.Replace('/', '\\'));
 
                                 foreach (var schoolClassPath in directories)
                                 {
@@ -338,7 +338,7 @@ namespace obvoTix.Service.Controllers
 
                         // Every project folder is listed; no check against existing projects is
                         // made.
-                        var directories = System.IO.Directory.EnumerateDirectories(@"D:\MLData\Tausch\_Projekte");
+                        var directories = System.IO.Directory.EnumerateDirectories(@"D:\MLData\Tausch\_Projekte").Select(d => d.Replace('/', '\\'));
 
                         foreach (var projDir in directories)
                         {

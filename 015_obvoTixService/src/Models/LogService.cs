@@ -103,7 +103,7 @@ namespace obvoTix.Service.Models
         {
             var Path = "D:\\obvoTix\\Logs";
             List<string> files = new List<string>();
-            foreach (var item in Directory.EnumerateFiles(Path))
+            foreach (var item in Directory.EnumerateFiles(Path).Select(f => f.Replace('/', '\\')))
             {
                 var temp = item.Remove(item.IndexOf('.'));
                 temp = temp.Substring(temp.LastIndexOf('\\') + 1, temp.Length - item.LastIndexOf('\\') -1);

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.DirectoryServices;
 using System.Linq;
 using Microsoft.SharePoint.Farm;
 using Microsoft.SharePoint.Navigation;
@@ -103,7 +104,10 @@ namespace Microsoft.SharePoint
         public SPUser CurrentUser => SiteAdministrators[0];
 
         /// <summary>
-        /// The site's user (or domain group) of that login, added to the site when it is new.
+        /// The site's user (or domain group) of that login, added to the site when it is new. The name
+        /// is resolved against the directory as SharePoint's people picker does: a login's account, or
+        /// else the one account whose display name it is; a user added gets that account's login and
+        /// display name. A name no account bears is taken as the login.
         /// </summary>
         public SPUser EnsureUser(string logonName)
         {
@@ -111,10 +115,22 @@ namespace Microsoft.SharePoint
                 throw new SPException("The user does not exist or is not unique.");
             SiteData site = SiteObject.Data;
             PrincipalData user = site.Users.FirstOrDefault(u => string.Equals(u.LoginName, logonName, StringComparison.OrdinalIgnoreCase));
+            string login = logonName, name = login.Substring(login.IndexOf('\\') + 1);
+            SearchResult account = user != null ? null : Account("sAMAccountName", login.Substring(login.LastIndexOfAny(new[] { '|', '\\' }) + 1)) ?? Account("displayName", login);
+            if (account != null)
+            {
+                if (account.Properties["displayName"].Count > 0) name = (string)account.Properties["displayName"][0];
+                if (!login.Contains("\\"))
+                {
+                    // A display name: the account's login, DOMAIN\account, with the domain its DN names first.
+                    string dn = (string)account.Properties["distinguishedName"][0];
+                    login = dn.Substring(dn.IndexOf(",DC=", StringComparison.OrdinalIgnoreCase) + 4).Split(',')[0].ToUpperInvariant() + "\\" + account.Properties["sAMAccountName"][0];
+                    user = site.Users.FirstOrDefault(u => string.Equals((u.LoginName ?? "").Substring((u.LoginName ?? "").IndexOf('|') + 1), login, StringComparison.OrdinalIgnoreCase));
+                }
+            }
             if (user == null)
             {
-                string login = logonName;
-                user = new PrincipalData { Name = login.Substring(login.IndexOf('\\') + 1), LoginName = login };
+                user = new PrincipalData { Name = name, LoginName = login };
                 FarmStore.Change(farm =>
                 {
                     SiteData fresh = FarmStore.Site(farm, site.Id);
@@ -127,6 +143,14 @@ namespace Microsoft.SharePoint
                 site.NextPrincipalId = Math.Max(site.NextPrincipalId, user.Id + 1);
             }
             return new SPUser(this, user);
+        }
+
+        // The one directory account whose attribute has that value.
+        private static SearchResult Account(string attribute, string value)
+        {
+            string escaped = string.Concat(value.Select(c => "\\*()\0".IndexOf(c) >= 0 ? "\\" + ((int)c).ToString("x2") : c.ToString()));
+            SearchResultCollection found = new DirectorySearcher("(" + attribute + "=" + escaped + ")").FindAll();
+            return found.Count == 1 ? found[0] : null;
         }
 
         public SPNavigation Navigation => new SPNavigation(this);
