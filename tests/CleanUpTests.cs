@@ -79,7 +79,12 @@ namespace Tests
             string folder = @"D:\MLData\Benutzer\Schueler\GYM\5a\voll." + Stamp;
             Directory.CreateDirectory(folder + @"\Alt");
             File.WriteAllText(folder + @"\alt.txt", "");
-            Assert.Contains(service.GetFolderPathsAsync("AllStudents").Result, f => f.Path.EndsWith("voll." + Stamp));
+            // 015 may still be busy with a sync's unawaited updates (J003_6): the list is asked for again when it does not come in time.
+            System.Collections.Generic.List<FolderCleanup> folders = null;
+            for (int i = 0; i < 5 && folders == null; i++)
+                try { folders = service.GetFolderPathsAsync("AllStudents").Result; }
+                catch (AggregateException e) when (e.InnerException.Message.Contains("timed out")) { }
+            Assert.Contains(folders, f => f.Path.EndsWith("voll." + Stamp));
             service.CleanupFolderPathsAsync(folder, ct).Wait();
             ServiceTests.Eventually(() => Directory.Exists(folder) && !Directory.EnumerateFileSystemEntries(folder).Any());
         }
@@ -103,10 +108,9 @@ namespace Tests
             service.SyncStudents();
             // the sync first runs the queued jobs, which takes a while
             Func<bool> listed = () => new SPSite(School).OpenWeb().Lists["Schüler"].Items.Cast<SPListItem>().Any(i => (string)i["Benutzername"] == pupil);
-            for (int i = 0; i < 480 && !listed(); i++) Thread.Sleep(250);
-            Assert.True(listed());
-            // the sync ends (and frees its lock) before other tests start one
-            for (int i = 0; i < 480 && File.Exists(@"D:\obvoTix\_api\sync.lock"); i++) Thread.Sleep(250);
+            ServiceTests.Eventually(listed, 600);
+            // the sync ends (and frees its lock) before other tests start one; it first runs every job the tests queued
+            ServiceTests.Eventually(() => !File.Exists(@"D:\obvoTix\_api\sync.lock"), 600);
         }
 
         // The buttons start the programs of 018 and 002 from the applications folder.
