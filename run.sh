@@ -97,7 +97,7 @@ services() {
             fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
             fastcgi_param PATH_INFO \"\";
             fastcgi_pass 127.0.0.1:$fastcgi;
-            fastcgi_read_timeout 300s;
+            fastcgi_read_timeout 900s;
         }
     }"
     done

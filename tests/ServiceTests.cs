@@ -14,9 +14,21 @@ namespace Tests
     {
         internal static readonly ServiceConnector Connector = new ServiceConnector();
 
+        // A sync first runs every job queued before it, which takes minutes late in a run: 015's answer is
+        // waited for up to 10 minutes.
+        class Client : WebClient
+        {
+            protected override WebRequest GetWebRequest(Uri address)
+            {
+                WebRequest request = base.GetWebRequest(address);
+                request.Timeout = 600000;
+                return request;
+            }
+        }
+
         static string Send(string method, string route, string json = null)
         {
-            using (var client = new WebClient { Encoding = System.Text.Encoding.UTF8 })
+            using (var client = new Client { Encoding = System.Text.Encoding.UTF8 })
             {
                 if (json == null) return method == "GET" ? client.DownloadString("https://service.example:43000/" + route) : client.UploadString("https://service.example:43000/" + route, method, "");
                 client.Headers[HttpRequestHeader.ContentType] = "application/json";
