@@ -167,6 +167,11 @@ namespace Microsoft.SharePoint.Utilities
         /// </summary>
         public static void TransferToErrorPage(string message) => throw new SPException(message);
 
+        /// <summary>
+        /// Ends the page with the access-denied error, as the site's access-denied page does.
+        /// </summary>
+        public static void HandleAccessDenied(Exception ex) => throw new UnauthorizedAccessException(ex.Message, ex);
+
         public static bool Redirect(string url, SPRedirectFlags flags, System.Web.HttpContext context)
         {
             context.Response.Redirect(url, true);

@@ -59,6 +59,8 @@ namespace Microsoft.SharePoint
 
         public string ServerRelativeUrl => new Uri(Url + "/").AbsolutePath;
 
+        public static bool Exists(Uri url) => Exists(url, false);
+
         public static bool Exists(Uri url, bool checkIfDeleted) => FarmStore.Load().Sites.Any(s => string.Equals(s.Url.TrimEnd('/'), url.AbsoluteUri.TrimEnd('/'), StringComparison.OrdinalIgnoreCase));
 
         /// <summary>

@@ -27,10 +27,13 @@ namespace Microsoft.SharePoint
     {
         EmptyMask = 0,
         ViewListItems = 0x1,
+        EditListItems = 0x4,
         OpenItems = 0x20,
         ViewVersions = 0x40,
         ViewFormPages = 0x1000,
         Open = 0x10000,
+        ManagePermissions = 0x2000000,
+        ManageWeb = 0x40000000,
         UseClientIntegration = 0x1000000000
     }
 
@@ -117,6 +120,16 @@ namespace Microsoft.SharePoint
         public bool HasUniqueRoleAssignments => Securable.HasUniqueRoleAssignments;
 
         public SPRoleAssignmentCollection RoleAssignments => new SPRoleAssignmentCollection(this);
+
+        /// <summary>
+        /// A site collection administrator holds every permission, as does a member given full
+        /// control (the Administrator role) on this object.
+        /// </summary>
+        public bool DoesUserHavePermissions(SPBasePermissions permissionMask)
+        {
+            var user = OwnerWeb.CurrentUser;
+            return user.IsSiteAdmin || Securable.RoleAssignments.Any(r => r.PrincipalId == user.ID && r.Roles.Contains(SPRoleType.Administrator.ToString()));
+        }
 
         public void BreakRoleInheritance(bool copyRoleAssignments)
         {

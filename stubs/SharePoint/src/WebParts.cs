@@ -96,6 +96,8 @@ namespace Microsoft.SharePoint.WebPartPages
 
         public SPLimitedWebPartCollection WebParts => new SPLimitedWebPartCollection(parts);
 
+        public SPWeb Web => web;
+
         public void AddWebPart(System.Web.UI.WebControls.WebParts.WebPart webPart, string zoneId, int zoneIndex)
         {
             parts.Insert(Math.Min(zoneIndex, parts.Count), webPart);
