@@ -238,7 +238,7 @@ namespace obvoTix.Administration.CleanUp
                 foreach (var Workspace in Workspaces)
                 {
                     string WorkspaceName = Workspace.ToLower().Substring(Workspace.LastIndexOf('/') + 1, Workspace.Length - Workspace.LastIndexOf('/') - 1);
-                    if (Workspace.ToLower() != "https://arbeitsbereiche" && !SchoolClasses.Contains(Workspace.ToLower()) && !Projects.Contains(Workspace.ToLower()))
+                    if (Workspace.ToLower() != "https://arbeitsbereiche" && !SchoolClasses.Contains(WorkspaceName) && !Projects.Contains(WorkspaceName))
                         OrphanedWorkspaces.Add(Workspace);
                 }
                 CleanOrphanedWorkspaces.FontWeight = FontWeights.Bold;
