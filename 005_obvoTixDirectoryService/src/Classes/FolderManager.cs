@@ -144,7 +144,7 @@ namespace obvoTix.DirectoryService.Classes
 
             // Set Access with parent class Permissions            
             var exchangeParentClassFolder = string.Format("{0}{1}\\{2}\\{3}", rootFolder, ExchangeFolder,
-                                                          schoolType, ClassesFolder);
+                                                          RemoveSpecialCharacters(schoolType), ClassesFolder);
             if (!CreateFolder(exchangeParentClassFolder, readGroup, false))
             {
                 AdjustRightsForFolder(exchangeParentClassFolder, readGroup, false);
@@ -304,7 +304,7 @@ namespace obvoTix.DirectoryService.Classes
                 if (FolderType == "Project" )
                 {
                     // Set Access with Schulname/Klassenname name (ohne Schulabschluss)
-                    path = string.Format("{0}{1}\\{2}\\{3}", rootFolder, ExchangeFolder, "_Projekte",
+                    path = string.Format("{0}{1}\\{2}\\{3}\\{4}", rootFolder, ExchangeFolder, RemoveSpecialCharacters(schoolType), "_Projekte",
                                          RemoveSpecialCharacters(FolderName));
                 }
                 if (FolderType == "Class")
@@ -433,7 +433,7 @@ namespace obvoTix.DirectoryService.Classes
             // G_Lehrer_SchoolType
             var userGroup = "G_Lehrer_" + RemoveSpecialCharacters(schoolType);
             var groupTeacher = GroupPrincipal.FindByIdentity(ctx, userGroup) ??
-                               CreateGroup(ctx, userGroup, userName);
+                               CreateGroup(ctx, userGroup);
 
             //Adds permission for student
             if (user != null)
@@ -535,10 +535,17 @@ namespace obvoTix.DirectoryService.Classes
                         process.WindowStyle = ProcessWindowStyle.Hidden;
                         process.CreateNoWindow = true;
                         process.FileName = "robocopy.exe";
-                        // Process.Start returns as soon as robocopy is running and its exit code
-                        // is not read here. The finally block below therefore sets rights on the
-                        // destination while files may still be moving.
-                        Process.Start(process);
+                        // Waits for robocopy to finish, so the finally block below sets rights on
+                        // the destination only after all files are moved. Exit codes of 8 and
+                        // above mean that copying failed.
+                        using (var robocopy = Process.Start(process))
+                        {
+                            robocopy.WaitForExit();
+                            if (robocopy.ExitCode >= 8)
+                            {
+                                obvoTix.DirectoryService.Common.Log.WriteLog("Versetzen", "DATEISYSTEM", "Fehler beim Verschieben von Dateien! Robocopy-Rückgabewert: " + robocopy.ExitCode, LogLevels.Error, LogTypes.Filesystem);
+                            }
+                        }
                     }
                     catch (Exception e)
                     {
@@ -556,8 +563,8 @@ namespace obvoTix.DirectoryService.Classes
             }
             finally
             {
-                // Covers an exception thrown before the directory was created; it does not wait
-                // for robocopy.
+                // Covers an exception thrown before the directory was created; robocopy has
+                // already finished here.
                 if (!System.IO.Directory.Exists(destinationDir))
                 {
                     obvoTix.DirectoryService.Common.Log.WriteLog("Versetzen", "DATEISYSTEM", "Erstelle leeres Zielverzeichnis " + destinationDir + ", da Dateien nicht erfolgreich kopiert werden konnten!", LogLevels.Warning, LogTypes.Filesystem);
@@ -816,8 +823,8 @@ namespace obvoTix.DirectoryService.Classes
         #region Special functions
 
         /// <summary>
-        /// Returns the M: drive from the cached student record. The list is empty when the user is
-        /// not a cached student or has no NetworkDrive. The name comparison ignores case.
+        /// Returns the M:, T: and K: drives for the cached student record. The list is empty when
+        /// the user is not a cached student. The name comparison ignores case.
         /// </summary>
         private static List<string> AddStudentSharepointDrives(string userName)
         {
@@ -850,15 +857,17 @@ namespace obvoTix.DirectoryService.Classes
                 // block.
                 GetAppsRootFolder();
                 var drive = String.Empty;
-                // Only M: goes into the list. An empty NetworkDrive yields an empty list, and
-                // GetNetworkDrives then moves on to the teacher lookup.
+                // M: goes into the list only when NetworkDrive is set; T: and K: are always
+                // added.
                 if (!String.IsNullOrEmpty(student.NetworkDrive))
                 {
                     drive = String.Format("{0}: {1}", "M", student.NetworkDrive);
                     networkDrives.Add(drive);
                 }
                 drive = String.Format("T: {0}", schoolDrveLetter);
+                networkDrives.Add(drive);
                 drive = String.Format("K: {0}", appDrveLetter);
+                networkDrives.Add(drive);
                 return networkDrives;
             }
             catch (Exception ex)
@@ -900,12 +909,15 @@ namespace obvoTix.DirectoryService.Classes
                     networkDrives.Add(drive);
                 }
                 drive = String.Format("T: {0}", schoolDrveLetter);
+                networkDrives.Add(drive);
                 drive = String.Format("K: {0}", appDrveLetter);
+                networkDrives.Add(drive);
                 // This path is fixed and does not follow RootFolder. Only the lowercase "d:"
                 // written here is replaced, so FolderMappingServer value X gives "S:
                 // X\MLData\Benutzer\Schueler".
                 var extFolder = "d:\\MLData\\Benutzer\\Schueler";
                 drive = String.Format("S: {0}", extFolder.Replace("d:", ftpServer));
+                networkDrives.Add(drive);
                 return networkDrives;
             }
             catch (Exception ex)
@@ -931,6 +943,7 @@ namespace obvoTix.DirectoryService.Classes
 
                 drive = String.Format("K: {0}", appDrveLetter);
 
+                networkdrives.Add(drive);
                 return networkdrives;
             }
             catch (Exception ex)
@@ -1449,11 +1462,21 @@ namespace obvoTix.DirectoryService.Classes
             var rootFolder = GetRootFolder();
             var exchangeFolder = string.Format("{0}{1}\\{2}\\{3}\\{4}", rootFolder, ExchangeFolder,
                                                RemoveSpecialCharacters(schoolType), "_Projekte", RemoveSpecialCharacters(projectName));
+            var exchangeRoot = string.Format("{0}{1}", rootFolder, ExchangeFolder);
+            var schoolFolder = string.Format("{0}\\{1}", exchangeRoot, RemoveSpecialCharacters(schoolType));
+            var projectsFolder = string.Format("{0}\\{1}", schoolFolder, "_Projekte");
+            if (!IsWithinFolder(schoolFolder, exchangeRoot) || !IsWithinFolder(exchangeFolder, projectsFolder))
+            {
+                return false;
+            }
 
             // Only create the folder if it is not on the remove mode
             var result = remove ? RemoveFolder(exchangeFolder) : CreateFolder(exchangeFolder, groups, true);
 
-            ProtectFolder(exchangeFolder);
+            if (!remove)
+            {
+                ProtectFolder(exchangeFolder);
+            }
 
             return result;
         }
@@ -1476,7 +1499,10 @@ namespace obvoTix.DirectoryService.Classes
 			// Only create the folder if it is not on the remove mode
 			var result = remove ? RemoveFolder(userFolder) : CreateFolder(userFolder, groups, true);
 
-			ProtectFolder(userFolder);
+			if (!remove)
+			{
+				ProtectFolder(userFolder);
+			}
 
 			return result;
 		}
@@ -1623,14 +1649,21 @@ namespace obvoTix.DirectoryService.Classes
             var result = remove ? RemoveFolder(userFolder) : CreateFolder(userFolder, groups, true);
 
             //HotFix: Sets only permission for user to accesse only root folder               
-            ManageAccessForFolderAndSubfolder(userFolder, new PrincipalRights
-                {
-                    Principal = UserPrincipal.FindByIdentity(ctx, userName),
-                    FileSystemRights = FileSystemRights.ChangePermissions | // Change permissions
-                                       FileSystemRights.TakeOwnership // Take ownership
-                },
-                AccessControlType.Deny);
-            ProtectFolder(userFolder);
+            var userPrincipal = remove ? null : UserPrincipal.FindByIdentity(ctx, userName);
+            if (userPrincipal != null)
+            {
+                ManageAccessForFolderAndSubfolder(userFolder, new PrincipalRights
+                    {
+                        Principal = userPrincipal,
+                        FileSystemRights = FileSystemRights.ChangePermissions | // Change permissions
+                                           FileSystemRights.TakeOwnership // Take ownership
+                    },
+                    AccessControlType.Deny);
+            }
+            if (!remove)
+            {
+                ProtectFolder(userFolder);
+            }
 
             return result;
         }
@@ -1653,7 +1686,10 @@ namespace obvoTix.DirectoryService.Classes
             // Only create the folder if it is not on the remove mode
             var result = remove ? RemoveFolder(userFolder) : CreateFolder(userFolder, groups, true);
 
-            ProtectFolder(userFolder);
+            if (!remove)
+            {
+                ProtectFolder(userFolder);
+            }
 
             return result;
         }
@@ -1803,7 +1839,10 @@ namespace obvoTix.DirectoryService.Classes
                 //Read schoolyear from user(old)
                 DirectoryEntry EltaNoUseradsEntry = new DirectoryEntry("LDAP://" + user.DistinguishedName);
                 oldSchuljahr = GetSchoolYearFromString(EltaNoUseradsEntry.Properties["department"].Value.ToString());
-                currentClass = oldSchuljahr + "_" + currentClass;
+                if (oldSchuljahr != "")
+                {
+                    currentClass = oldSchuljahr + "_" + currentClass;
+                }
                 Common.Log.WriteLog("Versetzen", "DATEISYSTEM", "Jahreszahl " + oldSchuljahr + " wurde aus dem Active Directory geladen! Alter Klassenordner: " + currentClass, LogLevels.Debug, LogTypes.Filesystem);
             }
             if (oldSchuljahr == "")
@@ -1844,7 +1883,7 @@ namespace obvoTix.DirectoryService.Classes
                 var exchangeRoot = string.Format("{0}{1}", rootFolder, ExchangeFolder);
                 // This uses currentClass with its year, for example
                 // Tausch\{school}\Klassen\2023_5a.
-                var exchangeClassFolder = string.Format("{0}{1}\\{2}\\{3}\\{4}", rootFolder, ExchangeFolder, currentSchoolType, ClassesFolder, currentClass);
+                var exchangeClassFolder = string.Format("{0}{1}\\{2}\\{3}\\{4}", rootFolder, ExchangeFolder, RemoveSpecialCharacters(currentSchoolType), ClassesFolder, currentClass);
                 // Each path must stay below its parent. Otherwise nothing is moved and false is
                 // returned.
                 if (!IsWithinFolder(oldClassFolder, oldSchoolFolder) || !IsWithinFolder(userFolder, oldClassFolder) ||
@@ -1857,11 +1896,11 @@ namespace obvoTix.DirectoryService.Classes
                 // For example, newClass "2024_6a" with year "2024" is passed as "6a" and "2024".
                 AddClassFolder(newSchoolType, newClass.Replace(newSchuljahr + "_", ""), newSchuljahr);
                 Common.Log.WriteLog("Versetzen", "DATEISYSTEM", "Verschiebe Ordner " + userFolder + " nach " + userFolderNew + "...", LogLevels.Debug, LogTypes.Filesystem);
-                // robocopy keeps running in the background. The steps below continue at once.
+                // This waits for robocopy to finish before the steps below continue.
                 MoveStudentFolder(userFolder, userFolderNew, userName, currentSchoolType, newSchoolType);
 
                 // Exchange folder
-                var exchangeFolder = string.Format("{0}{1}\\{2}\\{3}\\{4}", rootFolder, ExchangeFolder, currentSchoolType, ClassesFolder, currentClass);
+                var exchangeFolder = string.Format("{0}{1}\\{2}\\{3}\\{4}", rootFolder, ExchangeFolder, RemoveSpecialCharacters(currentSchoolType), ClassesFolder, currentClass);
 
                 // G_Lehrer_SchoolType
                 var ctxPrincipal = ctx;
@@ -1876,6 +1915,7 @@ namespace obvoTix.DirectoryService.Classes
                 if (user != null & groupStudent != null)
                 {
                     groupStudent.Members.Remove(user);
+                    groupStudent.Save();
                 }
                
                 //ACL therefore are needed 
