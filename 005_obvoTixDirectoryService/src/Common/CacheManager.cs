@@ -118,6 +118,7 @@ namespace obvoTix.DirectoryService.Common
                 return;
             }
 
+            cacheList = new List<Computer>(cacheList);
             // Every entry with that name is removed, so duplicates collapse into the single new
             // item.
             cacheList.RemoveAll(p => p.Name.Trim().ToLower().Equals(item.Name.Trim().ToLower()));
@@ -127,7 +128,7 @@ namespace obvoTix.DirectoryService.Common
             item.Room = old.Room;
             item.RoomId = old.RoomId;
 
-            // The cached list is changed in place, so readers already holding it see the change.
+            // A copy of the cached list is changed, so readers already holding the old list are not disturbed.
             cacheList.Add(item);
 
             HttpRuntime.Cache.Remove(key);
