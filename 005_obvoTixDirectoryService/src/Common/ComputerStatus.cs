@@ -219,7 +219,7 @@ namespace obvoTix.DirectoryService.Common
                 // "result" property.
                 if (action == ComputerAction.getBlockLogin && output.Count > 0)
                 {
-                    return Convert.ToBoolean(output[0].Properties["result"].Value);
+                    return output[0].Properties["result"] != null && Convert.ToBoolean(output[0].Properties["result"].Value);
                 }
             }
 
