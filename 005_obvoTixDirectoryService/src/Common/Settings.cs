@@ -205,16 +205,15 @@ namespace obvoTix.DirectoryService.Common
                 settingsItem.Value = Convert.ToBoolean(item["Firewallaktivieren"]);
                 configuration.Add(settingsItem);
 
-                // Text fields call ToString directly, so an empty field throws
-                // NullReferenceException and no school settings load.
+                // Text fields use Convert.ToString, so an empty field gives an empty string.
                 settingsItem = new SettingsItem();
                 settingsItem.Name = "FirewallCategory";
-                settingsItem.Value = item["FirewallKategorie"].ToString();
+                settingsItem.Value = Convert.ToString(item["FirewallKategorie"]);
                 configuration.Add(settingsItem);
 
                 settingsItem = new SettingsItem();
                 settingsItem.Name = "FirewallPrefix";
-                settingsItem.Value = item["FirewallPrefix"].ToString();
+                settingsItem.Value = Convert.ToString(item["FirewallPrefix"]);
                 configuration.Add(settingsItem);
 
                 settingsItem = new SettingsItem();
@@ -224,17 +223,17 @@ namespace obvoTix.DirectoryService.Common
 
                 settingsItem = new SettingsItem();
                 settingsItem.Name = "TeacherMailSuffix";
-                settingsItem.Value = item["MailSuffixTeacher"].ToString();
+                settingsItem.Value = Convert.ToString(item["MailSuffixTeacher"]);
                 configuration.Add(settingsItem);
 
                 settingsItem = new SettingsItem();
                 settingsItem.Name = "TeacherUsernamePolicy";
-                settingsItem.Value = item["BenutzernameLehrer"].ToString();
+                settingsItem.Value = Convert.ToString(item["BenutzernameLehrer"]);
                 configuration.Add(settingsItem);
 
                 settingsItem = new SettingsItem();
                 settingsItem.Name = "TeacherDefaultPassword";
-                settingsItem.Value = item["PasswortLehrer"].ToString();
+                settingsItem.Value = Convert.ToString(item["PasswortLehrer"]);
                 configuration.Add(settingsItem);
 
                 settingsItem = new SettingsItem();
@@ -244,17 +243,17 @@ namespace obvoTix.DirectoryService.Common
 
                 settingsItem = new SettingsItem();
                 settingsItem.Name = "StudentMailSuffix";
-                settingsItem.Value = item["MailSuffixStudent"].ToString();
+                settingsItem.Value = Convert.ToString(item["MailSuffixStudent"]);
                 configuration.Add(settingsItem);
 
                 settingsItem = new SettingsItem();
                 settingsItem.Name = "StudentUsernamePolicy";
-                settingsItem.Value = item["BenutzernameSchueler"].ToString();
+                settingsItem.Value = Convert.ToString(item["BenutzernameSchueler"]);
                 configuration.Add(settingsItem);
 
                 settingsItem = new SettingsItem();
                 settingsItem.Name = "StudentDefaultPassword";
-                settingsItem.Value = item["PasswortSchueler"].ToString();
+                settingsItem.Value = Convert.ToString(item["PasswortSchueler"]);
                 configuration.Add(settingsItem);
 
                 settingsItem = new SettingsItem();
@@ -264,7 +263,7 @@ namespace obvoTix.DirectoryService.Common
 
                 settingsItem = new SettingsItem();
                 settingsItem.Name = "PasswordPolicy";
-                settingsItem.Value = item["KennwortRichtlinie"].ToString();
+                settingsItem.Value = Convert.ToString(item["KennwortRichtlinie"]);
                 configuration.Add(settingsItem);
             }
 
