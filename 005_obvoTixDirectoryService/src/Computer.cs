@@ -47,9 +47,9 @@ namespace obvoTix.DirectoryService
 
                 string _createpath = _GetPath(Room);
 
-                // If _Create fails or the account already exists, it only writes to the console,
-                // so the search that follows still binds to whatever account with that name is
-                // found, possibly one in another room.
+                // If the account already exists, _Create only writes to the console, so the search
+                // that follows still binds to whatever account with that name is found, possibly
+                // one in another room. A failed creation is passed on to the caller.
                 _Create(_createpath, ComputerName);
 
                 // Matching on cn or dn, with both values escaped, lets a name with parentheses or
@@ -218,6 +218,7 @@ namespace obvoTix.DirectoryService
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex.Message.ToString());
+                    throw;
                 }
             }
             else
