@@ -121,7 +121,7 @@ namespace obvoTix.DirectoryService
         public string GetAttributeFromDN(string attributeName, string objectDn)
         {
             DirectoryEntry directoryEntry = new DirectoryEntry(objectDn);
-            string returnvalue = directoryEntry.Properties[attributeName].Value.ToString();
+            string returnvalue = Convert.ToString(directoryEntry.Properties[attributeName].Value);
             directoryEntry.Close();
             directoryEntry.Dispose();
             return returnvalue;
@@ -221,12 +221,12 @@ namespace obvoTix.DirectoryService
         public static string ConvertGuidToDn(string GUID)
         {
             DirectoryEntry entry = new DirectoryEntry();
-            string guid = entry.NativeGuid;
+            string guid = GUID;
 
             // concatenate the LDAP uri with the GUID
-            DirectoryEntry entryByGuid = new DirectoryEntry("LDAP://{GUID=" + guid + ">");
+            DirectoryEntry entryByGuid = new DirectoryEntry("LDAP://<GUID=" + guid + ">");
 
-            return entryByGuid.Path.Remove(0, 7);
+            return entryByGuid.Properties["distinguishedName"].Value.ToString();
 
 
         }
