@@ -403,7 +403,7 @@ namespace obvoTix.DirectoryService.Enums
             // with url wins. A short suffix can therefore match more than one list.
             foreach (SPList list in web.Lists)
             {
-                if (list.RootFolder.Url.ToLower().EndsWith(url))
+                if (list.RootFolder.ServerRelativeUrl.ToLower().EndsWith(url))
                 {
                     return list.ID;
                 }
