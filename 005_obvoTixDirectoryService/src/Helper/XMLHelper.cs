@@ -26,12 +26,12 @@ namespace obvoTix.DirectoryService.Helper
         /// <returns>XML</returns>
         internal string GetClientUserLoginInfo()
         {
-            return new XDocument(GetXElement("UserSelfAuthentification"),
+            return new XDocument(new XElement("UserSelfAuthentification",
                                  GetXElementAndAttribute("name", "filename", "sample"),
                                  new XElement("date",
                                               new XAttribute("modified",
                                                              DateTime.Now)),
-                                 new XElement("info", "")
+                                 new XElement("info", ""))
                 ).ToString();
         }
 
