@@ -191,7 +191,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J005_17_moves_and_deletes_printer_queues_and_finds_their_room()
+        public void J005_17_moves_renames_and_deletes_printer_queues_and_finds_their_room()
         {
             Ok(Rooms.addRoom("R30"));
             Ok(Rooms.addRoom("R31"));
@@ -199,6 +199,9 @@ namespace Tests
             Assert.Equal("R30", Printers.getPrinterRoom("DR3001"));
             Ok(Printers.movePrinter("DR3001", "R31"));
             Assert.Equal("R31", Printers.getPrinterRoom("DR3001"));
+            PublishPrinter("R31", "DR3101", "SP01-DR3101");
+            Ok(Printers.renamePrinter("DR3101", "DR3102"));
+            Assert.NotNull(Dn("(&(objectClass=printQueue)(cn=DR3102)(printerName=DR3102))"));
             Ok(Printers.deletePrinter("DR3001", "R31"));
             Assert.Null(Dn("(&(objectClass=printQueue)(cn=SP01-DR3001))"));
         }

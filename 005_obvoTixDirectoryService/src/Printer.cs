@@ -77,6 +77,7 @@ namespace obvoTix.DirectoryService
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex.Message.ToString());
+                    throw;
                 }
             }
             else
@@ -102,7 +103,7 @@ namespace obvoTix.DirectoryService
         {
             // The attribute is committed before the CN rename, so a failed rename leaves the two
             // values out of step.
-            _PrinterEntry.Properties["sAMAccountName"].Value = newName;
+            _PrinterEntry.Properties["printerName"].Value = newName;
             _PrinterEntry.CommitChanges();
             _PrinterEntry.Rename("CN=" + newName);
         }
