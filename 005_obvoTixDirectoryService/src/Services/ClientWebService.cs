@@ -10,8 +10,8 @@ namespace obvoTix.DirectoryService.Services
     {
 
 
-        private static obvoTix.Shared.ErrorHandling.ErrorLogHandling errorLogHandling;
-        private static StatusReport statusReport;
+        private obvoTix.Shared.ErrorHandling.ErrorLogHandling errorLogHandling;
+        private StatusReport statusReport;
 
 
 
