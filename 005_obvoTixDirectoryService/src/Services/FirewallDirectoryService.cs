@@ -130,6 +130,14 @@ namespace obvoTix.DirectoryService.Services
                     {
                         GroupDescription = GroupDescription.Replace(",whitelist-only", "");
                     }
+                    else if (GroupDescription.Contains("whitelist-only,"))
+                    {
+                        GroupDescription = GroupDescription.Replace("whitelist-only,", "");
+                    }
+                    else if (GroupDescription.Contains("whitelist-only"))
+                    {
+                        GroupDescription = GroupDescription.Replace("whitelist-only", "");
+                    }
                 }
                 else
                 {
