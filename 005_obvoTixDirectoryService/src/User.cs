@@ -83,11 +83,11 @@ namespace obvoTix.DirectoryService
             _Connection = Connection;
             _Configuration = Configuration;
             _CurrentUserType = userType;
-            // The override changes only the local parameter. _CurrentUserType keeps the passed
-            // type, so the profile path in _CreateSimpleUserAccount follows the original type
-            // while the OU is the exam OU.
+            // The override changes the local parameter and _CurrentUserType, so the profile path
+            // in _CreateSimpleUserAccount follows the exam type, the same as the OU.
             if (schoolType == "Klassenarbeiten" && ClassName == "Klassenarbeiten")
                 userType = userType.studentWork;
+            _CurrentUserType = userType;
 
             _AutoCreateUserAccountWithExistingUsername(FirstName, LastName, Username, Password, ClassName, schoolType, userType);
         }
@@ -590,9 +590,9 @@ namespace obvoTix.DirectoryService
                 student = studentUsernamePolicy.LookupValue;
                 teacher = teacherUsernamePolicy.LookupValue;
             }
-            // Only student and teacher have a policy. Any other user type that reaches username
-            // generation throws here.
-            if (_CurrentUserType == userType.student)
+            // Student and exam-work users use the student policy, teachers the teacher policy.
+            // Any other user type that reaches username generation throws here.
+            if (_CurrentUserType == userType.student || _CurrentUserType == userType.studentWork)
                 policy.Add(student);
             else if (_CurrentUserType == userType.teacher)
                 policy.Add(teacher);
@@ -841,6 +841,8 @@ namespace obvoTix.DirectoryService
             ldapUser.Properties["company"].Value = SchoolType;
 
             ldapUser.CommitChanges();
+            _UserAccount = up;
+            _UserEntry = ldapUser;
             this.UserName = UserName;
             this.FirstName = Firstname;
             this.LastName = Lastname;
