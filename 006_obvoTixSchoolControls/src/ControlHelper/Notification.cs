@@ -24,6 +24,7 @@ namespace obvoTix.School.Controls.ControlHelper
             ERROR = Error
         }
 
+        [ThreadStatic]
         private static StatusBarWebpart statusBarWebPart;
 
         /// <summary>
@@ -33,8 +34,17 @@ namespace obvoTix.School.Controls.ControlHelper
         {
             try
             {
-                SPLimitedWebPartManager oWeb = properties.Web.GetLimitedWebPartManager(properties.List.DefaultViewUrl, PersonalizationScope.User);
-                AddWebPart(message, notificationType, oWeb);
+                using (SPLimitedWebPartManager oWeb = properties.Web.GetLimitedWebPartManager(properties.List.DefaultViewUrl, PersonalizationScope.User))
+                {
+                    try
+                    {
+                        AddWebPart(message, notificationType, oWeb);
+                    }
+                    finally
+                    {
+                        oWeb.Web.Dispose();
+                    }
+                }
             }
             catch
             {
@@ -58,8 +68,10 @@ namespace obvoTix.School.Controls.ControlHelper
         /// </summary>
         public static void AddStatusBarNotification(SPContext context, string message, DisplayMessageType notificationType)
         {
-            SPLimitedWebPartManager oWeb = context.Web.GetLimitedWebPartManager(context.List.DefaultViewUrl, PersonalizationScope.User);
-            AddWebPart(message, notificationType, oWeb);
+            using (SPLimitedWebPartManager oWeb = context.Web.GetLimitedWebPartManager(context.List.DefaultViewUrl, PersonalizationScope.User))
+            {
+                AddWebPart(message, notificationType, oWeb);
+            }
         }
 
         /// <summary>
