@@ -195,11 +195,12 @@ namespace obvoTix.School.Event.Class
         /// </summary>
         public override void ItemDeleting(SPItemEventProperties properties)
         {
+            DirectoryService directoryService = null;
             try
             {
                 if (spValueHelper.GetListId(properties) == ListItemId.GetListByUrl(properties.Web, FieldNames.Class).ToString().ToUpper())
 			    {
-                    DirectoryService directoryService = new DirectoryService();
+                    directoryService = new DirectoryService();
                     SharePointService sharepointService = new SharePointService();
                     // This new report is replaced on the next line by the one deleteClass returns.
                     // It only matters if deleteClass throws, and then the catch sees an empty
@@ -219,7 +220,7 @@ namespace obvoTix.School.Event.Class
 			    }
                 else if (spValueHelper.GetListId(properties) == ListItemId.GetListByUrl(properties.Web, FieldNames.Project).ToString().ToUpper())
                 {
-                    DirectoryService directoryService = new DirectoryService();
+                    directoryService = new DirectoryService();
                     SharePointService sharepointService = new SharePointService();
                     statusReport = new StatusReport();
                     StatusHelper statusHelper = new StatusHelper();
@@ -251,7 +252,12 @@ namespace obvoTix.School.Event.Class
                         ControlHelper.Notification.AddStatusBarNotification(properties, "Beim Entfernen eines Projektes ist ein Fehler aufgetreten." + ex.Message, ControlHelper.Notification.DisplayMessageType.Error);
                     }
                 }
-            } 
+            }
+            finally
+            {
+                if (directoryService != null)
+                    directoryService.Close();
+            }
         }
 
         /// <summary>
@@ -300,11 +306,12 @@ namespace obvoTix.School.Event.Class
         /// </summary>
         public override void ItemUpdating(SPItemEventProperties properties)
         {
+            DirectoryService directoryService = null;
             try
             {
                 if (spValueHelper.GetListId(properties) == ListItemId.GetListByUrl(properties.Web, FieldNames.Class).ToString().ToUpper())
                 {
-                    DirectoryService directoryService = new DirectoryService();
+                    directoryService = new DirectoryService();
                     statusReport = new StatusReport();
                     StatusHelper statusHelper = new StatusHelper();
                     
@@ -327,7 +334,7 @@ namespace obvoTix.School.Event.Class
                 else if (spValueHelper.GetListId(properties) == ListItemId.GetListByUrl(properties.Web, FieldNames.Project).ToString().ToUpper())
                 {
                     SharePointService sharepointService = new SharePointService();
-                    DirectoryService directoryService = new DirectoryService();
+                    directoryService = new DirectoryService();
                     statusReport = new StatusReport();
                     StatusHelper statusHelper = new StatusHelper();
                     // The same project default of 550 used in ItemAdding is applied on update, so
@@ -364,6 +371,11 @@ namespace obvoTix.School.Event.Class
                         ControlHelper.Notification.AddStatusBarNotification(properties, "Beim Aktualisieren eines Projektes ist ein Fehler aufgetreten.", ControlHelper.Notification.DisplayMessageType.Error);
                     }
                 }
+            }
+            finally
+            {
+                if (directoryService != null)
+                    directoryService.Close();
             }
         }
 
