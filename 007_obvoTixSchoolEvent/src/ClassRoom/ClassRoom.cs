@@ -266,15 +266,13 @@ namespace obvoTix.School.Event.ClassRoom
                     // lock is applied to the room under its current name. A null lock value
                     // converts to false. A non-boolean string throws, which cancels the update.
                     directoryService.handleRoomInternetLock(((SPItem)properties.ListItem)["Title"].ToString(), (Convert.ToBoolean(properties.AfterProperties[FieldNames.InternetAccessLock])), properties);
-                    // Failures of updateRoom are swallowed, so the item is still saved, the caches
-                    // are still cleared and the success message still appears even if the room was
-                    // not updated.
+                    // Failures of updateRoom are passed on, so the update is cancelled and the
+                    // error is shown instead of the success message.
                     try {
                         directoryService.updateRoom(properties);
-                    } catch {}
+                    } catch { throw; }
 
-                    // The caches are cleared even when updateRoom failed, so stale data is dropped
-                    // either way.
+                    // The caches are cleared after the directory change, so stale data is dropped.
                     CommonService.RemoveCache("obvoTixRoomsCacheKey");
                     CommonService.RemoveCache("obvoTixComputerCacheKey");
                     // The service is closed only after the cache removal; on an exception this
@@ -286,7 +284,7 @@ namespace obvoTix.School.Event.ClassRoom
                     Controls.ControlHelper.Notification.AddStatusBarNotification(properties,
                         "Klassenraum wurde aktualisiert.", Controls.ControlHelper.Notification.DisplayMessageType.Information);
 
-                    // Reached only if the internet lock step succeeded.
+                    // Reached only if the internet lock and room update steps succeeded.
                     base.ItemUpdating(properties);
                 } 
             }
