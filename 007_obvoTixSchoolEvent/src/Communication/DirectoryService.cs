@@ -301,7 +301,7 @@ namespace obvoTix.School.Event.Communication
 
                 UserPrincipal user = UserPrincipal.FindByIdentity(dpc, Username);
 
-                user.UserCannotChangePassword = CanChangePassword;
+                user.UserCannotChangePassword = !CanChangePassword;
                 user.Save();
             }
             catch (Exception ex)
@@ -403,7 +403,7 @@ namespace obvoTix.School.Event.Communication
                 Username = statusReport.UserInfo;
 
                 if (ForceToChangePassword == "true")
-                    WebServicesConfiguration.UserDirectoryServiceClient.needToChangePassword(Username, false);
+                    WebServicesConfiguration.UserDirectoryServiceClient.needToChangePassword(Username, true);
 
                 if (properties.AfterProperties["KennwortAenderbar"] != null)
                 {
@@ -1099,13 +1099,12 @@ namespace obvoTix.School.Event.Communication
             string schoolTypeShort = getSchoolTypeShort(properties);
 
 
-            // Each school type gets a teacher, student and school group. The prefix is passed
-            // through RemoveSpecialCharacters together with the name, so its underscores are
-            // removed as well.
+            // Each school type gets a teacher, student and school group. Only the short name is
+            // passed through RemoveSpecialCharacters, so the prefix keeps its underscores.
             this.statusReport = WebServicesConfiguration.UserDirectoryServiceClient.AddSchoolType(schoolTypeShort);
-            WebServicesConfiguration.GroupDirectoryServiceClient.addGroup(RemoveSpecialCharacters("G_Lehrer_" + schoolTypeShort), groupType.admin);
-            WebServicesConfiguration.GroupDirectoryServiceClient.addGroup(RemoveSpecialCharacters("G_Schueler_" + schoolTypeShort), groupType.admin);
-            WebServicesConfiguration.GroupDirectoryServiceClient.addGroup(RemoveSpecialCharacters("G_Schule_" + schoolTypeShort), groupType.admin);
+            WebServicesConfiguration.GroupDirectoryServiceClient.addGroup("G_Lehrer_" + RemoveSpecialCharacters(schoolTypeShort), groupType.admin);
+            WebServicesConfiguration.GroupDirectoryServiceClient.addGroup("G_Schueler_" + RemoveSpecialCharacters(schoolTypeShort), groupType.admin);
+            WebServicesConfiguration.GroupDirectoryServiceClient.addGroup("G_Schule_" + RemoveSpecialCharacters(schoolTypeShort), groupType.admin);
 
             // Adding a school type ends with the same teacher-group sync that an update runs.
             return this.updateSchoolType(properties);
@@ -1113,7 +1112,7 @@ namespace obvoTix.School.Event.Communication
 
         internal StatusReport deleteSchoolType(SPItemEventProperties properties)
         {
-            WebServicesConfiguration.GroupDirectoryServiceClient.deleteGroup(RemoveSpecialCharacters("G_Schule_" + properties.ListItem.Title.ToString()));
+            WebServicesConfiguration.GroupDirectoryServiceClient.deleteGroup("G_Schule_" + RemoveSpecialCharacters(properties.ListItem.Title.ToString()));
 
             List<SPListItem> associatedClasses = getAssociatedClassesFromSchoolType(properties);
 
@@ -1127,10 +1126,6 @@ namespace obvoTix.School.Event.Communication
             foreach (SPListItem tchr in associatedTeacher)
             {
                 tchr.Delete();
-            }
-            foreach (SPListItem student in associatedTeacher)
-            {
-                student.Delete();
             }
             return new StatusReport().CreateSuccessFullStatusReport();
         }
@@ -1172,11 +1167,6 @@ namespace obvoTix.School.Event.Communication
                 student["TimerJobCreation"] = true;
                 student.Update();
             }
-            foreach (SPListItem student in associatedStudents)
-            {
-                student.Delete();
-            }
-
             foreach (SPListItem student in associatedStudents)
             {
                 student.Delete();
@@ -1702,7 +1692,7 @@ namespace obvoTix.School.Event.Communication
                     }
 
 
-                    WebServicesConfiguration.UserDirectoryServiceClient.setPassword(oldUsername, afterProperties[FieldNames.Password].ToString());
+                    WebServicesConfiguration.UserDirectoryServiceClient.setPassword(oldUsername, Password);
                     // The list keeps only the mask text after the password has been sent to the
                     // directory. This is also what makes the comparison above see "unchanged" on
                     // the next edit.
@@ -1776,7 +1766,7 @@ namespace obvoTix.School.Event.Communication
             }
 
             // The rename runs after all password, group and type changes, which address the
-            // account by its old name. The updateUser call that follows still uses oldUsername.
+            // account by its old name. The updateUser call that follows uses newUsername.
             if (userNameRenamed)
             {
                 WebServicesConfiguration.UserDirectoryServiceClient.renameUser(oldUsername, newUsername);
@@ -1823,7 +1813,7 @@ namespace obvoTix.School.Event.Communication
             else
                 mail = currentListItem[FieldNames.eMail].ToString();
 
-            statusReport = WebServicesConfiguration.UserDirectoryServiceClient.updateUser(oldUsername, firstName, lastName, mail, schoolClass, RemoveSpecialCharacters(schoolTypePrevious));
+            statusReport = WebServicesConfiguration.UserDirectoryServiceClient.updateUser(newUsername, firstName, lastName, mail, schoolClass, RemoveSpecialCharacters(schoolTypePrevious));
 
             // Deactivation runs last and uses the new username, after any rename has happened.
             if (afterProperties[FieldNames.IsDeactivated] != null)
@@ -2686,12 +2676,12 @@ namespace obvoTix.School.Event.Communication
                 bool createSPGroup = false;
                 bool createADGroup = true;
 
-                // During a delete the flags are read from the posted values. On the rights
+                // During a delete the flags are read from the stored item. On the rights
                 // management list they decide which group types are removed.
                 if (spValueHelper.GetListId(properties) == ListItemId.GetListByUrl(properties.Web, FieldNames.RightsManagement).ToString().ToUpper())
                 {
-                    createSPGroup = Convert.ToBoolean(properties.AfterProperties["CreateSPGroup"]);
-                    createADGroup = Convert.ToBoolean(properties.AfterProperties["CreateADGroup"]);
+                    createSPGroup = Convert.ToBoolean(((SPListItem)properties.ListItem)["CreateSPGroup"]);
+                    createADGroup = Convert.ToBoolean(((SPListItem)properties.ListItem)["CreateADGroup"]);
                 }
 
                 if (createADGroup)
