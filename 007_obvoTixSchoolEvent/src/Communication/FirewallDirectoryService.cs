@@ -103,9 +103,9 @@ namespace obvoTix.School.Event.Communication
             if (properties.EventType != SPEventReceiverType.ItemDeleting)
             {
                 var currentUrls = eventArgs[FieldNames.Description].ToString();
-                // Each line of the description field counts as one URL; a "\r\n" ending leaves a
-                // trailing "\r" on each entry, and empty lines become empty entries.
-                urlsToAdd.AddRange(currentUrls.Split('\n'));
+                // Each line of the description field counts as one URL; "\r" and "\n" both end a
+                // line, and empty lines are skipped.
+                urlsToAdd.AddRange(currentUrls.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
             }
             SPListItem classOrProject;
             var listItemId = properties.ListItemId;
@@ -160,7 +160,7 @@ namespace obvoTix.School.Event.Communication
                                 if (lookupValue.LookupId == lookupId && lookupValue.LookupValue == classOrProject.Title)
                                 {
                                     var otherUrls = item[FieldNames.Description].ToString();
-                                    urlsToAdd.AddRange(otherUrls.Split('\n'));
+                                    urlsToAdd.AddRange(otherUrls.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
                                 }
                                 break;
                             case FirewallObjectType.Project:
@@ -176,7 +176,7 @@ namespace obvoTix.School.Event.Communication
                                 if (lookupValue.LookupId == lookupId && lookupValue.LookupValue == classOrProject.Title)
                                 {
                                     var otherUrls = item[FieldNames.Description].ToString();
-                                    urlsToAdd.AddRange(otherUrls.Split('\n'));
+                                    urlsToAdd.AddRange(otherUrls.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
                                 }
                                 break;
                             default:
@@ -198,7 +198,10 @@ namespace obvoTix.School.Event.Communication
             // trigger the sync.
             SPSecurity.RunWithElevatedPrivileges(delegate ()
             {
-                SPList oList = properties.Web.Lists.TryGetList("Basiseinstellungen");
+                using (SPSite elevatedSite = new SPSite(properties.SiteId))
+                using (SPWeb elevatedWeb = elevatedSite.OpenWeb(properties.Web.ID))
+                {
+                SPList oList = elevatedWeb.Lists.TryGetList("Basiseinstellungen");
                 SPListItemCollection colListItems = oList.GetItems(); // obtain reference to all list items
 
                 // If the settings list holds several items, the last one's FirewallPrefix wins; if
@@ -206,6 +209,7 @@ namespace obvoTix.School.Event.Communication
                 foreach (SPListItem oListItem in colListItems) // iterate through the item collection
                 {
                     FirewallPrefix = oListItem["FirewallPrefix"].ToString();
+                }
                 }
             });
             return FirewallPrefix;
