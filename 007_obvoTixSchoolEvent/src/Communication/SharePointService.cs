@@ -323,7 +323,14 @@ namespace obvoTix.School.Event.Communication
                         // The teacher group for the class's school type is added to "Lehrer". When
                         // EnsureUser returns null, the school-wide "G_Lehrer" group is added
                         // instead.
-                        SPUser teacher = web.EnsureUser(CommonService.GetDomain() + "\\" + "G_Lehrer_" + RemoveSpecialCharacters(gruppen));
+                        SPUser teacher = null;
+                        try
+                        {
+                            teacher = web.EnsureUser(CommonService.GetDomain() + "\\" + "G_Lehrer_" + RemoveSpecialCharacters(gruppen));
+                        }
+                        catch (SPException)
+                        {
+                        }
 
                         if (teacher != null)
                         {
@@ -516,7 +523,14 @@ namespace obvoTix.School.Event.Communication
 
                         //Mit Klassenzuordnung
                         string gruppen = this.getSchoolTypeFromClassShort(properties.Web, classTitle, classID);
-                        SPUser allTeachers = web.EnsureUser(CommonService.GetDomain() + "\\" + "G_Lehrer_" + RemoveSpecialCharacters(gruppen));
+                        SPUser allTeachers = null;
+                        try
+                        {
+                            allTeachers = web.EnsureUser(CommonService.GetDomain() + "\\" + "G_Lehrer_" + RemoveSpecialCharacters(gruppen));
+                        }
+                        catch (SPException)
+                        {
+                        }
 
                         // When EnsureUser returns null, the school-wide "G_Lehrer" group is added
                         // instead.
