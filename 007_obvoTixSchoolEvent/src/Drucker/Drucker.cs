@@ -48,8 +48,8 @@ namespace obvoTix.School.Event.Drucker
                         int newRoomId = Convert.ToInt32(properties.AfterProperties["Room"]);
                         // The stored value is in the "id;#title" lookup form, so
                         // SPFieldLookupValue extracts the ID for comparison. A stored empty Room
-                        // makes ToString throw, and the catch then cancels the edit.
-                        int locRoomId = new SPFieldLookupValue(item["Room"].ToString()).LookupId;
+                        // counts as ID 0, so any assigned room differs from it.
+                        int locRoomId = item["Room"] == null ? 0 : new SPFieldLookupValue(item["Room"].ToString()).LookupId;
                         // Skips the directory call when the room is unchanged, because other
                         // fields may be what was edited.
                         if (newRoomId != locRoomId)
