@@ -269,6 +269,10 @@ namespace Tests
         {
             Add("Globale Whitelist", ("Title", "Schule"), ("Beschreibung", "lernen.example"));
             Assert.Contains("lernen.example", File.ReadAllText(@"D:\obvoTix\Firewall\whitelist"));
+            // An active class entry writes the class's list.
+            var klass = Class("KWL", "6w");
+            Add("KlassenWhitelist", ("Title", "Lernen"), ("KlassenLookup", klass.ID.ToString()), ("Beschreibung", "wiki.example"));
+            Assert.Contains("wiki.example", File.ReadAllText(@"D:\obvoTix\Firewall\whitelist.obvoTix_KWL_6w"));
         }
 
         [Fact]

@@ -36,8 +36,8 @@ namespace obvoTix.School.Event.Events.KlassenWhitelist
                 var firewallService = new FirewallDirectoryService(FirewallObjectType.Class);
 
                 // AfterProperties holds the submitted value. A missing field converts to false, so
-                // an item without the flag takes this first branch.
-                if (!Convert.ToBoolean(properties.AfterProperties[FieldNames.IsDeactivated]))
+                // an item without the flag takes the second branch.
+                if (Convert.ToBoolean(properties.AfterProperties[FieldNames.IsDeactivated]))
                 {
                     firewallService.RemoveWhitelist(properties);
                 }
@@ -66,7 +66,7 @@ namespace obvoTix.School.Event.Events.KlassenWhitelist
 
                 // Reads the new value from AfterProperties; the value stored before the edit is
                 // not consulted.
-                if (Convert.ToBoolean(properties.AfterProperties[FieldNames.IsDeactivated]) == false)
+                if (Convert.ToBoolean(properties.AfterProperties[FieldNames.IsDeactivated]) == true)
                 {
                     firewallService.RemoveWhitelist(properties);
                 }
@@ -220,8 +220,8 @@ namespace obvoTix.School.Event.Events.KlassenBlacklist
             {
                 var firewallService = new FirewallDirectoryService(FirewallObjectType.Class);
 
-                // A missing IsDeactivated value converts to false and selects this first branch.
-                if (!Convert.ToBoolean(properties.AfterProperties[FieldNames.IsDeactivated]))
+                // A missing IsDeactivated value converts to false and selects the second branch.
+                if (Convert.ToBoolean(properties.AfterProperties[FieldNames.IsDeactivated]))
                 {
                     firewallService.RemoveBlacklist(properties);
                 }
@@ -245,7 +245,7 @@ namespace obvoTix.School.Event.Events.KlassenBlacklist
             {
                 var firewallService = new FirewallDirectoryService(FirewallObjectType.Class);
 
-                if(!Convert.ToBoolean(properties.AfterProperties[FieldNames.IsDeactivated]))
+                if(Convert.ToBoolean(properties.AfterProperties[FieldNames.IsDeactivated]))
                 {
                     firewallService.RemoveBlacklist(properties);
                 }
