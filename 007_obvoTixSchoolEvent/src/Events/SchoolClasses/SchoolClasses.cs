@@ -114,10 +114,12 @@ namespace obvoTix.School.Event.Events.SchoolClasses
                     }
                 }
 
-                dtoSchoolClass.FirewallDescription = properties.AfterProperties[FieldNames.FirewallCategories].ToString();
+                if (properties.AfterProperties[FieldNames.FirewallCategories] != null)
+                    dtoSchoolClass.FirewallDescription = firewallProfiles;
                 // A missing lock value converts to false, meaning not locked.
                 dtoSchoolClass.IsInternetLocked = Convert.ToBoolean(properties.AfterProperties[FieldNames.InternetAccessLock]);
-                dtoSchoolClass.FileshareSecurity = properties.AfterProperties[FieldNames.RechteLaufwerk].ToString();
+                if (properties.AfterProperties[FieldNames.RechteLaufwerk] != null)
+                    dtoSchoolClass.FileshareSecurity = properties.AfterProperties[FieldNames.RechteLaufwerk].ToString();
 
                 // The class is identified by the same name segment, and the school is taken from
                 // the object the service returned.
