@@ -36,6 +36,11 @@ namespace obvoTix.School.Event.Layouts.obvoTix.School.Event
         /// <param name="e"></param>
         protected void Page_Load(object sender, EventArgs e)
         {
+            if (!SPContext.Current.Web.Lists[PRINTERSLISTNAME].DoesUserHavePermissions(SPBasePermissions.ManagePermissions))
+            {
+                SPUtility.HandleAccessDenied(new UnauthorizedAccessException());
+                return;
+            }
             using (var longop = new SPLongOperation(Page))
             {
                 longop.Begin();
