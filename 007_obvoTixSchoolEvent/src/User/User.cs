@@ -114,8 +114,9 @@ namespace obvoTix.School.Event.User
                     {
                         text = spValueHelper.GetItemName(properties, SPFieldNames.UserName, "Schüler");
                         // For students, the class lookup is read from the item. A missing value
-                        // makes ToString throw, which lands in the catch below.
-                        sPFieldLookupValue = new SPFieldLookupValue(properties.ListItem[FieldNames.ClassLookup].ToString());
+                        // leaves it null.
+                        string classLookupText = Convert.ToString(properties.ListItem[FieldNames.ClassLookup]);
+                        sPFieldLookupValue = string.IsNullOrEmpty(classLookupText) ? null : new SPFieldLookupValue(classLookupText);
                     }
                     else
                     {
@@ -162,14 +163,15 @@ namespace obvoTix.School.Event.User
                                 userType = userType.teacher;
                                 this.CommonService.RemoveCache("obvoTixTeacherCacheKey");
                             }
-                            // Directory errors are swallowed here too, so the list item is deleted
-                            // even if the account removal failed.
+                            // Directory errors are passed on, so the deletion is cancelled if the
+                            // account removal failed.
                             try
                             {
                                 this.statusReport = directoryService.deleteUser(formattedValue, userType);
                             }
                             catch
                             {
+                                throw;
                             }
                             base.ItemDeleting(properties);
                             Notification.AddStatusBarNotification(properties, string.Format("{0} wurde gelöscht.", text), Notification.DisplayMessageType.Info);
