@@ -40,11 +40,14 @@ namespace obvoTix.School.Exam.Classes
 
                 foreach (SPSite spSite in webApp.Sites)
                 {
+                    using (spSite)
+                    {
                     // This is a substring match, so other paths that contain the managed path text
                     // are counted too.
                     if(spSite.Url.Contains(managedPath))
                     {
                         FillingSiteCollectionRangeNumbers(sitecollectionUrlList, spSite);
+                    }
                     }
                 }
 
@@ -74,9 +77,9 @@ namespace obvoTix.School.Exam.Classes
 
         private static void FillingSiteCollectionRangeNumbers(List<int> sitecollectionUrlList, SPSite spSite)
         {
-            // Only the first run of four digits in the whole URL counts; 0 means none was found
+            // Only the first run of four digits in the server-relative URL counts; 0 means none was found
             // and the site is ignored.
-            int value = GetFourDigitValue(spSite.Url);
+            int value = GetFourDigitValue(spSite.ServerRelativeUrl);
 
             if (value > 0)
                 sitecollectionUrlList.Add(value);
