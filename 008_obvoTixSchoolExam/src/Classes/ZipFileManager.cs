@@ -233,6 +233,7 @@ namespace obvoTix.School.Exam.Classes
                 SPDiagnosticsService.Local.WriteTrace(0,
                     new SPDiagnosticsCategory("obvoTix exam", TraceSeverity.Unexpected, EventSeverity.Error),
                     TraceSeverity.Unexpected, exception.Message, exception.StackTrace);
+                throw;
             }
         }
 
