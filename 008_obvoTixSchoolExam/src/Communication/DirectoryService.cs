@@ -72,9 +72,9 @@ namespace obvoTix.School.Exam.Communication
                     if (newUser.Name != null)
                     {
                         // Name is split on single spaces: a one-word name has no second part and
-                        // throws here, and for names with more parts only the first two are used.
+                        // gets an empty last name, and for names with more parts only the first two are used.
                         Firstname = newUser.Name.Split(' ')[0].ToString();
-                        Lastname = newUser.Name.Split(' ')[1].ToString();
+                        Lastname = newUser.Name.Contains(" ") ? newUser.Name.Split(' ')[1].ToString() : "";
                     }
 
                     string firstnameSegment = RemoveSpecialCharacters(Firstname.ToLower());
@@ -180,11 +180,11 @@ namespace obvoTix.School.Exam.Communication
             {
                 foreach (SPFieldUserValue newUser in users)
                 {
-                    var samName = cpm.DecodeClaim(newUser.LookupValue).Value;
+                    var samName = cpm.DecodeClaim(newUser.User.LoginName).Value;
                     samName = Regex.Replace(samName, @".*\\(.*)", "$1", RegexOptions.None);
                     if (IsFirewallActivated())
                     {
-                        Configuration.WebServicesConfiguration.UserDirectoryServiceClient.removeFromGroup(samName, getFirewallPrefix() + RemoveSpecialCharacters(ExamTitle));
+                        Configuration.WebServicesConfiguration.UserDirectoryServiceClient.removeFromGroup(samName, getFirewallPrefix() + "Klassenarbeit_" + RemoveSpecialCharacters(ExamTitle));
                     }
                 }
             }
