@@ -53,10 +53,9 @@ namespace obvoTix.School.Exam.Communication
             // address is sent then.
             if (properties.EventType != Microsoft.SharePoint.SPEventReceiverType.ItemDeleting)
             {
-                var urlsfield = itemProperties["WhitelistUrls"].ToString();
-                // Lines split on '\n' keep any '\r' from CRLF input, and these entries are passed
-                // on unchanged.
-                if (urlsfield != string.Empty) urls.AddRange(urlsfield.Split('\n'));
+                var urlsfield = Convert.ToString(itemProperties["WhitelistUrls"]);
+                // Lines are split on CR and LF, trimmed, and empty entries are skipped.
+                if (urlsfield != string.Empty) urls.AddRange(urlsfield.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(u => u.Trim()).Where(u => u != string.Empty));
             }
 
             //Interne Webadressen
