@@ -110,6 +110,11 @@ namespace Tests
             Assert.Equal(exam.Account + "\n", Exam(exam.Item.ID)["Anmeldekonten"]);
             Assert.Equal("514", Attribute("(sAMAccountName=" + exam.Account + ")", "userAccountControl"));
             Assert.NotNull(new SPSite(Url(exam.Item)).OpenWeb().Lists.TryGetList("Ole Sand (KA)"));
+            // A running exam keeps its accounts on through an edit.
+            var running = Created("Uwe", "Lauf", false);
+            Change(running.Item, ("Aktiv", true));
+            Change(Exam(running.Item.ID), ("Teilnehmer", running.Item["Teilnehmer"]), ("Aktiv", true), ("Passwort", "Neu#2026xy"));
+            Assert.Equal("512", Attribute("(sAMAccountName=" + running.Account + ")", "userAccountControl"));
         }
 
         [Fact]

@@ -275,7 +275,7 @@ namespace obvoTix.School.Exam.Klassenarbeit
                     foreach (SPFieldUserValue spUser in spUsers) {
                         // Uses the stored User directly, without EnsureUser. The participants were
                         // already resolved when the item was saved.
-                        users.Add(spUser.User);
+                        if (spUser.User != null) users.Add(spUser.User);
                     }
                     users = this.CleanSelectedPrincipals(properties, users);
                     
@@ -448,7 +448,7 @@ namespace obvoTix.School.Exam.Klassenarbeit
 
                         // Only the newly added pupils get new exam accounts. Here the existing
                         // site URL is passed, unlike when the exam is added.
-                        enumeratedUsers = directoryService.createExamParticipants(properties, users, properties.AfterProperties["Passwort"].ToString(), new SPFieldUrlValue(properties.ListItem["URL"].ToString()).Url);
+                        enumeratedUsers = directoryService.createExamParticipants(properties, users, (properties.AfterProperties["Passwort"] ?? properties.ListItem["Passwort"]).ToString(), new SPFieldUrlValue(properties.ListItem["URL"].ToString()).Url);
 
                         // Update newly added exam users with all users which has been added AFTER the exam has been started!
                         examUsers.AddRange(enumeratedUsers);
@@ -486,7 +486,8 @@ namespace obvoTix.School.Exam.Klassenarbeit
                         // Sets the password on every listed exam account, both new and existing.
                         directoryService.ParseUsersAndChangePassword(properties, LoginNames, password);
 
-                        directoryService.ParseAndDisableExamUsers(properties, LoginNames);
+                        if (!(Convert.ToBoolean(properties.AfterProperties["Aktiv"]) && Convert.ToBoolean(properties.ListItem["Aktiv"])))
+                            directoryService.ParseAndDisableExamUsers(properties, LoginNames);
 
                         SPFieldUserValueCollection spUsers = new SPFieldUserValueCollection();
 
