@@ -101,7 +101,7 @@ namespace obvoTix.School.Import.Layouts.obvoTix.School.Import
             {
                 currentImportType = ImportType.Student;
 
-                HttpContext.Current.Response.Redirect(HttpContext.Current.Request.RawUrl + "?importType=student", true);
+                HttpContext.Current.Response.Redirect(HttpContext.Current.Request.RawUrl + (HttpContext.Current.Request.RawUrl.Contains("?") ? "&" : "?") + "importType=student", true);
                 HttpContext.Current.Response.End();
             }
 
@@ -272,6 +272,7 @@ namespace obvoTix.School.Import.Layouts.obvoTix.School.Import
 
             // Session.Add overwrites an existing key, so a new upload replaces the earlier table.
             this.Session.Add("StudentsImport", importTable);
+            this.Session.Add("StudentsImportFile", importTable);
 
             PreviewGrid.DataSource = previewTable;
             PreviewGrid.DataBind();
@@ -676,8 +677,8 @@ namespace obvoTix.School.Import.Layouts.obvoTix.School.Import
 
         /// <summary>
         /// Checks that school type and class are given, then maps the raw session table onto named
-        /// columns. The session table is replaced by the result, so a second preview maps the
-        /// already mapped table and not the file.
+        /// columns. The session table is replaced by the result. The raw file table is kept under
+        /// its own key, so a second preview maps the file again.
         /// </summary>
         protected void ViewPreview()
         {
@@ -704,7 +705,7 @@ namespace obvoTix.School.Import.Layouts.obvoTix.School.Import
                 }
 
                 DataTable headerTable = new DataTable();
-                DataTable inputTable = (DataTable)this.Session["StudentsImport"];
+                DataTable inputTable = (DataTable)this.Session["StudentsImportFile"];
 
                 if (currentImportType == ImportType.Student)
                 {
