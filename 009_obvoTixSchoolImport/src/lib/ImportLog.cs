@@ -87,9 +87,9 @@ namespace obvoTix.School.Import.lib
                         SPList list = web.Lists["ImportLog"];
 
                         SPQuery query = new SPQuery();
-                        // GroupBy is wrapped in a Query element inside Query; the result is
+                        // GroupBy is set directly as the query text; the result is
                         // returned as list items, one per item the query yields.
-                        query.Query = "<Query><GroupBy Collapse=\"TRUE\"><FieldRef Name=\"DateiHash\" /></GroupBy></Query>";
+                        query.Query = "<GroupBy Collapse=\"TRUE\"><FieldRef Name=\"DateiHash\" /></GroupBy>";
                         SPListItemCollection foundItems = list.GetItems(query);
 
                         foreach (SPListItem item in foundItems)
