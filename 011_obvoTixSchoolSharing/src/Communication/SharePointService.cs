@@ -128,6 +128,10 @@ namespace obvoTix.School.Sharing.Communication
                 }
 
                 string Url = GetMySitePath(a.LoginName);
+                if (Url == string.Empty)
+                {
+                    continue;
+                }
                 string targetPath = GetTargetPath(Url);
 
                 foreach (SPListItem item in _items)
@@ -169,10 +173,10 @@ namespace obvoTix.School.Sharing.Communication
                     }
 
                     string path = GetMySitePath(user.LoginName);
-                    string targetPath = GetTargetPath(path);
 
                     if (path != string.Empty)
                     {
+                        string targetPath = GetTargetPath(path);
 
                         foreach (SPListItem item in _items)
                         {
@@ -385,6 +389,8 @@ namespace obvoTix.School.Sharing.Communication
                         MySitePath = item.GetFormattedValue(obvoTix.School.Sharing.Objects.Constants.NetworkShare);
                     }
                 }
+                configweb.Dispose();
+                configwebsite.Dispose();
             });
 
             return MySitePath;
@@ -482,10 +488,7 @@ namespace obvoTix.School.Sharing.Communication
                                     }
                                     else
                                     {
-                                        if (_targetFolder == "")
-                                            target = listName + "/" + newFolder + "/" + parentFolder;
-                                        else
-                                            target = listName + "/" + _targetFolder + "/" + newFolder + "/" + parentFolder;
+                                        target = parentFolder;
                                     }
                                 }
                                 else
