@@ -46,7 +46,7 @@ namespace obvoTix.School.SPRibbon.Communication
             DirectoryService.WriteLog("Versetzen-" + targetClassID.ToString() + "-" + LogTime, "SITE", "Schuljahr alter Klasse: " + oldClassYear + ", Schuljahr neue Klasse (aus Basiseinstellungen): " + currentYear, obvoTix.Shared.Enums.LogLevels.Info, Communication.LogTypes.Filesystem);
 
             // Wenn die neue Klasse im gleichen Schuljahr wie die alte ist muss keine neue Klasse erstellt werden
-            if (currentYear == oldClassYear)
+            if (currentYear + "_" == oldClassYear)
             {
                 DirectoryService.WriteLog("Versetzen-" + targetClassID.ToString() + "-" + LogTime, "SITE", "Das Schuljahr der aktuellen Klasse ist mit dem neuen Schuljahr identisch. Schüler werden in die Klasse versetzt. Eine Erstellung der Site Collection ist nicht erforderlich.", obvoTix.Shared.Enums.LogLevels.Verbose, Communication.LogTypes.Filesystem);
                 SPDiagnosticsService diagSvc = SPDiagnosticsService.Local;
@@ -183,7 +183,15 @@ namespace obvoTix.School.SPRibbon.Communication
                     // type short name.
                     string classType = getSchoolTypeFromClassShort(SPContext.Current.Web, classTitle, classID);
                     // Versuchen das AD-Konto der zuständigen Lehrergruppe anzuzeigen
-                    SPUser teacherGroup = newWeb.EnsureUser($"{CommonService.GetDomain()}\\G_Lehrer_{RemoveSpecialCharacters(classType)}");
+                    SPUser teacherGroup = null;
+                    try
+                    {
+                        teacherGroup = newWeb.EnsureUser($"{CommonService.GetDomain()}\\G_Lehrer_{RemoveSpecialCharacters(classType)}");
+                    }
+                    catch (SPException)
+                    {
+                        teacherGroup = null;
+                    }
 
                     // Wenn das nicht geht, wird die allgemeine Lehrergruppe hinzugefügt
                     if (teacherGroup != null)
