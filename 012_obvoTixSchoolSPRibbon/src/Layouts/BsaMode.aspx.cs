@@ -195,10 +195,10 @@ namespace obvoTix.School.SPRibbon.Layouts
                     {
                         using (SPWeb web = site.OpenWeb())
                         {
-                            // Here the lists are looked up by the FieldNames values directly, not
-                            // via ListItemId.GetListByUrl as in the class handler.
-                            SPList schoolTypesList = web.Lists[FieldNames.SchoolTypes];
-                            SPList classList = web.Lists[FieldNames.ClassListUrl];
+                            // Here the lists are resolved via ListItemId.GetListByUrl, as in the
+                            // class handler.
+                            SPList schoolTypesList = web.Lists[ListItemId.GetListByUrl(web, FieldNames.SchoolTypes)];
+                            SPList classList = web.Lists[ListItemId.GetListByUrl(web, FieldNames.ClassListUrl)];
 
                             // The placeholder comes first with value "0", which the class handler
                             // treats as "nothing chosen".
