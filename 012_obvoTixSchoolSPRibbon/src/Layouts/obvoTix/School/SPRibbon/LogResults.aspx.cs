@@ -25,7 +25,7 @@ namespace obvoTix.School.SPRibbon.Layouts.obvoTix.School.SPRibbon
             };
             var userAllowed = false;
 
-            using (var currentWeb = SPContext.Current.Web)
+            var currentWeb = SPContext.Current.Web;
             {
                 foreach (var allowedGroup in allowedGroups)
                 {
