@@ -123,7 +123,7 @@ namespace obvoTix.School.SPRibbon.Layouts.obvoTix.School.SPRibbon
         {
             foreach (SPListItem studentItem in studentListItems)
             {
-                if (new SPFieldLookupValue(studentItem[FieldNames.Class].ToString()).LookupValue != item.Title)
+                if (studentItem[FieldNames.Class] == null || new SPFieldLookupValue(studentItem[FieldNames.Class].ToString()).LookupValue != item.Title)
                     continue;
 
                 if (studentItem["Benutzername"] != null)
