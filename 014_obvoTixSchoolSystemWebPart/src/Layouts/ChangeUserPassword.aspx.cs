@@ -32,6 +32,10 @@ namespace obvoTix.School.SystemWebPart.Layouts
         {
             try
             {
+                if (!SPContext.Current.Web.DoesUserHavePermissions(SPBasePermissions.ManageWeb))
+                {
+                    throw (new UnauthorizedAccessException("Keine Berechtigung zum Ändern des Kennworts!"));
+                }
                 if (tb_Password.Text == tb_Password_Retype.Text)
                 {
                     WebServicesConfiguration.UserDirectoryServiceClient.setPassword(userId, tb_Password.Text.ToString());
