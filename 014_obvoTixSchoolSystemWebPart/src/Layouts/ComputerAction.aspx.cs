@@ -95,10 +95,12 @@ namespace obvoTix.School.SystemWebPart.Layouts
         if (ClientActionType.MultiInternetAccessLock.Equals(clientAction))
         {
             this.HandleMultiInternetAccess(InternetAccessLockType.Locked);
+            return;
         }
         else if (ClientActionType.MultiInternetAccessUnlock.Equals(clientAction))
         {
             this.HandleMultiInternetAccess(InternetAccessLockType.Unlocked);
+            return;
         }
 
           //
@@ -224,7 +226,7 @@ namespace obvoTix.School.SystemWebPart.Layouts
                             var userValue =
                                 new SPFieldUserValue(web,
                                                      computer["Benutzer"].ToString());
-                            if (web.CurrentUser.LoginName.ToLower()
+                            if (SPContext.Current.Web.CurrentUser.LoginName.ToLower()
                                 == userValue.User.LoginName.ToLower())
                             {
                                 logmessage = "Sie sind an Computer " + clientAction.Name +
@@ -379,7 +381,7 @@ namespace obvoTix.School.SystemWebPart.Layouts
       {
           StringBuilder sb = new StringBuilder();
 
-          var cmdCnt = IDPARAMS.Count;
+          var cmdCnt = 0;
           var okCnt = 0;
           string message = "";
           var rh = new Helper.SPRibbonHelper();
@@ -454,19 +456,24 @@ namespace obvoTix.School.SystemWebPart.Layouts
 
                               // ab jetzt Aktion durchführen
 
+                              cmdCnt += 1;
+                              var actionOk = false;
                               try
                               {
                                   if (accessType == InternetAccessLockType.Locked)
-                                      HandleSingleComputer(ClientActionType.Shutdown, computer.ID,
+                                      actionOk = HandleSingleComputer(ClientActionType.Shutdown, computer.ID,
                                                            out message);
                                   else if (accessType == InternetAccessLockType.Unlocked)
-                                      HandleSingleComputer(ClientActionType.LockWorkstation, computer.ID, out message);
+                                      actionOk = HandleSingleComputer(ClientActionType.LockWorkstation, computer.ID, out message);
                               }
                               catch
                               {
                               }
 
-                            okCnt += 1;
+                            if (actionOk)
+                            {
+                                okCnt += 1;
+                            }
                           }
                       }
                   });
