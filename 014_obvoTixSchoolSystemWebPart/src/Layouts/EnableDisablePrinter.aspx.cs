@@ -36,6 +36,19 @@ namespace obvoTix.School.SystemWebPart.Layouts
 
                     string SiteUrl = CommonService.GetSchoolUrl();
 
+                    bool bUserAllowed = false;
+                    using (SPSite userSite = new SPSite(SiteUrl))
+                    {
+                        using (SPWeb userWeb = userSite.OpenWeb())
+                        {
+                            bUserAllowed = userWeb.DoesUserHavePermissions(SPBasePermissions.ManagePermissions);
+                        }
+                    }
+                    if (!bUserAllowed)
+                    {
+                        throw new UnauthorizedAccessException();
+                    }
+
                     SPSecurity.RunWithElevatedPrivileges(delegate ()
                     {
                         using (SPSite LOsite = new SPSite(SiteUrl))
