@@ -84,6 +84,19 @@ namespace obvoTix.School.SystemWebPart.Layouts.obvoTix.School.SystemWebPart
 
         protected void submit_Click(object sender, EventArgs e)
         {
+            bool canEdit = false;
+            using (SPSite userSite = new SPSite("https://portal.example/konsole", SPContext.Current.Web.CurrentUser.UserToken))
+            {
+                using (SPWeb userWeb = userSite.OpenWeb())
+                {
+                    canEdit = userWeb.Lists["Projekte"].GetItemById(projectID).DoesUserHavePermissions(SPBasePermissions.EditListItems);
+                }
+            }
+            if (!canEdit)
+            {
+                throw new UnauthorizedAccessException();
+            }
+
             using (SPLongOperation operation = new SPLongOperation(Page))
             {
                 operation.LeadingHTML = "Aktualisiere Projekt...";
