@@ -118,9 +118,9 @@ namespace obvoTix.Service.Controllers
 
                                     // A folder counts as orphaned unless a student matches name,
                                     // year, school and class, with special characters removed from
-                                    // the class name. The username comparison is case-sensitive,
-                                    // unlike in "AllStudents".
-                                    if (students.Where(s => s.Username == currentStudent && s.SchoolYear == schoolYear && s.School.ToUpper() == school && Common.RemoveSpecialCharacters(s.SchoolClass.ToLower()) == schoolClass).Count() == 0)
+                                    // the class name. The username comparison is case-insensitive,
+                                    // as in "AllStudents".
+                                    if (students.Where(s => s.Username.ToLower() == currentStudent && s.SchoolYear == schoolYear && s.School.ToUpper() == school && Common.RemoveSpecialCharacters(s.SchoolClass.ToLower()) == schoolClass).Count() == 0)
                                     {
                                         LogService.WriteLog("Bereinigung", "SERVICE", $"   Verwaistes Verzeichnis erkannt! (Pfad: {studentDir}, Schulart: {currentTauschfolder}, Klasse: {schoolClass}, Schüler: {currentStudent} ", Shared.Enums.LogLevels.Information, LogTypes.Filesystem);
 
@@ -215,8 +215,8 @@ namespace obvoTix.Service.Controllers
                                 var currentTeacher = teacherDir.Substring(teacherDir.LastIndexOf("\\") + 1, teacherDir.Length - teacherDir.LastIndexOf("\\") - 1).ToLower();
                                 // A teacher folder is listed only if no teacher of that name
                                 // belongs to that school, so a teacher who changed school shows up
-                                // as orphaned. The username comparison is case-sensitive.
-                                if (teachers.Where(s => s.Username == currentTeacher && s.School.ToUpper() == currentSchool).Count() == 0)
+                                // as orphaned. The username comparison is case-insensitive.
+                                if (teachers.Where(s => s.Username.ToLower() == currentTeacher && s.School.ToUpper() == currentSchool).Count() == 0)
                                 {
                                     FolderCleanup cudir = new FolderCleanup();
 
