@@ -80,10 +80,10 @@ namespace obvoTix.Service.Controllers.Directory
                 {
                     if (!Exists(path))
                     {
-                        // The text after the first comma of the connection path is taken as the
+                        // The text after the first comma of the target path is taken as the
                         // parent container, and the school's unit is created there before the
                         // move. Without it, MoveTo would fail on a target that does not exist.
-                        string ou = this.Path.Substring(this.Path.IndexOf(',') + 1, (this.Path.Length - this.Path.IndexOf(',') - 1));
+                        string ou = path.Substring(path.IndexOf(',') + 1, (path.Length - path.IndexOf(',') - 1));
                         CreateOU(ou, "OU=" + user.School.ToUpper());
                     }
                     Move("LDAP://" + usr.DistinguishedName, "LDAP://" + path);
@@ -722,7 +722,7 @@ namespace obvoTix.Service.Controllers.Directory
                 try
                 {
                     // Get the Security Identity (SID) of the "Everyone" group
-                    System.Security.Principal.IdentityReference identityReference = new System.Security.Principal.NTAccount("Everyone").Translate(typeof(System.Security.Principal.SecurityIdentifier));
+                    System.Security.Principal.IdentityReference identityReference = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null);
 
                     // Rule to configure for Protect from accidental deletion (recursively)      
                     ActiveDirectoryAccessRule rule1 = new ActiveDirectoryAccessRule(identityReference,
@@ -737,9 +737,9 @@ namespace obvoTix.Service.Controllers.Directory
                     bool bProtect1 = false;
 
                     // to check whether it's already an existing, NOT to add it if it exists
-                    foreach (ActiveDirectoryAccessRule ouAccessRule in ouSecurityDescriptor.GetAccessRules(true, false, typeof(System.Security.Principal.NTAccount)))
+                    foreach (ActiveDirectoryAccessRule ouAccessRule in ouSecurityDescriptor.GetAccessRules(true, false, typeof(System.Security.Principal.SecurityIdentifier)))
                     {
-                        if (ouAccessRule.IdentityReference.Value == "Everyone")
+                        if (ouAccessRule.IdentityReference.Value == identityReference.Value)
                         {
                             if (ouAccessRule.ActiveDirectoryRights == (ActiveDirectoryRights.Delete | ActiveDirectoryRights.DeleteTree))
                             {
@@ -766,9 +766,9 @@ namespace obvoTix.Service.Controllers.Directory
                     bool bProtect2 = false;
 
                     // to check whether it's already an existing, NOT to add it if it exists
-                    foreach (ActiveDirectoryAccessRule parentAccessosRule in parentSecurityDescriptor.GetAccessRules(true, false, typeof(System.Security.Principal.NTAccount)))
+                    foreach (ActiveDirectoryAccessRule parentAccessosRule in parentSecurityDescriptor.GetAccessRules(true, false, typeof(System.Security.Principal.SecurityIdentifier)))
                     {
-                        if (parentAccessosRule.IdentityReference.Value == "Everyone")
+                        if (parentAccessosRule.IdentityReference.Value == identityReference.Value)
                         {
                             if (parentAccessosRule.ActiveDirectoryRights == ActiveDirectoryRights.DeleteChild)
                             {
@@ -800,8 +800,8 @@ namespace obvoTix.Service.Controllers.Directory
                 // Remove the protection from accidental deletion
                 try
                 {
-                    // Get the Security Identity (SID) of the "Jeder" group
-                    System.Security.Principal.IdentityReference identityReference = new System.Security.Principal.NTAccount("Jeder").Translate(typeof(System.Security.Principal.SecurityIdentifier));
+                    // Get the Security Identity (SID) of the "Everyone" group
+                    System.Security.Principal.IdentityReference identityReference = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null);
 
                     // Rule to configure for Protect from accidental deletion (recursively)      
                     ActiveDirectoryAccessRule ouRule1 = new ActiveDirectoryAccessRule(identityReference,
@@ -813,9 +813,9 @@ namespace obvoTix.Service.Controllers.Directory
                     bool bToUnprotect = false;
 
                     // to check whether ot's already an existing and only then remove it if exists.
-                    foreach (ActiveDirectoryAccessRule ouAccessRule in ouSecurityDescriptor.GetAccessRules(true, false, typeof(System.Security.Principal.NTAccount)))
+                    foreach (ActiveDirectoryAccessRule ouAccessRule in ouSecurityDescriptor.GetAccessRules(true, false, typeof(System.Security.Principal.SecurityIdentifier)))
                     {
-                        if (ouAccessRule.IdentityReference.Value == "Jeder")
+                        if (ouAccessRule.IdentityReference.Value == identityReference.Value)
                         {
                             if (ouAccessRule.ActiveDirectoryRights == (ActiveDirectoryRights.Delete | ActiveDirectoryRights.DeleteTree))
                             {
@@ -983,12 +983,12 @@ namespace obvoTix.Service.Controllers.Directory
         public static string ConvertGuidToDn(string GUID)
         {
             DirectoryEntry passedG = new DirectoryEntry();
-            var newGUID = passedG.NativeGuid;
+            var newGUID = GUID;
 
 
             var objDirectoryEntry = new DirectoryEntry("LDAP://<GUID=" + newGUID + ">");
 
-            return objDirectoryEntry.Path.Remove(0, 7);
+            return objDirectoryEntry.Properties["distinguishedName"].Value.ToString();
         }
     }
 }
