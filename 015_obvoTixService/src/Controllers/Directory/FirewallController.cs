@@ -121,7 +121,7 @@ namespace obvoTix.Service.Controllers.Directory
                 // A missing firewall group is created with an empty description so the mode marker
                 // can be stored on it.
                 if (!_ctx.GroupExists(GroupTitle)) _ctx.AddGroup(GroupTitle, String.Empty, GroupType.Firewall);
-                string description = _ctx.GetGroup(GroupTitle).Description;
+                string description = _ctx.GetGroup(GroupTitle).Description ?? String.Empty;
                 // The mode lives as comma-separated markers in the group description, matched by
                 // case-sensitive substring tests. allow-all is replaced rather than kept, so the
                 // two markers stay exclusive. For example, "x,allow-all" becomes
@@ -151,7 +151,7 @@ namespace obvoTix.Service.Controllers.Directory
                 DirectoryServices.GroupPrincipal firewallGroup = this._ctx.GetGroup(GroupTitle);                
                 // The result depends on SharePoint categories. If any category title appears in
                 // the description, the whitelist marker is only dropped and allow-all is not set.
-                string description = firewallGroup.Description;
+                string description = firewallGroup.Description ?? String.Empty;
                 
                 //Falls es schulspezifische Kategorien im SharePoint gibt, ist der "Allow-all"-Flag irrelevant.
                 if (AreFirewallCategoriesActivated(firewallGroup))
@@ -186,7 +186,7 @@ namespace obvoTix.Service.Controllers.Directory
         /// </summary>
         private bool AreFirewallCategoriesActivated(DirectoryServices.GroupPrincipal firewallGroup)
         {
-            string description = firewallGroup.Description;
+            string description = firewallGroup.Description ?? String.Empty;
             using (SharePointController ctx = new SharePointController())
             {
                 SPWeb sp = ctx.Web;
