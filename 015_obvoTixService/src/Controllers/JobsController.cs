@@ -11,6 +11,7 @@ using obvoTix.Service.Models;
 using System.Diagnostics;
 using System.Reflection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using obvoTix.Service.Helper;
 using obvoTix.Service.Controllers.Directory;
 using obvoTix.Service.Repositories;
@@ -349,6 +350,10 @@ namespace obvoTix.Service.Controllers
                     }
                     mLTask.Status = RunAction(method);
                     db.SaveChanges();
+                    if (mLTask.Status == MLTaskStatus.Error)
+                    {
+                        break;
+                    }
                 }
 
                 bool allMLTasksCompleted = !mLJob.Tasks.Exists(t => t.Status != MLTaskStatus.Completed);
@@ -494,11 +499,11 @@ namespace obvoTix.Service.Controllers
 
 			if (!string.IsNullOrEmpty(mLJob.Item))
 			{
-				dynamic jobItem = JsonConvert.DeserializeObject(mLJob.Item, new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All });
+				Type jobItemType = GetJobItemType(mLJob.Item);
 
-				if (jobItem.GetType() != typeof(Student) && jobItem.GetType() != typeof(Teacher))
+				if (jobItemType != typeof(Student) && jobItemType != typeof(Teacher))
 				{
-					if (jobItem.GetType() == typeof(SchoolClass))
+					if (jobItemType == typeof(SchoolClass))
 					{
 						List<MLJob> schoolClassJobs = GetMLJobsByTitle(mLJob.Title);
 
@@ -570,6 +575,18 @@ namespace obvoTix.Service.Controllers
                 db.Dispose();
             }
             base.Dispose(disposing);
+        }
+
+        private static Type GetJobItemType(string item)
+        {
+            JToken token = JToken.Parse(item);
+            string typeName = token.Type == JTokenType.Object ? (string)token["$type"] : null;
+            if (typeName == null) { return typeof(object); }
+            string name = typeName.Split(',')[0].Trim();
+            if (name == typeof(Student).FullName) { return typeof(Student); }
+            if (name == typeof(Teacher).FullName) { return typeof(Teacher); }
+            if (name == typeof(SchoolClass).FullName) { return typeof(SchoolClass); }
+            return typeof(object);
         }
 
         private bool MLJobExists(Guid id)
