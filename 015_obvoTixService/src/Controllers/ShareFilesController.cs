@@ -29,7 +29,7 @@ namespace obvoTix.Service.Controllers
             ShareFile shareFile = db.ShareFiles.Find(id);
             if (shareFile == null)
             {
-                return null;
+                throw new HttpResponseException(HttpStatusCode.NotFound);
             }
 
             return shareFile;
