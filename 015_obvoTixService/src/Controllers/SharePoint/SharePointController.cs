@@ -117,7 +117,7 @@ namespace obvoTix.Service.Controllers.SharePoint {
             try {
                 using (EventFiring eventFiring = new EventFiring()) {
                     SPList list = _web.Lists[studentListName];
-                    int existingAccounts = list.Items.OfType<SPListItem>().Where(s => s["Benutzername"] != null && s["Benutzername"].ToString().ToLower() == student.Username).Count();
+                    int existingAccounts = list.Items.OfType<SPListItem>().Where(s => s["Benutzername"] != null && s["Benutzername"].ToString().ToLower() == student.Username?.ToLower()).Count();
 
                     if(existingAccounts > 0){
                         return MLTaskStatus.Completed;
@@ -174,7 +174,7 @@ namespace obvoTix.Service.Controllers.SharePoint {
             try {
                 using (EventFiring eventFiring = new EventFiring()) {
                     SPList list = _web.Lists[teacherListName];
-                    int existingAccounts = list.Items.OfType<SPListItem>().Where(s => s["Benutzername"] != null && s["Benutzername"].ToString().ToLower() == teacher.Username).Count();
+                    int existingAccounts = list.Items.OfType<SPListItem>().Where(s => s["Benutzername"] != null && s["Benutzername"].ToString().ToLower() == teacher.Username?.ToLower()).Count();
 
                     if(existingAccounts > 0) {
                         return MLTaskStatus.Completed;
@@ -295,10 +295,10 @@ namespace obvoTix.Service.Controllers.SharePoint {
                     svc.PreAuthenticate = true;
 
                     try {
-                        // 1031 is the German LCID. Any SoapException is treated as "site already
-                        // exists", not only a real conflict.
+                        // 1031 is the German LCID. A SoapException is treated as "site already
+                        // exists" only when a site is found at the URL.
                         svc.CreateSite(Url + "/" + siteUrl, Title, Description, 1031, template, admin.LoginName, admin.Name, admin.Email, "", "");
-                    } catch (SoapException) {
+                    } catch (SoapException) when (SPSite.Exists(new Uri(Url + "/" + siteUrl))) {
                         // MySite existiert bereits
 
                         if (mlObjectType == typeof(Student) || mlObjectType == typeof(Teacher)) {
@@ -793,6 +793,19 @@ namespace obvoTix.Service.Controllers.SharePoint {
             }
         }
 
+        /// <summary>
+        /// Opens the item in a site of its own, which the caller disposes through SPUser.Web.Site.
+        /// </summary>
+        private static SPListItem OpenListItem(string listName, int itemId) {
+            SPSite site = new SPSite(Common.SchoolUrl, SPUserToken.SystemAccount);
+            try {
+                return site.OpenWeb().Lists[listName].GetItemById(itemId);
+            } catch {
+                site.Dispose();
+                throw;
+            }
+        }
+
         internal static SPListItem GetTeachersByIdFromSharePoint(int StudentId) {
             SettingsRepository settingsRepository = new SettingsRepository();
             using (SharePointController SPController = new SharePointController()) {
@@ -1010,11 +1023,11 @@ namespace obvoTix.Service.Controllers.SharePoint {
         public void UpdateUser(int SPStudentId, User user) {
             SettingsRepository settingsRepository = new SettingsRepository();
 
-            SPListItem SPUser = GetStudentsByIdFromSharePoint(SPStudentId);
+            SPListItem SPUser = OpenListItem(studentListName, SPStudentId);
             SPUser.Web.Site.AllowUnsafeUpdates = true;
             SPUser.Web.AllowUnsafeUpdates = true;
 
-            if (string.IsNullOrEmpty(user.Username)) { return; }
+            if (string.IsNullOrEmpty(user.Username)) { SPUser.Web.Site.Dispose(); return; }
 
             foreach (PropertyInfo property in user.GetType().GetProperties()) {
                 try {
@@ -1046,7 +1059,7 @@ namespace obvoTix.Service.Controllers.SharePoint {
                         SPUser[sharePointProperty] = property.GetValue(user).ToString();
                     }
                 } catch (Exception ex) {
-                    LogService.WriteError(new Exception("Das SharePoint-Feld " + property.Name + " konnte nicht mit dem Wert " + property.GetValue(user).ToString() + " aktualisiert werden!\n\n" + ex.Message + ex.StackTrace));
+                    LogService.WriteError(new Exception("Das SharePoint-Feld " + property.Name + " konnte nicht mit dem Wert " + property.GetValue(user) + " aktualisiert werden!\n\n" + ex.Message + ex.StackTrace));
                 }
             }
 
@@ -1071,7 +1084,7 @@ namespace obvoTix.Service.Controllers.SharePoint {
                             SPUser[sharePointProperty] = property.GetValue(user).ToString();
                         }
                     } catch (Exception ex) {
-                        LogService.WriteError(new Exception("Das SharePoint-Feld " + property.Name + " konnte nicht mit dem Wert " + property.GetValue(user).ToString() + " aktualisiert werden!\n\n" + ex.Message + ex.StackTrace));
+                        LogService.WriteError(new Exception("Das SharePoint-Feld " + property.Name + " konnte nicht mit dem Wert " + property.GetValue(user) + " aktualisiert werden!\n\n" + ex.Message + ex.StackTrace));
                     }
                 }
             }
@@ -1087,6 +1100,7 @@ namespace obvoTix.Service.Controllers.SharePoint {
             } finally {
                 SPUser.Web.AllowUnsafeUpdates = false;
                 SPUser.Web.Site.AllowUnsafeUpdates = false;
+                SPUser.Web.Site.Dispose();
             }
         }
 
@@ -1148,7 +1162,7 @@ namespace obvoTix.Service.Controllers.SharePoint {
                 if (SPUser != null) {
                     // The item found through the cached student list is reloaded by ID, so the
                     // write goes to a fresh item and not to the cached one.
-                    SPUser = GetStudentsByIdFromSharePoint(SPUser.ID);
+                    SPUser = OpenListItem(studentListName, SPUser.ID);
                 }
 
                 // Wenn der Benutzer kein Schüler ist, dann gibts noch den Fall dass er ein Lehrer ist.
@@ -1156,7 +1170,7 @@ namespace obvoTix.Service.Controllers.SharePoint {
                 if (SPUser == null) {
                     SPUser = GetTeacherByName(Username);
                     if (SPUser != null) {
-                        SPUser = GetTeachersByIdFromSharePoint(SPUser.ID);
+                        SPUser = OpenListItem(teacherListName, SPUser.ID);
                     }
                 }
 
@@ -1186,6 +1200,7 @@ namespace obvoTix.Service.Controllers.SharePoint {
 
                 SPUser.Web.AllowUnsafeUpdates = false;
                 SPUser.Web.Site.AllowUnsafeUpdates = false;
+                SPUser.Web.Site.Dispose();
 
                 return true;
             } catch (Exception ex) {
