@@ -91,7 +91,7 @@ namespace obvoTix.Service.Controllers
                     continue;
                 }
                 var schoolClass = new SchoolClass(student.SchoolClass, student.School, student.SchoolYear, false);
-                if (schoolClass != null)
+                if (schoolClass != null && !schoolClasslist.Any(sc => sc.Title == schoolClass.Title && sc.School == schoolClass.School))
                 {
                     schoolClasslist.Add(schoolClass);
                 }
@@ -298,10 +298,7 @@ namespace obvoTix.Service.Controllers
                     }
                 }
 
-                Task.Run(() =>
-                {
-                    user.Update(true);
-                });
+                user.Update(true);
             }
             catch (Exception ex)
             {
@@ -397,10 +394,7 @@ namespace obvoTix.Service.Controllers
                 newStudent.ProfilePath = formValue.Find("ProfilePath").Value + @"Schueler\" + newStudent.School;
 
                 // Update User Information in SharePoint.
-                Task.Run(() =>
-                {
-                    newStudent.Update(false);
-                });
+                newStudent.Update(false);
 
                 LogService.WriteLog("Versetzen", "VERSETZEN", " - Anpassungen im Dateisystem werden durchgeführt...", LogLevels.Verbose, Helper.LogTypes.Filesystem);
 
