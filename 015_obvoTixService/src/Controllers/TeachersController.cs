@@ -141,7 +141,7 @@ namespace obvoTix.Service.Controllers
                     }
                 }
 
-                Task.Run(() => user.Update(true));
+                user.Update(true);
             }
 
             catch (Exception e)
