@@ -392,7 +392,7 @@ namespace obvoTix.Service.Helper
                 {
                     //Prüfen, ob Schulklasse mit dem gleichen Namen in der Liste vorhanden, die ein Netzlaufwerk besitzt
                     //und ggf. löschen
-                    if (SchoolClassList.Where(s => s.Title == SchoolClassesWithoutMySites[i].Title && s[FieldNames.NetworkDrive] != null).Count() > 0)
+                    if (SchoolClassList.Where(s => s.Title == SchoolClassesWithoutMySites[i].Title && s[FieldNames.NetworkDrive] != null && s[FieldNames.NetworkDrive].ToString() != string.Empty).Count() > 0)
                     {
                         using (new EventFiring())
                         {
