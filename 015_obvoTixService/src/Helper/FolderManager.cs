@@ -353,7 +353,7 @@ namespace obvoTix.Service.Helper
             var ctx = new PrincipalContext(ContextType.Domain);
             var student = UserPrincipal.FindByIdentity(ctx, userName);
             var tmpGroupName = "G_Lehrer_" + Common.RemoveSpecialCharacters(schoolType);
-            var teacherGroup = GroupPrincipal.FindByIdentity(ctx, tmpGroupName) ?? CreateGroup(ctx, tmpGroupName, userName);
+            var teacherGroup = GroupPrincipal.FindByIdentity(ctx, tmpGroupName) ?? CreateGroup(ctx, tmpGroupName);
 
             if (student != null)
             {
@@ -387,7 +387,7 @@ namespace obvoTix.Service.Helper
 
             if (teacherGroup != null)
             {
-                principals.Add(new PrincipalRights { Principal = teacherGroup });
+                principals.Add(new PrincipalRights { Principal = teacherGroup, FileSystemRights = FileSystemRights.Modify });
             }
 
             if (oldTeacherGroup != null)
@@ -409,7 +409,10 @@ namespace obvoTix.Service.Helper
                         psi.WindowStyle = ProcessWindowStyle.Hidden;
                         psi.CreateNoWindow = true;
                         psi.FileName = "robocopy.exe";
-                        _ = Process.Start(psi);
+                        using (var process = Process.Start(psi))
+                        {
+                            process?.WaitForExit();
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -691,7 +694,9 @@ namespace obvoTix.Service.Helper
                     }
 
                     driveLetter = string.Format("T: {0}", tauschFolder);
+                    networkDrives.Add(driveLetter);
                     driveLetter = string.Format("K: {0}", shareProgramPath);
+                    networkDrives.Add(driveLetter);
                 }
 
                 return networkDrives;
@@ -737,10 +742,13 @@ namespace obvoTix.Service.Helper
                     }
 
                     driveLetter = string.Format("T: {0}", tauschFolder);
+                    networkDrives.Add(driveLetter);
                     driveLetter = string.Format("K: {0}", shareProgramPath);
+                    networkDrives.Add(driveLetter);
 
                     var studentPath = @"d:\MLData\Benutzer\Schueler";
                     driveLetter = string.Format("S: {0}", studentPath.Replace("d:", sharepointServer));
+                    networkDrives.Add(driveLetter);
                 }
 
                 return networkDrives;
@@ -771,6 +779,7 @@ namespace obvoTix.Service.Helper
                 var sharePrograms = appsRootFolder + shareProgramPath;
 
                 driveLetter = string.Format("K: {0}", shareProgramPath);
+                networkDrives.Add(driveLetter);
                 return networkDrives;
             }
             catch (Exception ex)
@@ -1297,14 +1306,21 @@ namespace obvoTix.Service.Helper
 
             // Perform operation on base folder
             var processed = remove ? RemoveFolder(studentFolder) : CreateFolder(studentFolder, groups, true);
-            ManageAccessForFolderAndSubfolder(studentFolder,
-               new PrincipalRights
-               {
-                   Principal = UserPrincipal.FindByIdentity(ctx, userName),
-                   FileSystemRights = FileSystemRights.ChangePermissions | FileSystemRights.TakeOwnership
-               }, AccessControlType.Deny);
+            if (!remove)
+            {
+                var student = UserPrincipal.FindByIdentity(ctx, userName);
+                if (student != null)
+                {
+                    ManageAccessForFolderAndSubfolder(studentFolder,
+                       new PrincipalRights
+                       {
+                           Principal = student,
+                           FileSystemRights = FileSystemRights.ChangePermissions | FileSystemRights.TakeOwnership
+                       }, AccessControlType.Deny);
+                }
 
-            ProtectFolder(studentFolder);
+                ProtectFolder(studentFolder);
+            }
             return processed;
         }
 
@@ -1615,8 +1631,8 @@ namespace obvoTix.Service.Helper
             try
             {
                 var rootFolder = GetRootFolder();
-                var oldfolder = string.Format(@"{0}{1}\{2}\{3}\{5}_{3}_{4}\{6}", rootFolder, UserFolder, StudentFolder, currentSchoolType, Common.RemoveSpecialCharacters(currentClass), currentYear, Username);
-                var newFolder = string.Format(@"{0}{1}\{2}\{3}\{5}_{3}_{4}\{6}", rootFolder, UserFolder, StudentFolder, newSchoolType, Common.RemoveSpecialCharacters(newClass), newYear, Username);
+                var oldfolder = string.Format(@"{0}{1}\{2}\{3}\{5}_{3}_{4}\{6}", rootFolder, UserFolder, StudentFolder, Common.RemoveSpecialCharacters(currentSchoolType), Common.RemoveSpecialCharacters(currentClass.Replace(currentYear + "_", "")), currentYear, Username);
+                var newFolder = string.Format(@"{0}{1}\{2}\{3}\{5}_{3}_{4}\{6}", rootFolder, UserFolder, StudentFolder, Common.RemoveSpecialCharacters(newSchoolType), Common.RemoveSpecialCharacters(newClass.Replace(newYear + "_", "")), newYear, Username);
 
                 LogService.WriteLog("Versetzen", "DATEISYSTEM", "Erstelle neues Tauschlaufwerk für Klasse " + newClass + "...", LogLevels.Debug, LogTypes.Filesystem);
 
