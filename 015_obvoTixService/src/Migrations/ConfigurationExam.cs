@@ -13,9 +13,9 @@ namespace obvoTix.Service.Migrations
 
         protected override void Seed(obvoTix.Service.Models.ExamContext context)
         {
-            // Without a match expression, AddOrUpdate matches on the key, so the fresh Guid below
-            // never matches and each Seed run adds another exam.
-            context.Exams.AddOrUpdate(new Exam[]
+            // AddOrUpdate matches on the title, so the fresh Guid below does not cause
+            // each Seed run to add another exam.
+            context.Exams.AddOrUpdate(e => e.Title, new Exam[]
             {
                 new Exam
                 {
