@@ -100,8 +100,8 @@ namespace obvoTix.Service.Models
                 // The firewall group has no year part, so one firewall group is shared by every
                 // year of the same class.
                 FirewallGroup = $"{Common.FirewallPrefix}{Common.RemoveSpecialCharacters(School)}_{Common.RemoveSpecialCharacters(Title)}";
-                // This runs while FirewallDescription is still unset, so the categories always
-                // come from the Basiseinstellungen list.
+                // The categories come from the class item, or from the Basiseinstellungen list
+                // if the class item has none.
                 FirewallDescription = GetFirewallDescription(klasse, FirewallGroup, "200");
                 IsInternetLocked = Convert.ToBoolean(klasse[FieldNames.InternetAccessLock]);
 
@@ -110,9 +110,8 @@ namespace obvoTix.Service.Models
                     FileshareSecurity = klasse[FieldNames.RechteLaufwerk].ToString();
                 }
 
-                // This throws if the field is null; only an empty string falls back to the
-                // defaults in Basiseinstellungen item 1.
-                if (string.IsNullOrEmpty(klasse[FieldNames.FirewallCategories].ToString()))
+                // A null or empty field falls back to the defaults in Basiseinstellungen item 1.
+                if (string.IsNullOrEmpty(klasse[FieldNames.FirewallCategories]?.ToString()))
                 {
                     var cls = spWeb.Lists["Basiseinstellungen"].Items.GetItemById(1);
                     FirewallCategories = cls[FieldNames.FirewallCategories].ToString().Split(';').ToList();
@@ -225,7 +224,7 @@ namespace obvoTix.Service.Models
                     FileshareSecurity = klasse[FieldNames.RechteLaufwerk].ToString();
                 }
 
-                if (string.IsNullOrEmpty(klasse[FieldNames.FirewallCategories].ToString()))
+                if (string.IsNullOrEmpty(klasse[FieldNames.FirewallCategories]?.ToString()))
                 {
                     var cls = spWeb.Lists["Basiseinstellungen"].Items.GetItemById(1);
                     FirewallCategories = cls[FieldNames.FirewallCategories].ToString().Split(';').ToList();
@@ -677,10 +676,10 @@ namespace obvoTix.Service.Models
             string baseCategories = string.Empty;
 
             //Stufe 1: Check if local categories are defined:
-            if (!string.IsNullOrEmpty(this.FirewallDescription))
+            if (!string.IsNullOrEmpty(SchoolClass[FieldNames.FirewallCategories]?.ToString()))
             {
                 //Set local Firewall Categories, defined on each SchoolClass
-                baseCategories = this.FirewallDescription;
+                baseCategories = SchoolClass[FieldNames.FirewallCategories].ToString();
             }
             else
             {
