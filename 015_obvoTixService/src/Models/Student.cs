@@ -39,6 +39,7 @@ namespace obvoTix.Service.Models
                 // Copying SchoolClass through its setter also moves the field's current value into
                 // _OldSchoolClass, which is null at this point.
                 Property.SetValue(this, Property.GetValue(Result));
+                if (Property.Name == "SchoolClass") _OldSchoolClass = (string)Property.GetValue(Result);
             }
 
             // Sets the base type's properties a second time, reading each one from the loaded
@@ -69,8 +70,8 @@ namespace obvoTix.Service.Models
             {
                 foreach (Microsoft.SharePoint.SPListItem Item in Spc.GetStudents())
                 {
-                    // Throws if a student item has no KlassenLookup value, because ToString is
-                    // called on it directly.
+                    // Student items without a KlassenLookup value are skipped.
+                    if (Item["KlassenLookup"] == null) continue;
                     var SchoolClass = new Microsoft.SharePoint.SPFieldLookupValue(Item["KlassenLookup"].ToString());
                     if (SchoolClass.LookupValue != null && SchoolClass.LookupValue.ToLower() == tempClassName.ToLower())
                         count++;
@@ -91,6 +92,7 @@ namespace obvoTix.Service.Models
 
                 foreach (Microsoft.SharePoint.SPListItem Item in Spc.GetStudents())
                 {
+                    if (Item["KlassenLookup"] == null) continue;
                     var SchoolClass = new Microsoft.SharePoint.SPFieldLookupValue(Item["KlassenLookup"].ToString());
                     // Matches on the lookup ID, not the name; items without a Benutzername are
                     // left unchanged.
