@@ -43,6 +43,9 @@ namespace obvoTix.Service.Models
         public SystemStatus(string DatabaseInstance, BackendSystems BackendSystem = BackendSystems.Database)
         {
             LoadSettings(BackendSystem);
+            var Selected = _DatabaseDictionary.Where(d => string.Equals(d.Key, DatabaseInstance, StringComparison.OrdinalIgnoreCase)).ToDictionary(d => d.Key, d => d.Value);
+            if (Selected.Count > 0)
+                _DatabaseDictionary = Selected;
         }
 
         /// <summary>
@@ -335,9 +338,9 @@ namespace obvoTix.Service.Models
                 var dService = WebRequest.Create(URL);
                 dService.Credentials = CredentialCache.DefaultCredentials;
                 dService.Method = "GET";
-                // The response is not disposed; any error status or connection failure throws and
+                // The response is closed right away; any error status or connection failure throws and
                 // gives Offline.
-                dService.GetResponse();
+                dService.GetResponse().Close();
                 return OnlineStatus.Online;
             }
             catch
