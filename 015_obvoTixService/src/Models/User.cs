@@ -311,7 +311,7 @@ namespace obvoTix.Service.Models
 
                     string oldClass = (string)oldSchoolClass.GetValue(this);
                     string oldSchool = this._OldSchool;
-                    string oldSchoolLong = this._OldSchool;
+                    string oldSchoolLong = this._OldSchoolLong;
                     string oldYear = (string)oldSchoolYear.GetValue(this);
 
                     // Without a known previous class and school there is nothing to move from.
