@@ -441,10 +441,9 @@ namespace obvoTix.Service.Repositories
                 }
                 else if (mlObject.GetType() == typeof(SchoolClass))
                 {
-                    // The class folder is always created in the current school year, even when the
-                    // class carries its own SchoolYear. The path tested above uses that
-                    // SchoolYear.
-                    FolderManager.AddClassFolder(((SchoolClass)mlObject).School, ((SchoolClass)mlObject).Title, Common.CurrentSchoolYear);
+                    // The class folder is created in the class's own SchoolYear, or in the current
+                    // school year when none is set, matching the path tested above.
+                    FolderManager.AddClassFolder(((SchoolClass)mlObject).School, ((SchoolClass)mlObject).Title, string.IsNullOrEmpty(((SchoolClass)mlObject).SchoolYear) ? Common.CurrentSchoolYear : ((SchoolClass)mlObject).SchoolYear);
                     f.FileshareType = FileshareTypes.Share;
                     f.UserType = UserType.SchoolClass;
                     f.Name = GetLastFolderNameFromPath(Path);
@@ -735,8 +734,10 @@ namespace obvoTix.Service.Repositories
                 {
                     throw new Exception();
                 }
-                // Waits up to 30 seconds, then kills the process. Output is redirected but never
-                // read, so a process that writes a lot can block until it is killed.
+                // Redirected output is read and discarded in the background so the process does
+                // not block on a full pipe. Waits up to 30 seconds, then kills the process.
+                anyProcess.BeginOutputReadLine();
+                anyProcess.BeginErrorReadLine();
                 anyProcess.WaitForExit(30000);
                 if (!anyProcess.HasExited)
                 {
