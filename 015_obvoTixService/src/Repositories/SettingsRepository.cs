@@ -236,76 +236,76 @@ namespace obvoTix.Service.Repositories
                     Setting s = new Setting();
                     
                     s.Name = "SchoolYear";
-                    // Every field is read with ToString(), so an empty field throws
-                    // NullReferenceException and stops the whole settings load.
-                    s.Value = settingsItem["Schuljahr"].ToString();
+                    // Every field is read with Convert.ToString(), so an empty field gives an
+                    // empty value.
+                    s.Value = Convert.ToString(settingsItem["Schuljahr"]);
                     settings.Add(s);
 
                     s = new Setting();
                     s.Name = "FirewallEnabled";
-                    s.Value = settingsItem["Firewallaktivieren"].ToString();
+                    s.Value = Convert.ToString(settingsItem["Firewallaktivieren"]);
                     settings.Add(s);
 
                     s = new Setting();
                     s.Name = "FirewallCategory";
-                    s.Value = settingsItem["FirewallKategorie"].ToString();
+                    s.Value = Convert.ToString(settingsItem["FirewallKategorie"]);
                     settings.Add(s);
 
                     s = new Setting();
                     s.Name = "FirewallPrefix";
-                    s.Value = settingsItem["FirewallPrefix"].ToString();
+                    s.Value = Convert.ToString(settingsItem["FirewallPrefix"]);
                     settings.Add(s);
 
                     s = new Setting();
                     s.Name = "TeacherMailEnabled";
-                    s.Value = settingsItem["MailTeacherEnabled"].ToString();
+                    s.Value = Convert.ToString(settingsItem["MailTeacherEnabled"]);
                     settings.Add(s);
 
                     s = new Setting();
                     s.Name = "TeacherMailSuffix";
-                    s.Value = settingsItem["MailSuffixTeacher"].ToString();
+                    s.Value = Convert.ToString(settingsItem["MailSuffixTeacher"]);
                     settings.Add(s);
 
                     s = new Setting();
                     s.Name = "TeacherUsernamePolicy";
                     // Lookup fields are stored in the form "id;#value", and only the display value
                     // is kept.
-                    s.Value = new SPFieldLookupValue(settingsItem["BenutzernameLehrer"].ToString()).LookupValue;
+                    s.Value = settingsItem["BenutzernameLehrer"] == null ? string.Empty : new SPFieldLookupValue(settingsItem["BenutzernameLehrer"].ToString()).LookupValue;
                     settings.Add(s);
 
                     s = new Setting();
                     s.Name = "TeacherDefaultPassword";
-                    s.Value = settingsItem["PasswortLehrer"].ToString();
+                    s.Value = Convert.ToString(settingsItem["PasswortLehrer"]);
                     settings.Add(s);
 
                     s = new Setting();
                     s.Name = "StudentMailEnabled";
-                    s.Value = settingsItem["MailStudentEnabled"].ToString();
+                    s.Value = Convert.ToString(settingsItem["MailStudentEnabled"]);
                     settings.Add(s);
 
                     s = new Setting();
                     s.Name = "StudentMailSuffix";
-                    s.Value = settingsItem["MailSuffixStudent"].ToString();
+                    s.Value = Convert.ToString(settingsItem["MailSuffixStudent"]);
                     settings.Add(s);
 
                     s = new Setting();
                     s.Name = "StudentUsernamePolicy";
-                    s.Value = new SPFieldLookupValue(settingsItem["BenutzernameSchueler"].ToString()).LookupValue;
+                    s.Value = settingsItem["BenutzernameSchueler"] == null ? string.Empty : new SPFieldLookupValue(settingsItem["BenutzernameSchueler"].ToString()).LookupValue;
                     settings.Add(s);
 
                     s = new Setting();
                     s.Name = "StudentDefaultPassword";
-                    s.Value = settingsItem["PasswortSchueler"].ToString();
+                    s.Value = Convert.ToString(settingsItem["PasswortSchueler"]);
                     settings.Add(s);
 
                     s = new Setting();
                     s.Name = "PasswordLength";
-                    s.Value = settingsItem["Kennwortlaenge"].ToString();
+                    s.Value = Convert.ToString(settingsItem["Kennwortlaenge"]);
                     settings.Add(s);
 
                     s = new Setting();
                     s.Name = "PasswordPolicy";
-                    s.Value = settingsItem["KennwortRichtlinie"].ToString();
+                    s.Value = Convert.ToString(settingsItem["KennwortRichtlinie"]);
                     settings.Add(s);
                     
                 }
