@@ -53,6 +53,8 @@ namespace obvoTix.Service.Repositories
             // The lock is written only after the existence check. Every path that reaches the end
             // of this method deletes it again.
             File.WriteAllText(@"D:\obvoTix\_api\sync.lock", "LOCK");
+            try
+            {
 
             JobsController JobController = new JobsController();
 
@@ -261,13 +263,13 @@ namespace obvoTix.Service.Repositories
                                 }
 
                                 LogService.WriteInformation($"Aktualisiere Schüler: {JsonConvert.SerializeObject(student)}...");
-                                // The update runs in the background and is not awaited. The
-                                // student is counted as synced before the update finishes, and
-                                // exceptions from it never reach the catch block below.
+                                // The update runs on a task that is waited for. The student is
+                                // counted as synced only after the update finishes, and
+                                // exceptions from it reach the catch block below.
                                 Task.Run(() =>
                                 {
                                     student.Update(false);
-                                });
+                                }).GetAwaiter().GetResult();
                                 SyncedStudents.Add(student);
                             }
                         }
@@ -281,10 +283,10 @@ namespace obvoTix.Service.Repositories
 
                     for (int i = 0; i < studentsSP.Count(); i++)
                     {
-                        // Portal usernames are lower-cased before comparing, while directory
-                        // usernames are compared as they are. A portal item with an empty user
+                        // Portal and directory usernames are both lower-cased before comparing.
+                        // A portal item with an empty user
                         // name never matches, so it ends up in the removal branch.
-                        IEnumerable<Student> matches = StudentsAD.Where(s => studentsSP.ElementAt(i)["Benutzername"] != null && studentsSP.ElementAt(i)["Benutzername"].ToString().ToLower() == s.Username);
+                        IEnumerable<Student> matches = StudentsAD.Where(s => studentsSP.ElementAt(i)["Benutzername"] != null && studentsSP.ElementAt(i)["Benutzername"].ToString().ToLower() == s.Username?.ToLower());
                         if (matches == null || matches.Count() == 0)
                         {
                             try
@@ -333,6 +335,14 @@ namespace obvoTix.Service.Repositories
             LogService.WriteInformation("obvoTix Synchronisations-Vorgang wurde beendet!");
 
             return SyncedStudents;
+            }
+            finally
+            {
+                if (File.Exists(@"D:\obvoTix\_api\sync.lock"))
+                {
+                    File.Delete(@"D:\obvoTix\_api\sync.lock");
+                }
+            }
         }
 
         /// <summary>
