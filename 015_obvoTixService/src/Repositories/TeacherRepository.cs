@@ -194,14 +194,14 @@ namespace obvoTix.Service.Repositories
                                     oTeacher.SecurityGroups.Add(FieldNames.TeacherSecurityGroup + "_" +
                                                                 oSchool.ShortName);
 
-                                // The update runs in the background and is not awaited. The
-                                // teacher is added to the result before the portal write has
-                                // finished, and an error inside the task is not caught by the
-                                // catch below.
+                                // The update runs as a task and is waited for. The teacher is
+                                // added to the result only after the portal write has finished,
+                                // and an error inside the task is caught by the catch below.
                                 var t1 = Task.Run(() =>
                                 {
                                     oTeacher.Update(false);
                                 });
+                                t1.Wait();
 
                                 oTeachers.Add(oTeacher);
                             }
@@ -214,13 +214,12 @@ namespace obvoTix.Service.Repositories
                     }
 
 
-                    // A portal user is removed when its "Benutzername", lower-cased, equals no
-                    // directory username. Directory usernames are compared as they are, and
-                    // entries with no username never match. A failed removal is ignored, and the
-                    // loop goes on with the next user.
+                    // A portal user is removed when its "Benutzername" equals no directory
+                    // username, ignoring case, and entries with no username never match. A
+                    // failed removal is ignored, and the loop goes on with the next user.
                     for (int i = 0; i < teachersSP.Count(); i++)
                     {
-                        var oMatchingTeachers = oTeachersAD.Where(s=> teachersSP.ElementAt(i)["Benutzername"] != null && teachersSP.ElementAt(i)["Benutzername"].ToString().ToLower() == s.Username);
+                        var oMatchingTeachers = oTeachersAD.Where(s=> teachersSP.ElementAt(i)["Benutzername"] != null && string.Equals(teachersSP.ElementAt(i)["Benutzername"].ToString(), s.Username, StringComparison.OrdinalIgnoreCase));
 
                         if (oMatchingTeachers == null || oMatchingTeachers.Count() == 0)
                         {
