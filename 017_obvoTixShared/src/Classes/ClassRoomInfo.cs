@@ -6,6 +6,7 @@ namespace obvoTix.Shared.Classes
     /// Klasse um ClassRoomInfo abzubilden
     /// die Klasse vererbt von CommonInfo
     /// </summary>
+    [System.Runtime.Serialization.DataContractAttribute()]
     public class ClassRoomInfo : CommonInfo
     {
         /// <summary>
