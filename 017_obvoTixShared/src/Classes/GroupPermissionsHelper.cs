@@ -20,13 +20,13 @@ namespace obvoTix.Shared.Classes
         /// <returns></returns>
         public List<GroupInfo> GetGroupPermissions()
         {
-            // Fixed set of SharePoint groups, each mapped to one built-in SPRoleType. Benutzer and
-            // Administratoren get Administrator, Lehrer and Netzwerkadministratoren get
+            // Fixed set of SharePoint groups, each mapped to one built-in SPRoleType.
+            // Administratoren gets Administrator, Lehrer and Netzwerkadministratoren get
             // Contributor, and all others get Reader.
             GroupInfo myGroup = new GroupInfo();
             // Names are used as given; renaming one creates a different group.
             myGroup.GroupName = "Benutzer";
-            myGroup.RoleType = SPRoleType.Administrator;
+            myGroup.RoleType = SPRoleType.Reader;
             Groups.Add(myGroup);
 
             GroupInfo myGroup1 = new GroupInfo();
