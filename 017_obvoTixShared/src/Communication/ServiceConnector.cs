@@ -247,8 +247,8 @@ namespace obvoTix.Shared.Communication
 
 
         /// <summary>
-        /// Never throws on an error status: an error body is returned as if it were the setting
-        /// value, and only a null body yields an empty string.
+        /// Throws with the response body on any status other than 200 OK, and only a null body
+        /// yields an empty string.
         /// </summary>
         public string GetSetting(string SettingName)
         {
@@ -257,6 +257,9 @@ namespace obvoTix.Shared.Communication
             request.UseDefaultCredentials = true;
             request.AddUrlSegment("Parameter", SettingName);
             var response = _client.Execute(request);
+
+            if (response.StatusCode != HttpStatusCode.OK)
+                throw new Exception(response.Content);
 
             if (response.Content != null)
             {
@@ -268,7 +271,7 @@ namespace obvoTix.Shared.Communication
         }
 
         /// <summary>
-        /// Same handling as GetSetting, including returning error bodies as values.
+        /// Same body handling as GetSetting, but error bodies are returned as values.
         /// </summary>
         public string GetSharePointField(string Parameter)
         {
