@@ -49,7 +49,7 @@ namespace obvoTix.Shared.Helper
                                 case SPFieldNames.NavLevel.Child:
                                     // If a child comes before any header, the id is 0, no node is
                                     // found and the resulting exception ends the whole run
-                                    // silently.
+                                    // and is passed on to the caller.
                                     SPNavigationNode hnn = quickLaunchNodes.Navigation.GetNodeById(headerNavNodeId);
                                     hnn.Children.AddAsLast(spnn);
                                     hnn.Update();
@@ -63,7 +63,7 @@ namespace obvoTix.Shared.Helper
             }
             catch
             {
-
+                throw;
             }
         }
 
