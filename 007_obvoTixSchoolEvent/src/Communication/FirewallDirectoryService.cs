@@ -225,7 +225,7 @@ namespace obvoTix.School.Event.Communication
                     var schoolTypeLookup = new SPFieldLookupValue(classItem[FieldNames.SchoolType].ToString());
                     var schoolType = properties.Web.Lists["Schularten"].Items.GetItemById(schoolTypeLookup.LookupId);
                     string classItemTitle= string.Empty;
-                    // Bug_13204(3) Filtern _ im Titel des Klassenjahres
+                    // Filtern _ im Titel des Klassenjahres
                     if (classItem.Title.Contains('_'))
                     {
                         string[] classTitle = classItem.Title.Split('_');
