@@ -381,11 +381,11 @@ namespace obvoTix.DirectoryService.Classes
             // G_Projekte_ProjectName_Leiter
             var groupPilot = "G_Projekte_" + RemoveSpecialCharacters(projectName) + "_Leiter";
             // G_Projekte_ProjectName_Mitglieder
-            var groupTeachers = "G_Projekte_" + RemoveSpecialCharacters(projectName) + "_Mitglieder";
+            var groupMember = "G_Projekte_" + RemoveSpecialCharacters(projectName) + "_Mitglieder";
             // For example, project "Theater AG" gives G_Projekte_Theater-AG_Leiter and
             // G_Projekte_Theater-AG_Mitglieder.
             var groupPilots = GroupPrincipal.FindByIdentity(ctx, groupPilot) ?? CreateGroup(ctx, groupPilot);
-            var groupMembers = GroupPrincipal.FindByIdentity(ctx, groupTeachers) ?? CreateGroup(ctx, groupTeachers);
+            var groupMembers = GroupPrincipal.FindByIdentity(ctx, groupMember) ?? CreateGroup(ctx, groupMember);
 
             // Pilots will get Modify permissions
             if (groupPilots != null)
@@ -831,10 +831,10 @@ namespace obvoTix.DirectoryService.Classes
             var networkDrives = new List<string>();
             try
             {
-                var ftpServer = ConfigurationManager.AppSettings["FolderMappingServer"];
+                var folderMappingServer = ConfigurationManager.AppSettings["FolderMappingServer"];
                 var localProgramm = ConfigurationManager.AppSettings["LocalProgramPath"];
-                var appDrveLetter = ConfigurationManager.AppSettings["ShareProgramPath"];
-                var schoolDrveLetter = ConfigurationManager.AppSettings["TauschFolder"];
+                var shareProgramPath = ConfigurationManager.AppSettings["ShareProgramPath"];
+                var tauschFolder = ConfigurationManager.AppSettings["TauschFolder"];
 
                 //paed~Login~Tabelle nach Student holen
                 Student student =
@@ -864,9 +864,9 @@ namespace obvoTix.DirectoryService.Classes
                     drive = String.Format("{0}: {1}", "M", student.NetworkDrive);
                     networkDrives.Add(drive);
                 }
-                drive = String.Format("T: {0}", schoolDrveLetter);
+                drive = String.Format("T: {0}", tauschFolder);
                 networkDrives.Add(drive);
-                drive = String.Format("K: {0}", appDrveLetter);
+                drive = String.Format("K: {0}", shareProgramPath);
                 networkDrives.Add(drive);
                 return networkDrives;
             }
@@ -882,10 +882,10 @@ namespace obvoTix.DirectoryService.Classes
             var networkDrives = new List<string>();
             try
             {
-                var ftpServer = ConfigurationManager.AppSettings["FolderMappingServer"];
+                var folderMappingServer = ConfigurationManager.AppSettings["FolderMappingServer"];
                 var localProgramm = ConfigurationManager.AppSettings["LocalProgramPath"];
-                var appDrveLetter = ConfigurationManager.AppSettings["ShareProgramPath"];
-                var schoolDrveLetter = ConfigurationManager.AppSettings["TauschFolder"];
+                var shareProgramPath = ConfigurationManager.AppSettings["ShareProgramPath"];
+                var tauschFolder = ConfigurationManager.AppSettings["TauschFolder"];
 
                 //paed~Login~Tabelle nach Teacher holen
                 Teacher teacher =
@@ -908,15 +908,15 @@ namespace obvoTix.DirectoryService.Classes
                     drive = String.Format("{0}: {1}", "M", teacher.NetworkDrive);
                     networkDrives.Add(drive);
                 }
-                drive = String.Format("T: {0}", schoolDrveLetter);
+                drive = String.Format("T: {0}", tauschFolder);
                 networkDrives.Add(drive);
-                drive = String.Format("K: {0}", appDrveLetter);
+                drive = String.Format("K: {0}", shareProgramPath);
                 networkDrives.Add(drive);
                 // This path is fixed and does not follow RootFolder. Only the lowercase "d:"
                 // written here is replaced, so FolderMappingServer value X gives "S:
                 // X\MLData\Benutzer\Schueler".
                 var extFolder = "d:\\MLData\\Benutzer\\Schueler";
-                drive = String.Format("S: {0}", extFolder.Replace("d:", ftpServer));
+                drive = String.Format("S: {0}", extFolder.Replace("d:", folderMappingServer));
                 networkDrives.Add(drive);
                 return networkDrives;
             }
@@ -933,15 +933,15 @@ namespace obvoTix.DirectoryService.Classes
             var networkdrives = new List<string>();
             try
             {
-                var ftpServer = ConfigurationManager.AppSettings["FolderMappingServer"];
+                var folderMappingServer = ConfigurationManager.AppSettings["FolderMappingServer"];
                 var localProgramm = ConfigurationManager.AppSettings["LocalProgramPath"];
                 var drive = String.Empty;
-                var appDrveLetter = ConfigurationManager.AppSettings["ShareProgramPath"];
+                var shareProgramPath = ConfigurationManager.AppSettings["ShareProgramPath"];
 
                 GetRootFolder();
                 GetAppsRootFolder();
 
-                drive = String.Format("K: {0}", appDrveLetter);
+                drive = String.Format("K: {0}", shareProgramPath);
 
                 networkdrives.Add(drive);
                 return networkdrives;

@@ -671,7 +671,7 @@ namespace obvoTix.Service.Helper
 
             try
             {
-                var sharepointServer = ConfigurationManager.AppSettings["FolderMappingServer"];
+                var folderMappingServer = ConfigurationManager.AppSettings["FolderMappingServer"];
                 var localProgramPath = ConfigurationManager.AppSettings["LocalProgramPath"];
                 var shareProgramPath = ConfigurationManager.AppSettings["ShareProgramPath"];
 
@@ -720,7 +720,7 @@ namespace obvoTix.Service.Helper
 
             try
             {
-                var sharepointServer = ConfigurationManager.AppSettings["FolderMappingServer"];
+                var folderMappingServer = ConfigurationManager.AppSettings["FolderMappingServer"];
                 var localProgramPath = ConfigurationManager.AppSettings["LocalProgramPath"];
                 var shareProgramPath = ConfigurationManager.AppSettings["ShareProgramPath"];
                 var tauschFolder = ConfigurationManager.AppSettings["TauschFolder"];
@@ -747,7 +747,7 @@ namespace obvoTix.Service.Helper
                     networkDrives.Add(driveLetter);
 
                     var studentPath = @"d:\MLData\Benutzer\Schueler";
-                    driveLetter = string.Format("S: {0}", studentPath.Replace("d:", sharepointServer));
+                    driveLetter = string.Format("S: {0}", studentPath.Replace("d:", folderMappingServer));
                     networkDrives.Add(driveLetter);
                 }
 
@@ -768,7 +768,7 @@ namespace obvoTix.Service.Helper
 
             try
             {
-                var sharepointServer = ConfigurationManager.AppSettings["FolderMappingServer"];
+                var folderMappingServer = ConfigurationManager.AppSettings["FolderMappingServer"];
                 var localProgramPath = ConfigurationManager.AppSettings["LocalProgramPath"];
                 var shareProgramPath = ConfigurationManager.AppSettings["ShareProgramPath"];
 
