@@ -104,7 +104,7 @@ namespace obvoTix.DirectoryService
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message.ToString());
+                    Console.WriteLine(ex.Message);
                 }
             }
             else
@@ -154,7 +154,7 @@ namespace obvoTix.DirectoryService
             }
             catch (DirectoryServicesCOMException ex)
             {
-                Console.WriteLine(ex.Message.ToString());
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -175,7 +175,7 @@ namespace obvoTix.DirectoryService
             }
             catch (DirectoryServicesCOMException ex)
             {
-                Console.WriteLine(ex.Message.ToString());
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -217,7 +217,7 @@ namespace obvoTix.DirectoryService
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message.ToString());
+                    Console.WriteLine(ex.Message);
                     throw;
                 }
             }

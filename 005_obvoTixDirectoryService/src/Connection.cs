@@ -113,7 +113,7 @@ namespace obvoTix.DirectoryService
             }
             catch (DirectoryServicesCOMException dse)
             {
-                Console.WriteLine("An Error Occurred: " + dse.Message.ToString());
+                Console.WriteLine("An Error Occurred: " + dse.Message);
             }
             return returnvalue;
         }

@@ -142,7 +142,7 @@ namespace obvoTix.DirectoryService
             }
             catch (DirectoryServicesCOMException ex)
             {
-                Console.WriteLine(ex.Message.ToString());
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -160,7 +160,7 @@ namespace obvoTix.DirectoryService
             }
             catch (DirectoryServicesCOMException ex)
             {
-                Console.WriteLine(ex.Message.ToString());
+                Console.WriteLine(ex.Message);
             }
         }
         /// <summary>
@@ -190,7 +190,7 @@ namespace obvoTix.DirectoryService
             }
             catch (DirectoryServicesCOMException ex)
             {
-                Console.WriteLine(ex.Message.ToString());
+                Console.WriteLine(ex.Message);
             }
 
             return Members;
@@ -209,7 +209,7 @@ namespace obvoTix.DirectoryService
             }
             catch (DirectoryServicesCOMException ex)
             {
-                return ex.Message.ToString();
+                return ex.Message;
             }
         }
 
@@ -226,7 +226,7 @@ namespace obvoTix.DirectoryService
             }
             catch (DirectoryServicesCOMException ex)
             {
-                Console.WriteLine(ex.Message.ToString());
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -308,7 +308,7 @@ namespace obvoTix.DirectoryService
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message.ToString());
+                    Console.WriteLine(ex.Message);
                 }
             }
             else
@@ -332,7 +332,7 @@ namespace obvoTix.DirectoryService
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message.ToString());
+                    Console.WriteLine(ex.Message);
                 }
             }
             else

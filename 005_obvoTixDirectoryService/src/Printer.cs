@@ -76,7 +76,7 @@ namespace obvoTix.DirectoryService
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message.ToString());
+                    Console.WriteLine(ex.Message);
                     throw;
                 }
             }

@@ -425,7 +425,7 @@ namespace obvoTix.DirectoryService
             }
             catch (DirectoryServicesCOMException E)
             {
-                Console.WriteLine(E.Message.ToString());
+                Console.WriteLine(E.Message);
             }
         }
 
@@ -451,7 +451,7 @@ namespace obvoTix.DirectoryService
             }
             catch (DirectoryServicesCOMException E)
             {
-                Console.WriteLine(E.Message.ToString());
+                Console.WriteLine(E.Message);
             }
         }
 
@@ -926,7 +926,7 @@ namespace obvoTix.DirectoryService
             }
             catch (DirectoryServicesCOMException E)
             {
-                Console.WriteLine(E.Message.ToString());
+                Console.WriteLine(E.Message);
             }
         }
 
@@ -940,7 +940,7 @@ namespace obvoTix.DirectoryService
             }
             catch (DirectoryServicesCOMException E)
             {
-                Console.WriteLine(E.Message.ToString());
+                Console.WriteLine(E.Message);
             }
         }
     }

@@ -38,7 +38,7 @@ namespace obvoTix.DirectoryService.Services
             }
             catch (Exception ex)
             {
-                return statusReport.CreateCanceledStatusReport("Whitelist konnte nicht erstellt werden: " + ex.Message.ToString());
+                return statusReport.CreateCanceledStatusReport("Whitelist konnte nicht erstellt werden: " + ex.Message);
             }
 
         }
@@ -54,7 +54,7 @@ namespace obvoTix.DirectoryService.Services
             }
             catch (Exception ex)
             {
-                return statusReport.CreateCanceledStatusReport("Blacklist konnte nicht erstellt werden: " + ex.Message.ToString());
+                return statusReport.CreateCanceledStatusReport("Blacklist konnte nicht erstellt werden: " + ex.Message);
             }
         }
 
@@ -71,7 +71,7 @@ namespace obvoTix.DirectoryService.Services
             catch (Exception ex)
             {
 
-                return statusReport.CreateCanceledStatusReport("Whitelist konnte nicht entfernt werden: " + ex.Message.ToString());
+                return statusReport.CreateCanceledStatusReport("Whitelist konnte nicht entfernt werden: " + ex.Message);
             }
 
         }
@@ -88,7 +88,7 @@ namespace obvoTix.DirectoryService.Services
             }
             catch (Exception ex)
             {
-                return statusReport.CreateCanceledStatusReport("Blacklist konnte nicht entfernt werden: " + ex.Message.ToString());
+                return statusReport.CreateCanceledStatusReport("Blacklist konnte nicht entfernt werden: " + ex.Message);
             }
         }
 
@@ -113,7 +113,7 @@ namespace obvoTix.DirectoryService.Services
             }
             catch (Exception ex)
             {
-                return statusReport.CreateCanceledStatusReport("Whitelist-Only Modus konnte nicht aktiviert werden: " + ex.Message.ToString());
+                return statusReport.CreateCanceledStatusReport("Whitelist-Only Modus konnte nicht aktiviert werden: " + ex.Message);
             }
         }
 
@@ -155,7 +155,7 @@ namespace obvoTix.DirectoryService.Services
             }
             catch (Exception ex)
             {
-                return statusReport.CreateCanceledStatusReport("Whitelist-Only Modus konnte nicht deaktiviert werden: " + ex.Message.ToString());
+                return statusReport.CreateCanceledStatusReport("Whitelist-Only Modus konnte nicht deaktiviert werden: " + ex.Message);
             }
         }
         #endregion

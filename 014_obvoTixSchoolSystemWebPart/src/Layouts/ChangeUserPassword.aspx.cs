@@ -38,7 +38,7 @@ namespace obvoTix.School.SystemWebPart.Layouts
                 }
                 if (tb_Password.Text == tb_Password_Retype.Text)
                 {
-                    WebServicesConfiguration.UserDirectoryServiceClient.setPassword(userId, tb_Password.Text.ToString());
+                    WebServicesConfiguration.UserDirectoryServiceClient.setPassword(userId, tb_Password.Text);
                     CloseWithMessage(ModalDialogResult.OK, "Kennwort wurde erfolgreich geändert!");
                 }
                 else

@@ -621,7 +621,7 @@ namespace obvoTix.School.Import.Layouts.obvoTix.School.Import
                 if (schoolClasses.Count != 0)
                 {
                     SPQuery query = new SPQuery();
-                    String queryString = "<OrderBy><FieldRef Name='Title' /></OrderBy><Where><Eq><FieldRef Name='SchulartenLookup' /><Value Type='Text'>" + System.Security.SecurityElement.Escape(ddl_SchoolType.SelectedItem.Text.ToString()) + "</Value></Eq></Where>";
+                    String queryString = "<OrderBy><FieldRef Name='Title' /></OrderBy><Where><Eq><FieldRef Name='SchulartenLookup' /><Value Type='Text'>" + System.Security.SecurityElement.Escape(ddl_SchoolType.SelectedItem.Text) + "</Value></Eq></Where>";
                     query.Query = queryString;
 
                     DataTable schoolClassesTable = listSchoolClasses.GetItems(query).GetDataTable();
@@ -741,7 +741,7 @@ namespace obvoTix.School.Import.Layouts.obvoTix.School.Import
                         }
                         else if (ManualClass.Checked)
                         {
-                            tmpRow.SetValue(txt_Class.Text.ToString().Trim(), 5);
+                            tmpRow.SetValue(txt_Class.Text.Trim(), 5);
                         }
                         else
                         {
@@ -756,7 +756,7 @@ namespace obvoTix.School.Import.Layouts.obvoTix.School.Import
                         }
                         else if (ManualSchool.Checked)
                         {
-                            tmpRow.SetValue(txt_SchoolType.Text.ToString().Trim(), 6);
+                            tmpRow.SetValue(txt_SchoolType.Text.Trim(), 6);
                         }
                         else
                         {
@@ -798,7 +798,7 @@ namespace obvoTix.School.Import.Layouts.obvoTix.School.Import
                         }
                         else if (ManualSchool.Checked)
                         {
-                            tmpRow.SetValue(txt_SchoolType.Text.ToString().Trim(), 6);
+                            tmpRow.SetValue(txt_SchoolType.Text.Trim(), 6);
                         }
                         else
                         {
@@ -842,7 +842,7 @@ namespace obvoTix.School.Import.Layouts.obvoTix.School.Import
                 while (file.Peek() > -1)
                 {
                     line = file.ReadLine();
-                    columns = line.Split(new char[] { Convert.ToChar(txt_Delimiter.Text.ToString()) });
+                    columns = line.Split(new char[] { Convert.ToChar(txt_Delimiter.Text) });
                     newFileLines.Add(columns);
                 }
             }
@@ -875,7 +875,7 @@ namespace obvoTix.School.Import.Layouts.obvoTix.School.Import
                     Student tmpStudent = new Student();
 
                     line = file.ReadLine();
-                    columns = line.Split(new char[] { Convert.ToChar(txt_Delimiter.Text.ToString()) });
+                    columns = line.Split(new char[] { Convert.ToChar(txt_Delimiter.Text) });
 
                     tmpStudent.Firstname = columns[Convert.ToInt32(ddl_Firstname.SelectedValue) - 1].ToString().Trim();
                     tmpStudent.Lastname = columns[Convert.ToInt32(ddl_Lastname.SelectedValue) - 1].ToString().Trim();
@@ -962,7 +962,7 @@ namespace obvoTix.School.Import.Layouts.obvoTix.School.Import
                     Teacher tmpTeacher = new Teacher();
 
                     line = file.ReadLine();
-                    columns = line.Split(new char[] { Convert.ToChar(txt_Delimiter.Text.ToString()) });
+                    columns = line.Split(new char[] { Convert.ToChar(txt_Delimiter.Text) });
 
                     tmpTeacher.Firstname = columns[Convert.ToInt32(ddl_Firstname.SelectedValue) - 1].ToString().Trim();
                     tmpTeacher.Lastname = columns[Convert.ToInt32(ddl_Lastname.SelectedValue) - 1].ToString().Trim();
