@@ -1649,19 +1649,19 @@ namespace obvoTix.DirectoryService.Classes
             var result = remove ? RemoveFolder(userFolder) : CreateFolder(userFolder, groups, true);
 
             //HotFix: Sets only permission for user to accesse only root folder               
-            var userPrincipal = remove ? null : UserPrincipal.FindByIdentity(ctx, userName);
-            if (userPrincipal != null)
-            {
-                ManageAccessForFolderAndSubfolder(userFolder, new PrincipalRights
-                    {
-                        Principal = userPrincipal,
-                        FileSystemRights = FileSystemRights.ChangePermissions | // Change permissions
-                                           FileSystemRights.TakeOwnership // Take ownership
-                    },
-                    AccessControlType.Deny);
-            }
             if (!remove)
             {
+                var userPrincipal = UserPrincipal.FindByIdentity(ctx, userName);
+                if (userPrincipal != null)
+                {
+                    ManageAccessForFolderAndSubfolder(userFolder, new PrincipalRights
+                        {
+                            Principal = userPrincipal,
+                            FileSystemRights = FileSystemRights.ChangePermissions | // Change permissions
+                                               FileSystemRights.TakeOwnership // Take ownership
+                        },
+                        AccessControlType.Deny);
+                }
                 ProtectFolder(userFolder);
             }
 

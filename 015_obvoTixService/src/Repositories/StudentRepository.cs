@@ -263,13 +263,9 @@ namespace obvoTix.Service.Repositories
                                 }
 
                                 LogService.WriteInformation($"Aktualisiere Schüler: {JsonConvert.SerializeObject(student)}...");
-                                // The update runs on a task that is waited for. The student is
-                                // counted as synced only after the update finishes, and
-                                // exceptions from it reach the catch block below.
-                                Task.Run(() =>
-                                {
-                                    student.Update(false);
-                                }).GetAwaiter().GetResult();
+                                // The student is counted as synced only after the update
+                                // finishes, and exceptions from it reach the catch block below.
+                                student.Update(false);
                                 SyncedStudents.Add(student);
                             }
                         }

@@ -194,14 +194,10 @@ namespace obvoTix.Service.Repositories
                                     oTeacher.SecurityGroups.Add(FieldNames.TeacherSecurityGroup + "_" +
                                                                 oSchool.ShortName);
 
-                                // The update runs as a task and is waited for. The teacher is
-                                // added to the result only after the portal write has finished,
-                                // and an error inside the task is caught by the catch below.
-                                var t1 = Task.Run(() =>
-                                {
-                                    oTeacher.Update(false);
-                                });
-                                t1.Wait();
+                                // The teacher is added to the result only after the portal
+                                // write has finished, and an error in it is caught by the catch
+                                // below.
+                                oTeacher.Update(false);
 
                                 oTeachers.Add(oTeacher);
                             }
