@@ -246,6 +246,9 @@ namespace obvoTix.DirectoryService
                     case '\\':
                         escaped.Append("\\5c");
                         break;
+                    case '*':
+                        escaped.Append("\\2a");
+                        break;
                     case '(':
                         escaped.Append("\\28");
                         break;
