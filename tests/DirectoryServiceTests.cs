@@ -314,7 +314,7 @@ namespace Tests
             Ok(Printers.enablePrinter("SP01-DR1801", "G_Drucken", "print"));
             Assert.Contains("object SP01-DR1801 type 3; action 1; ace trustee=G_Drucken permission=print access=0", System.IO.File.ReadAllText(log));
             Ok(Printers.disablePrinter("SP01-DR1801", "G_Drucken"));
-            Assert.Contains("permission=Print access=0 inherit=True applyTo=3", System.IO.File.ReadAllLines(log).Last());
+            Assert.Contains("permission=Print access=1 inherit=True applyTo=3", System.IO.File.ReadAllLines(log).Last());
         }
 
         static ClientWebServiceClient Clients => Client((b, a) => new ClientWebServiceClient(b, a), "ClientWebService");

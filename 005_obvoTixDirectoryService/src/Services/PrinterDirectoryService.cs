@@ -232,8 +232,8 @@ namespace obvoTix.DirectoryService.Services
         /// <returns></returns>
         public StatusReport disablePrinter(string PrinterName, string ADGroupName)
         {
-            // Apart from the fixed Print permission and an apply-to of 3 instead of 2, this
-            // follows the same seven steps as enablePrinter.
+            // Apart from the fixed Print permission, denied instead of granted, and an apply-to of
+            // 3 instead of 2, this follows the same seven steps as enablePrinter.
             try
             {
                 // Create instance
@@ -265,7 +265,7 @@ namespace obvoTix.DirectoryService.Services
                 returnValue = objSetACL.AddACE(
                     ADGroupName,
                     "Print",
-                    0, //Grant
+                    1, //Deny
                     true,
                     3, // Only Object
                     1); //Replace
