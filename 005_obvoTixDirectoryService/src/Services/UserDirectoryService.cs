@@ -48,8 +48,7 @@ namespace obvoTix.DirectoryService.Services
         }
 
         /// <summary>
-        /// The outcome is only in the message text: success, a false folder result and an exception
-        /// all return CreateSuccessFullStatusReport.
+        /// A false folder result and an exception both return a canceled report.
         /// </summary>
         public StatusReport AddClass(string className, string schoolType, string year)
         {
