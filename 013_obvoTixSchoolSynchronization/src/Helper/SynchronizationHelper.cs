@@ -272,12 +272,12 @@ namespace obvoTix.School.Synchronization.Helper
                         var room = commonServiceClient.GetRooms().FirstOrDefault(p => p.ID.Equals(computer.RoomId));
 
                         if (room == null)
-                            break;
+                            continue;
 
                         var spComputer = spComputers.Cast<SPListItem>().Where(spComputer => spComputer.Title.Trim().ToLower() == computer.Name.Trim().ToLower()).FirstOrDefault();
 
                         if (spComputer == null)
-                            break;
+                            continue;
 
                         if (computer.IP != null)
                         {

@@ -42,11 +42,7 @@ namespace obvoTix.School.Synchronization.Jobs
             try
             {
                 SynchronizationHelper helper = new SynchronizationHelper();
-                // New computers are imported before the update pass so that the same run also
-                // updates them.
-                helper.ImportNewComputers(contentDatabaseID);
-
-                helper.ExecuteComputerSynchronization(contentDatabaseID);
+                helper.CheckAndCreateMySites(contentDatabaseID);
             }
             catch (Exception ex)
             {
