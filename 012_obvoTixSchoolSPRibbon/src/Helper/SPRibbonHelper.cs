@@ -256,22 +256,19 @@ namespace obvoTix.School.SPRibbon.Helper
 
             SPSecurity.RunWithElevatedPrivileges(delegate ()
             {
-                using (SPSite oSite = new SPSite(SPRibbonHelper.obvoTixSchoolUrl))
-                {
-                    oSite.AllowUnsafeUpdates = true;
+                // The site and web stay open: callers update the returned items through them.
+                SPSite oSite = new SPSite(SPRibbonHelper.obvoTixSchoolUrl);
+                oSite.AllowUnsafeUpdates = true;
 
-                    using (SPWeb oWeb = oSite.OpenWeb())
-                    {
-                        oWeb.AllowUnsafeUpdates = true;
-                        SPList schulerList = oWeb.Lists[ListItemId.GetListByUrl(oWeb, FieldNames.Student)];
-                        foreach (SPListItem item in schulerList.Items)
-                        {
-                            studentList.Add(item);
-                        }
-                        oWeb.AllowUnsafeUpdates = false;
-                    }
-                    oSite.AllowUnsafeUpdates = false;
+                SPWeb oWeb = oSite.OpenWeb();
+                oWeb.AllowUnsafeUpdates = true;
+                SPList schulerList = oWeb.Lists[ListItemId.GetListByUrl(oWeb, FieldNames.Student)];
+                foreach (SPListItem item in schulerList.Items)
+                {
+                    studentList.Add(item);
                 }
+                oWeb.AllowUnsafeUpdates = false;
+                oSite.AllowUnsafeUpdates = false;
             });
             return studentList;
         }

@@ -355,23 +355,20 @@ namespace obvoTix.School.SystemWebPart.Helper
 
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
-                using (SPSite site = new SPSite(obvoTixSchoolUrl))
+                // The site and web stay open: callers update the returned items through them.
+                SPSite site = new SPSite(obvoTixSchoolUrl);
+                site.AllowUnsafeUpdates = true;
+                SPWeb web = site.OpenWeb();
+                web.AllowUnsafeUpdates = true;
+
+                SPList benutzerListe = web.Lists[ListItemId.GetListByUrl(web, FieldNames.Student)];
+                foreach (SPListItem item in benutzerListe.Items)
                 {
-                    site.AllowUnsafeUpdates = true;
-                    using (SPWeb web = site.OpenWeb())
-                    {
-                        web.AllowUnsafeUpdates = true;
-
-                        SPList benutzerListe = web.Lists[ListItemId.GetListByUrl(web, FieldNames.Student)];
-                        foreach (SPListItem item in benutzerListe.Items)
-                        {
-                            studentList.Add(item);
-                        }
-
-                        web.AllowUnsafeUpdates = false;
-                    }
-                    site.AllowUnsafeUpdates = false;
+                    studentList.Add(item);
                 }
+
+                web.AllowUnsafeUpdates = false;
+                site.AllowUnsafeUpdates = false;
             });
 
             return studentList;
@@ -588,11 +585,11 @@ namespace obvoTix.School.SystemWebPart.Helper
 
                             if (accessType == InternetAccessLockType.Lock)
                             {
-                                user[FieldNames.InternetAccessLock] = false;
+                                user[FieldNames.InternetAccessLock] = true;
                             }
                             else
                             {
-                                user[FieldNames.InternetAccessLock] = true;
+                                user[FieldNames.InternetAccessLock] = false;
                             }
 
                             user.Update();
