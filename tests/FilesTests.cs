@@ -48,22 +48,30 @@ namespace Tests
             return Home(pupil) + @"\_Ausgeteilt\" + teacher + @"\" + title + @"\" + title + @"\aufgabe.txt";
         }
 
-        [Fact]
-        public void J015_17_distributes_an_uploaded_file_to_pupils()
+        static string Upload(string teacher, string shareTarget, string text)
         {
-            string teacher = Teacher("Ute", "Upload"), first = Pupil("Ali", "Eins"), second = Pupil("Bea", "Zwei");
             using (var client = new HttpClient())
             using (var form = new MultipartFormDataContent())
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(teacher + ":x")));
                 form.Add(new StringContent("filesystem"), "mode");
-                form.Add(new StringContent(Claim(first) + ";" + Claim(second)), "shareTarget");
+                form.Add(new StringContent(shareTarget), "shareTarget");
                 form.Add(new StringContent("Blatt 7!"), "uploadContext");
-                form.Add(new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes("Text")) { Headers = { ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("text/plain") } }, "file", "blatt.txt");
-                Assert.Contains("\"Title\":\"Blatt7\"", client.PostAsync("https://service.example:43000/Files/ShareFileUpload", form).Result.Content.ReadAsStringAsync().Result);
+                form.Add(new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes(text)) { Headers = { ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("text/plain") } }, "file", "blatt.txt");
+                return client.PostAsync("https://service.example:43000/Files/ShareFileUpload", form).Result.Content.ReadAsStringAsync().Result;
             }
+        }
+
+        [Fact]
+        public void J015_17_distributes_an_uploaded_file_to_pupils()
+        {
+            string teacher = Teacher("Ute", "Upload"), first = Pupil("Ali", "Eins"), second = Pupil("Bea", "Zwei");
+            Assert.Contains("\"Title\":\"Blatt7\"", Upload(teacher, Claim(first) + ";" + Claim(second), "Text"));
             Assert.Equal("Text", File.ReadAllText(Home(second) + @"\_Ausgeteilt\" + teacher + @"\Blatt7\blatt.txt"));
             Assert.True(File.Exists(Home(first) + @"\_Ausgeteilt\" + teacher + @"\Blatt7\blatt.txt"));
+            // A corrected sheet of the same name, handed out to one pupil alone, replaces the first.
+            Upload(teacher, Claim(first), "Text 2");
+            Assert.Equal("Text 2", File.ReadAllText(Home(first) + @"\_Ausgeteilt\" + teacher + @"\Blatt7\blatt.txt"));
         }
 
         [Fact]
@@ -81,6 +89,9 @@ namespace Tests
             ServiceTests.Eventually(() => File.Exists(sheet));
             var share = Newtonsoft.Json.Linq.JArray.Parse(Send(teacher, "GET", "Files/ShareFileUploadFolders"))[0];
             Assert.Equal("Blatt 9", (string)share["Title"]);
+            // Another teacher can't collect the share.
+            Assert.Throws<WebException>(() => Send(Teacher("Olaf", "Fremd"), "DELETE", "Files/ShareFileUploadFolders/" + share["ID"]));
+            Assert.True(File.Exists(sheet));
             Send(teacher, "DELETE", "Files/ShareFileUploadFolders/" + share["ID"]);
             ServiceTests.Eventually(() => File.Exists(@"D:\MLData\Benutzer\Lehrer\GYM\" + teacher + @"\_Eingesammelt\Blatt 9\" + pupil + @"\Blatt 9\aufgabe.txt"));
             ServiceTests.Eventually(() => !File.Exists(sheet));
