@@ -222,7 +222,8 @@ namespace Tests
         [Fact]
         public void J015_12_creates_an_exam_with_accounts_and_whitelist()
         {
-            string exam = Exam("Physik 5a", Student("Pia", "Feld"));
+            // A participant without an account gets none; the others' accounts are recorded.
+            string exam = Exam("Physik 5a", Student("Pia", "Feld") + ";i:0#.w|musterschule\\\\niemand");
             Assert.Contains("\"LogonAccounts\":\"ka.pia.fel\"", exam);
             Assert.NotNull(DirectoryServiceTests.Dn("(sAMAccountName=ka.pia.fel)"));
             Assert.Contains("example.org", System.IO.File.ReadAllText(@"D:\obvoTix\Firewall\whitelist.obvoTix_KA_" + Guid.Parse(Id(exam)).ToString("N")));

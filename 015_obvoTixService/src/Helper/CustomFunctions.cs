@@ -338,9 +338,9 @@ namespace obvoTix.Service.Helper
                 catch (Exception ex)
                 {
                     LogService.WriteError(new Exception("Fehler beim Erstellen des Klassenbenutzers für den Schüler " + participantUsername + ": " + ex.Message));
-                    // One failing student aborts the whole run and returns null; accounts already
-                    // created stay in the directory and are not recorded in LogonAccounts.
-                    return null;
+                    // A failing student is skipped, so the accounts created for the others are
+                    // still recorded in LogonAccounts and removed with the exam.
+                    continue;
                 }
             }
 
@@ -383,37 +383,40 @@ namespace obvoTix.Service.Helper
                         }
 
                         // Disabled accounts are enabled temporarily so group membership and folder
-                        // setup succeed, then disabled again below.
+                        // setup succeed, then disabled again below, also when a step fails.
                         if (!exam.Enabled)
                         {
                             userPrincipal.Enabled = true;
                             userPrincipal.Save();
                         }
-
-                        conController.AddUserToGroup(examUsername, "G_" + exam.ID.ToString("N"));
-                        conController.AddUserToGroup(examUsername, "G_Klassenarbeiten");
-
-                        if (Common.IsFirewallActivated())
+                        try
                         {
-                            // The firewall group is created here too, in case it was not present
-                            // when the accounts were created.
-                            if (!conController.GroupExists(Common.FirewallPrefix + "KA_" + exam.ID.ToString("N")))
+                            conController.AddUserToGroup(examUsername, "G_" + exam.ID.ToString("N"));
+                            conController.AddUserToGroup(examUsername, "G_Klassenarbeiten");
+
+                            if (Common.IsFirewallActivated())
                             {
-                                conController.AddGroup(Common.FirewallPrefix + "KA_" + exam.ID.ToString("N"), "octo-prio:1000, whitelist-only", GroupType.Firewall);
+                                // The firewall group is created here too, in case it was not present
+                                // when the accounts were created.
+                                if (!conController.GroupExists(Common.FirewallPrefix + "KA_" + exam.ID.ToString("N")))
+                                {
+                                    conController.AddGroup(Common.FirewallPrefix + "KA_" + exam.ID.ToString("N"), "octo-prio:1000, whitelist-only", GroupType.Firewall);
 
+                                }
+                                conController.AddUserToGroup(examUsername, Common.FirewallPrefix + "KA_" + exam.ID.ToString("N"));
                             }
-                            conController.AddUserToGroup(examUsername, Common.FirewallPrefix + "KA_" + exam.ID.ToString("N"));
+
+                            //Unterverzeichnis anlegen
+                            FolderManager.AddStudentExamFolder(examUsername, exam.ID.ToString("N"));
                         }
-
-                        //Unterverzeichnis anlegen
-                        FolderManager.AddStudentExamFolder(examUsername, exam.ID.ToString("N"));
-
-                        // Restores the disabled state; if a step above throws, the account stays
-                        // enabled.
-                        if (!exam.Enabled)
+                        finally
                         {
-                            userPrincipal.Enabled = false;
-                            userPrincipal.Save();
+                            // Restores the disabled state.
+                            if (!exam.Enabled)
+                            {
+                                userPrincipal.Enabled = false;
+                                userPrincipal.Save();
+                            }
                         }
 
 
