@@ -947,8 +947,7 @@ namespace obvoTix.Service.Controllers.SharePoint {
 
         /// <summary>
         /// Writes every mapped property of a Student or Teacher to its list item by username,
-        /// through the single-field overload. Null values are skipped. This overload does not call
-        /// SPListItem.Update, so nothing here is saved by itself.
+        /// through the single-field overload, then saves the item. Null values are skipped.
         /// </summary>
         public void UpdateUser(User user) {
             using (EventFiring eventFiring = new EventFiring()) {
@@ -1013,6 +1012,8 @@ namespace obvoTix.Service.Controllers.SharePoint {
                         }
                     }
                 }
+
+                SPUser.Update();
             }
         }
 
