@@ -58,7 +58,7 @@ namespace obvoTix.Shared.Classes
         /// The exam start date.
         /// </value>
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public UserInfo ExamStartDate { get; set; }
+        public System.DateTime ExamStartDate { get; set; }
         /// <summary>
         /// Gets or sets the exam substitute.
         /// </summary>
