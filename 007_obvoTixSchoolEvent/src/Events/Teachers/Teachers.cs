@@ -146,8 +146,11 @@ namespace obvoTix.School.Event.Events.Teachers
                     Username = properties.ListItem[connector.GetSharePointField("Username")].ToString();
                     teacher = connector.GetUser<DtoTeacher>(Username);
                 }
-                catch
+                catch (NullReferenceException)
                 {
+                    // Only an item without a username is cleaned up in SharePoint alone. A failed
+                    // service call goes to the outer catch, which cancels the delete, so the
+                    // account is not left behind.
                     Notification.AddStatusBarNotification(properties, "Der Lehrer konnte nur innerhalb von SharePoint bereinigt werden. Ein Benutzername für das Löschen aus Active Directory und Dateisystem war nicht vorhanden.", Notification.DisplayMessageType.Warn);
                     return;
                 }
