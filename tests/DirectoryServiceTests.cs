@@ -285,6 +285,9 @@ namespace Tests
             Assert.Contains(@"MUSTERSCHULE\" + name + " Allow Modify", Rights(moved));
             // The old class's exchange folder stays readable for the pupil after the year changed.
             Assert.Contains(@"MUSTERSCHULE\" + name + " Allow ReadAndExecute", Rights(@"D:\MLData\Tausch\Gesamtschule\Klassen\2026_5a"));
+            // A promotion that throws (no such pupil) is reported as failed and written to the promotion log.
+            Assert.False(Users.UpgradeClass("Gesamtschule", "5x", "Gesamtschule", "2027_6x", "niemand").SuccessStatus);
+            Assert.Contains("Klasse 5x in der Schule Gesamtschule konnte  nicht", System.IO.File.ReadAllText(@"D:\obvoTix\Logs\Versetzen.txt"));
         }
 
         [Fact]

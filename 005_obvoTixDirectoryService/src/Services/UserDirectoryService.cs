@@ -589,6 +589,7 @@ namespace obvoTix.DirectoryService.Services
             }
             catch (Exception e)
             {
+                Log.WriteLog("Versetzen", "DATEISYSTEM", $"Klasse {actualClass} in der Schule {oldSchoolType} konnte  nicht in die nächste Jahrgangsstufe versetzt werden. {e.Message}", Shared.Enums.LogLevels.Error, LogTypes.Filesystem);
                 return statusReport.CreateCanceledStatusReport($"Klasse {actualClass} in der Schule {oldSchoolType} konnte  nicht in die nächste Jahrgangsstufe versetzt werden.\n{e}");
             }
         }
