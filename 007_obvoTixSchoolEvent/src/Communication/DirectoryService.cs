@@ -2245,7 +2245,7 @@ namespace obvoTix.School.Event.Communication
                 catch (Exception e)
                 {
                     WriteLog("Versetzen", "VERSETZEN", e.Message, LogLevels.Error, LogTypes.Filesystem);
-
+                    throw;
                 }
             }
             catch (Exception ex)
